@@ -1,0 +1,5 @@
+using System.Collections.Generic;
+
+public class FloatList : List<float> {
+  public FloatList() : base() {}
+}

@@ -1,0 +1,10 @@
+namespace Core.AssetManager
+{
+	public abstract class DLCRemoteAssetLoader : BaseRemoteAssetLoader
+	{
+		public DLCRemoteAssetLoader()
+		{
+
+		}
+	}
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Talrora.DataModel
+{
+    public class CellTypeModel
+    {
+        public CellTypeModel()
+        {
+
+        }
+    }
+}

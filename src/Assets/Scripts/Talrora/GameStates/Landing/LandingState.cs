@@ -1,0 +1,54 @@
+using System;
+using Core;
+using Core.DebugPrimitives;
+using Core.InputManagement;
+using Core.UI;
+using Talrora.Analytics;
+using Talrora.Connection;
+using Talrora.DebugConsole;
+using Talrora.GameStates.World;
+using Talrora.Managers;
+using Talrora.Misc;
+using Talrora.Utils;
+using Handler=Core.DebugPrimitives.Handler;
+using GameObjectUtils=Talrora.Utils.GameObjectUtils;
+using Environment=System.Environment;
+using Talrora.AsyncTasks;
+using Core.AsyncTasks;
+using gs;
+using gs.connector.gs2;
+using gs.connector.gs2.service;
+using gs.connection;
+using gs.log;
+using Core.NotificationSystem;
+using Talrora.Versioning;
+using Talrora.Time;
+using gs.data;
+using gs.util;
+using gs.util.connection;
+using Talrora.GameStates.Transitions;
+using Talrora.UI;
+
+namespace Talrora.GameStates.Landing {
+	public class LandingState : GameState<LandingContainer> {
+		
+		public const string ENTER_WORLD_EVENT   = "enter_world_event";
+
+		public override void OnEnter() {
+			
+		}
+		
+		protected override void OnLoaded() {
+			base.OnLoaded();
+		}
+		
+		public override void OnStateMachineEvent(string e, PropertyContainer data) {
+			base.OnStateMachineEvent(e, data);
+			switch (e) {
+				case ENTER_WORLD_EVENT:
+					controller.ChangeState("World", data);
+					break;
+			}
+		}
+	}
+}

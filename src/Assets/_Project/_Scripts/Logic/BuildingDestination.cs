@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class BuildingDestination : MonoBehaviour {
+
+    void Start() {
+    }
+	
+	void Update () {
+	}
+}

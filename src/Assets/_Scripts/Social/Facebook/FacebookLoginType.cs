@@ -1,0 +1,8 @@
+namespace Talrora.Social.Facebook
+{
+	public enum FacebookLoginType
+	{
+		Read,
+		Publish
+	}
+}

@@ -1,0 +1,11 @@
+namespace Talrora.Social
+{
+	public enum SocialNotificationType
+	{
+		Inbox,
+		ClanRequest,
+		ClanChat,
+		SocialHub,
+		ClanHub
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Talrora.WorldEditor.SerializationServices
+{
+	public interface IAssetServices
+	{
+		string GetAssetId(Object obj);
+	}
+}

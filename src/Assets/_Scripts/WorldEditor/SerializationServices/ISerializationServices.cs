@@ -1,0 +1,7 @@
+namespace Talrora.WorldEditor.SerializationServices
+{
+	public interface ISerializationServices
+	{
+		IAssetServices AssetServices { get; }
+	}
+}

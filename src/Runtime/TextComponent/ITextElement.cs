@@ -1,0 +1,14 @@
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.Rendering;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public interface ITextElement
+    {
+        Material sharedMaterial { get; }
+        void Rebuild(CanvasUpdate update);
+        int GetInstanceID();
+    }
+}

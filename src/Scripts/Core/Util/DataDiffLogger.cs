@@ -1,0 +1,6 @@
+namespace GalvoTro.Util
+{
+    public partial class DataDiffLogger
+    {
+    }
+}

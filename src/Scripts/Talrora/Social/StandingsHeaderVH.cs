@@ -1,0 +1,30 @@
+using gs;
+using gs.manager;
+using gs.util.loadbearing;
+using Talrora.Social.Clans;
+using Talrora.MTX;
+using System;
+using UnityEngine;
+
+namespace Talrora.Social
+{
+    public class StandingsHeaderVH : MonoBehaviour
+    {
+        [SerializeField]
+        private TMPro.TextMeshPro headerTitle;
+
+        private int index = 0;
+        public int Index
+        {
+            get
+            {
+                return index;
+            }
+            set
+            {
+                index = value;
+                headerTitle.text = index.ToString();
+            }
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using gs.log;
+
+namespace Core.AsyncTasks
+{
+    public class AsyncTaskError : Exception
+    {
+        public int ErrorCode { get; private set; }
+
+        public string UserFacingErrorMessageId { get; private set; }
+
+        public AsyncTaskError(string message, int errorCode, string userFacingMessageLocId = null)
+            : base(message)
+        {
+            ErrorCode = errorCode;
+            UserFacingErrorMessageId = userFacingMessageLocId;
+        }
+    }
+}

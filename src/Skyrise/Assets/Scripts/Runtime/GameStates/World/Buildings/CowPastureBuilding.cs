@@ -1,0 +1,7 @@
+namespace Talrora.GameStates.World.Buildings
+{
+    public class CowPastureBuilding : BaseBuilding
+    {
+       
+    }
+}

@@ -1,0 +1,7 @@
+namespace Talrora.Social
+{
+	public interface ISocialNotificationListener
+	{
+		void OnNotificationUpdate(SocialNotificationType type, int value);
+	}
+}

@@ -1,0 +1,9 @@
+using Core;
+
+namespace Talrora.GameStates.World.Actions {
+    public class KittenStateMachine : StateMachine<Kitten> {
+        public KittenStateMachine(Kitten owner) : base(owner) {
+
+        }
+    }
+}

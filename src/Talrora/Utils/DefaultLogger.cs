@@ -1,0 +1,6 @@
+namespace Talrora.Utils
+{
+    public class DefaultLogger
+    {
+    }
+}

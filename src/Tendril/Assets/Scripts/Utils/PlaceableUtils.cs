@@ -1,0 +1,23 @@
+using Core;
+using Core.AssetManager;
+using Core.Extensions;
+using Core.Logging;
+using UnityEngine;
+using Placeable = Talrora.GameStates.World.Placeable;
+using Talrora.Extensions;
+
+namespace Talrora.Utils
+{
+    public class PlaceableUtils
+    {
+        public const Orientation DEFAULT_ORIENTATION = Orientation.NORTH;
+
+        public enum Orientation
+        {
+            NORTH = 0,
+            EAST = 1,
+            SOUTH = 2,
+            WEST = 3
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace Core {
+  public class PrefabSync : MonoBehaviour {
+    public Transform SyncPrefab; 
+  }
+}

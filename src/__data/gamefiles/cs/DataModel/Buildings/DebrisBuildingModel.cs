@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Talrora.DataModel.Buildings
+{
+    public class DebrisBuildingModel : BaseBuildingModel
+    {
+        public DebrisBuildingModel (string id, IDictionary<string, object> state) : base(id, state)
+        {
+        }
+    }
+}

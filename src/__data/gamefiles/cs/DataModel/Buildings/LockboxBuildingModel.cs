@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Talrora.DataModel.Buildings
+{
+    public class LockboxBuildingModel : BaseBuildingModel
+    {
+        public LockboxBuildingModel(string id, IDictionary<string, object> state) : base(id, state)
+        {
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using gs;
+using gs.data;
+
+namespace Talrora.Social.Competitions.Exceptions
+{
+	/// <summary>
+	/// Exception that signifies that the player was not participating in a task.
+	/// </summary>
+	public class PlayerNotParticipatingException : CompetitionException
+	{
+		/// <summary>
+		/// Path to the id in error data.
+		/// </summary>
+		const string ID_PATH = "id";
+
+		/// <summary>
+		/// Gets the instance ID for the invalid instance.
+		/// </summary>
+		/// <value>The ID of the invalid instance.</value>
+		public string Id { get; private set; }
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="PlayerNotParticipatingException"/> class.
+		/// </summary>
+		/// <param name="errorData">Data about the error.</param>
+		public PlayerNotParticipatingException(object errorData) : base(errorData)
+		{
+			Id = Data.Opt<string>(errorData, ID_PATH, null);
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace Talrora.Social.Inbox
+{
+	public enum SenderType
+	{
+		Unknown,
+		Player,
+		Clan,
+		Admin
+	}
+}

@@ -1,0 +1,12 @@
+using gs;
+
+using Talrora.Core.AsyncTasks;
+
+namespace Talrora.Social.Requests
+{
+	public interface IDisplayNameRequest : IAsyncTask
+	{
+		string RetrievedName { get; }
+		APIError ErrorResult { get; }
+	}
+}

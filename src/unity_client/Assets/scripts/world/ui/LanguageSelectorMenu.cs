@@ -1,0 +1,14 @@
+using Talrora.Analytics;
+using Talrora.Assets;
+using Talrora.DataModel;
+using Talrora.GameStates.Launch;
+using Talrora.Logging;
+using Talrora.Managers;
+using Talrora.UI;
+using UnityEngine;
+
+namespace Talrora.GameStates.World {
+  public class LanguageSelectorMenu : BaseMenu, System.IDisposable {
+    public static readonly string ASSET_ID = "SettingsUI_Language";
+  }
+}

@@ -75,7 +75,7 @@ namespace Core
 
       public override string ToString()
       {
-        return JSON.Stringify(new Dictionary<string, object>() {
+        return gs.data.JSON.Stringify(new Dictionary<string, object>() {
           {"EventType", EventType.ToString()},
           {"Position", Position.ToString()},
           {"Delta", Delta.ToString()},

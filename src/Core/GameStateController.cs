@@ -51,6 +51,7 @@ namespace Core {
             if (gameStateControllerDefinition == null || !gameStateControllerDefinition.IsValid) {
                 logger.Error("The game state definition is invalid.");
                 Application.Quit();
+                return;
             }
 
             logger.Info("Initialized");
@@ -94,7 +95,7 @@ namespace Core {
                 case StateChangeTypes.Push:
                     newStateDef = gameStateControllerDefinition.GetGameStateDef(stateName);
 
-                    if (!ValidateStateData(newStateDef, stateData))
+                    if (newStateDef == null || !ValidateStateData(newStateDef, stateData))
                     {
                         logger.Error("GameStateController - State Data is invalid");
                         return;
@@ -130,7 +131,7 @@ namespace Core {
                 lastStateName = currentState.StateDef.Name;
 
                 newTransition = newTransitionInstance;
-                newTransition.SetData(this, transitionDef, currentState, newState);
+                newTransition.SetData(this, transitionDef, currentState, newStateInstance);
             }
             else {
                 lastStateName = string.Empty;
@@ -309,8 +310,8 @@ namespace Core {
             newState.OnInit();
 
             if (newTransition != null) {
-                newTransition.OnEnter();
                 currentTransition = newTransition;
+                newTransition.OnEnter();
                 newTransition = null;
             }
             else {
@@ -325,8 +326,8 @@ namespace Core {
             LogDebug("State prepared to resume; transition: {0}, state: {1}", newTransition, newState);
             if (newTransition != null)
             {
-                newTransition.OnEnter();
                 currentTransition = newTransition;
+                newTransition.OnEnter();
                 newTransition = null;
             }
             else

@@ -177,7 +177,7 @@ namespace Core
 	}
         
 	public override string ToString() {
-	  return JSON.Stringify(this.propertyMap, Newtonsoft.Json.Formatting.None);
+	  return gs.data.JSON.Stringify(this.propertyMap, Newtonsoft.Json.Formatting.None);
 	}
 	#endregion
 	//-----------------------------------------------------------------------------

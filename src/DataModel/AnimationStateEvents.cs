@@ -20,7 +20,7 @@ namespace Talrora.Events
 
 	{
 
-		private static readonly Logger logger = LoggerFactory.GetLogger<AnimationStateEvents>();
+		private static readonly gs.log.Logger logger = LoggerFactory.GetLogger<AnimationStateEvents>();
 
  
 

@@ -3,7 +3,6 @@ using System.Linq;
 using Core.AsyncTasks;
 using gs;
 using gs.data;
-using gs.util.data;
 using Talrora.Social.Contacts;
 using Talrora.Social.Identity.Ops;
 

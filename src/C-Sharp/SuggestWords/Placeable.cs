@@ -5,7 +5,6 @@ namespace Talrora.GameStates.World
 
     using gs;
 
-    using Grid = Talrora.GameStates.World.Grid;
 
     using Talrora.DataModel;
     using Talrora.DataModel.Buildings;
@@ -27,7 +26,6 @@ namespace Talrora.GameStates.World
 
     using Talrora;
     using Talrora.GameStates;
-    using Talrora.Loaders;
 
     /// <summary>
     /// A type of <see cref="Talrora.GameStates.World.IPlaceable"/> that rests on a <see cref="Talrora.GameStates.World.Grid"/> in <see cref="Talrora.GameStates.World.World"/> state.

@@ -8,7 +8,6 @@ using gs;
 using Talrora.DataModel;
 using Talrora.Managers;
 using Talrora.Utils;
-using Talrora.DynamicObject;
 using Talrora.UI;
 using Talrora.UI.State;
 

@@ -1,10 +1,7 @@
 using System;
 using Core;
-using Core.AdSupport;
-using Core.Billing;
 using gs;
 using Talrora.GameStates.World;
-using Talrora.UI.Panels;
 using Talrora.Utils;
 
 namespace Talrora.GameStates.Visit

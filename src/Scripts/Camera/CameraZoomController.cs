@@ -1,6 +1,5 @@
 using UnityEngine;
-using Talrora.Core;
-using UnityEngine.EventSystems;
+using Core;
 using System;
 using Talrora.DebugConsole;
 

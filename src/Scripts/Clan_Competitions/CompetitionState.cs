@@ -1,7 +1,6 @@
 using Core.JSON;
 using Core.Utils;
 using Core;
-using gs.Stores;
 using gs;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,8 +1,6 @@
 using Core.JSON;
 using Core.Utils;
 using Core;
-using gs.Defs;
-using gs.Schemas;
 using gs;
 using Talrora.DataModel;
 using System.Collections.Generic;

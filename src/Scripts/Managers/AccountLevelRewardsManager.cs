@@ -50,7 +50,7 @@ namespace Talrora.Managers
         {
             for (int i = context.OldLevelCurve.Level + 1; i <= context.NewLevelCurve.Level; i++)
             {
-                ClaimedLootModel[] claimedRewards = GetRewards(i).Select(loot => new ClaimedLootModel(loot, LootManager.ClaimLoot(loot, "Level up", "Collect", null))).ToArray();
+                ClaimedLootModel[] claimedRewards = (GetRewards(i) ?? new LootContainerModel()).Select(loot => new ClaimedLootModel(loot, LootManager.ClaimLoot(loot, "Level up", "Collect", null))).ToArray();
 
                 PropertyContainer popupData = new PropertyContainer(new object[]
                 {

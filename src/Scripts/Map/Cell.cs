@@ -1,4 +1,4 @@
-using Talrora.Core;
+using Core;
 using Talrora.DataModel;
 using System;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using Talrora.Core;
+using Core;
 
 namespace Talrora.GameStates.World
 {

@@ -868,7 +868,7 @@ namespace Talrora.Managers {
                 return false;
             }
 
-            if (baseQuestDef is Talrora.DataModel.SubQuestDef) {
+            if (baseQuestDef is Talrora.DataModel.SubQuestDef && !baseQuestDef.AutoComplete) {
                 if (!TryConsumeQuestRequirements(baseQuestDef as Talrora.DataModel.SubQuestDef)) {
                     return false;
                 }
@@ -1166,7 +1166,7 @@ namespace Talrora.Managers {
 
                         // Try to mark the quest complete
                         if (TryMarkQuestAsComplete(questDef.Id)) {
-                            for (int i = 0; i < questDef.RewardDefList.Count; i++) {
+                            for (int i = 0; !questDef.AutoComplete && i < questDef.RewardDefList.Count; i++) {
                                 var rewardDef = questDef.RewardDefList[i];
 
                                 var delta = InventoryManager.AddInventoryItem(rewardDef.Type, rewardDef.Value);
@@ -1176,7 +1176,7 @@ namespace Talrora.Managers {
                             }
 
                             AutoCommandChain.Run(
-                                commandChainData: GetCommandDataForQuestPhases(questDef, new System.Collections.Generic.List<string> { "abletocomplete", "completed" }),
+                                data: GetCommandDataForQuestPhases(questDef, new System.Collections.Generic.List<string> { "abletocomplete", "completed" }),
                                 completeCallback: (c) => {
                                     // Mark the quest as granted after initializing the command chain for the completed phase
                                     // This prevents the quest system from restarting the command chain
@@ -1199,7 +1199,7 @@ namespace Talrora.Managers {
             } else {
                 // Resolve the first phase of the quest, so we can activate it next
                 AutoCommandChain.Run(
-                    commandChainData: GetCommandDataForQuestPhases(questDef, new System.Collections.Generic.List<string> { "available" }),
+                    data: GetCommandDataForQuestPhases(questDef, new System.Collections.Generic.List<string> { "available" }),
                     completeCallback: (c) => {
 
                         // Hack to mark the required use of the talrora quest 'unlocked && -> available'
@@ -1209,7 +1209,7 @@ namespace Talrora.Managers {
                         // NOTE: As of writing this code, we're not sure about any depenencies on the sequences the commands are executed SYNCHRONOUSLY
                         // and how they interact with the quest system
                         AutoCommandChain.Run(
-                            commandChainData: GetCommandDataForQuestPhases(questDef, new System.Collections.Generic.List<string> { TalroraQuestManager.COMMAND_PHASE_IN_PROGRESS }),
+                            data: GetCommandDataForQuestPhases(questDef, new System.Collections.Generic.List<string> { TalroraQuestManager.COMMAND_PHASE_IN_PROGRESS }),
                             completeCallback: commandChainsCompleteCallback
                         );
                     }
@@ -1246,7 +1246,7 @@ namespace Talrora.Managers {
 
             // Run the required commands
             AutoCommandChain.Run(
-                commandChainData: GetCommandDataForQuestPhases(questDef, new System.Collections.Generic.List<string> { "available", TalroraQuestManager.COMMAND_PHASE_IN_PROGRESS }),
+                data: GetCommandDataForQuestPhases(questDef, new System.Collections.Generic.List<string> { "available", TalroraQuestManager.COMMAND_PHASE_IN_PROGRESS }),
                 completeCallback: (c) => {
 
                     // Complete all requirements
@@ -1257,7 +1257,7 @@ namespace Talrora.Managers {
                     // Mark the quest as complete
                     if (TryMarkQuestAsComplete(questDef.Id)) {
                         // Reward the player the goods
-                        for (int i = 0; i < questDef.RewardDefList.Count; i++) {
+                        for (int i = 0; !questDef.AutoComplete && i < questDef.RewardDefList.Count; i++) {
                             var rewardDef = questDef.RewardDefList[i];
 
                             var delta = InventoryManager.AddInventoryItem(rewardDef.Type, rewardDef.Value);
@@ -1268,7 +1268,7 @@ namespace Talrora.Managers {
 
                         // Run the completed phase command
                         AutoCommandChain.Run(
-                            commandChainData: GetCommandDataForQuestPhases(questDef, new System.Collections.Generic.List<string> { "abletocomplete", "completed" }),
+                            data: GetCommandDataForQuestPhases(questDef, new System.Collections.Generic.List<string> { "abletocomplete", "completed" }),
                             completeCallback: (c2) => {
                                 MarkQuestAsRewardsGranted(questDef.Id);
                                 if (completeCallback != null) {

@@ -5,7 +5,6 @@ using DataTypes;
 using Facebook.Unity;
 using gs;
 using gs.log;
-using gs.structure.info;
 using Talrora.Analytics;
 using Talrora.Arguments;
 using Talrora.Engine;

@@ -4,7 +4,6 @@ namespace Talrora.Social
     using Talrora.UI;
     using UnityEngine;
     using gs.log;
-    using Facebook.Unity;
     using Engine;
     using Talrora.Gifts;
     using Analytics;

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Talrora.Utility;
 
 namespace Talrora.GameStates.World
 {

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Core;
 using Core.Locale;
-using Core.Logger;
 using Core.MovieClips.Sprites;
 using gs;
 using gs.crm;
@@ -16,7 +15,6 @@ using Talrora.GameStates.World;
 using Talrora.UI;
 using Talrora.Utils;
 using Talrora.Utils.PostProcessing;
-using Facebook.MiniJSON;
 using Core.Spine;
 using Talrora.UI.LootTables;
 using Facebook.Unity;
@@ -452,11 +450,11 @@ namespace Talrora.Managers
                         applyImmediately: false,
                         currencyTracking: new EarnCurrencyTracking(
                             null,
-                            specificAmount: 0,
-                            virtualCurrency: itemId == "premium" ? "Gems" : "Coins",
-                            virtualAmount: quantity,
-                            vcGrantedReason: "CRM",
-                            vcGrantedAction: trackingAction)) :
+                            itemQuantity: 0,
+                            currencyCode: itemId == "premium" ? "Gems" : "Coins",
+                            currencyAmount: quantity,
+                            category: "CRM",
+                            action: trackingAction)) :
                     InventoryManager.AddCRMInventoryItem(
                         itemId,
                         quantity,

@@ -1,7 +1,6 @@
 using Talrora.Managers;
 using gs;
 using gs.log;
-using gs.reporting;
 using gs.data;
 
 namespace Talrora.DataModel

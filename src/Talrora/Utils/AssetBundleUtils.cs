@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using gs;
-using gs.data.reader;
 using gs.eval.parser;
 
 using Core;

@@ -3,7 +3,6 @@ using Talrora.GameStates.World;
 using UnityEngine;
 using gs.log;
 using gs.data;
-using gs.reporting;
 using Talrora.Managers;
 using System.Linq;
 

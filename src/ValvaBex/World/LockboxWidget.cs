@@ -2,7 +2,6 @@ using gs;
 using Talrora.DataModel;
 using Talrora.Events;
 using Talrora.Managers;
-using Talrora.Scenes;
 using Talrora.UI;
 using Talrora.UI.Tooltips;
 using Talrora.Utils;

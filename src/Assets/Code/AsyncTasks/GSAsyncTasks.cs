@@ -21,7 +21,6 @@ using Talrora.MVCC;
 using Talrora.State;
 using Talrora.UI.Errors;
 using Talrora.Utils;
-using gs.platform.store;
 
 namespace Talrora.AsyncTasks
 {

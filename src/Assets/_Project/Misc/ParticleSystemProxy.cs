@@ -1,4 +1,5 @@
 using UnityEngine;
+using Core;
 using Core.AssetManager;
 using Talrora.Managers;
 

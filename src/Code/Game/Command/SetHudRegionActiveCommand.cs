@@ -4,7 +4,7 @@ using gs;
 using gs.data;
 
 using Talrora.Command;
-using Talrora.Core;
+using Core;
 using Talrora.GameStates.World;
 using Talrora.Managers;
 

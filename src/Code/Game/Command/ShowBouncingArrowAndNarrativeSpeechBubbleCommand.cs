@@ -3,7 +3,7 @@ using gs.data;
 
 using UnityEngine;
 
-using Talrora.Core;
+using Core;
 using Talrora.Managers;
 using Talrora.UI;
 

@@ -9,7 +9,7 @@ using Talrora.GameStates.World;
 using Talrora.GameStates.World.Buildings;
 using Talrora.Characters;
 using Talrora.Managers;
-using Talrora.Core;
+using Core;
 using Talrora.UI;
 
 namespace Talrora.Command

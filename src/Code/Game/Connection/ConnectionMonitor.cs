@@ -4,8 +4,8 @@ using gs;
 using gs.api;
 
 using Talrora.AsyncTasks;
-using Talrora.Core;
-using Talrora.Core.AsyncTasks;
+using Core;
+using Core.AsyncTasks;
 
 namespace Talrora.Connection
 {

@@ -4,7 +4,7 @@ using gs;
 using gs.data;
 
 using Talrora.AsyncTasks;
-using Talrora.Core.AsyncTasks;
+using Core.AsyncTasks;
 
 namespace Talrora.Connection
 {

@@ -1,7 +1,7 @@
 using System.Collections;
 using gs;
 using gs.data;
-using Talrora.Core.AsyncTasks;
+using Core.AsyncTasks;
 using UnityEngine;
 
 namespace Talrora.Connection

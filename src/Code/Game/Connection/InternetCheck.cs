@@ -1,7 +1,7 @@
 #region
 
 using Talrora.AsyncTasks;
-using Talrora.Core.AsyncTasks;
+using Core.AsyncTasks;
 using UnityEngine;
 
 #endregion

@@ -1,6 +1,6 @@
 using gs.data;
 
-using Talrora.Core.AsyncTasks;
+using Core.AsyncTasks;
 using Talrora.Managers;
 using Talrora.Utils;
 using Talrora.Versioning;

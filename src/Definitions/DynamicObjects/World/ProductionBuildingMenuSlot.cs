@@ -1,9 +1,6 @@
 using UnityEngine;
 using System;
 using Core.Pool;
-using Core.State;
-using Talrora.DynamicObject;
-using Talrora.Immediate.Cull;
 using Talrora.UI;
 using Talrora.UI.State;
 using Talrora.Managers;

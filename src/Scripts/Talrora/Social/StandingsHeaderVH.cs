@@ -1,6 +1,4 @@
 using gs;
-using gs.manager;
-using gs.util.loadbearing;
 using Talrora.Social.Clans;
 using Talrora.MTX;
 using System;

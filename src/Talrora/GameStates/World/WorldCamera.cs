@@ -1,7 +1,6 @@
 using System;
 using Talrora.DebugConsole;
 using Talrora.Managers;
-using Talrora.Settings;
 using Talrora.Utils;
 
 using UnityEngine;

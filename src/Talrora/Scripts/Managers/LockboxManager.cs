@@ -27,6 +27,7 @@ namespace Talrora.Managers
         #region Initializing/Disposing
         public static void LoadDefs()
         {
+            Dispose();
             Dictionary<string, object> lockboxDictionary = Data.Get< Dictionary<string, object> >(TalroraDataManager.Config, "lockboxes");
             foreach (string key in lockboxDictionary.Keys)
             {

@@ -26,6 +26,7 @@ namespace Talrora.Managers
 
         public static void LoadDefs()
         {
+            fishSpawnCurveDefs.Clear();
             Dictionary<string, object> fishSpawnCurveDefDict = Data.Get<Dictionary<string, object>>(TalroraDataManager.Config, "fishspawncurves");
             foreach (string fishSpawnCurveDefId in fishSpawnCurveDefDict.Keys)
             {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using gs.data;
 using gs.log;
-using gs.reporting;
 using Talrora.Managers;
 
 namespace Talrora.DataModel

@@ -112,7 +112,7 @@ namespace Core.AssetManager
 
 		}
 
-		private static Logger logger = gs.LoggerFactory.GetLogger<RemoteBundleRequest>();
+		private static gs.log.Logger logger = gs.LoggerFactory.GetLogger<RemoteBundleRequest>();
 
 		public override void Dispose()
 		{

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Core;
-using Talrora.Core;
 using Talrora.Managers;
 
 namespace Talrora.DataModel.Buildings {

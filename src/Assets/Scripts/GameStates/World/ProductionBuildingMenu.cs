@@ -4,7 +4,6 @@ using System.Linq;
 using Core;
 using Talrora.Analytics;
 using Talrora.Managers;
-using Talrora.Managers.Interfaces;
 using Talrora.DataModel;
 using Talrora.DataModel.Buildings;
 using Talrora.GameStates.World.Buildings;

@@ -195,27 +195,27 @@ namespace Talrora.GameStates.World
 					break;
 				
 				case ROTATE_PLACEABLE_EVENT:
-					actionStateMachine.DispatchEvent(ROTATE_PLACEABLE_EVENT);
+					actionStateMachine.DispatchEvent(ROTATE_PLACEABLE_EVENT, null);
 					break;
 
 				case STORE_PLACEABLE_EVENT:
-					actionStateMachine.DispatchEvent(STORE_PLACEABLE_EVENT);
+					actionStateMachine.DispatchEvent(STORE_PLACEABLE_EVENT, null);
 					break;				
 
 				case CANCEL_PLACEABLE_EDIT_EVENT:
-					actionStateMachine.DispatchEvent(CANCEL_PLACEABLE_EDIT_EVENT);
+					actionStateMachine.DispatchEvent(CANCEL_PLACEABLE_EDIT_EVENT, null);
 					break;	
 				
 				case CONFIRM_PLACEABLE_EDIT_EVENT:
-					actionStateMachine.DispatchEvent(CONFIRM_PLACEABLE_EDIT_EVENT);
+					actionStateMachine.DispatchEvent(CONFIRM_PLACEABLE_EDIT_EVENT, null);
 					break;
 
 				case BEGIN_TERRAIN_EDIT_EVENT:
-					actionStateMachine.PushState(new EditTerrainAction() );
+					actionStateMachine.PushState(new EditTerrainAction(), null);
 					break;
 
 				case END_TERRAIN_EDIT_EVENT:
-					actionStateMachine.DispatchEvent(END_TERRAIN_EDIT_EVENT);
+					actionStateMachine.DispatchEvent(END_TERRAIN_EDIT_EVENT, null);
 					break;
 
                 case "OnShowFireAndForgetPopup":
@@ -228,7 +228,7 @@ namespace Talrora.GameStates.World
 					break;
 
                 case "OnShowModalUI":
-                    actionStateMachine.PushState(new ModalUiAction());
+                    actionStateMachine.PushState(new ModalUiAction(), null);
                     break;
 
                 case "OnHideModalUI":
@@ -354,7 +354,7 @@ namespace Talrora.GameStates.World
 
             TalroraManagers.WorldManager.UpdatePlayerAttributes();
 
-            actionStateMachine.PushState(new IntroPrepAction());
+            actionStateMachine.PushState(new IntroPrepAction(), null);
 			
 			if(!stateData.ContainsKey("waitForCutsceneEvent") || !(bool)stateData["waitForCutsceneEvent"])
 			{

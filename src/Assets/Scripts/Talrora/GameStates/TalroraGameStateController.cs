@@ -6,18 +6,13 @@ using System.Linq;
 using Core;
 using Core.AssetManager;
 using Core.AsyncTasks;
-using Core.DebugPrimitives;
 using Core.Profiling;
 using gs;
-using gs.connector.gs2;
-using gs.connector.gs2.service;
 using gs.data;
 using gs.log;
 using gs.util;
-using gs.util.connection;
 using Talrora.Analytics;
 using Talrora.AsyncTasks;
-using Talrora.Breadcrumbs;
 using Talrora.Connection;
 using Talrora.DataModel;
 using Talrora.GameStates.Transitions;
@@ -26,7 +21,6 @@ using Talrora.UI;
 using Talrora.UI.Errors;
 using Talrora.Utils;
 using Talrora.Misc;
-using Stores;
 using UnityEngine;
 
 namespace Talrora.GameStates {
@@ -394,7 +388,7 @@ namespace Talrora.GameStates {
             if ( currentState is Talrora.GameStates.World.WorldState ) {
                 Talrora.GameStates.World.WorldState world = currentState as Talrora.GameStates.World.WorldState;
                 if ( !( world.ActionStateMachine.CurrentState is Talrora.GameStates.World.Actions.DebugCameraAction ) ) {
-                    world.ActionStateMachine.DispatchEvent("use_debug_camera_event");
+                    world.ActionStateMachine.DispatchEvent("use_debug_camera_event", null);
                 }
             }
         }
@@ -426,9 +420,9 @@ namespace Talrora.GameStates {
 		void OnApplicationFocus( bool hasFocus )
 		{
 			if ( hasFocus ) {
-				GlobalEventDispatcher.DispatchEvent("APPLICATION_GAINED_FOCUS");
+				GlobalEventDispatcher.DispatchEvent("APPLICATION_GAINED_FOCUS", null);
 			} else {
-				GlobalEventDispatcher.DispatchEvent("APPLICATION_LOST_FOCUS");
+				GlobalEventDispatcher.DispatchEvent("APPLICATION_LOST_FOCUS", null);
 			}
 		}
 

@@ -56,7 +56,7 @@ namespace Talrora.DataModel
          TryGetConfigProperty(CREATE_IMMEDIATELY_PATH, out cachedCreateImmediately);
          string typeString;
          TryGetConfigProperty(CHARACTER_TYPE_PATH, out typeString);
-         cachedCharacterType = EnumUtils.Parse<CharacterType>(typeString, true);
+         cachedCharacterType = string.IsNullOrEmpty(typeString) ? CharacterType.None : EnumUtils.Parse<CharacterType>(typeString, true);
          TryGetConfigProperty(DEFAULT_PATH, out cachedDefault);
          cachedPrimary = gs.data.Data.Opt<bool>(Config, PRIMARY_PATH, false);
          TryGetConfigProperty(BONUS_DEF_ID, out cachedBonusDefId);

@@ -239,7 +239,7 @@ namespace Talrora.Managers
 
         public static void RemoveFishingInventoryToolItem(string itemId, long count, string category, string outputResourceId="")
         {
-            FishingItemRemoveTracking tracking = new FishingItemRemoveTracking(itemId, (int)count, outputResourceId, category);
+            FishingItemRemoveTracking tracking = new FishingItemRemoveTracking(itemId, (int)count, outputResourceId, category, null);
             RemoveInventoryItem(itemId, count, tracking);
         }
 
@@ -256,7 +256,7 @@ namespace Talrora.Managers
             return AddInventoryItem(itemId, count, tracking);
         }
 
-        public static IDeltaContext AddInventoryItem(string itemId, long count, AnalyticsTracking tracking)
+        public static IDeltaContext AddInventoryItem(string itemId, long count, AnalyticsTracking tracking = null)
         {
             ItemDef itemDef = ItemManager.GetItemDef(itemId);
             if(itemDef == null)
@@ -341,7 +341,7 @@ namespace Talrora.Managers
             RemoveInventoryItem(itemId, amtToRemove, tracking);
         }
 
-        public static void RemoveInventoryItem(string itemId, long amtToRemove, AnalyticsTracking tracking)
+        public static void RemoveInventoryItem(string itemId, long amtToRemove, AnalyticsTracking tracking = null)
         {
             ItemDef itemDef = ItemManager.GetItemDef(itemId);
             if(itemDef == null)

@@ -6,10 +6,7 @@ using Talrora;
 using Talrora.DataModel;
 using Talrora.UI;
 using Talrora.Utils;
-using Talrora.Glow;
 using Talrora.Audio;
-using Talrora.Assets;
-using Talrora.Environment;
 using Talrora.GameStates.World.Buildings;
 using Talrora.GameStates.World.UI;
 using Talrora.GameStates.World.UI.Settings;
@@ -18,8 +15,6 @@ using Talrora.IAP;
 using Talrora.Managers;
 using Talrora.Social;
 using Talrora.Social.Inbox;
-using Talrora.GameStates.UnitTest;
-using Talrora.Tweener;
 using Core;
 using Core.AssetManager;
 using gs;
@@ -27,7 +22,6 @@ using Talrora.UI.Tooltips;
 using Talrora.UI.State;
 using Talrora.GameStates.World.Fishing;
 
-using Talrora.Anims;
 
 namespace Talrora.GameStates.World
 {

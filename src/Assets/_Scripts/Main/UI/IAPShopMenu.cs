@@ -7,7 +7,7 @@ using UnityEngine.Purchasing;
 using Talrora.Managers;
 using Talrora.GameStates.World;
 using Talrora.DataModel;
-using Talrora.Core;
+using Core;
 using Talrora.Audio;
 
 namespace Talrora.UI

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using gs;
 
-using Talrora.Core.AsyncTasks;
+using Core.AsyncTasks;
 
 namespace Talrora.Social.Contacts
 {

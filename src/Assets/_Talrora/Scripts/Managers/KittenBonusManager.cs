@@ -38,6 +38,7 @@ namespace Talrora.Managers
 
         public static void LoadDefs()
         {
+            Dispose();
             var bonusDefs = Data.Get<Dictionary<string, object>>(TalroraDataManager.Config, "kittenbonuses");
             foreach (var key in bonusDefs.Keys)
             {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Core;
 using Core.AssetManager;
-using Core.Platform;
 using gs;
 using gs.data;
 using Talrora.DataModel;

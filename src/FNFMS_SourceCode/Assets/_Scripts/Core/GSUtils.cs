@@ -45,7 +45,7 @@ namespace Core
         public static List<T> GetTypedList<T>(this object obj, string path)
         {
             var list = Data.Get<List<object>>(obj, path)
-                    ?? throw new DataError($"Missing property: j={JSON.Stringify(obj, Newtonsoft.Json.Formatting.None)}", path);
+                    ?? throw new DataError($"Missing property: j={gs.data.JSON.Stringify(obj, Newtonsoft.Json.Formatting.None)}", path);
 
             var result = new List<T>();
 
@@ -103,7 +103,7 @@ namespace Core
         public static Dictionary<string, T> GetTypedDictionary<T>(this object obj, string path)
         {
             var dict = Data.Get<Dictionary<string, object>>(obj, path)
-                    ?? throw new DataError($"Missing property: j={JSON.Stringify(obj, Newtonsoft.Json.Formatting.None)}", path);
+                    ?? throw new DataError($"Missing property: j={gs.data.JSON.Stringify(obj, Newtonsoft.Json.Formatting.None)}", path);
 
             var result = new Dictionary<string, T>();
 
@@ -115,7 +115,7 @@ namespace Core
         public static Dictionary<string, int> GetIntDictionary(this object obj, string path)
         {
             var dict = Data.Get<Dictionary<string, object>>(obj, path)
-                    ?? throw new DataError($"Missing property: j={JSON.Stringify(obj, Newtonsoft.Json.Formatting.None)}", path);
+                    ?? throw new DataError($"Missing property: j={gs.data.JSON.Stringify(obj, Newtonsoft.Json.Formatting.None)}", path);
 
             var result = new Dictionary<string, int>();
 

@@ -1,19 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
-using GalvoTro.Extensions;
 using UnityEngine;
-using Talrora.AssetManager;
-using Talrora.CoreSystem;
 using Talrora.DataModel;
 using Talrora.GameStates.World.Terrain;
-using Talrora.GameStates.World.Graph;
 using Talrora.Managers;
-using Talrora.UI.Controls;
 using Talrora.Utils;
 using gs;
 using Core;
 using Pathfinding;
-using TileTypes;
 
 
 namespace Talrora.GameStates.World {
@@ -1110,16 +1104,16 @@ namespace Talrora.GameStates.World {
 			Placeable placeable = PlaceableManager.GetPlaceable(cell.PlaceableId);
 
 	        if (placeable == null) {
-	            flagged = cell.IsFlagSet(flag);
+	            flagged = CellUtils.IsFlagSet(cell, flag);
 	            cellWithFlag = cell;
 	        } else {
 	            int localCellIndex = MathUtils.ConvertOldIndexToNewRange(cell.Index, placeable.AnchorCellIndex, Width, placeable.CellWidth);
 	            var placeableCell = GridUtils.GetCellAtIndex(placeable.Grid, localCellIndex) as Cell;
 	            if (placeableCell == null) {
-	                flagged = cell.IsFlagSet(flag);
+	                flagged = CellUtils.IsFlagSet(cell, flag);
 	                cellWithFlag = cell;
 	            } else {
-	                flagged = placeableCell.IsFlagSet(flag);
+	                flagged = CellUtils.IsFlagSet(placeableCell, flag);
 	                cellWithFlag = placeableCell;
 	            }
 	        }
@@ -1204,7 +1198,7 @@ namespace Talrora.GameStates.World {
 	    /// </summary>
 	    /// <param name="updatedPlaceable"></param>
 	    /// <param name="placeableChangedGrids"></param>
-	    public void UpdateGridGraph(Placeable updatedPlaceable, bool placeableChangedGrids)
+	    public void UpdateGridGraph(Placeable updatedPlaceable, bool placeableChangedGrids = false)
 	    {
 	        if (updatedPlaceable == null) {
 	            return;

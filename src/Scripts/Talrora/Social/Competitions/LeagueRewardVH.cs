@@ -1,6 +1,4 @@
 using gs;
-using gs.manager;
-using gs.util.loadbearing;
 using Talrora.MTX;
 using Talrora.DataModel;
 using Talrora.UI;

@@ -8,7 +8,7 @@ namespace Core.AsyncTasks
 {
     public class AsyncTaskChain : IAsyncTask
     {
-        private static Logger logger = gs.LoggerFactory.GetLogger<AsyncTaskChain>();
+        private static gs.log.Logger logger = gs.LoggerFactory.GetLogger<AsyncTaskChain>();
 
         protected Queue<IAsyncTask> remainingTasks;
 

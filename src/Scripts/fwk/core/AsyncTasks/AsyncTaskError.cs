@@ -3,7 +3,7 @@ using gs.log;
 
 namespace Core.AsyncTasks
 {
-    public class AsyncTaskError : Exception
+    public partial class AsyncTaskError : Exception
     {
         public int ErrorCode { get; private set; }
 

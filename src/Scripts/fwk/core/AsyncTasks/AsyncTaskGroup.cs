@@ -28,7 +28,7 @@ namespace Core.AsyncTasks
             Never
         };
 
-        private static Logger logger = gs.LoggerFactory.GetLogger<AsyncTaskGroup>();
+        private static gs.log.Logger logger = gs.LoggerFactory.GetLogger<AsyncTaskGroup>();
 
         public FailureBehavior SubtaskFailureBehavior { get; set; }
 

@@ -7,7 +7,7 @@ namespace Core.AsyncTasks
 {
     public class AsyncTaskPriorityChain : AsyncTaskChain
     {
-        private static Logger logger = gs.LoggerFactory.GetLogger<AsyncTaskPriorityChain>();
+        private static gs.log.Logger logger = gs.LoggerFactory.GetLogger<AsyncTaskPriorityChain>();
 
         public IAsyncTask CompletedTask { get; private set; }
         public IList<IAsyncTask> FailedTasks { get; private set; }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Talrora.Bundles;
 using Talrora.Managers;
 using Talrora.DataModel;
 using Talrora.GameStates.World.Actions;

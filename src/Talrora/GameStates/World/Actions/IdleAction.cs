@@ -1,6 +1,5 @@
 using Core;
 using gs.api;
-using gs.util.statemachine;
 using Talrora.GameStates.World.Buildings;
 using Talrora.Managers;
 using Talrora.Utils;

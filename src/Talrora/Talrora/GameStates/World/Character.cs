@@ -1,12 +1,8 @@
 using Core;
 using Core.AssetManager;
 using gs;
-using gs.core.app;
-using gs.common;
-using Talrora.Effects;
 using Talrora.GameStates.World.Buildings;
 using Talrora.GameStates.World.Jiggle;
-using Talrora.GameStates.World.MapObjects;
 using Talrora.Misc;
 using Talrora.Characters;
 using Talrora.Managers;

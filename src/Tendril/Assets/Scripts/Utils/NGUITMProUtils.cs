@@ -6,7 +6,7 @@ namespace Talrora.Utils
 {
     public static class NGUITMProUtils
     {
-        private static gs.log.Logger logger = gs.LoggerFactory.GetLogger<Core.Logging.DefaultLogger>();
+        private static gs.log.Logger logger = gs.LoggerFactory.GetLogger<DefaultLogger>();
 
         public static void ResetUIPanelMasking(UIPanel uiPanel)
         {

@@ -1,18 +1,13 @@
-using BadWordFilter;
 using Core;
 using gs;
 using gs.clan;
 using gs.data;
-using gs.GS;
-using gs.GS.Api;
-using gs.GS.Api.Events;
 using Talrora.DataModel;
 using Talrora.DataModel.Clans;
 using Talrora.GameStates.World;
 using Talrora.Social.Competitions;
 using Talrora.Utils;
 using ngs.chat.data;
-using Prime31;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -337,6 +332,7 @@ namespace Talrora.Managers
         #region PUBLIC_METHODS
         public static void LoadDefs()
         {
+            Dispose();
             clanDefaults = new ClanDefaultsDef(null);
             clanSettings = new ClanSettingsDef((string)clanDefaults.DefaultItems["settingid"]);
             foreach (string clanRoleDefName in clanSettings.RoleIds)

@@ -31,6 +31,7 @@ namespace Talrora.Managers {
 
 
         public static void LoadDefs () {
+            Dispose();
             // Building Bonus Type Defs
             Dictionary<string, object> buildingBonusTypeDefData = TalroraDataManager.Config.Opt<Dictionary<string, object>>("buildingbonustypes");
             foreach ( string id in buildingBonusTypeDefData.Keys ) {

@@ -4,7 +4,7 @@ using Core;
 using Talrora.Analytics;
 using Talrora.DataModel;
 using Talrora.DataModel.Buildings;
-using Talrora.DataModel.TrainModel;
+using static Talrora.DataModel.TrainModel;
 using Talrora.Managers;
 using Talrora.UI;
 using Talrora.UI.Popup;

@@ -127,6 +127,7 @@ namespace Talrora.Managers{
 		private static gs.log.Logger logger = LoggerFactory.GetLogger<DefaultLogger>();
 
 		public static void LoadDefs(){
+			productionBuildingSlotDefs.Clear();
 			Dictionary<string, object> productionBuildingSlotDefList = Data.Get<Dictionary<string, object>>(TalroraDataManager.Config, "productionbuildingslots");
 			foreach(string defId in productionBuildingSlotDefList.Keys){
 				productionBuildingSlotDefs.Add(defId, new ProductionBuildingSlotDef(defId));
@@ -432,7 +433,7 @@ namespace Talrora.Managers{
 				int cost = EconomyManager.GetRushCost("building-construction", building.Timer.SecondsRemaining);
 				if(PlayerModel.Instance.CurrencyBalance("premium") >= cost){
 					PlayerModel.Instance.CurrencyConsume("premium", cost).Apply();
-					building.ConstructBuilding();
+					building.ConstructBuilding(false);
 					return true;
 				}else{
 					return false;

@@ -4,7 +4,6 @@ using System;
 using gs;
 
 using Talrora.DataModel;
-using Talrora.EventData;
 using Talrora.Managers;
 using Talrora.Utils;
 using Talrora.NGUI;
@@ -28,7 +27,7 @@ namespace Talrora.GameStates.World
 		[SerializeField, Tooltip("Shop item template used to make all shop items")] GameObject itemPrefab;
 		[SerializeField, Tooltip("Shop tab template object.")] GameObject tabPrefab;
 
-		private static Logger logger = LoggerFactory.GetLogger<PlaceableShop>();
+		private static gs.log.Logger logger = LoggerFactory.GetLogger<PlaceableShop>();
 
 		// data
 		private Action closeCompleteCallback;
@@ -84,7 +83,7 @@ namespace Talrora.GameStates.World
 			initialized = true;
 			Reset();
 
-			GlobalEventDispatcher.DispatchEvent("PLACEABLE_SHOP_OPENED");
+			GlobalEventDispatcher.DispatchEvent("PLACEABLE_SHOP_OPENED", null);
 		}
 
 		public void Dispose()
@@ -445,7 +444,7 @@ namespace Talrora.GameStates.World
 
 				currentDragItem.DragDropMovedEvent -= OnDragDropItemMoved;
 				currentDragItem.StopDragging(currentDragItem.gameObject);
-				GlobalEventDispatcher.DispatchEvent("PLACEABLE_SHOP_ITEM_DRAGGED_IN_");
+				GlobalEventDispatcher.DispatchEvent("PLACEABLE_SHOP_ITEM_DRAGGED_IN_", null);
 			}
 		}
 
@@ -457,7 +456,7 @@ namespace Talrora.GameStates.World
 				currentDragItem.DragDropReleasedEvent -= OnDragDropItemReleased;
 			}
 
-			GlobalEventDispatcher.DispatchEvent("PLACEABLE_SHOP_ITEM_DRAG_RELEASED");
+			GlobalEventDispatcher.DispatchEvent("PLACEABLE_SHOP_ITEM_DRAG_RELEASED", null);
 		}
 
 		public void EnableScrolling(bool enable)

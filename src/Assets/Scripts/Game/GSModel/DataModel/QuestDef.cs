@@ -64,7 +64,7 @@ namespace Talrora.DataModel
 				CacheGSData();
 			}
 
-			public static Regex QuestRequirementSearchPattern = new Regex(@"\quests.(.*?).state");
+			public static Regex QuestRequirementSearchPattern = new Regex(@"quests\.(.*?)\.state");
 			public static string LevelRequirementSearchPattern = "account.level >= ";
 
 			private void CacheGSData()

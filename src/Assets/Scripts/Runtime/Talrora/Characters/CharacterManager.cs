@@ -1,7 +1,6 @@
 using gs;
 using gs.log;
 using gs.data;
-using gs.dev;
 using Talrora.DataModel;
 using Talrora.GameStates.World;
 using Talrora.GameStates.World.Buildings;

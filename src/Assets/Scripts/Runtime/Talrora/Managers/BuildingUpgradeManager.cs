@@ -1,6 +1,5 @@
 using Talrora.DataModel;
 using Talrora.GameStates.World.Buildings;
-using UnityEngine.SocialPlatforms;
 
 namespace Talrora.Managers
 {

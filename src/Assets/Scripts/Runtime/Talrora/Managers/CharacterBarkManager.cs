@@ -20,6 +20,7 @@ namespace Talrora.Managers
 
 		public static void LoadDefs()
 		{
+			characterBarkDefs.Clear();
 			Dictionary<string, object> characterBarkTable = Data.Get<Dictionary<string, object>>(TalroraDataManager.Config, CHARACTER_BARK_KEY);
 
 			foreach (string characterId in characterBarkTable.Keys)
@@ -75,7 +76,7 @@ namespace Talrora.Managers
 			}
 
 			//Quest ended
-			if (!string.IsNullOrEmpty(characterBarkDef.QuestEndRequirement) && !TalroraQuestManager.IsQuestCompleted(characterBarkDef.QuestEndRequirement))
+			if (!string.IsNullOrEmpty(characterBarkDef.QuestEndRequirement) && TalroraQuestManager.IsQuestCompleted(characterBarkDef.QuestEndRequirement))
 			{
 				return false;
 			}

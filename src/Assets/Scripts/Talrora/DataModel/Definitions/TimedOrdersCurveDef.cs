@@ -13,7 +13,7 @@ namespace Talrora.DataModel
 	/// </summary>
 	public class TimedOrdersCurveDef : BaseDefinition
 	{
-		private static Logger logger = LoggerFactory.GetLogger<TimedOrdersCurveDef>();
+		private static gs.log.Logger logger = LoggerFactory.GetLogger<TimedOrdersCurveDef>();
 
 		public const int MAX_ITEMS = 1000;
 

@@ -13,7 +13,7 @@ namespace Talrora.DataModel
 	/// </summary>
 	public class UntimedOrderRewardsCurveDef : BaseDefinition
 	{
-		private static Logger logger = LoggerFactory.GetLogger<UntimedOrderRewardsCurveDef>();
+		private static gs.log.Logger logger = LoggerFactory.GetLogger<UntimedOrderRewardsCurveDef>();
 
 		public const string ITEM_REWARD_PREFIX_KEY = "itemreward";
 		public const string ITEM_REWARD_WEIGHT_KEY = "itemrewardweight";

@@ -13,7 +13,7 @@ namespace Talrora.DataModel
 	/// </summary>
 	public class UntimedOrdersCurveDef : BaseDefinition
 	{
-		private static Logger logger = LoggerFactory.GetLogger<UntimedOrdersCurveDef>();
+		private static gs.log.Logger logger = LoggerFactory.GetLogger<UntimedOrdersCurveDef>();
 
 		public const string MIN_ORDERS_KEY = "minorders";
 		public const string MAX_ORDERS_KEY = "maxorders";

@@ -12,7 +12,7 @@ namespace Talrora.DataModel
 	/// </summary>
 	public class XPCurveDef : BaseDefinition
 	{
-		private static Logger logger = LoggerFactory.GetLogger<XPCurveDef>();
+		private static gs.log.Logger logger = LoggerFactory.GetLogger<XPCurveDef>();
 		
 		public class XPCurveEntry
 		{

@@ -17,8 +17,6 @@ using UnityEngine;
 using Core.UI;
 using Talrora.Time;
 using gs;
-using gs.connector.gs2;
-using gs.connector.gs2.service;
 
 namespace Talrora.GameStates.Loading {
 	public class LoadingContainer : BaseGameStateContainer {

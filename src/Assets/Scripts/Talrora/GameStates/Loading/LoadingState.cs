@@ -2,36 +2,24 @@ using System;
 using Core;
 using Core.AssetManager;
 using Core.AsyncTasks;
-using Core.Json;
-using Core.LifecycleManagement;
-using Core.Logs;
-using Core.NotificationSystem;
 using Core.Types;
 using gs;
-using gs.connector.gs2;
-using gs.connector.gs2.service;
 using gs.data;
 using gs.log;
 using gs.util;
 using Talrora.AsyncTasks;
-using Talrora.Breadcrumbs;
 using Talrora.Connection;
 using Talrora.Tracking;
 using Talrora.DataModel;
-using Talrora.DataModel.Events;
-using Talrora.DataModel.Server;
 using Talrora.GameStates.Transitions;
 using Talrora.Misc;
 using Talrora.Managers;
 using Talrora.UI;
-using Talrora.UI.LoadingWidget;
 using Talrora.Utils;
 using Talrora.Analytics;
 using Talrora.Versioning;
 using UnityEngine;
-using Logger=Core.Logs.Logger;
 using Object = UnityEngine.Object;
-using Stores;
 
 namespace Talrora.GameStates.Loading {
 	public class LoadingState : GameState<LoadingContainer>, IDisposable {

@@ -2,7 +2,7 @@ using UnityEngine;
 using Talrora.DataModel;
 using Talrora.Managers;
 using Core.AssetManager;
-using Core.AnimationUtils;
+using static Core.AnimationUtils;
 using Talrora.Utils;
 
 namespace Talrora.GameStates.World 

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 using Talrora.DataModel;
-using Talrora.DataModel.BuildingModel;
+using Talrora.DataModel.Buildings;
 using Talrora.GameStates.World.Buildings;
 using Talrora.NGUI;
 using Talrora.Utils;
@@ -113,7 +113,7 @@ namespace Talrora.GameStates.World
             Ray ray = WorldCamera.ActiveInstance.Camera.ScreenPointToRay(Input.mousePosition);
             foreach (HarvestableTreeCollectible currentCollectible in Building.Collectibles)
             {
-                if (currentCollectible == null || currentCollectible.BoxCollider == null || currentCollectible.CollectibleModel.CollectibleState == CollectibleState.NONE)
+                if (currentCollectible == null || currentCollectible.BoxCollider == null || currentCollectible.CollectibleModel.CollectibleState == HarvestableTreeCollectibleModel.CollectibleStates.NOT_COLLECTIBLE)
                 {
                     continue;
                 }

@@ -8,7 +8,7 @@ using Talrora.Managers;
 using Talrora.DataModel;
 
 using Talrora.Analytics;
-using Talrora.Core;
+using Core;
 
 namespace Talrora.UI.Popup
 {

@@ -6,7 +6,6 @@ using Talrora.DataModel;
 using System;
 using System.Linq;
 
-using eventData = Talrora.DataModel.ActiveQuestModel.EventData;
 
 namespace Talrora.GameStates.World
 {

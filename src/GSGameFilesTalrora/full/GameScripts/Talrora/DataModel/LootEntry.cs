@@ -1,7 +1,6 @@
 using Core.JSON;
 using gs;
 using gs.data;
-using gs.platforms.data;
 using gs.util;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using gs;
 using gs.data;
 using gs.log;
 using gs.util;
-using gs.platforms.data;
 
 using Core.JSON;
 

@@ -3,15 +3,11 @@ using UnityEngine;
 using Core;
 using gs;
 using gs.log;
-using gs.message;
 using Talrora;
 using Talrora.DataModel;
 using Talrora.GameStates;
-using Talrora.GameStates.UI;
-using Talrora.GameStates.UI.MessageBoxTypes;
 using Talrora.Managers;
 using Talrora.UI;
-using Talrora.API;
 using Talrora.Utils;
 
 namespace Talrora.GameStates.World

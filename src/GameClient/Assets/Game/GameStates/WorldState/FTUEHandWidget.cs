@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Talrora.Positioning;
 using UnityEngine;
 
 namespace Talrora.GameStates.World

@@ -85,7 +85,7 @@ namespace Talrora.DataModel.Terrain {
 
             public void Apply() {
                 alreadyApplied = true;
-                applied.Invoke(this, EventArgs.Empty);
+                applied?.Invoke(this, EventArgs.Empty);
             }
         }
 

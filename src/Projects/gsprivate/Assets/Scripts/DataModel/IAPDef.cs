@@ -1,5 +1,5 @@
 using gs;
-using Talrora.Core;
+using Core;
 using Talrora.Tracking;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Talrora.Core;
+using Core;
 
 namespace Talrora.DataModel
 {

@@ -1,5 +1,5 @@
 using gs.data;
-using Talrora.Core;
+using Core;
 using gs.util;
 
 namespace Talrora.DataModel

@@ -27,6 +27,7 @@ namespace Talrora.DataModel
 
         protected override void CacheGSData()
         {
+            base.CacheGSData();
             TryGetConfigProperty<string>(THEME_ID_KEY, out cachedThemeId, true);
             TryGetConfigProperty<string>(LOOT_TABLE_ID_KEY, out cachedLootTableId, true);
             TryGetConfigProperty<string>(QUALITY_ID_KEY, out cachedQualityId, true);

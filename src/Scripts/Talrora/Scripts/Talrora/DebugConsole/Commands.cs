@@ -12,7 +12,6 @@ using GameStates.BuildingMenu.CraftingOrders;
 
 using gs;
 
-using gs.configuration;
 
 using gs.data;
 

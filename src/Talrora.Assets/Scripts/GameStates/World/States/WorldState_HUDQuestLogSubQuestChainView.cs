@@ -7,7 +7,6 @@ using Talrora.Managers;
 using Talrora.UI;
 using Talrora.UI.State;
 using Talrora.Utils;
-using Talrora.Logging;
 
 namespace Talrora.GameStates.World
 {

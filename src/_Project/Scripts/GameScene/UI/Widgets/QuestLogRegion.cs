@@ -1,5 +1,4 @@
 using Talrora.GameStates.World;
-using Talrora.UI.MenuPopups;
 namespace Talrora.GameStates.World
 {
     public class QuestLogRegion : HudRegion

@@ -1,11 +1,7 @@
-using Talrora.Actions;
 using Talrora.DataModel;
-using Talrora.Extensions;
 using Talrora.Managers;
-using Talrora.MiniGames.Raid;
 using Talrora.Social;
 using Talrora.Social.Clans;
-using Talrora.UI.MenuPopups;
 using Talrora.UI.Popup;
 using UnityEngine;
 namespace Talrora.GameStates.World

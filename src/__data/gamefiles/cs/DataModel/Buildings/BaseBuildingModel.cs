@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using gs;
-using Talrora.Core;
+using Core;
 using Talrora.Managers;
 
 namespace Talrora.DataModel.Buildings

@@ -95,6 +95,7 @@ namespace Talrora.DataModel.Buildings
         protected override void CacheGSData()
         {
             base.CacheGSData();
+            TryGetStateProperty(TIMER_ID_KEY, out cachedTimerId);
             TryGetStateProperty(GOOD_ID_KEY, out cachedGoodId);
             TryGetStateProperty(START_TIMESTAMP_KEY, out cachedStartTimestamp);
         }
@@ -257,7 +258,7 @@ namespace Talrora.DataModel.Buildings
                     return 0;
                 }
 
-                return Math.Max(GoodsDef.BaseTimeToBuild - ElapsedTime, 0);
+                return Math.Max(GetModifiedBuildTime(GoodsDef.BaseTimeToBuild) - ElapsedTime, 0);
             }
         }
     }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Core.AssetManager;
-using Core.WindowManager;
 using UnityEngine;
 
 namespace Core
@@ -83,6 +82,7 @@ namespace Core
         public virtual void OnLoad()
         {
             List<string> extraKeys = AssetKeysToLoad;
+            loadCount++;
             if (extraKeys.Count > 0)
             {
                 loadCount++;
@@ -104,12 +104,14 @@ namespace Core
                     SyncAssetLoadResult result = AssetManager.AssetManager.Instance.LoadAssetSync(stateDef.AssetKey);
                     if (result.Success)
                     {
+                        containerAssetLoadProxy = result.AssetLoadProxy;
                         OnContainerLoaded();
                     }
                     else
                     {
                         Debug.LogError(string.Format("GameState Container load failure (id {0}): {1}",
                             stateDef.AssetKey ?? "null", result.AssetLoadError.Message));
+                        TryCompleteLoad();
                     }
                 }
             }
@@ -118,8 +120,9 @@ namespace Core
             if (extraKeys.Count > 0)
             {
                 extraAssetLoadProxy = AssetManager.AssetManager.Instance.LoadAssetsAsync(
-                    extraKeys, OnExtraAssetsLoaded, null, true);
+                    extraKeys, OnExtraAssetsLoaded, error => TryCompleteLoad(), true);
             }
+            TryCompleteLoad();
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 using gs;
 
-using Talrora.Core.AsyncTasks;
+using Core.AsyncTasks;
 
 namespace Talrora.Social.Requests
 {

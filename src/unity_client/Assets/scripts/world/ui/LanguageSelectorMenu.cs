@@ -1,8 +1,5 @@
 using Talrora.Analytics;
-using Talrora.Assets;
 using Talrora.DataModel;
-using Talrora.GameStates.Launch;
-using Talrora.Logging;
 using Talrora.Managers;
 using Talrora.UI;
 using UnityEngine;

@@ -1,8 +1,5 @@
-using Talrora.Assets;
-using Talrora.Logging;
 using Talrora.Managers;
 using Talrora.UI;
-using Talrora.UI.Views;
 using Talrora.Utils;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-using Talrora.Core;
+using Core;
 using UnityEngine;
 
 namespace Talrora.UI.State

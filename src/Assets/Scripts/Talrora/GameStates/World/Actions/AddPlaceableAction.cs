@@ -46,7 +46,7 @@ namespace Talrora.GameStates.World.Actions
 				return;
 			}
 			
-			placeable.Init(placeableModel);
+			placeable.Init(placeableModel, null);
 			
 			PropertyContainer propertyContainer = new PropertyContainer();
 
@@ -89,7 +89,7 @@ namespace Talrora.GameStates.World.Actions
 			switch (inputEventInfo.EventType)
 			{
 				case InputEvents.Clicked:
-					this.Owner.Container.ClosePlaceableShop(animated: false, onCloseCallback: () => this.Complete());
+					this.Owner.Container.ClosePlaceableShop(shopItemSelected: false, onCloseCompleteCallback: () => this.Complete());
 					break;
 			}
 		}
@@ -98,7 +98,7 @@ namespace Talrora.GameStates.World.Actions
 		{
 			if (handlesInput)
 			{
-				this.Owner.Container.ClosePlaceableShop(animated: false, onCloseCallback: () => this.Complete());
+				this.Owner.Container.ClosePlaceableShop(shopItemSelected: false, onCloseCompleteCallback: () => this.Complete());
 				return true;
 			}
 			
@@ -119,7 +119,7 @@ namespace Talrora.GameStates.World.Actions
 
 			if (this.closePlaceableShopOnExit)
 			{
-				Owner.Container.ClosePlaceableShop(animated: this.closePlaceableShopOnExit);
+				Owner.Container.ClosePlaceableShop(shopItemSelected: this.closePlaceableShopOnExit);
 			}
 			else if (this.hidePlaceableShopOnExit)
 			{

@@ -75,7 +75,7 @@ namespace Talrora.DataModel
             TryGetConfigProperty<string>(REGION_DEPENDENCY_KEY, out cachedRegionDependency, true);
             {
                 Dictionary<string, object> tempDict;
-                TryGetConfigProperty<Dictionary<string, object>>(ITEM_REQUIREMENTS_KEY, out tempDict, true);
+                if (!TryGetConfigProperty<Dictionary<string, object>>(ITEM_REQUIREMENTS_KEY, out tempDict, true)) tempDict = new Dictionary<string, object>();
                 foreach (string key in tempDict.Keys)
                 {
                     cachedItemRequirements.Add(key, (long)tempDict[key]);

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using gs;
 using gs.log;
 using gs.data;
-using gs.core;
 using Talrora.Managers;
 
 namespace Talrora.DataModel

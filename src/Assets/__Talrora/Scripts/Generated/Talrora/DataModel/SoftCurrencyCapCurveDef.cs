@@ -20,7 +20,7 @@ namespace Talrora.DataModel
             CacheGSData();
         }
 
-        private static Logger logger = LoggerFactory.GetLogger<SoftCurrencyCapCurveDef>();
+        private static gs.log.Logger logger = LoggerFactory.GetLogger<SoftCurrencyCapCurveDef>();
 
         protected override void CacheGSData()
         {

@@ -2,7 +2,6 @@ using gs;
 using Core;
 using gs.data;
 using System.Collections.Generic;
-using gs.core;
 using Talrora.Managers;
 
 namespace Talrora.DataModel

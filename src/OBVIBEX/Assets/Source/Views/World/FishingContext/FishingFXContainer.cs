@@ -1,5 +1,4 @@
 using Core;
-using Visual;
 
 using UnityEngine;
 

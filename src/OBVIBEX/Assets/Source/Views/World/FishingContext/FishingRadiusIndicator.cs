@@ -1,5 +1,4 @@
 using Talrora.GameStates.World;
-using Visual;
 
 using UnityEngine;
 

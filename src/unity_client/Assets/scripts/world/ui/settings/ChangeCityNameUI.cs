@@ -5,15 +5,10 @@ using Core.AssetManager;
 using Core.AsyncTasks;
 using Crosstales.BWF;
 using Crosstales.BWF.Manager;
-using Talrora.Assets;
-using Talrora.Assets.AssetManagement;
-using Talrora.Logging;
 using Talrora.Managers;
 using Talrora.UI;
 using Talrora.UI.State;
-using Talrora.UI.Views;
 using Talrora.Utils;
-using Stores;
 using UnityEngine;
 
 namespace Talrora.GameStates.World.UI.Settings {

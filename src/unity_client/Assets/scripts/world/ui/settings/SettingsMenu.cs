@@ -1,10 +1,7 @@
 using Core.AsyncTasks;
 using Facebook.Unity;
 using Talrora.Analytics;
-using Talrora.Assets;
 using Talrora.DataModel;
-using Talrora.GameStates.Launch;
-using Talrora.Logging;
 using Talrora.Managers;
 using Talrora.UI;
 using Talrora.UI.State;

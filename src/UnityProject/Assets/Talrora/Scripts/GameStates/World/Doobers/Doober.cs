@@ -1,6 +1,5 @@
 using Talrora.Managers;
 using Talrora.UI;
-using Talrora.UI.Dialogue;
 using Talrora.UI.State;
 using Talrora.Utils;
 using System.Collections.Generic;

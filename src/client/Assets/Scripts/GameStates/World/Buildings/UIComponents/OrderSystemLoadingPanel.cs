@@ -1,7 +1,7 @@
 using UnityEngine;
 using Talrora.Analytics;
 using Talrora.DataModel;
-using Talrora.DataModel.TrainModel;
+using static Talrora.DataModel.TrainModel;
 using Talrora.Managers;
 using Talrora.UI;
 using Talrora.UI.State;

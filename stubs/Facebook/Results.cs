@@ -1,0 +1,51 @@
+// Stand-in for the Facebook SDK for Unity (Facebook.Unity): the result interfaces handed to callbacks.
+using System.Collections.Generic;
+
+namespace Facebook.Unity
+{
+	public interface IResult
+	{
+		string Error { get; }
+
+		bool Cancelled { get; }
+
+		string RawResult { get; }
+
+		IDictionary<string, object> ResultDictionary { get; }
+	}
+
+	public interface ILoginResult : IResult
+	{
+		AccessToken AccessToken { get; }
+	}
+
+	public interface IGraphResult : IResult
+	{
+	}
+
+	internal class ResultBase : IResult
+	{
+		public string Error { get; set; }
+
+		public bool Cancelled { get; set; }
+
+		public string RawResult { get; private set; }
+
+		public IDictionary<string, object> ResultDictionary { get; private set; }
+
+		public void SetResult(IDictionary<string, object> result)
+		{
+			ResultDictionary = result;
+			RawResult = Newtonsoft.Json.JsonConvert.SerializeObject(result);
+		}
+	}
+
+	internal class LoginResult : ResultBase, ILoginResult
+	{
+		public AccessToken AccessToken { get; set; }
+	}
+
+	internal class GraphResult : ResultBase, IGraphResult
+	{
+	}
+}

@@ -1,0 +1,155 @@
+// Stand-in for Unity's engine API (UnityEngine): ParticleSystem. No particles are simulated or drawn; the
+// system keeps its settings and its play state: a played system is alive for its duration plus the start
+// lifetime of its particles (for ever when it loops) until it is stopped. Play/Stop with children reach the
+// particle systems below it.
+namespace UnityEngine
+{
+	public class ParticleSystem : Component
+	{
+		[SerializeField] private float m_Duration = 5f;
+		[SerializeField] private float m_StartLifetime = 5f;
+		[SerializeField] private bool m_Looping = true;
+		[SerializeField] private bool m_PlayOnAwake = true;
+		[SerializeField] private Color m_StartColor = Color.white;
+
+		[System.NonSerialized] private bool playing;
+		[System.NonSerialized] private bool paused;
+		[System.NonSerialized] private float playStart;
+		[System.NonSerialized] private float stopTime = float.NegativeInfinity;
+
+		public float duration
+		{
+			get { return m_Duration; }
+		}
+
+		public bool loop
+		{
+			get { return m_Looping; }
+			set { m_Looping = value; }
+		}
+
+		public bool playOnAwake
+		{
+			get { return m_PlayOnAwake; }
+			set { m_PlayOnAwake = value; }
+		}
+
+		public Color startColor
+		{
+			get { return m_StartColor; }
+			set { m_StartColor = value; }
+		}
+
+		public float time
+		{
+			get { return playing ? Mathf.Min(Time.time - playStart, m_Looping ? float.MaxValue : m_Duration) : 0f; }
+			set { playStart = Time.time - value; }
+		}
+
+		public bool isPlaying
+		{
+			get { return !paused && Emitting(); }
+		}
+
+		public bool isStopped
+		{
+			get { return !Emitting() && !paused && !IsAlive(false); }
+		}
+
+		public bool isPaused
+		{
+			get { return paused; }
+		}
+
+		public void Play() { Play(true); }
+
+		public void Play(bool withChildren)
+		{
+			foreach (ParticleSystem ps in Systems(withChildren))
+			{
+				if (!ps.paused && ps.Emitting())
+				{
+					continue;
+				}
+				if (!ps.paused)
+				{
+					ps.playStart = Time.time;
+				}
+				ps.playing = true;
+				ps.paused = false;
+			}
+		}
+
+		public void Stop() { Stop(true); }
+
+		public void Stop(bool withChildren)
+		{
+			foreach (ParticleSystem ps in Systems(withChildren))
+			{
+				if (ps.Emitting())
+				{
+					ps.stopTime = Time.time;
+				}
+				ps.playing = false;
+				ps.paused = false;
+			}
+		}
+
+		public void Pause() { Pause(true); }
+
+		public void Pause(bool withChildren)
+		{
+			foreach (ParticleSystem ps in Systems(withChildren))
+			{
+				if (ps.Emitting())
+				{
+					ps.paused = true;
+				}
+			}
+		}
+
+		public void Clear() { Clear(true); }
+
+		public void Clear(bool withChildren)
+		{
+			foreach (ParticleSystem ps in Systems(withChildren))
+			{
+				ps.stopTime = float.NegativeInfinity;
+			}
+		}
+
+		public bool IsAlive() { return IsAlive(true); }
+
+		public bool IsAlive(bool withChildren)
+		{
+			foreach (ParticleSystem ps in Systems(withChildren))
+			{
+				if (ps.paused || ps.Emitting() || Time.time - ps.stopTime < ps.m_StartLifetime)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		private bool Emitting()
+		{
+			if (!playing)
+			{
+				return false;
+			}
+			if (m_Looping || Time.time - playStart < m_Duration)
+			{
+				return true;
+			}
+			playing = false;
+			stopTime = playStart + m_Duration;
+			return false;
+		}
+
+		private ParticleSystem[] Systems(bool withChildren)
+		{
+			return withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new ParticleSystem[] { this };
+		}
+	}
+}

@@ -1,0 +1,139 @@
+// Stand-in for Unity's engine API (UnityEngine): Screen, Input, Touch, TouchPhase and KeyCode.
+// The device is the host: it sets the screen size and feeds touches, mouse, keys and axes (nothing by default);
+// Input.EndFrame() is called by the frame loop after each frame to clear the per-frame Down/Up flags and age the touches.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public static class Screen
+	{
+		public static int width { get; private set; } = 1920;
+		public static int height { get; private set; } = 1080;
+
+		// for the host: the size of the device's screen
+		public static void SetResolution(int width, int height, bool fullscreen)
+		{
+			Screen.width = width;
+			Screen.height = height;
+		}
+	}
+
+	public enum TouchPhase
+	{
+		Began = 0,
+		Moved = 1,
+		Stationary = 2,
+		Ended = 3,
+		Canceled = 4
+	}
+
+	public struct Touch
+	{
+		public Vector2 position { get; set; }
+		public Vector2 deltaPosition { get; set; }
+		public TouchPhase phase { get; set; }
+	}
+
+	public enum KeyCode
+	{
+		None = 0,
+		Escape = 27,
+		S = 115,
+		W = 119,
+		LeftShift = 304,
+		Mouse0 = 323
+	}
+
+	public static class Input
+	{
+		static readonly List<Touch> s_Touches = new List<Touch>();
+		static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
+		static readonly HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
+		static readonly HashSet<KeyCode> s_Up = new HashSet<KeyCode>();
+		static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
+		static Vector3 s_MousePosition;
+		static Vector3 s_LastMousePosition;
+
+		// the device's gravity reading: lying flat, screen up, by default
+		public static Vector3 acceleration { get; set; } = new Vector3(0f, 0f, -1f);
+
+		public static Touch[] touches { get { return s_Touches.ToArray(); } }
+		public static int touchCount { get { return s_Touches.Count; } }
+		public static Vector3 mousePosition { get { return s_MousePosition; } }
+
+		public static bool GetKey(KeyCode key) { return s_Held.Contains(key); }
+		public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key); }
+
+		public static bool GetMouseButtonDown(int button) { return s_Down.Contains(MouseKey(button)); }
+		public static bool GetMouseButtonUp(int button) { return s_Up.Contains(MouseKey(button)); }
+
+		// A fed axis wins; otherwise "Mouse X"/"Mouse Y" follow the mouse movement of this frame.
+		public static float GetAxis(string axisName)
+		{
+			float v;
+			if (s_Axes.TryGetValue(axisName, out v)) return v;
+			switch (axisName)
+			{
+				case "Mouse X": return (s_MousePosition.x - s_LastMousePosition.x) * 0.1f;
+				case "Mouse Y": return (s_MousePosition.y - s_LastMousePosition.y) * 0.1f;
+				default: return 0f;
+			}
+		}
+
+		static KeyCode MouseKey(int button) { return (KeyCode)((int)KeyCode.Mouse0 + button); }
+
+		// ---- feeding, for the host and tests ----
+
+		public static void SetTouches(params Touch[] newTouches)
+		{
+			s_Touches.Clear();
+			if (newTouches != null) s_Touches.AddRange(newTouches);
+		}
+
+		public static void SetKey(KeyCode key, bool held)
+		{
+			if (held)
+			{
+				if (s_Held.Add(key)) s_Down.Add(key);
+			}
+			else if (s_Held.Remove(key))
+			{
+				s_Up.Add(key);
+			}
+		}
+
+		public static void SetMouse(Vector3 position) { s_MousePosition = position; }
+
+		public static void SetMouseButton(int button, bool held) { SetKey(MouseKey(button), held); }
+
+		public static void SetMouse(Vector3 position, int button, bool held)
+		{
+			SetMouse(position);
+			SetMouseButton(button, held);
+		}
+
+		// A fed axis value holds until cleared with ClearAxis.
+		public static void SetAxis(string axisName, float value) { s_Axes[axisName] = value; }
+		public static void ClearAxis(string axisName) { s_Axes.Remove(axisName); }
+
+		// End of a frame: Down/Up flags go, ended touches go, began/moved touches become stationary.
+		public static void EndFrame()
+		{
+			s_Down.Clear();
+			s_Up.Clear();
+			s_LastMousePosition = s_MousePosition;
+			for (int i = s_Touches.Count - 1; i >= 0; i--)
+			{
+				Touch t = s_Touches[i];
+				if (t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled)
+				{
+					s_Touches.RemoveAt(i);
+					continue;
+				}
+				t.phase = TouchPhase.Stationary;
+				t.deltaPosition = Vector2.zero;
+				s_Touches[i] = t;
+			}
+		}
+	}
+}

@@ -24,7 +24,7 @@ namespace Talrora.Command
         /// <inheritdoc cref="BaseCommand.Start"/>
         public override void Start()
         {
-            itemId = Data.Opt(data, ITEM_ID_KEY, (string)null);
+            itemId = gs.data.Data.Opt(data, ITEM_ID_KEY, (string)null);
             if (string.IsNullOrEmpty(itemId))
             {
                 logger.Error("Missing item id!");
@@ -40,7 +40,7 @@ namespace Talrora.Command
                 return;
             }
 
-            itemQuantity = Data.Opt(data, ITEM_QUANTITY_KEY, 0);
+            itemQuantity = gs.data.Data.Opt(data, ITEM_QUANTITY_KEY, 0);
             // If quantity is specified as negative, clamp it to 0; no reason to try and give or consume a negative amount.
             if (itemQuantity < 0)
             {

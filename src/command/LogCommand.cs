@@ -12,7 +12,7 @@ namespace Talrora.Command
 		/// <inheritdoc cref="BaseCommand.Start"/>
 		public override void Start()
 		{
-			string message = Data.Opt(data, DIALOG_ID_KEY, (string)null);
+			string message = gs.data.Data.Opt(data, DIALOG_ID_KEY, (string)null);
 			if(string.IsNullOrEmpty(message))
 			{
 				logger.Error("Log message is missing.");
@@ -22,7 +22,7 @@ namespace Talrora.Command
 
 			UnityEngine.Debug.Log( message );
 
-			float duration = Data.Opt(data, DURATION_KEY, 0f);
+			float duration = gs.data.Data.Opt(data, DURATION_KEY, 0f);
 			if(duration > 0f)
 			{
 				DelayedCallController.DelayCall(duration, Complete);

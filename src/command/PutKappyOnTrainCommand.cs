@@ -102,12 +102,12 @@ namespace Talrora.Command
             // Override the required good and its count if they are given in the data
             if ( data.ContainsKey( GOOD_KEY ) )
             {
-                trainOrderRequirementsAndRewardData[ "requiredGoodId" ] = Data.Get<string>(data, GOOD_KEY);
+                trainOrderRequirementsAndRewardData[ "requiredGoodId" ] = gs.data.Data.Get<string>(data, GOOD_KEY);
             }
             
             if ( data.ContainsKey( GOOD_COUNT_KEY ) )
             {
-                trainOrderRequirementsAndRewardData[ "requiredGoodCount" ] = Data.Get<int>(data, GOOD_COUNT_KEY);
+                trainOrderRequirementsAndRewardData[ "requiredGoodCount" ] = gs.data.Data.Get<int>(data, GOOD_COUNT_KEY);
             }
             
             // Create the train model with the order requirements and reward data

@@ -14,7 +14,7 @@ namespace Talrora.Command
 		/// <inheritdoc cref="BaseCommand.Start"/>
 		public override void Start()
 		{
-			WorldUI.Instance.QuestLogView.Reenable(Data.Opt(data, SHOW_LOG_KEY, true));
+			WorldUI.Instance.QuestLogView.Reenable(gs.data.Data.Opt(data, SHOW_LOG_KEY, true));
 
 			Complete();
 		}

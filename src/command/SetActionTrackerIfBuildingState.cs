@@ -22,35 +22,35 @@ namespace Talrora.Command
         {
             base.AutoRunStatePatrol();
 
-            string buildingModelPath = Data.Opt(data, BUILDING_MODEL_PATH_KEY, (string)null);
+            string buildingModelPath = gs.data.Data.Opt(data, BUILDING_MODEL_PATH_KEY, (string)null);
             if (string.IsNullOrEmpty(buildingModelPath))
             {
                 logger.Error("Data missing building model path");
                 return;
             }
 
-            string buildingState = Data.Opt(data, BUILDING_STATE_KEY, (string)null);
+            string buildingState = gs.data.Data.Opt(data, BUILDING_STATE_KEY, (string)null);
             if (string.IsNullOrEmpty(buildingState))
             {
                 logger.Error("Data missing target building state");
                 return;
             }
 
-            string buildingTrackingPath = Data.Opt(data, BUILDING_TRACKING_PATH_KEY, (string)null);
+            string buildingTrackingPath = gs.data.Data.Opt(data, BUILDING_TRACKING_PATH_KEY, (string)null);
             if (string.IsNullOrEmpty(buildingTrackingPath))
             {
                 logger.Error("Data missing tracking path");
                 return;
             }
 
-            Dictionary<string, object> buildingModel = Data.Opt(TalroraDataManager.State, buildingModelPath, (Dictionary<string, object>)null);
+            Dictionary<string, object> buildingModel = gs.data.Data.Opt(TalroraDataManager.State, buildingModelPath, (Dictionary<string, object>)null);
             if(buildingModel == null)
             {
                 logger.Error("Missing building model");
                 return;
             }
 
-            string currentBuildingState = Data.Opt(buildingModel, "building.buildingstate", (string)null);
+            string currentBuildingState = gs.data.Data.Opt(buildingModel, "building.buildingstate", (string)null);
             if(string.IsNullOrEmpty(currentBuildingState))
             {
                 logger.Error("Missing building state");

@@ -27,7 +27,7 @@ namespace Talrora.Command
 		/// <inheritdoc cref="BaseCommand.Start"/>
 		public override void Start()
 		{
-			activeQuestId = Data.Opt(data, QUEST_ID_KEY, (string)null);
+			activeQuestId = gs.data.Data.Opt(data, QUEST_ID_KEY, (string)null);
 			if (string.IsNullOrEmpty(activeQuestId))
 			{
 				Complete();

@@ -27,7 +27,7 @@ namespace Talrora.Command
 		/// <inheritdoc cref="BaseCommand.Start"/>
 		public override void Start()
 		{
-			activeQuestId = Data.Opt(data, QUEST_ID_KEY, (string)null);
+			activeQuestId = gs.data.Data.Opt(data, QUEST_ID_KEY, (string)null);
 			if (string.IsNullOrEmpty(activeQuestId))
 			{
 				Complete();
@@ -75,26 +75,26 @@ namespace Talrora.Command
 				UICamera.onDragStart += OnClick;
 			}
 
-			bool showSpeechBubble = Data.Opt(data, SHOW_SPEECH_BUBBLE_ID, false);
+			bool showSpeechBubble = gs.data.Data.Opt(data, SHOW_SPEECH_BUBBLE_ID, false);
 			if (!showSpeechBubble)
 			{
 				return;
 			}
 
-			string bodyText = Data.Opt(data, SPEECH_BUBBLE_BODY_TEXT_ID, (string)null);
+			string bodyText = gs.data.Data.Opt(data, SPEECH_BUBBLE_BODY_TEXT_ID, (string)null);
 			if(string.IsNullOrEmpty(bodyText))
 			{
 				logger.Warn("Missing speech bubble body text id");
 				return;
 			}
 
-			string footerText = Data.Opt(data, SPEECH_BUBBLE_FOOTER_TEXT_ID, (string)null);
+			string footerText = gs.data.Data.Opt(data, SPEECH_BUBBLE_FOOTER_TEXT_ID, (string)null);
 			if(string.IsNullOrEmpty(footerText))
 			{
 				footerText = "tap-to-continue";
 			}
 
-			string anchoringString = Data.Opt(data, SPEECH_BUBBLE_ANCHORING, (string)null);
+			string anchoringString = gs.data.Data.Opt(data, SPEECH_BUBBLE_ANCHORING, (string)null);
 			if (string.IsNullOrEmpty(anchoringString))
 			{
 				anchoringString = "NE";

@@ -25,7 +25,7 @@ namespace Talrora.Command
 		/// <inheritdoc cref="BaseCommand.Start"/>
 		public override void Start()
 		{
-			activeQuestId = Data.Opt(data, QUEST_ID_KEY, (string)null);
+			activeQuestId = gs.data.Data.Opt(data, QUEST_ID_KEY, (string)null);
 			if (string.IsNullOrEmpty(activeQuestId))
 			{
 				Complete();
@@ -33,7 +33,7 @@ namespace Talrora.Command
 				return;
 			}
 
-			toasterStringId = Data.Opt(data, TOASTER_STRING_ID, (string)null);
+			toasterStringId = gs.data.Data.Opt(data, TOASTER_STRING_ID, (string)null);
 			if (string.IsNullOrEmpty(toasterStringId))
 			{
 				Complete();
@@ -41,8 +41,8 @@ namespace Talrora.Command
 				return;
 			}
 
-			toasterIconId = Data.Opt(data, TOASTER_ICON_ID, (string)null);
-			toasterTitleStringId = Data.Opt(data, TOASTER_TITLE_STRING_ID, (string)null);
+			toasterIconId = gs.data.Data.Opt(data, TOASTER_ICON_ID, (string)null);
+			toasterTitleStringId = gs.data.Data.Opt(data, TOASTER_TITLE_STRING_ID, (string)null);
 
 			// Show the quest toaster
 			TalroraQuestManager.ShowQuestToaster(activeQuestId, toasterStringId, toasterIconId, toasterTitleStringId);

@@ -15,7 +15,7 @@ namespace Talrora.Command
         public override void Start()
         {
             // Optionally switch to a new camera
-            string switchToCameraName = Data.Opt(data, "switch-to-camera", (string)null);
+            string switchToCameraName = gs.data.Data.Opt(data, "switch-to-camera", (string)null);
             if (!string.IsNullOrEmpty(switchToCameraName))
             {
                 CameraManager.SwitchActiveCamera(switchToCameraName);
@@ -40,7 +40,7 @@ namespace Talrora.Command
             }
 
             Transform trackingTransform = null;
-            string characterId = Data.Opt(dataKeys[0], CHARACTER_ID_KEY, (string)null);
+            string characterId = gs.data.Data.Opt(dataKeys[0], CHARACTER_ID_KEY, (string)null);
             if (!string.IsNullOrEmpty(characterId))
             {
                 Character character = CharacterManager.GetCharacter(characterId);
@@ -49,7 +49,7 @@ namespace Talrora.Command
                     trackingTransform = character.TrackingNode;
                 }
             }
-            string buildingId = Data.Opt(dataKeys[0], BUILDING_ID_KEY, (string)null);
+            string buildingId = gs.data.Data.Opt(dataKeys[0], BUILDING_ID_KEY, (string)null);
             if (trackingTransform == null && !string.IsNullOrEmpty(buildingId))
             {
                 BaseBuilding building = BuildingManager.GetBuilding(buildingId);

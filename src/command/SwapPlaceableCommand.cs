@@ -26,7 +26,7 @@ namespace Talrora.Command
         /// </summary>
         private void SwapPlaceable()
         {
-            string instanceId = Data.Opt<string>(Data, INSTANCE_ID_KEY);
+            string instanceId = gs.data.Data.Opt<string>(Data, INSTANCE_ID_KEY);
             if (string.IsNullOrEmpty(instanceId))
             {
                 logger.Error("Missing instance-id");
@@ -34,7 +34,7 @@ namespace Talrora.Command
                 return;
             }
 
-            string newPlaceableId = Data.Opt<string>(Data, NEW_PLACEABLE_ID_KEY);
+            string newPlaceableId = gs.data.Data.Opt<string>(Data, NEW_PLACEABLE_ID_KEY);
             if (string.IsNullOrEmpty(newPlaceableId))
             {
                 logger.Error("Missing new-placeable-id");
@@ -42,7 +42,7 @@ namespace Talrora.Command
                 return;
             }
 
-            string newBuildingId = Data.Opt<string>(Data, NEW_BUILDING_ID_KEY);
+            string newBuildingId = gs.data.Data.Opt<string>(Data, NEW_BUILDING_ID_KEY);
             if (string.IsNullOrEmpty(newBuildingId))
             {
                 logger.Error("Missing new-building-id");
@@ -50,7 +50,7 @@ namespace Talrora.Command
                 return;
             }
 
-            WorldModel worldModel = Data.Opt(Data, WORLD_MODEL_KEY, (object) null) as WorldModel;
+            WorldModel worldModel = gs.data.Data.Opt(Data, WORLD_MODEL_KEY, (object) null) as WorldModel;
             if (worldModel == null)
             {
                 logger.Error("World model is null");

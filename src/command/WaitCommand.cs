@@ -15,7 +15,7 @@ namespace Talrora.Command
 		public override void Start()
 		{
 			// Default to -1 so that a missing duration is reported as invalid
-			float duration = Data.Opt(data, DURATION_KEY, -1.0f);
+			float duration = gs.data.Data.Opt(data, DURATION_KEY, -1.0f);
 			if(duration < 0.0f)
 			{
 				Complete();

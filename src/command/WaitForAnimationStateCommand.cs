@@ -25,7 +25,7 @@ namespace Talrora.Command
 	    /// <inheritdoc cref="BaseCommand.Start"/>
         public override void Start()
         {
-            stateName = Data.Opt(data, STATE_KEY, (string) null);
+            stateName = gs.data.Data.Opt(data, STATE_KEY, (string) null);
             if (string.IsNullOrEmpty(stateName))
             {
                 logger.Error("Missing state name");
@@ -33,10 +33,10 @@ namespace Talrora.Command
                 return;
             }
             
-            layerIndex = Data.Opt(data, LAYER_INDEX_KEY, -1);
+            layerIndex = gs.data.Data.Opt(data, LAYER_INDEX_KEY, -1);
             
-            string characterId = Data.Opt(data, CHARACTER_ID_KEY, (string)null);
-            string buildingId  = Data.Opt(data, BUILDING_ID_KEY, (string)null);
+            string characterId = gs.data.Data.Opt(data, CHARACTER_ID_KEY, (string)null);
+            string buildingId  = gs.data.Data.Opt(data, BUILDING_ID_KEY, (string)null);
             
             if (string.IsNullOrEmpty(characterId) && string.IsNullOrEmpty(buildingId))
             {

@@ -15,7 +15,7 @@ namespace Talrora.Social.Facebook
         private const string GS_SOCIAL_ID_FORMAT = "fb{0}";
 
         /// <summary>   The logger. </summary>
-        private static readonly Logger logger = LoggerFactory.GetLogger<FacebookLoginRequest>();
+        private static readonly gs.log.Logger logger = LoggerFactory.GetLogger<FacebookLoginRequest>();
 
         /// <summary>   Construct a new FacebookLoginRequest. </summary>
         public FacebookLoginRequest() : base(null)

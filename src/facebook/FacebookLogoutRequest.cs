@@ -11,7 +11,7 @@ namespace Talrora.Social.Facebook
     public class FacebookLogoutRequest : AsyncTask
     {
         /// <summary>   The logger. </summary>
-        private static readonly Logger logger = LoggerFactory.GetLogger<FacebookLogoutRequest>();
+        private static readonly gs.log.Logger logger = LoggerFactory.GetLogger<FacebookLogoutRequest>();
 
         /// <summary>   Construct a new FacebookLogoutRequest. </summary>
         public FacebookLogoutRequest() : base(null)

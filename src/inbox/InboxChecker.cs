@@ -12,7 +12,7 @@ namespace Talrora.Social.Inbox
     public class InboxChecker : IDisposable
     {
         /// <summary>   A logger. </summary>
-        private static readonly  Logger logger              = LoggerFactory.GetLogger<InboxChecker>();
+        private static readonly  gs.log.Logger logger              = LoggerFactory.GetLogger<InboxChecker>();
         
         /// <summary>   The default delay between inbox checks (30 seconds.) </summary>
         public const float DEFAULT_REPEAT_DELAY           = 30f;

@@ -101,7 +101,7 @@ namespace Talrora.GameStates.Visit
 			
 			ViewOnlyAction viewOnlyAction = new ViewOnlyAction();
 			
-			actionStateMachine.ChangeState(viewOnlyAction);
+			actionStateMachine.ChangeState(viewOnlyAction, null);
 		}
 		
 		public override void OnExit()

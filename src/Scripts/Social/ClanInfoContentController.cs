@@ -3,7 +3,6 @@ using Core;
 using Core.AssetManager;
 using gs.clan;
 using Talrora.Analytics;
-using Talrora.Arguments;
 using Talrora.GameStates.World;
 using Talrora.Managers;
 using Talrora.Social.Clans;

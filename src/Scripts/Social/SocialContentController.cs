@@ -1,14 +1,10 @@
 using System;
 using Core;
 using Core.AsyncTasks;
-using DataTypes;
 using Facebook.Unity;
 using gs;
 using gs.log;
 using Talrora.Analytics;
-using Talrora.Arguments;
-using Talrora.Engine;
-using Talrora.Engine.Ops;
 using Talrora.GameStates.World.UI.Social.Friends;
 using Talrora.GameStates.World.UI.Social.Inbox;
 using Talrora.Managers;

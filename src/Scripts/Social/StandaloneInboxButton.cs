@@ -1,8 +1,6 @@
 namespace Talrora.Social
 {
     using Talrora.Managers;
-    using Talrora.UI.Lobby;
-    using Talrora.Engine.Ops;
     using UnityEngine;
     using Talrora.Social.Clans;
 

@@ -4,15 +4,12 @@ namespace Talrora.Social
     using Talrora.UI;
     using UnityEngine;
     using gs.log;
-    using Engine;
-    using Talrora.Gifts;
     using Analytics;
     using Talrora.GameStates.World;
     using Talrora.GameStates.World.UI.Social.Inbox;
     using Core.AsyncTasks;
     using Talrora.Utils;
     using Talrora.Managers;
-    using Arguments;
     using Core;
 
     public class StandaloneInboxMenu : BaseMenu

@@ -150,12 +150,12 @@ public class StorageBuildingItemDetailsUI : MonoBehaviour, IDisposable {
 			{
 				bool bankAtCapacity = PlayerModel.Instance.CurrencyBalance("soft") >= PlayerModel.Instance.CoinCapacity || Item.SellPrice == 0;
 				sellTrashOneButton.gameObject.SetActive (true);
-				sellTrashOneButton.CurrentState = bankAtCapacity ? StorageBuildingSellTrashButton.State.OnlyTrash : StorageBuildingSellTrashButton.State.Both;
+				sellTrashOneButton.CurrentState = bankAtCapacity ? StorageBuildingSellTrashButton.State.Trash : StorageBuildingSellTrashButton.State.Sell;
 				sellTrashOneButton.Quantity = 1L;
 				sellTrashOneButton.SellValue = Item.SellPrice;
 
 				sellTrashManyButton.gameObject.SetActive (true);
-				sellTrashManyButton.CurrentState = bankAtCapacity ? StorageBuildingSellTrashButton.State.OnlyTrash : StorageBuildingSellTrashButton.State.Both;
+				sellTrashManyButton.CurrentState = bankAtCapacity ? StorageBuildingSellTrashButton.State.Trash : StorageBuildingSellTrashButton.State.Sell;
 				sellTrashManyButton.Quantity = Quantity < SELL_OR_TRASH_MANY_COUNT ? -1L : SELL_OR_TRASH_MANY_COUNT;
 				currentManyCount = Math.Min (Quantity, SELL_OR_TRASH_MANY_COUNT);
 				sellTrashManyButton.SellValue = currentManyCount * Item.SellPrice;

@@ -5,7 +5,6 @@ namespace Talrora.Command
     using Talrora.Analytics;
     using Talrora.GameStates.World.Actions;
     using Talrora.GameStates.World.Buildings;
-    using Talrora.Gui;
     using Talrora.Managers;
     using Talrora.Tracking;
 
@@ -37,7 +36,7 @@ namespace Talrora.Command
         protected string uniqueIdentifier;
         protected string questId;
         protected bool completed;
-        protected static Logger logger = LoggerFactory.GetLogger<BaseCommand>();
+        protected static gs.log.Logger logger = LoggerFactory.GetLogger<BaseCommand>();
 
         public Dictionary<string, object> Data { get { return data; } set { data = value; } }
         public CommandChainExecutionAction Action { get { return action; } set { action = value; } }

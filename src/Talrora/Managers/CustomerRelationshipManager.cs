@@ -18,7 +18,6 @@ using Talrora.Utils.PostProcessing;
 using Core.Spine;
 using Talrora.UI.LootTables;
 using Facebook.Unity;
-using Holoville.HOTween;
 using Talrora.Ads;
 using Talrora.Social.Facebook;
 using Talrora.Social.SocialFrame;

@@ -17,7 +17,7 @@ namespace Talrora.Managers
         private const string POPUP_DATA_KEY = "popups";
         private const string TRANSITION_DATA_KEY = "transitions";
 
-        private static Logger logger = gs.LoggerFactory.GetLogger<DefaultLogger>();
+        private static gs.log.Logger logger = gs.LoggerFactory.GetLogger<DefaultLogger>();
 
         private static Dictionary<string, object> popupData;
         public static Dictionary<string, object> PopupData

@@ -58,7 +58,7 @@ namespace Talrora.GameStates.World
         [SerializeField]
         Animation mainAnimation;
         [SerializeField]
-        AnimatorProxy animatorProxy;
+        Utils.AnimatorProxy animatorProxy;
         [SerializeField]
         ParticleSystem chestOpeningGlow;
         [SerializeField]

@@ -31,7 +31,7 @@ namespace Talrora.GameStates.World
         [SerializeField]
         Animation spawnAnimation;
         [SerializeField]
-        AnimatorProxy animatorProxy;
+        Utils.AnimatorProxy animatorProxy;
         [Tooltip("The particle to play when reaches apex.")]
         [SerializeField]
         ParticleSystem apexParticles;

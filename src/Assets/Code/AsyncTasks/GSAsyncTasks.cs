@@ -117,6 +117,7 @@ namespace Talrora.AsyncTasks
             Data.Set(apiDescriptor, "store", PlatformOptions.GetStore(PlatformOptions.STORE.GOOGLE));
             string serverURL = ServerURL;
             Data.Set(apiDescriptor, "http.url", serverURL);
+            TalroraDataManager.OfflineMode = string.IsNullOrEmpty(serverURL);
             Debug.Log(!string.IsNullOrEmpty(serverURL) ? "Using server URL " + serverURL : "Running in Offline Mode");
             if (String.IsNullOrEmpty(serverURL))
             {

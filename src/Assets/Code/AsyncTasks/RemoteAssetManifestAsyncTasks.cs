@@ -39,6 +39,13 @@ namespace Talrora.AsyncTasks
 
         private void LoadManifest()
         {
+            if (string.IsNullOrEmpty(Utils.Environment.Instance.DLCCDNRoot))
+            {
+                logger.Info("No DLC CDN (offline): keeping the built-in asset manifest.");
+                Complete();
+                return;
+            }
+
             if (AssetManager.Instance.RemoteAssetLoader == null)
             {
                 AsyncTaskError = new AsyncTaskError("There is no RemoteAssetLoader registered with the AssetManager",

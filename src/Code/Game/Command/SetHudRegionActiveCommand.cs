@@ -49,25 +49,25 @@ namespace Talrora.Command
         {
             WorldUI worldUI = WorldUI.Instance;
 
-            if (Data.Has<bool>(data, LEVEL_REGION_KEY))
+            if (gs.data.Data.Has<bool>(data, LEVEL_REGION_KEY))
             {
-                SetRegionActive(worldUI.LevelProgressRegion, Data.Get<bool>(data,LEVEL_REGION_KEY));
+                SetRegionActive(worldUI.LevelProgressRegion, gs.data.Data.Get<bool>(data,LEVEL_REGION_KEY));
             }
-            if (Data.Has<bool>(data, CURRENCY_REGION_KEY))
+            if (gs.data.Data.Has<bool>(data, CURRENCY_REGION_KEY))
             {
-                SetRegionActive(worldUI.CurrencyStorageRegion, Data.Get<bool>(data,CURRENCY_REGION_KEY));
+                SetRegionActive(worldUI.CurrencyStorageRegion, gs.data.Data.Get<bool>(data,CURRENCY_REGION_KEY));
             }
-            if (Data.Has<bool>(data, SETTINGS_REGION_KEY))
+            if (gs.data.Data.Has<bool>(data, SETTINGS_REGION_KEY))
             {
-                SetRegionActive(worldUI.SettingsRegion, Data.Get<bool>(data,SETTINGS_REGION_KEY));
+                SetRegionActive(worldUI.SettingsRegion, gs.data.Data.Get<bool>(data,SETTINGS_REGION_KEY));
             }
-            if (Data.Has<bool>(data, SHOP_REGION_KEY))
+            if (gs.data.Data.Has<bool>(data, SHOP_REGION_KEY))
             {
-                SetRegionActive(worldUI.ShopRegion, Data.Get<bool>(data,SHOP_REGION_KEY));
+                SetRegionActive(worldUI.ShopRegion, gs.data.Data.Get<bool>(data,SHOP_REGION_KEY));
             }
-            if (Data.Has<bool>(data, QUEST_REGION))
+            if (gs.data.Data.Has<bool>(data, QUEST_REGION))
             {
-                if (Data.Get<bool>(data,QUEST_REGION))
+                if (gs.data.Data.Get<bool>(data,QUEST_REGION))
                 {
                     worldUI.ShowQuestLog();
                 }
@@ -76,9 +76,9 @@ namespace Talrora.Command
                     worldUI.HideQuestLog();
                 }
             }
-            if (Data.Has<bool>(data, SOCIAL_REGION))
+            if (gs.data.Data.Has<bool>(data, SOCIAL_REGION))
             {
-                SetRegionActive(worldUI.SocialRegion, Data.Get<bool>(data,SOCIAL_REGION));
+                SetRegionActive(worldUI.SocialRegion, gs.data.Data.Get<bool>(data,SOCIAL_REGION));
             }
             Complete();
         }

@@ -43,7 +43,7 @@ namespace Talrora.Command
 
         public override void Start()
         {
-            string bodyText = Data.Opt(data,"body-text-id", (string)null);
+            string bodyText = gs.data.Data.Opt(data,"body-text-id", (string)null);
 
             if (string.IsNullOrEmpty(bodyText))
             {
@@ -52,14 +52,14 @@ namespace Talrora.Command
                 return;
             }
 
-            string footerText = Data.Opt(data,"footer-text-id", (string)null);
+            string footerText = gs.data.Data.Opt(data,"footer-text-id", (string)null);
 
             if (string.IsNullOrEmpty(footerText))
             {
                 footerText = "tap-to-continue";
             }
 
-            string anchoring = Data.Opt(data,"anchoring", (string)null);
+            string anchoring = gs.data.Data.Opt(data,"anchoring", (string)null);
 
             if (string.IsNullOrEmpty(anchoring))
             {

@@ -75,10 +75,10 @@ namespace Talrora.Command
             GameObject targetObj = null;
             Transform targetTransform = null;
             
-            string buildingId = Data.Opt(data,BUILDING_ID_KEY, (string)null);
-            string catId = Data.Opt(data,OBJECT_ID_KEY, (string)null);
-            string characterId = Data.Opt(data, CHARACTER_ID_KEY, (string)null);
-            string questId = Data.Opt(data, QUEST_ID_KEY, (string)null);
+            string buildingId = gs.data.Data.Opt(data,BUILDING_ID_KEY, (string)null);
+            string catId = gs.data.Data.Opt(data,OBJECT_ID_KEY, (string)null);
+            string characterId = gs.data.Data.Opt(data, CHARACTER_ID_KEY, (string)null);
+            string questId = gs.data.Data.Opt(data, QUEST_ID_KEY, (string)null);
             
             bool isTargetUIObject = false;
 
@@ -157,25 +157,25 @@ namespace Talrora.Command
             // Extract the params from our command data
             Dictionary<string,object> arrowParams = new Dictionary<string,object>();
             
-            Data.Set(arrowParams, "targetTransform", targetTransform);
-            Data.Set(arrowParams, "isTargetUIObject", isTargetUIObject);
+            gs.data.Data.Set(arrowParams, "targetTransform", targetTransform);
+            gs.data.Data.Set(arrowParams, "isTargetUIObject", isTargetUIObject);
                         
             // Optional position offset
-            string offsetString = Data.Opt(data, POSITION_OFFSET_KEY, (string)null);
+            string offsetString = gs.data.Data.Opt(data, POSITION_OFFSET_KEY, (string)null);
             Vector3 positionOffset;
 
             MathUtils.TryParseVector(offsetString, out positionOffset);
             
-            Data.Set(arrowParams, "offset", positionOffset);
+            gs.data.Data.Set(arrowParams, "offset", positionOffset);
 
             // Optional facing direction
-            string facingDirection = Data.Opt(data, ARROW_FACING_DIRECTION_KEY, (string)null);
+            string facingDirection = gs.data.Data.Opt(data, ARROW_FACING_DIRECTION_KEY, (string)null);
             UIBouncingArrow.FacingDirections facing = EnumUtils.StringToEnum(facingDirection, UIBouncingArrow.FacingDirections.S);
             
-            Data.Set(arrowParams, "facingDirection", facing);
+            gs.data.Data.Set(arrowParams, "facingDirection", facing);
 
             // Optional bounce distance (2D only)
-            string bounceDistanceString = Data.Opt(data, BOUNCE_DISTANCE, (string)null);
+            string bounceDistanceString = gs.data.Data.Opt(data, BOUNCE_DISTANCE, (string)null);
             Vector2 bounceDistance;
 
             if (!MathUtils.TryParseVector(bounceDistanceString, out bounceDistance))
@@ -183,20 +183,20 @@ namespace Talrora.Command
                 bounceDistance = Vector2.one;
             }
 
-            Data.Set<Vector2>(arrowParams, "bounceDistance", bounceDistance);
+            gs.data.Data.Set<Vector2>(arrowParams, "bounceDistance", bounceDistance);
 
             // Optional period (in seconds) to bounce around (default is 1.0f second)
-            float bouncePeriod = Data.Opt<float>(data, BOUNCE_PERIOD, 1f);
+            float bouncePeriod = gs.data.Data.Opt<float>(data, BOUNCE_PERIOD, 1f);
 
-            Data.Set(arrowParams, "bouncePeriod", bouncePeriod);
+            gs.data.Data.Set(arrowParams, "bouncePeriod", bouncePeriod);
 
-            bool destroyOnTargetClick = Data.Opt(data, DESTROY_ON_TARGET_CLICK, true);
+            bool destroyOnTargetClick = gs.data.Data.Opt(data, DESTROY_ON_TARGET_CLICK, true);
 
-            Data.Set(arrowParams, DESTROY_ON_TARGET_CLICK, destroyOnTargetClick);
+            gs.data.Data.Set(arrowParams, DESTROY_ON_TARGET_CLICK, destroyOnTargetClick);
 
-            bool destroyOnAnyClick = Data.Opt(data, DESTROY_ON_ANY_CLICK_KEY, false);
+            bool destroyOnAnyClick = gs.data.Data.Opt(data, DESTROY_ON_ANY_CLICK_KEY, false);
 
-            Data.Set(arrowParams, DESTROY_ON_ANY_CLICK_KEY, destroyOnAnyClick);
+            gs.data.Data.Set(arrowParams, DESTROY_ON_ANY_CLICK_KEY, destroyOnAnyClick);
 
             return UIBouncingArrowManager.Create(arrowParams);
         }

@@ -50,7 +50,7 @@ namespace Talrora.Command
         public override void Start()
         {
             // Get the text id
-            string bodyText = Data.Opt(data,BODY_TEXT_ID, (string)null);
+            string bodyText = gs.data.Data.Opt(data,BODY_TEXT_ID, (string)null);
 
             if (string.IsNullOrEmpty(bodyText))
             {
@@ -59,14 +59,14 @@ namespace Talrora.Command
                 return;
             }
 
-            string footerText = Data.Opt(data,FOOTER_TEXT_ID, (string)null);
+            string footerText = gs.data.Data.Opt(data,FOOTER_TEXT_ID, (string)null);
 
             if (string.IsNullOrEmpty(footerText))
             {
                 footerText = "tap-to-continue";
             }
 
-            string anchoring = Data.Opt(data,ANCHORING, (string)null);
+            string anchoring = gs.data.Data.Opt(data,ANCHORING, (string)null);
 
             if (string.IsNullOrEmpty(anchoring))
             {

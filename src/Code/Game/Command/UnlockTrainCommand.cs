@@ -65,10 +65,10 @@ namespace Talrora.Command
             var orderRequirementAndReward = UntimedOrdersManager.GetSingleOrderRequirementsAndRewardData();
 
             if (data.ContainsKey(GOOD_KEY))
-                orderRequirementAndReward[GOOD_KEY] = Data.Get<string>(data, GOOD_KEY);
+                orderRequirementAndReward[GOOD_KEY] = gs.data.Data.Get<string>(data, GOOD_KEY);
 
             if (data.ContainsKey(GOOD_COUNT_KEY))
-                orderRequirementAndReward[GOOD_COUNT_KEY] = Data.Get<int>(data, GOOD_COUNT_KEY);
+                orderRequirementAndReward[GOOD_COUNT_KEY] = gs.data.Data.Get<int>(data, GOOD_COUNT_KEY);
 
             UntimedOrdersManager.CreateTrainModel("train_1", true, new List<Dictionary<string, object>> { orderRequirementAndReward } ); 
         }

@@ -11,7 +11,7 @@ namespace Talrora.GameStates.World
 		#region Exposed Public Parameters
 		[SerializeField] private SpriteRenderer doobrisIcon;
 		[SerializeField] private Animation doobrisAnimation;
-		[SerializeField] private AnimatorProxy animatorProxy;
+		[SerializeField] private Utils.AnimatorProxy animatorProxy;
 		[SerializeField] private string idleAnimName;
 		[SerializeField] private string clearAnimName;
 		[SerializeField] private ParticleSystem[] idleParticles;

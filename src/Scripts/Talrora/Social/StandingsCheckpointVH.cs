@@ -1,6 +1,5 @@
 using gs;
 using Talrora.Social.Clans;
-using Talrora.MTX;
 using System;
 using System.Text.RegularExpressions;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System;
 using Core.AsyncTasks;
 using Talrora.UI;
 using gs.log;
-using Core.Resource;
 using System.Collections.Generic;
 using Talrora.Social.Facebook;
 using Talrora.Analytics;

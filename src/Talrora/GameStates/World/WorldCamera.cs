@@ -679,7 +679,7 @@ namespace Talrora.GameStates.World
 			this.SetLookAtPosition(origPosition, 0, true, false);
 			
 			// Set the position back
-			this.cameraZoomController.SetT(origCameraDistance, 0);
+			this.cameraZoomController.SetT(origCameraDistance, 0, false, false);
 			this.cameraZoomController.UpdateTransform(origCameraDistance, 0);
 			
 		}

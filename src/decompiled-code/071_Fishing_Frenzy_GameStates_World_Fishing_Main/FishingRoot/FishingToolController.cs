@@ -184,7 +184,7 @@ namespace Talrora.GameStates.World.Fishing
        default:
        {
        IsValid = insideBounds;
-       selection = (IsValid) ? ChunkObjectSelection.Selected : ChunkObjectSelection.None;
+       selection = (IsValid) ? ChunkObjectSelection.Valid : ChunkObjectSelection.None;
        break;
        }
        }
@@ -193,7 +193,7 @@ namespace Talrora.GameStates.World.Fishing
 
        if (chunkObjects != null && chunkObjects.Count > 0)
        {
-       selection = (IsValid) ? ChunkObjectSelection.Selected : ChunkObjectSelection.UnSelected;
+       selection = (IsValid) ? ChunkObjectSelection.Valid : ChunkObjectSelection.Invalid;
        SelectedObjects = chunkObjects;
        foreach (ChunkObjectView chunkObject in SelectedObjects)
        {

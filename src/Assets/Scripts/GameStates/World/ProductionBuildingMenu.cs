@@ -442,7 +442,7 @@ namespace Talrora.GameStates.World
             {
                 case ProductionBuilding.QueueResults.Success:
                     UpdateQueue();
-                    Building.Jiggle();
+                    Building.Jiggle(null);
                     GlobalEventDispatcher.DispatchEvent("PRODUCTION_MENU_QUEUE_SUCCESS", goodId);
                     AudioManager.PlayAudio("sfx_start_production_item");
                     break;

@@ -1,8 +1,6 @@
 using System;
 using Core;
-using Talrora.Debugging;
 using Talrora.Social.Clans;
-using Talrora.Social.DataStore;
 
 namespace Talrora.Social {
   public class ClanMemberListUC : IEventHandler, ISocialUC {

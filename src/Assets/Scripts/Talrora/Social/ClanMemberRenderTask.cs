@@ -7,8 +7,6 @@ namespace Talrora.Social {
   using System.Linq;
   using Talrora.GameStates.World.UI.Social.Friends;
   using UnityEngine;
-  using Talrora.Social.DataStore;
-  using Talrora.Debugging;
   using Core.AssetManager;
 
   public class ClanMemberRenderTask : AsyncTask, IDisposable {

@@ -1,16 +1,11 @@
 using gs;
 using System;
 using System.Collections.Generic;
-using Talrora.GameSettings;
-using Talrora.Instrumentation.Outfitting;
 using Talrora.UI;
 using Talrora.Managers;
-using Talrora.Leanplum.Variables;
 using Talrora.GameStates.World;
 using Talrora.Social.Clans;
 using Talrora.Social.Competitions;
-using Community.APIWrapper;
-using Community.APIWrapper.clans;
 using Talrora.Utils;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 namespace Talrora.Social {
   using Talrora.GameStates.World.UI.Social.Friends;
   using UnityEngine;
-  using Talrora.Debugging;
 
   public class FriendsListUC : ISocialUC {
     private SocialVH          socialVH;

@@ -3,7 +3,6 @@ namespace Talrora.Social {
   using Talrora.GameStates.World.UI.Social.Inbox;
   using UnityEngine;
   using Talrora.GameStates.World;
-  using Talrora.Debugging;
 
   public class InboxListUC : ISocialUC {
     private SocialVH          socialVH;

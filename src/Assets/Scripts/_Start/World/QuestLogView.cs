@@ -172,7 +172,7 @@ namespace Talrora.GameStates.World
                 }
                 else
                 {
-                    InitEpicQuest(activeEpicQuestModel.EpicQuestModel.State > EpicQuestModel.State.CHOOSING);
+                    InitEpicQuest(activeEpicQuestModel.EpicQuestModel.State > EpicQuestModel.STATE_CHOOSING);
                 }
             }
         }
@@ -249,7 +249,7 @@ namespace Talrora.GameStates.World
             
             epicQuestView.UpdateView(activeEpicQuestModel.EpicQuestModel);
 
-            if (activeEpicQuestModel.EpicQuestModel.State == EpicQuestModel.State.STARTED)
+            if (activeEpicQuestModel.EpicQuestModel.State == EpicQuestModel.STATE_STARTED)
             {
                 currentActiveEpicQuestStarted = true;
                 if (updateViewImmediately)
@@ -268,7 +268,7 @@ namespace Talrora.GameStates.World
             }
             else
             {
-                subQuestChainsContainerView.ResizeBackground(0);
+                subQuestChainsContainerView.ResizeBackground(0, false);
             }
         }
 
@@ -544,9 +544,9 @@ namespace Talrora.GameStates.World
             List<QuestLogSubQuestChainView> subQuestChainViewsToRemove = null;
             bool chainsRemoved = false;
             
-            if (activeEpicQuestModel.EpicQuestModel.State == EpicQuestModel.State.STARTED ||
-                activeEpicQuestModel.EpicQuestModel.State == EpicQuestModel.State.GOALS_COMPLETED ||
-                activeEpicQuestModel.EpicQuestModel.State == EpicQuestModel.State.REWARDS_GRANTED)
+            if (activeEpicQuestModel.EpicQuestModel.State == EpicQuestModel.STATE_STARTED ||
+                activeEpicQuestModel.EpicQuestModel.State == EpicQuestModel.STATE_GOALS_COMPLETED ||
+                activeEpicQuestModel.EpicQuestModel.State == EpicQuestModel.STATE_REWARDS_GRANTED)
             {
                 foreach (QuestLogSubQuestChainView chain in subQuestChainsContainerView.ActiveSubQuestChainViews)
                 {
@@ -1046,25 +1046,25 @@ namespace Talrora.GameStates.World
                 subQuestChainView.SubQuestViews[0].UpdateProgressBar();
                 
                 // update view if quest is complete
-                if (state >= (int)SubQuestModel.State.REWARDS_GRANTED)
+                if (state >= (int)QuestState.RewardsGranted)
                 {
                     subQuestChainView.CompletedQuestAnimatedOutEvent += OnComplete;
                     subQuestChainView.HandleQuestComplete();
                 }
                 // update view if quest is ready to complete
-                else if (state == (int)SubQuestModel.State.GOALS_COMPLETED)
+                else if (state == (int)QuestState.AbleToComplete)
                 {
                     subQuestChainView.HandleQuestAbleToComplete();
                     OnComplete();
                 }
                 // update view if quest has been (at least partially) completed
-                else if (state == (int)SubQuestModel.State.STARTED)
+                else if (state == (int)QuestState.InProgress)
                 {
                     subQuestChainView.HandleQuestInProgress();
                     OnComplete();
                 }
                 // update view if quest is available
-                else if (state == (int)SubQuestModel.State.DISCOVERED)
+                else if (state == (int)QuestState.Available)
                 {
                     subQuestChainView.HandleQuestAvailable();
                     OnComplete();

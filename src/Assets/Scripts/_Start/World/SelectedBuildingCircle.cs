@@ -31,7 +31,7 @@ namespace Talrora.GameStates.World
             {
                 return;
             }
-            Bounds bounds = building.GetBounds();
+            Bounds bounds = building.GetBounds(false);
 
             // Work out the size of the biggest axis. The circle needs to be at least
             // as big as the largest value

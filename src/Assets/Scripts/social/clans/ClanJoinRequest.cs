@@ -1,5 +1,3 @@
-using Talrora.Assets;
-using Talrora.GameStates.Launch;
 using Talrora.Managers;
 using Talrora.UI;
 using Talrora.Utils;

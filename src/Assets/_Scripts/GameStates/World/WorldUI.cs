@@ -1467,7 +1467,7 @@ namespace Talrora.GameStates.World
 				buildingMaterialsDeltaWidget.EnqueueDelta(context);
 			}
 
-			if (itemType == ItemDef.ItemType.Placeable) {
+			if (itemType == ItemDef.ItemType.Building) {
 				UpdatePlaceableShopBadge ();
 			}
 		}

@@ -4,6 +4,7 @@ using gs.data;
 using Talrora.Characters;
 using Talrora.DataModel;
 using Talrora.Managers;
+using Talrora.UI;
 using Talrora.UI.State;
 using Talrora.Utils;
 using System;
@@ -42,7 +43,7 @@ namespace Talrora.GameStates.World.UI.Dialog
 		[SerializeField] protected TextMeshPro dialogLabel;
 		[SerializeField] private UIWidget tweenContainer;
 		[SerializeField] private Animation dialogAnimation;
-		[SerializeField] private AnimatorProxy animatorProxy;
+		[SerializeField] private Utils.AnimatorProxy animatorProxy;
 		[SerializeField] private CharacterDialogGiftView giftView;
 		[SerializeField] private UIStateController giftStateController;
 

@@ -1,5 +1,4 @@
 using gs;
-using Talrora.MTX;
 using Talrora.DataModel;
 using Talrora.UI;
 using Talrora.Managers;

@@ -11,7 +11,6 @@ using Core.AsyncTasks;
 using Talrora.AsyncTasks;
 using Talrora.Social.Clans;
 using Talrora.Analytics;
-using Core.EventHandling;
 using Core.Utils;
 using Talrora.DataModel.Clans;
 using Talrora.GameStates.World;

@@ -2,6 +2,7 @@ using Core;
 using Talrora.GameStates.World.Buildings;
 using Talrora.Managers;
 using Talrora.UI.State;
+using Talrora.Utils;
 using TMPro;
 using UnityEngine;
 

@@ -33,7 +33,7 @@ namespace Talrora.GameStates.World.Actions {
         }
 
         private void OnIdleTimeUp() {
-            Owner.StateMachine.ChangeState(new KittenWanderAction());
+            Owner.StateMachine.ChangeState(new KittenWanderAction(), null);
         }
 
         private float GetRandomIdleTime() {

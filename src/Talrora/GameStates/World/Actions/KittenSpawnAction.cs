@@ -11,7 +11,7 @@ namespace Talrora.GameStates.World.Actions {
             base.OnEnter();
 
             PositionRandomly();
-            Owner.StateMachine.ChangeState(new KittenWanderAction());
+            Owner.StateMachine.ChangeState(new KittenWanderAction(), null);
         }
 
         private void PositionRandomly() {

@@ -581,7 +581,7 @@ namespace Talrora.GameStates.World
 
             UpdateQueue();
 
-            int currentGoodsInCapacity = InventoryManager.GetStorageInventoryCount("goods");
+            long currentGoodsInCapacity = InventoryManager.GetStorageInventoryCount("goods");
             int goodsStorageCapacity = PlayerModel.Instance.GoodsStorageCapacity;
 
             if (currentGoodsInCapacity < goodsStorageCapacity)

@@ -69,12 +69,12 @@ namespace Talrora.GameStates.World
 
         private void UpdateView()
         {
-            if (orderSetModel.TimedOrdersModel.TimedOrderState == TimedOrdersModel.TimedOrderStates.INACTIVE
+            if (orderSetModel.TimedOrdersModel.TimedOrderState == TimedOrdersModel.TimedOrderStates.COOLDOWN
                 || orderSetModel.TimedOrdersModel.TimedOrderState == TimedOrdersModel.TimedOrderStates.COOLDOWN)
             {
                 ChangeUIState(UI_STATE_COOLDOWN);
             }
-            else if (orderSetModel.OrderSetState == TimedOrdersOrderSetModel.States.NotLoaded)
+            else if (orderSetModel.OrderSetState == TimedOrdersOrderSetModel.States.WaitingToLoad)
             {
                 if (orderSetModel.TimedOrdersModel.GetPreviousOrderSetModel(orderSetModel) != null)
                 {

@@ -154,7 +154,7 @@ namespace Talrora.GameStates.Loading {
 		void OnLoadingError(IAsyncTask failedTask) {
 			AsyncTaskError error = failedTask.AsyncTaskError;
 			if (error == null) {
-				error = new AsyncTaskError("Unknown Error", ErrorCode.Unknown);
+				error = new AsyncTaskError("Unknown Error", (int) ErrorCode.UnknownError);
 				logger.Error("An async task failed with no error data.");
 			}
 			

@@ -23,7 +23,7 @@ namespace Talrora.GameStates.World
         [SerializeField]
         private Animator lockboxAnimator;
         [SerializeField]
-        private AnimatorProxy lockboxAnimatorProxy;
+        private Utils.AnimatorProxy lockboxAnimatorProxy;
         [SerializeField]
         private Camera lockboxCamera;
         [SerializeField]
@@ -240,7 +240,7 @@ namespace Talrora.GameStates.World
             }
         }
 
-        public AnimatorProxy AnimatorProxy
+        public Utils.AnimatorProxy AnimatorProxy
         {
             get
             {

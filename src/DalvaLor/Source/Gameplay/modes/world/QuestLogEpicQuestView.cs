@@ -50,9 +50,9 @@ namespace Talrora.GameStates.World
         [SerializeField]
         private Animation buttonAnimation;
         [SerializeField]
-        private AnimatorProxy buttonAnimatorProxy;
+        private Utils.AnimatorProxy buttonAnimatorProxy;
         [SerializeField]
-        private AnimatorProxy catHeadAnimatorProxy;
+        private Utils.AnimatorProxy catHeadAnimatorProxy;
         [SerializeField]
         private Animation catHeadAnimation;
         [SerializeField]

@@ -89,7 +89,7 @@ namespace Talrora.GameStates.World
 				menuTransition = NGUITools.AddMissingComponent<Talrora.UI.MenuTransition>(gameObject);
 			}
 
-			menuTransition.TransitionIn();
+			menuTransition.TransitionIn(null);
 			
 			uiStateController.ChangeState(menuState);
 			bannerUIController.ChangeState(BANNER_UI_STATES[0]);

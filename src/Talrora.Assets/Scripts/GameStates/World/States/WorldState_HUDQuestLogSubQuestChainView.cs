@@ -32,7 +32,7 @@ namespace Talrora.GameStates.World
 		[SerializeField]
 		private UIStateController toasterUIStateController = null;
 		[SerializeField]
-		private AnimatorProxy animatorProxy = null;
+		private Utils.AnimatorProxy animatorProxy = null;
 
 		private Transform cachedTransform;
 		private List<QuestLogSubQuestView> subQuestViews = new List<QuestLogSubQuestView>();

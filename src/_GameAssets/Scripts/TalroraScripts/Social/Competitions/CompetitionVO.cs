@@ -3,10 +3,8 @@ using System.Linq;
 
 using Talrora.Characters;
 using Talrora.DataModel;
-using Talrora.DataModel.Requests;
 using Talrora.Managers;
 using Talrora.Social.Contacts;
-using Talrora.UserItem;
 using Talrora.Utils;
 
 using UnityEngine;

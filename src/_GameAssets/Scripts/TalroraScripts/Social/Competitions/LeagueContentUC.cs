@@ -5,40 +5,16 @@ using UnityEngine;
 
 using Core;
 using Core.AssetManager;
-using Core.ExternalService;
 using Talrora.Characters;
-using Talrora.Chat;
-using Talrora.Consistency;
-using Talrora.Consistency.RequestBatch;
-using Talrora.Consistency.RequestQueues;
 using Talrora.DataModel;
-using Talrora.DataModel.Requests;
-using Talrora.Debugging;
-using Talrora.Emoji;
 using Talrora.Events;
-using Talrora.Extras;
 using Talrora.GameStates;
 using Talrora.Managers;
 using Talrora.Social;
 using Talrora.Social.Competitions;
-using Talrora.Store;
-using Talrora.Store.StoreUI;
-using Talrora.Store.StoreUI.StoreModels;
-using Talrora.Store.VirtualGoods;
-using Talrora.Structures;
-using Talrora.Structures.StructureBase;
-using Talrora.Structures.StructureCore;
-using Talrora.Structures.StructureCore.Requests;
-using Talrora.Structures.StructureUI;
-using Talrora.Structures.StructureUI.StructureUpgrade;
-using Talrora.Structures.StructureUI.StructureUpgrade.StructureUpgradePanels;
-using Talrora.Tutorial;
 using Talrora.UI;
 using Talrora.UI.Popup;
-using Talrora.UI.ViewItems;
-using Talrora.Users;
 using Talrora.Utils;
-using Talrora.Utils.Notifications;
 #endregion
 
 namespace Talrora.Social

@@ -52,7 +52,7 @@ namespace Talrora.GameStates.World
         [SerializeField]
         private Animation storageAnimation;
         [SerializeField]
-        private AnimatorProxy animatorProxy;
+        private Utils.AnimatorProxy animatorProxy;
         [SerializeField]
         private ParticleSystem collectParticle;
 

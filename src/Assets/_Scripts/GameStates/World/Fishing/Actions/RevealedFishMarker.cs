@@ -35,7 +35,7 @@ namespace Talrora.GameStates.World.Fishing
         [SerializeField] private TooltipReceiver tooltipReceiver;
 
 		[SerializeField] private Animation markerAnimation;
-		[SerializeField] private AnimatorProxy markerAnimatorProxy;
+		[SerializeField] private Utils.AnimatorProxy markerAnimatorProxy;
 
 		[SerializeField] private Animation greatCatchAnimation;
 

@@ -49,7 +49,7 @@ namespace Talrora.GameStates.World.Doobers
 
 		[Header("Animations")]
 		[SerializeField] private Animation dooberAnimation = null;
-		[SerializeField] private AnimatorProxy animatorProxy = null;
+		[SerializeField] private Utils.AnimatorProxy animatorProxy = null;
 
 		[Header("FX")]
 		[SerializeField] private ParticleSystem trailParticle = null;

@@ -16,7 +16,7 @@ namespace Talrora.GameStates.World.Fishing
 		[SerializeField] private GameObject outlineGO = null;
 		[SerializeField] private Animator fishMeshAnimator = null;
 		[SerializeField] private Animator fishOutlineAnimator = null;
-		[SerializeField] private AnimatorProxy animatorProxy = null;
+		[SerializeField] private Utils.AnimatorProxy animatorProxy = null;
 		[SerializeField] private SpriteRenderer outlineSpriteRenderer = null;
 		[SerializeField] private Color defaultOutlineSpriteColor;
 		[SerializeField] private string definitionType;

@@ -1,0 +1,29 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Talrora.Tests
+{
+	/// <summary>Each test starts on an empty scene, with its own player data folder.</summary>
+	public abstract class EngineTest : IDisposable
+	{
+		protected readonly string DataPath;
+
+		protected EngineTest()
+		{
+			DataPath = Path.Combine(Path.GetTempPath(), "talrora-tests", Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(DataPath);
+			Environment.SetEnvironmentVariable("TALRORA_DATA_PATH", DataPath);
+			Host.Reset();
+		}
+
+		public virtual void Dispose()
+		{
+			Host.Reset();
+			try { Directory.Delete(DataPath, true); } catch (IOException) { }
+		}
+	}
+}

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Core;
-using Game;
 using gs;
 using gs.data;
 using gs.log;

@@ -1,4 +1,3 @@
-using Game;
 using gs;
 using gs.data;
 using Talrora.DataModel;
@@ -18,7 +17,6 @@ namespace Talrora.Command
         public override void Start()
         {
             SwapPlaceable();
-            Complete();
         }
 
         /// <summary>

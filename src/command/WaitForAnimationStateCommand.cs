@@ -3,6 +3,7 @@ using gs;
 using gs.data;
 using Talrora.Characters;
 using Talrora.Events;
+using Talrora.GameStates.World;
 using Talrora.GameStates.World.Buildings;
 using Talrora.Managers;
 using UnityEngine;

@@ -38,7 +38,7 @@ namespace Talrora.Social.Identity
         /// <returns>   A Contact. </returns>
         private static Contact ContactFromJson(object json)
         {
-            return new Contact(Data.Get<string>(json, "id"), BackingNetwork.SGN);
+            return new Contact(Data.Get<string>(json, "id"), BackingNetwork.LANVANIA);
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the maker's gs game-services SDK (gs.inbox, gs.identity): the inbox and the player's
-// identity (display name/image, friends), both kept by the game's server (the local stand-in).
+// identity (display name/image, friends, game accounts), both kept by the game's server (the local stand-in).
 using System;
 using System.Collections.Generic;
 using gs.data;
@@ -92,6 +92,28 @@ namespace gs.identity
 		public void getFriends(Action<IDictionary<string, object>> ok, Action<APIError> fail) { Call("identity.friends", null, ok, fail); }
 		public void addFriend(string userId, Action<IDictionary<string, object>> ok, Action<APIError> fail) { Call("identity.addFriend", Data.Obj("id", userId), ok, fail); }
 		public void removeFriend(string userId, Action<IDictionary<string, object>> ok, Action<APIError> fail) { Call("identity.removeFriend", Data.Obj("id", userId), ok, fail); }
+		/// <summary>Whether a game account name is taken: {exists}.</summary>
+		public void verify(string accountName, Action<IDictionary<string, object>> ok, Action<APIError> fail) { Call("identity.verify", Data.Obj("account", accountName), ok, fail); }
+		/// <summary>Creates a game account (name, password) for the acting user.</summary>
+		public void create(string accountName, string password, Action<IDictionary<string, object>> ok, Action<APIError> fail) { Call("identity.create", Data.Obj("account", accountName, "password", password), ok, fail); }
+		/// <summary>Logs in to a game account: its user ({userId}) becomes the acting user.</summary>
+		public void login(string accountName, string password, Action<IDictionary<string, object>> ok, Action<APIError> fail)
+		{
+			Call("identity.login", Data.Obj("account", accountName, "password", password), r =>
+			{
+				api.SocialId = Data.Get<string>(r, "userId");
+				if (ok != null) ok(r);
+			}, fail);
+		}
+		/// <summary>Logs out of the game account: the device's own user acts again.</summary>
+		public void logout(Action<IDictionary<string, object>> ok, Action<APIError> fail)
+		{
+			if (string.IsNullOrEmpty(api.SocialId)) { if (fail != null) fail(new APIError("Not logged in")); return; }
+			api.SocialId = null;
+			if (ok != null) ok(Data.Obj("userId", api.UserId));
+		}
+		/// <summary>Asks for a password reset; the code goes to the account user's inbox.</summary>
+		public void resetPassword(string accountName, Action<IDictionary<string, object>> ok, Action<APIError> fail) { Call("identity.resetPassword", Data.Obj("account", accountName), ok, fail); }
 		/// <summary>Public info of users: {users:{id:{displayName, displayImage, level, cityName, clanId}}}.</summary>
 		public void getUsers(IList<string> userIds, Action<IDictionary<string, object>> ok, Action<APIError> fail) { Call("identity.users", Data.Obj("ids", userIds), ok, fail); }
 	}

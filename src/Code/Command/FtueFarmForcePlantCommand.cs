@@ -197,7 +197,7 @@ namespace Talrora.Command
 
 			FarmPlot plot = farmBuilding.GetPlotById(splinePoint.Id);
 
-			if (plot != null && plot.PlotVisualState == FarmPlot.PlotVisualStates.Clear)
+			if (plot != null && plot.PlotVisualState == FarmPlot.PlotVisualStates.Empty)
 			{
 				plot.Visual.ChangeState(goodDefToPlant.Id, FarmPlot.StateToStringMap[FarmPlot.PlotVisualStates.PlantingTutorial]);
 			}

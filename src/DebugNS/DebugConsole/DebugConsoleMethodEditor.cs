@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using System.Reflection;
 using UnityEngine.UI;
+using Core;
 
 namespace Talrora.DebugConsole
 {

@@ -81,5 +81,19 @@ namespace Talrora.Social.Competitions
             EndTime = GSUtils.Opt(data, END_TIME_PATH, DateUtils.FromTimestampMS);
             Clans = GSUtils.OptDictionary(data, CLANS_PATH, x => new ClanInfo(x), new Dictionary<string, ClanInfo>());
         }
+
+        public IDictionary<string, object> ToMap()
+        {
+            var rootObj = Data.Obj();
+            Data.Set(rootObj, ID_PATH, Id);
+            if(LastUpdate != default(DateTime)) Data.Set(rootObj, LAST_UPDATE_PATH, DateUtils.ToTimestampMS(LastUpdate));
+            GSUtils.Set(rootObj, LEAGUE_PATH, League, string.IsNullOrEmpty);
+            GSUtils.Set(rootObj, LEADERBOARD_PATH, Leaderboard, string.IsNullOrEmpty);
+            if(StartTime != default(DateTime)) Data.Set(rootObj, START_TIME_PATH, DateUtils.ToTimestampMS(StartTime));
+            if(EndTime != default(DateTime)) Data.Set(rootObj, END_TIME_PATH, DateUtils.ToTimestampMS(EndTime));
+            GSUtils.Set(rootObj, CLANS_PATH, Clans.ToMap(), DictionaryUtils.IsNullOrEmpty);
+
+            return rootObj;
+        }
     }
 }

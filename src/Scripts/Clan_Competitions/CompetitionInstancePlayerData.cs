@@ -52,6 +52,7 @@ namespace Talrora.Social.Competitions
 
             GSUtils.Set(mapRoot, POINTS_PATH, Points, 0.Equals);
             GSUtils.Set(mapRoot, COMPLETED_TASKS_PATH, CompletedTasks.ToArray<object>(), ArrayUtils.IsNullOrEmpty);
+            GSUtils.Set(mapRoot, ABORTED_TASKS_PATH, AbortedTasks.ToArray<object>(), ArrayUtils.IsNullOrEmpty);
             GSUtils.Set(mapRoot, STARTED_TASK_PATH, StartedTask.ToMapOrNull(), ObjectUtils.IsNull);
 
             return mapRoot;

@@ -239,7 +239,7 @@ namespace Talrora.Social.Competitions
             this.data = data;
 
             fetchTs = GSUtils.Opt(data, FETCH_TS_PATH, DateUtils.FromTimestampMS);
-            taskProgressAnchor = Data.Opt<int>(data, TASK_PROGRESS_ANCHOR_PATH, 0);
+            taskProgressAnchor = Data.Opt<long>(data, TASK_PROGRESS_ANCHOR_PATH, 0);
             cachedData = GSUtils.Opt(data, CACHED_DATA_PATH, x => new CompetitionInstance(x));
             taskCooldown = GSUtils.Opt(data, TASK_COOLDOWN_PATH, DateUtils.FromTimestampMS);
             lastViewedPoints = GSUtils.OptDictionary(data, LAST_VIEWED_POINTS_PATH, ObjectUtils.ChangeType<int>, new Dictionary<string, int>());

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Core.AssetManager;
 using gs.data;
-using gs.log;
 using Talrora.DataModel;
 using Talrora.GameStates.World;
 using Talrora.GameStates.World.Buildings;
@@ -23,7 +22,7 @@ namespace Talrora.Managers
 		public const string PLACEABLES_CONFIG_PATH = "world.placeables";
 		private const string GRIDS_KEY = "grids";
 
-		private static Logger logger = gs.LoggerFactory.GetLogger<DefaultLogger>();
+		private static gs.log.Logger logger = gs.LoggerFactory.GetLogger<DefaultLogger>();
 
 		private static Dictionary<string, WorldModel> worldModelMap = new Dictionary<string, WorldModel>();
 		private static bool spawnersLoaded;
@@ -104,6 +103,7 @@ namespace Talrora.Managers
 			UntimedOrdersManager.Dispose();
 			TimedOrdersManager.Instance.Dispose();
 			ShopManager.Dispose();
+			TerrainManager.Dispose();
 			CharacterBarkManager.Dispose();
 			RegionManager.Dispose();
 			GridManager.Dispose();

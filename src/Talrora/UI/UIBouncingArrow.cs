@@ -40,7 +40,7 @@ namespace Talrora.UI {
         [Header("UI Variables")]
         [SerializeField] private UI2DSprite arrowSprite;
         [SerializeField] private Animation bounceAnimation;
-        [SerializeField] private AnimatorProxy animatorProxy;
+        [SerializeField] private Talrora.Utils.AnimatorProxy animatorProxy;
 
         private Transform cachedTransform;
         private Transform target;

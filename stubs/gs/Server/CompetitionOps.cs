@@ -175,7 +175,7 @@ namespace gs.server
 				var player = Player(record, user);
 				long points = Data.Opt<long>(req, "points", DefaultPoints(Data.Opt<string>(task, "defid", null)));
 				player["points"] = Data.Opt<long>(player, "points", 0) + points;
-				Data.GetOSD<IList<object>>(player, "completedtasks", new List<object>()).Add(task);
+				Data.GetOSD<IList<object>>(player, "completedtasks", new List<object>()).Add(task["id"]);
 				player.Remove("startedtask");
 				AddPoints(clan, compId, points);
 				return WithClan(Data.Obj("points", points), clan);
@@ -187,7 +187,7 @@ namespace gs.server
 				var record = Current(clan, out compId);
 				var task = FindTask(record, req, user);
 				var player = Player(record, user);
-				Data.GetOSD<IList<object>>(player, "abortedtasks", new List<object>()).Add(task);
+				Data.GetOSD<IList<object>>(player, "abortedtasks", new List<object>()).Add(task["id"]);
 				player.Remove("startedtask");
 				return WithClan(Data.Obj(), clan);
 			};

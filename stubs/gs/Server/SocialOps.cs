@@ -1,5 +1,5 @@
 // Stands in for the game's server (the maker's gs game server): identity (display name and image,
-// friends, other users' public info) and the inbox (send, list, delete) of this machine's users.
+// friends, other users' public info, game accounts: verify, create, login, password reset) and the inbox (send, list, delete) of this machine's users.
 using System.Collections.Generic;
 using System.Linq;
 using gs.data;
@@ -45,6 +45,39 @@ namespace gs.server
 				Data.Del(Data.Opt<object>(store, "users." + other, null), "friends." + user);
 				return Data.Obj("id", other);
 			};
+			ops["identity.verify"] = (user, req) => Data.Obj("exists", Account(req, false) != null);
+			ops["identity.create"] = (user, req) =>
+			{
+				string name = Data.Opt<string>(req, "account", string.Empty).Trim().ToLowerInvariant();
+				string password = Data.Opt<string>(req, "password", string.Empty);
+				if (name.Length == 0 || name.Contains(".")) throw new ServerError("An account needs a name without dots");
+				if (password.Length < 6) throw new ServerError("A password needs at least 6 characters");
+				if (Account(req, false) != null) throw new ServerError("The account name {0} is taken", name);
+				if (Data.Has(User(user), "account")) throw new ServerError("This player already has an account");
+				string salt = NewId("s");
+				Data.Set(store, "accounts." + name, Data.Obj("userId", user, "salt", salt, "hash", Hash(salt, password)));
+				User(user)["account"] = name;
+				return Data.Obj("account", name, "userId", user);
+			};
+			ops["identity.login"] = (user, req) =>
+			{
+				var account = Account(req, true);
+				if (Hash(Data.Get<string>(account, "salt"), Data.Opt<string>(req, "password", string.Empty)) != Data.Get<string>(account, "hash"))
+				{
+					throw new ServerError("Wrong account name or password");
+				}
+				account.Remove("resetCode");
+				return Data.Obj("userId", account["userId"]);
+			};
+			ops["identity.resetPassword"] = (user, req) =>
+			{
+				var account = Account(req, true);
+				string code = NewId("r");
+				account["resetCode"] = code;
+				string owner = Data.Get<string>(account, "userId");
+				Deliver(new[] { owner }, owner, "adminMessage", "Password reset", Data.Obj("resetCode", code));
+				return Data.Obj("sent", true);
+			};
 			ops["identity.users"] = (user, req) =>
 			{
 				var result = Data.Obj();
@@ -59,6 +92,22 @@ namespace gs.server
 				}
 				return Data.Obj("users", result);
 			};
+		}
+
+		private IDictionary<string, object> Account(IDictionary<string, object> req, bool required)
+		{
+			string name = Data.Opt<string>(req, "account", string.Empty).Trim().ToLowerInvariant();
+			var account = Data.Opt<IDictionary<string, object>>(store, "accounts." + name, null);
+			if (account == null && required) throw new ServerError("No account {0}", name);
+			return account;
+		}
+
+		private static string Hash(string salt, string password)
+		{
+			using (var sha = System.Security.Cryptography.SHA256.Create())
+			{
+				return System.Convert.ToBase64String(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(salt + ":" + password)));
+			}
 		}
 
 		private IList<object> Messages(string userId)

@@ -7,7 +7,7 @@ namespace Talrora.Social
         private const string HAS_MESSAGES = "HasMessages";
         private const string NO_MESSAGES = "NoMessages";
 
-        [SerializeField] private UI.State.UIStateController inboxSC;
+        [SerializeField] private Talrora.UI.State.UIStateController inboxSC;
         [SerializeField] private UIScrollView scrollView;
         [SerializeField] private UILayout layout;
 

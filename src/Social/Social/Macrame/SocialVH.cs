@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using Talrora.Social.Facebook;
 using Talrora.Analytics;
 using Talrora.Social.Clans;
-using Talrora.Social.Notifications;
 
 namespace Talrora.Social
 {
@@ -230,7 +229,7 @@ namespace Talrora.Social
 
         public void OnNotificationUpdate(SocialNotificationType type, int value)
         {
-            if(type == SocialNotificationType.SocialHub)
+            if(type == SocialNotificationType.Inbox)
             {
                 tabContainer.SetTabBadge(INBOX_TAB, value);
             } 

@@ -13,7 +13,6 @@ using Talrora.Managers;
 using Talrora.UI.Popup;
 using Talrora.UI.State;
 using Talrora.Utils;
-using Talrora.Utils.RichText;
 
 namespace Talrora.UI.Tooltips
 {

@@ -11,8 +11,6 @@ using gs;
 
 using Talrora.Social;
 using Talrora.Social.Facebook;
-using Talrora.Services;
-using Talrora.Services.Responses;
 
 namespace Talrora.Analytics
 {

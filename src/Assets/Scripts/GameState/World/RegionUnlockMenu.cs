@@ -65,7 +65,7 @@ namespace Talrora.GameStates.World
             foreach (var itemEntry in itemEntries)
             {
                 itemEntry.Dispose();
-                Destroy(itemEntry);
+                Destroy(itemEntry.gameObject);
             }
             itemEntries.Clear();
         }

@@ -451,14 +451,14 @@ namespace Talrora.GameStates.World
                     GlobalEventDispatcher.DispatchEvent("PRODUCTION_MENU_QUEUE_FAILURE", goodId);
                     UIUtil.CreateAndShowMissingResourcesBuyThrough
                     (
-                        cost: 0L,
-                        premiumCost: 0L,
-                        ingredientCost: currentDragGoodDef.IngredientsRequirement,
+                        curSoftCost: 0L,
+                        premiumCurrencyCost: 0L,
+                        requiredResources: currentDragGoodDef.IngredientsRequirement,
                         intention: UIUtil.MissingResourceIntention.BUY_MISSING,
-                        buildingType: Building.Model.BuildingDef.BuildingType,
-                        buildingID: Building.Model.BuildingDef.Id,
-                        itemID: currentDragGoodDef.Id,
-                        consumeCallback: OnMissingResourcesBought
+                        groupId: Building.Model.BuildingDef.BuildingType,
+                        src: Building.Model.BuildingDef.Id,
+                        gainedItemId: currentDragGoodDef.Id,
+                        OnSuccess: OnMissingResourcesBought
                     );
                     break;
                 case ProductionBuilding.QueueResults.QueueFull:
@@ -518,7 +518,7 @@ namespace Talrora.GameStates.World
                 BuildingDef buildingDef = Building.Model.BuildingDef;
                 var cost = slotUnlockCurrencyType == "premium" ? 0 : slotUnlockCurrencyAmount;
                 var premiumCost = slotUnlockCurrencyType == "premium" ? slotUnlockCurrencyAmount : 0;
-                bool consumeSuccess = UIUtil.TrySpendResources(cost: cost, premiumCost: premiumCost, ingredientCost: null, intention: UIUtil.MissingResourceIntention.CONSUME_REMAINING, buildingGroupID: buildingDef.GroupId, buildingID: buildingDef.Id, itemID: null, consumedCallback: OnUnlockSlotSuccess);
+                bool consumeSuccess = UIUtil.TrySpendResources(softCurrencyCost: cost, premiumCurrencyCost: premiumCost, requiredResources: null, intention: UIUtil.MissingResourceIntention.CONSUME_REMAINING, category: buildingDef.GroupId, src: buildingDef.Id, gainedItemId: null, OnSuccess: OnUnlockSlotSuccess);
 
                 if (consumeSuccess)
                 {

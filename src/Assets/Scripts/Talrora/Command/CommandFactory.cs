@@ -184,7 +184,7 @@ namespace Talrora.Command {
             {FTUE_FORCE_RUSH_BUILDING_CONSTRUCTION, typeof(FtueForceRushBuildingConstructionCommand)},
         };
 
-        private static readonly Logger logger = LoggerFactory.GetLogger<DefaultLogger>();
+        private static readonly Logger logger = LoggerFactory.GetLogger<Talrora.Utils.DefaultLogger>();
 
         public static BaseCommand Create(string commandType, string uniqueIdentifier, Dictionary<string, object> data,
             CommandChainExecutionAction action, Action<BaseCommand> completeCallback) {

@@ -1,7 +1,6 @@
 using Core;
 using Core.AssetManager;
 using gs.data;
-using Talrora.Dialog;
 using Talrora.DataModel;
 using Talrora.GameStates;
 using Talrora.GameStates.World;

@@ -15,6 +15,7 @@ using Talrora.Analytics;
 using Talrora.AsyncTasks;
 using Talrora.Connection;
 using Talrora.DataModel;
+using Talrora.DataModel.Fishing;
 using Talrora.GameStates.Transitions;
 using Talrora.Managers;
 using Talrora.UI;

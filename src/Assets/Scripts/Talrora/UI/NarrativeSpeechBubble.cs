@@ -52,7 +52,7 @@ namespace Talrora.UI
 			this.footerTextLabel.text = LocalizationUtils.Get(footerTextId);
 
 			UIPanel uiPanel = this.GetComponent<UIPanel>();
-			PanelManager.AddPanel(uiPanel);
+			PanelManager.AddPanel(uiPanel, false, false);
 
 			this.dialogContainer.transform.localScale = Vector3.zero;
 			LeanTween.scale(this.dialogContainer, Vector3.one, this.scaleTweenTime);

@@ -1,5 +1,4 @@
 using System;
-using Talrora.Logging;
 using Talrora.Utils;
 using UnityEngine;
 

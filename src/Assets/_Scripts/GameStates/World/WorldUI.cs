@@ -138,7 +138,7 @@ namespace Talrora.GameStates.World
         private AdditionalSettingsMenu additionalSettingsMenu;
         private LanguageSelectorMenu languageSelectorMenu;
         private LockboxRevealMenu lockboxRevealMenu;
-        private CityNameUI cityNameMenu;
+        private ChangeCityNameUI cityNameMenu;
         private QuestLogView questLogView;
 		private LoadingMenu loadingPanel;
 
@@ -860,6 +860,7 @@ namespace Talrora.GameStates.World
 			timedOrdersWorldMenu.Init ();
 
 			timedOrdersWorldMenu.callbacksToCallOnHidden += OnTimedOrdersWorldMenuHidden;
+			timedOrdersWorldMenu.callbacksToCallOnHidden += onClosedCallback;
 		}
 
 		public void HideTimedOrdersWorldMenu (bool immediate)
@@ -1144,18 +1145,19 @@ namespace Talrora.GameStates.World
         public void ShowCityNameMenu(Action onComplete)
 		{
 			HideCityNameMenu();
-			if (TryLoadMenu("CityNameUI"))
+			if (TryLoadMenu(ChangeCityNameUI.ASSET_ID))
 			{
 				DispatchEvent(ON_SHOW_MODAL_UI, null);
-				cityNameMenu = AssetManager.Instance.Instantiate<GameObject>("CityNameUI").GetComponent<CityNameUI>();
+				cityNameMenu = AssetManager.Instance.Instantiate<GameObject>(ChangeCityNameUI.ASSET_ID).GetComponent<ChangeCityNameUI>();
 				cityNameMenu.transform.SetParent(transform, false);
 				cityNameMenu.Show(new CityNameParams()
 				{
 					CityName = CityPropertiesManager.CityName,
 					MinCityNameLength = CityPropertiesManager.MinCityNameLength,
 					MaxCityNameLength = CityPropertiesManager.MaxCityNameLength
-				}, () =>
+				}, false, () =>
 				{
+					GlobalEventDispatcher.DispatchEvent("CITY_NAME_CHANGED", cityNameMenu.ResultCityName);
 					HideCityNameMenu();
 					if (onComplete != null)
 					{
@@ -1173,7 +1175,7 @@ namespace Talrora.GameStates.World
 				Destroy(cityNameMenu.gameObject);
 				cityNameMenu = null;
 				DispatchEvent(ON_HIDE_MODAL_UI, null);
-                TryUnloadProxy("CityNameUI");
+                TryUnloadProxy(ChangeCityNameUI.ASSET_ID);
             }
 		}
 
@@ -1553,9 +1555,13 @@ namespace Talrora.GameStates.World
 			}
 		}
 
+		private TerrainDrawer terrainDrawer;
 		public TerrainDrawer TerrainDrawer {
 			get {
-				return null;
+				if (terrainDrawer == null && (terrainDrawer = GetComponentInChildren<TerrainDrawer> (true)) != null) {
+					terrainDrawer.Init ();
+				}
+				return terrainDrawer;
 			}
 		}
 			

@@ -76,7 +76,7 @@ namespace Talrora.Command
 				}
 				else
 				{
-					b.OnBuildingRepaired();
+					b.OnBuildingRepaired(null);
 				}
 			}
 			else

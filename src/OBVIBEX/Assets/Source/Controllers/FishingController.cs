@@ -86,6 +86,7 @@ namespace Talrora.GameStates.World.Fishing
             if (chunkIndex >= fishingModel.Chunks.Count)
             {
                 logger.Error("chunk index out of range");
+                return null;
             }
             var chunkModel = fishingModel.Chunks[chunkIndex];
             CatchableVO vo = new CatchableVO();

@@ -20,7 +20,7 @@ namespace Talrora.GameStates.World.Actions {
         }
 
         private void OnZoomComplete() {
-            stateMachine.ChangeState(new IdleAction());
+            stateMachine.ChangeState(new IdleAction(), null);
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Core.Logging;
-using Core.Timer;
 using gs.log;
 using Talrora.Managers;
 using UnityEngine;

@@ -133,6 +133,8 @@ namespace Talrora.Social.Competitions
 		public IDictionary<string, object> ToMap()
 		{
 			Dictionary<string, object> mapping = Data.Obj();
+			Data.Set(mapping, TASK_ID_PATH, Id);
+			Data.Set(mapping, TASK_LEVEL_KEY, Level);
 			Data.Set(mapping, DIFFICULTY_PATH, Difficulty.ToString().ToLower());
 			Data.Set(mapping, DURATION_PATH, Core.TimeUtils.TimeSpanToFormattedTime(Duration));
 			Data.Set(mapping, HELP_REWARDS_PATH, HelpRewards);

@@ -247,7 +247,7 @@ namespace Talrora.GameStates.World {
                 AnalyticsManager.TrackEvent(queuedCoinRewardTracking);
             }
 
-            InventoryManager.RemoveConsumedItem(orderRequirements.OrderModel.RequiredGoodId, orderRequirements.OrderModel.RequiredGoodCount, GetTrackingCategory(), GetTrackingSource());
+            InventoryManager.RemoveConsumedItem(orderRequirements.OrderModel.RequiredGoodId, orderRequirements.OrderModel.RequiredGoodCount, GetTrackingCategory(), GetTrackingSource(), null);
 
             List<IDeltaContext> loadEarnedResults = new List<IDeltaContext>();
             loadEarnedResults.Add(PlayerModel.Instance.AddXp((uint) GetRewardXPValue())); 

@@ -85,7 +85,7 @@ namespace Talrora.Command
         {
             if (speechBubble != null)
             {
-                NarrativeSpeechBubbleManager.DestroySpeechBubble(speechBubble, destroyOverlay: true);
+                NarrativeSpeechBubbleManager.DestroySpeechBubble(speechBubble, removeFromList: true);
             }
         }
 

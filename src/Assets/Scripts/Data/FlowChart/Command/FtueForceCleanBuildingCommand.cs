@@ -317,7 +317,7 @@ namespace Talrora.Command
         {
             if (speechBubble != null)
             {
-                NarrativeSpeechBubbleManager.DestroySpeechBubble(speechBubble, destroyOverlay: true);
+                NarrativeSpeechBubbleManager.DestroySpeechBubble(speechBubble, removeFromList: true);
                 speechBubble = null;
             }
         }

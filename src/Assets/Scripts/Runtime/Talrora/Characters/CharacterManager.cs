@@ -4,7 +4,6 @@ using gs.data;
 using Talrora.DataModel;
 using Talrora.GameStates.World;
 using Talrora.GameStates.World.Buildings;
-using Talrora.Rendering.Sprites;
 using Talrora.Utils;
 using Talrora.Managers;
 using Talrora.Tracking;

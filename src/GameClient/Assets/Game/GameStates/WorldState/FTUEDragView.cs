@@ -51,7 +51,7 @@ namespace Talrora.GameStates.World.UI
 			this.dialogAnchoring = dialogAnchoring;
 			CreateNarrativeDialog();
 
-			PanelManager.AddPanel(panel, false);
+			PanelManager.AddPanel(panel, false, false);
 
 			this.eventsThatSuspend = eventsThatSuspend;
 			foreach (string eventThatSuspends in eventsThatSuspend)

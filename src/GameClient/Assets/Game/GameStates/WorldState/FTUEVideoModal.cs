@@ -32,7 +32,7 @@ namespace Talrora.GameStates.World.UI
 
 			this.onContinuePressed = onContinuePressed;
 			Core.InputManager.Instance.BackButtonPressed += OnBackButtonPressed;
-			PanelManager.AddPanel(panel, true);
+			PanelManager.AddPanel(panel, true, false);
 
 			return true;
 		}

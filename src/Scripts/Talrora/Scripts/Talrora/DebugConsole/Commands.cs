@@ -1,14 +1,9 @@
 using Core;
 
-using Core.Crops;
 
-using DataModel;
 
-using DataModel.Buildings.Upgrades;
 
-using DataModel.World;
 
-using GameStates.BuildingMenu.CraftingOrders;
 
 using gs;
 
@@ -23,19 +18,16 @@ using Talrora.Characters;
 
 using Talrora.DataModel;
 
-using Talrora.Facebook;
 
 using Talrora.GameStates.World;
 
 using Talrora.GameStates.World.Buildings;
 
-using Talrora.Maid;
 
 using Talrora.Managers;
 
 using Talrora.Misc;
 
-using Talrora.Rewards;
 
 using Talrora.Utils;
 

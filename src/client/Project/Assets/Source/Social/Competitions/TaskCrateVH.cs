@@ -24,7 +24,7 @@ namespace Talrora.Social
     [SerializeField]
     private AnimatorProxy animProxy;
     [SerializeField]
-    private UI.UIAsyncTexture itemIcon;
+    private Talrora.UI.UIAsyncTexture itemIcon;
     [SerializeField]
     private TextMeshPro quantityLabel;
     [SerializeField]

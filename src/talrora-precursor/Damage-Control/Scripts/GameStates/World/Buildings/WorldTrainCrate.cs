@@ -55,7 +55,7 @@ namespace Talrora.GameStates.World.Buildings
         private AssetLoadProxy rewardItemAssetLoadProxy;
 
         private Animator spriteFillAnimator;
-        private AnimatorProxy spriteFillAnimatorProxy;
+        private Utils.AnimatorProxy spriteFillAnimatorProxy;
         private SpriteRenderer[] fillSprites;
 
         public Action<WorldTrainCar> FillAnimationCompleteEvent;
@@ -70,7 +70,7 @@ namespace Talrora.GameStates.World.Buildings
             animator = GetComponent<Animator>();
 
             spriteFillAnimator = spriteFillContainer.GetComponent<Animator>();
-            spriteFillAnimatorProxy = spriteFillContainer.GetComponent<AnimatorProxy>();
+            spriteFillAnimatorProxy = spriteFillContainer.GetComponent<Utils.AnimatorProxy>();
             fillSprites = spriteFillContainer.GetComponentsInChildren<SpriteRenderer>(true);
             foreach (SpriteRenderer spriteRenderer in fillSprites)
             {

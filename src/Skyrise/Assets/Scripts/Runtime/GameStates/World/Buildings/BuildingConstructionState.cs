@@ -21,7 +21,7 @@ namespace Talrora.GameStates.World.Buildings
         [SerializeField]
         private Animator animationController = null;
         [SerializeField]
-        private AnimatorProxy animatorProxy = null;
+        private Utils.AnimatorProxy animatorProxy = null;
         #endregion
 
         #region Member Variables

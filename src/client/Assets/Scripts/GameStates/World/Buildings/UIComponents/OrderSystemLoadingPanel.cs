@@ -93,7 +93,7 @@ namespace Talrora.GameStates.World
       }
       container.transform.localPosition = localPosition;
       
-      PanelManager.AddPanel(GetComponent<UIPanel>());
+      PanelManager.AddPanel(GetComponent<UIPanel>(), true, false);
     }
 
     public void Dispose()
@@ -177,7 +177,7 @@ namespace Talrora.GameStates.World
         "soft-currency-icon",
         DooberManager.RandomizeUIStartPoint (orderRequirements.PlacementPosition),
         dooberDestination);
-      InventoryManager.RemoveConsumedItem(orderRequirements.RequiredGoodId, orderRequirements.RequiredGoodCount, GetTrackingCategory(), GetTrackingSource());
+      InventoryManager.RemoveConsumedItem(orderRequirements.RequiredGoodId, orderRequirements.RequiredGoodCount, GetTrackingCategory(), GetTrackingSource(), null);
       if (orderRequirements.OrderFilledCallback != null)
       {
         orderRequirements.OrderFilledCallback(orderRequirements.OrderModel);

@@ -148,7 +148,7 @@ namespace Talrora.GameStates.World.Regions
 			return def == null || !(def.BuildingType == "debris");
 		}
 
-		private static List<int> GetBlockFromAnchor(int anchorCellId)
+		internal static List<int> GetBlockFromAnchor(int anchorCellId)
 		{
 			int width = (int)WorldManager.CurrentWorld.WorldSize.width;
 			List<int> list = new List<int>();

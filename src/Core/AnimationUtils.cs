@@ -49,7 +49,7 @@ namespace Core
         /// For every trigger parameter passing <paramref name="filter"/>: sets it when <paramref name="match"/> holds,
         /// resets it otherwise. True when a parameter matched.
         /// </summary>
-        public static bool SetTriggerParameters(Animator animator, Func<AnimatorControllerParameter, bool> filter, Func<AnimatorControllerParameter, bool> match)
+        public static bool SetTriggerParameters(this Animator animator, Func<AnimatorControllerParameter, bool> filter, Func<AnimatorControllerParameter, bool> match)
         {
             bool found = false;
 
@@ -75,7 +75,7 @@ namespace Core
         }
 
         /// <summary>Sets every bool parameter passing <paramref name="filter"/> to whether it matches. True when a parameter matched.</summary>
-        public static bool SetBoolParameters(Animator animator, Func<AnimatorControllerParameter, bool> filter, Func<AnimatorControllerParameter, bool> match)
+        public static bool SetBoolParameters(this Animator animator, Func<AnimatorControllerParameter, bool> filter, Func<AnimatorControllerParameter, bool> match)
         {
             bool found = false;
 

@@ -28,6 +28,12 @@ namespace Core
             return Epoch.AddMilliseconds(timestampMS);
         }
 
+        /// <summary>A timestamp in milliseconds read from data (any number type).</summary>
+        public static DateTime FromTimestampMS(object timestampMS)
+        {
+            return FromTimestampMS(Convert.ToInt64(timestampMS));
+        }
+
         public static long ToTimestamp(DateTime dateTime)
         {
             return (long)(ToUtc(dateTime) - Epoch).TotalSeconds;

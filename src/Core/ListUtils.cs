@@ -15,5 +15,20 @@ namespace Core
             list.Add(item);
             return true;
         }
+
+        /// <summary>Adds each item the list does not hold yet.</summary>
+        public static void AddUniqueRange<T>(this List<T> list, IEnumerable<T> items)
+        {
+            foreach (T item in items)
+            {
+                AddUnique(list, item);
+            }
+        }
+
+        /// <summary>A new list holding the array's items (an empty one for a null array).</summary>
+        public static List<T> ToNewList<T>(this T[] array)
+        {
+            return array == null ? new List<T>() : new List<T>(array);
+        }
     }
 }

@@ -13,9 +13,9 @@ namespace Core
     {
         private static readonly Regex PartRegex = new Regex(@"(\d+(?:\.\d+)?)\s*([wdhms]?)", RegexOptions.IgnoreCase);
 
-        public static long FormattedTimeToSeconds(string formattedTime)
+        public static int FormattedTimeToSeconds(string formattedTime)
         {
-            return (long)FormattedTimeToTimeSpan(formattedTime).TotalSeconds;
+            return (int)FormattedTimeToTimeSpan(formattedTime).TotalSeconds;
         }
 
         public static TimeSpan FormattedTimeToTimeSpan(string formattedTime)

@@ -21,6 +21,37 @@ namespace Core
         }
 
         /// <summary>
+        /// Sets the camera's viewport rect to the screen area the widget covers, as seen by the UI camera
+        /// that draws the widget's layer, so the camera renders inside the widget.
+        /// </summary>
+        public static void SetCameraViewportToWidgetBounds(UIWidget widget, Camera camera)
+        {
+            if (widget == null || camera == null)
+            {
+                return;
+            }
+
+            Camera uiCamera = NGUITools.FindCameraForLayer(widget.gameObject.layer);
+            if (uiCamera == null)
+            {
+                return;
+            }
+
+            Vector3[] corners = widget.worldCorners;
+            Vector3 min = uiCamera.WorldToViewportPoint(corners[0]);
+            Vector3 max = min;
+
+            for (int i = 1; i < corners.Length; i++)
+            {
+                Vector3 point = uiCamera.WorldToViewportPoint(corners[i]);
+                min = Vector3.Min(min, point);
+                max = Vector3.Max(max, point);
+            }
+
+            camera.rect = new Rect(min.x, min.y, max.x - min.x, max.y - min.y);
+        }
+
+        /// <summary>
         /// Makes the label's widget follow the size of its text: in width and height, or in height only
         /// (NGUI resizes a label to its printed text per its overflow method).
         /// </summary>

@@ -49,7 +49,7 @@ namespace Talrora.Social.Inbox
                     Sender      = Sender.FromJson(json),
                     Message     = Data.Get<string>(json, MESSAGE_PATH),
                     SentTimeUtc = DateUtils.FromTimestampMS(Data.Get<long>(json, TIMESTAMP_PATH)),
-                    Gift        = Gift.FromJson(Data.Get<object>(json, GIFT_ROOT_PATH))
+                    Gift        = Gift.FromJson(Data.Opt<object>(json, GIFT_ROOT_PATH, null))
                 };
             }
             catch (Exception e)

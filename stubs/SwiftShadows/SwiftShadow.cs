@@ -1,5 +1,5 @@
 // Stand-in for LostPolygon Swift Shadows (LostPolygon.SwiftShadows.SwiftShadow): a blob-shadow renderer part.
-// Nothing is drawn: it keeps its settings and whether it is registered with the shadow manager.
+// Nothing is drawn: it keeps its settings and registers itself with the ShadowManager.
 // (The package's Internal.Link struct is a first-commit file.)
 using UnityEngine;
 
@@ -31,6 +31,7 @@ namespace LostPolygon.SwiftShadows
 		public void RegisterShadow(bool forceRecalculate = true)
 		{
 			IsRegistered = true;
+			ShadowManager.Instance.RegisterShadow(this);
 			if (forceRecalculate)
 			{
 				RecalculateShadow();
@@ -40,6 +41,7 @@ namespace LostPolygon.SwiftShadows
 		public void UnregisterShadow()
 		{
 			IsRegistered = false;
+			ShadowManager.Instance.UnregisterShadow(this);
 		}
 
 		public void RecalculateShadow()

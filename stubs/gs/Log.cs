@@ -20,11 +20,6 @@ namespace gs.log
 		OFF = 5
 	}
 
-	/// <summary>The SDK's default logger name holder (GetLogger&lt;DefaultLogger&gt;()).</summary>
-	public class DefaultLogger
-	{
-	}
-
 	public class Logger
 	{
 		public string Name { get; private set; }

@@ -38,6 +38,7 @@ namespace Talrora.Social
             if(!vh.Data.TryGet("clanid", out clanId))
             {
                 vh.Hide();
+                return;
             }
             targetClanProxy = ClientClanManager.GetClanProxy(clanId);
             targetClanProxy.OnUpdate += UpdateContent;
@@ -91,6 +92,7 @@ namespace Talrora.Social
         {
             if (!targetClanProxy.Initialized)
             {
+                ClientClanManager.UpdateClanProxy(targetClanProxy.ClanId);
                 return;
             }
 

@@ -46,7 +46,7 @@ namespace Talrora.DataModel
 			string time;
 			if (TryGetConfigProperty(TIME_TO_BUILD_KEY, out time, true))
 			{
-				cachedBaseTimeToBuild = (int)Core.TimeUtils.FormattedTimeToSeconds(time);
+				cachedBaseTimeToBuild = Core.TimeUtils.FormattedTimeToSeconds(time);
 			}
 
 			Dictionary<string, object> ingredients = Data.Opt<Dictionary<string, object>>(Config, INGREDIENTS_KEY, null);
@@ -70,7 +70,7 @@ namespace Talrora.DataModel
 		}
 
 		public int BaseTimeToBuild { get { return cachedBaseTimeToBuild; } }
-		public IDictionary<string, long> IngredientsRequirement { get { return cachedIngredients; } }
+		public Dictionary<string, long> IngredientsRequirement { get { return cachedIngredients; } }
 		public string RequiredBuildingGroup { get { return cachedRequiredBuildingGroup; } }
 		public uint RequiredBuildingTier { get { return cachedRequiredBuildingTier; } }
 		public int RequiredAccountLevel { get { return cachedRequiredAccountLevel; } }

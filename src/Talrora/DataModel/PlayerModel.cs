@@ -214,15 +214,22 @@ namespace Talrora.DataModel
 
 		/// <summary>
 		/// Removes currency if the balance covers it; returns the unapplied context, or null if it can't be afforded.
+		/// The tracking, if given, is sent when the currency is spent.
 		/// </summary>
-		public CurrencyDeltaContext CurrencyConsume(string currencyId, int amount)
+		public CurrencyDeltaContext CurrencyConsume(string currencyId, int amount, AnalyticsTracking currencyTracking = null)
 		{
 			int oldValue = CurrencyBalance(currencyId);
 			if (amount < 0 || oldValue < amount)
 			{
 				return null;
 			}
-			return SetCurrency(currencyId, null, oldValue, oldValue - amount);
+			CurrencyDeltaContext context = SetCurrency(currencyId, null, oldValue, oldValue - amount);
+
+			if (currencyTracking != null)
+			{
+				AnalyticsManager.TrackEvent(currencyTracking);
+			}
+			return context;
 		}
 
 		private CurrencyDeltaContext SetCurrency(string currencyId, string currencySubtype, int oldValue, int newValue)

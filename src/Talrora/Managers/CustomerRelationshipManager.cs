@@ -3,8 +3,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Core;
-using Core.Locale;
-using Core.MovieClips.Sprites;
 using gs;
 using gs.crm;
 using gs.data;
@@ -14,13 +12,8 @@ using Talrora.DataModel;
 using Talrora.GameStates.World;
 using Talrora.UI;
 using Talrora.Utils;
-using Talrora.Utils.PostProcessing;
-using Core.Spine;
-using Talrora.UI.LootTables;
 using Facebook.Unity;
-using Talrora.Ads;
 using Talrora.Social.Facebook;
-using Talrora.Social.SocialFrame;
 using UnityEngine.Purchasing;
 
 namespace Talrora.Managers
@@ -355,7 +348,7 @@ namespace Talrora.Managers
 
                 case LINK_TYPE_STORE_IAP:
                 case LINK_TYPE_STORE_COIN:
-                    IAPShopMenu.Show();
+                    IAPShopMenu.Show(null);
                     break;
 
                 case LINK_TYPE_INBOX:

@@ -6,10 +6,7 @@ using Talrora.DataModel;
 using Talrora.GameStates;
 using Talrora.GameStates.World.Doobers;
 using Talrora.GameStates.World;
-using Talrora.Utils.PostProcessing;
-using Talrora.UI.BubblePanel;
 using Talrora.Analytics;
-using Talrora.Session;
 
 namespace Talrora.Managers
 {

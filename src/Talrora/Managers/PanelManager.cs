@@ -1,15 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
-using Talrora.Screens;
-using Talrora.Utils.Gui;
 using Talrora.UI.Popup;
-using Talrora.InitSteps;
 using Talrora.UI;
-using Talrora.Core.ServiceLocator;
-using Talrora.Controllers;
-using Talrora.Data;
-using Talrora.EventMessages;
 using Talrora.DataModel;
 using gs.log;
 using Talrora.Utils;

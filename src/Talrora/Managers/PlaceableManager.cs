@@ -6,8 +6,6 @@ using gs.log;
 using Talrora.Utils;
 using Talrora.DataModel;
 using Core.AssetManager;
-using Talrora.Core.Managers;
-using Talrora.Controllers;
 using System.Linq;
 using Talrora.Tracking;
 

@@ -161,7 +161,7 @@ namespace Talrora.Managers
 
         public static PlaceableSpawnerDef GetSpawnerDef(String spawnerDefId)
         {
-            if (!placeableSpawnerDefMap.ContainsKey(spawnerDefId))
+            if (spawnerDefId == null || !placeableSpawnerDefMap.ContainsKey(spawnerDefId))
             {
                 return null;
             }

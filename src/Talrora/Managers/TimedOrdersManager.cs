@@ -88,10 +88,10 @@ namespace Talrora.Managers
 			curveDef = null;
 		}
 
-		/// <summary>Starts a new timed order when one is ready: draws its order sets and starts its timer.</summary>
-		public void StartTimedOrder()
+		/// <summary>Draws new order sets for the player's level, unless the model has some (or forced).</summary>
+		public void CreateTimedOrdersModel(bool forceRecreateModel = false)
 		{
-			if (TimedOrdersModel == null || curveDef == null || TimedOrdersModel.TimedOrderState != TimedOrdersModel.TimedOrderStates.READY)
+			if (TimedOrdersModel == null || curveDef == null || (!forceRecreateModel && TimedOrdersModel.OrderSetModels.Count > 0))
 			{
 				return;
 			}
@@ -103,8 +103,22 @@ namespace Talrora.Managers
 				orderSetsData.Add("order_set_" + (i + 1), CreateOrderSetData(entries[i]));
 			}
 
-			Data.Del(TimedOrdersModel.State, TimedOrdersModel.ORDER_SETS_KEY);
-			TimedOrdersModel.CreateStateData(Data.Obj("orderSetsData", orderSetsData));
+			TimedOrderStatesKeep(() =>
+			{
+				Data.Del(TimedOrdersModel.State, TimedOrdersModel.ORDER_SETS_KEY);
+				TimedOrdersModel.CreateStateData(Data.Obj("orderSetsData", orderSetsData));
+			});
+		}
+
+		/// <summary>Starts a new timed order when one is ready: draws its order sets and starts its timer.</summary>
+		public void StartTimedOrder()
+		{
+			if (TimedOrdersModel == null || curveDef == null || TimedOrdersModel.TimedOrderState != TimedOrdersModel.TimedOrderStates.READY)
+			{
+				return;
+			}
+
+			CreateTimedOrdersModel(true);
 			TimedOrdersModel.TimedOrderState = TimedOrdersModel.TimedOrderStates.ACTIVE;
 			SetTimer(WorldTimerManager.CreateTimer(GetGlobalSeconds(DURATION_GLOBAL_KEY, DEFAULT_DURATION), OnTimedOrderTimeUp));
 			UpdateOrderSetStates();
@@ -116,6 +130,14 @@ namespace Talrora.Managers
 				TimedOrdersStartedEvent();
 			}
 			DispatchModified();
+		}
+
+		/// <summary>CreateStateData resets the order's state to READY; the current state is kept.</summary>
+		private void TimedOrderStatesKeep(Action createStateData)
+		{
+			TimedOrdersModel.TimedOrderStates state = TimedOrdersModel.TimedOrderState;
+			createStateData();
+			TimedOrdersModel.TimedOrderState = state;
 		}
 
 		/// <summary>Marks the filled order set and opens the next one for loading.</summary>

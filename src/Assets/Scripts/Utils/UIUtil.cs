@@ -370,7 +370,7 @@ namespace Talrora.Utils
         {
             PopupManager.Queue.Push("generic", null, null,
                                        new PropertyContainer(
-                "isModel", true,
+                "isModal", true,
                 "numButtons", 1,
                 "titleText", LocalizationUtils.Get("title-facebook-error"),
                 "bodyText", LocalizationUtils.Get(bodyStringLocId),

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Core.Net;
 using gs;
 
 namespace Talrora.Managers

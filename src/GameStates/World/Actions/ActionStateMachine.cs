@@ -1,9 +1,7 @@
 using System;
 using Core;
-using Currency;
 using gs;
 using Talrora.GameStates.World.Buildings;
-using Talrora.World;
 using UnityEngine;
 
 namespace Talrora.GameStates.World.Actions

@@ -5,7 +5,6 @@ using UnityEngine;
 using Talrora.Characters;
 using Talrora.DataModel;
 using Talrora.DataModel.Fishing;
-using Talrora.Utils.Debugging;
 using Core;
 using Talrora.GameStates.World.Buildings;
 using gs;

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Talrora.Social.Clans;
 using Core.JSON;
+using Core.Utils;
 
 namespace Talrora.Social.Competitions {
     public class ClanCompetitionsData : IMappable

@@ -664,7 +664,7 @@ namespace Talrora.GameStates.World
             PlayerModel.Instance.CurrencyConsume("premium", cost).Apply();
             ProductionBuilding productionBuilding = building as ProductionBuilding;
             AnalyticsManager.TrackEvent(new ItemHurryTracking(productionBuilding.ActiveGoodId, 1, "Gems", cost, productionBuilding.Model.BuildingDef.BuildingType, productionBuilding.Model.BuildingDef.Id));
-            Tracking.ActionTracker.Track(Tracking.ActionTracker.ConstructPath(productionBuilding.ActiveGoodId, "goodrushed"));
+            Tracking.ActionTracker.Track(Tracking.ActionTracker.ConstructPath(productionBuilding.ActiveGoodId, "goodrushed"), 1);
             productionBuilding.ForceCompleteActiveGood();
             if (cost > 0)
             {

@@ -181,7 +181,7 @@ namespace Talrora.Social
                     cdm.Reset();
                 }
 
-                return;
+                if (!cdm.IsLoaded) return;
             }
 
             base.Show();

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using gs;
 using gs.log;
+using Talrora.Utils;
 
 namespace Talrora.Managers
 {

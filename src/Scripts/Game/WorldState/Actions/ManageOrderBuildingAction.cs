@@ -327,7 +327,7 @@ public class ManageTimedOrdersBuildingAction : ManageBuildingAction {
 	{	
 		var timedOrderModel = TimedOrdersManager.Instance.TimedOrdersModel;
 		if(timedOrderModel.TimedOrderState == TimedOrdersModel.TimedOrderStates.COOLDOWN ||
-			timedOrderModel.TimedOrderState == TimedOrdersModel.TimedOrderStates.NONE)
+			timedOrderModel.TimedOrderState == TimedOrdersModel.TimedOrderStates.READY)
 		{
 			DestroyLoadingPanel();
 		}

@@ -554,7 +554,7 @@ namespace Talrora.Social
         private void OnClanInfoClosed()
         {
             clanInfo.Dispose();
-            GameObject.Destroy (clanInfo);
+            GameObject.Destroy (clanInfo.gameObject);
             clanInfo = null;
             
             socialHub.gameObject.SetActive (true);

@@ -51,7 +51,7 @@ namespace Talrora.GameStates.World.Actions
 			
 			this.DestroyFarmBuildingMenu();
 			
-			this.Owner.Container.ShowHud(shouldShow:true, animate:false);
+			this.Owner.Container.ShowHud(includeCurrency:true, immediate:true);
 			
 			if(this.harvestTool != null)
 			{
@@ -178,7 +178,7 @@ namespace Talrora.GameStates.World.Actions
 					DooberManager.Instance.AddXPDoober(xpContext,
 					                                   null,
 					                                   "xp-icon",
-					                                   from:DooberManager.RandomizeUIStartPoint(farmPlotUISpace));
+					                                   startPosUIWorldSpace:DooberManager.RandomizeUIStartPoint(farmPlotUISpace));
 
 					// Goods
 					DooberManager.Instance.AddGoodsDoober(goodDef.Id, 

@@ -16,7 +16,7 @@ namespace Talrora.GameStates.World.Actions
 		{
 			base.OnEnter();
 			
-			Owner.Container.HideHud(animateInventory:false, animateDobbers:false);
+			Owner.Container.HideHud();
 			
 			FarmPlot plot = this.stateData.Get<FarmPlot>(STATE_DATA_FARM_PLOT_KEY);
 			switch(plot.Model.PlotState)

@@ -57,7 +57,7 @@ namespace Talrora.GameStates.World.Actions
 			
 			this.DestroyFarmBuildingMenu();
 			
-			this.Owner.Container.ShowHud(shouldShow:true, animate:false);
+			this.Owner.Container.ShowHud(includeCurrency:true, immediate:true);
 			
 			if(this.harvestableToPlant != null)
 			{
@@ -99,7 +99,7 @@ namespace Talrora.GameStates.World.Actions
 				this.farmBuildingMenu.gameObject.SetActive(false);
 			}
 
-			this.Owner.Container.HideHud(animateInventory:false, animateDobbers:false);
+			this.Owner.Container.HideHud();
 			
 			GlobalEventDispatcher.DispatchEvent("FARMING_CROP_SELECTED", null);
 		}
@@ -197,6 +197,7 @@ namespace Talrora.GameStates.World.Actions
 						});
 
 					harvestablePlantingData["costCurrencyType"] = "premium";
+					harvestablePlantingData["costCurrencyAmount"] = (long)premiumCurrencyCost;
 					queuedTracking = new BuyMissingCoinsTracking(harvestableDef.Id, 1, "Gems", (int)softCurrencyMissing, this.selectedFarmPlot.Owner.Model.BuildingDef.BuildingType);
 
 					UIUtil.ShowMissingResourcesPopup(premiumCurrencyCost, new List<ResourceItem>(){
@@ -213,6 +214,7 @@ namespace Talrora.GameStates.World.Actions
 
 		private void PlantIfHaveAvailablePremiumCurrency(BasePopup popup)
 		{
+			this.harvestableToPlant.DragDropItem.enabled = true;
 			long amount = (long)this.harvestablePlantingData["costCurrencyAmount"];
 			if(UIUtil.PremiumCurrencyAvailable(amount))
 			{
@@ -233,7 +235,7 @@ namespace Talrora.GameStates.World.Actions
 			string harvestableGoodId = (string)this.harvestablePlantingData["harvestableGoodId"];
 
 			// Tell plot to plant, start grow timer
-			targetFarmPlot.PlantGood(harvestableGoodId, queueTimer:!lockUntilAllPlotsFilled);
+			targetFarmPlot.PlantGood(harvestableGoodId, startTimer:!lockUntilAllPlotsFilled);
 
 			// track planting
 			ActionTracker.Track(ActionTracker.ConstructPath(harvestableGoodId, "goodplanted"), 1);

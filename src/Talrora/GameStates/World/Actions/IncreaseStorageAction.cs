@@ -21,6 +21,7 @@ namespace Talrora.GameStates.World.Actions {
         }
 
         public override void OnExit() {
+            base.OnExit();
             if (increaseStorageMenu != null) {
                 increaseStorageMenu.Dispose();
                 UnityEngine.Object.Destroy(increaseStorageMenu.gameObject);

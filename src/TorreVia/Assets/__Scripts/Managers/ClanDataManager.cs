@@ -7,7 +7,6 @@ using Talrora.DataModel.Clans;
 using Talrora.GameStates.World;
 using Talrora.Social.Competitions;
 using Talrora.Utils;
-using ngs.chat.data;
 using System;
 using System.Collections.Generic;
 using System.Linq;

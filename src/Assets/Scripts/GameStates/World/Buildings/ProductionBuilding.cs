@@ -2,8 +2,6 @@ using UnityEngine;
 using CinemaDirector;
 using System.Collections.Generic;
 using Core;
-using Talrora.Animation;
-using Talrora.AssetManagement;
 using Talrora.DataModel;
 using Talrora.DataModel.Buildings;
 using Talrora.Managers;

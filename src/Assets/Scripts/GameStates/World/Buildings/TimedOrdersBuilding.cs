@@ -81,7 +81,7 @@ namespace Talrora.GameStates.World.Buildings
 			{
 				for (int i = 0; i < timedOrdersModel.OrderSetModels.Count; i++)
 				{
-					if (timedOrdersModel.OrderSetModels[i].OrderSetState == TimedOrdersOrderSetModel.States.FILLED)
+					if (timedOrdersModel.OrderSetModels[i].OrderSetState == TimedOrdersOrderSetModel.States.Filled)
 					{
 						tempCooldownObject.gameObject.SetActive(false);
 						string animName = string.Format(ANIM_BAY_OPEN_IDLE, timedOrdersModel.OrderSetModels[i].Id);

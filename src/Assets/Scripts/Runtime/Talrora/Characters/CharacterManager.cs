@@ -18,7 +18,7 @@ namespace Talrora.Characters
 	{
 		public const string CHARACTER_KEY = "characters";
 		
-		private static gs.log.Logger logger = LoggerFactory.GetLogger<gs.log.DefaultLogger>();
+		private static gs.log.Logger logger = LoggerFactory.GetLogger<DefaultLogger>();
 
 		public const string CHARACTER_ROOT_TRANSFORM = "Characters";
 		public const string CHARACTER_PREFAB_PATH = "Runtime/Characters/CharacterContainer";

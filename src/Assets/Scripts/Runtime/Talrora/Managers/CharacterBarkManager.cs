@@ -4,7 +4,6 @@ using gs.data;
 using Talrora.Characters;
 using Talrora.DataModel;
 using Talrora.GameStates.World;
-using Talrora.GameStates.World.Controllers;
 using Talrora.Utils;
 using System.Collections.Generic;
 using UnityEngine;

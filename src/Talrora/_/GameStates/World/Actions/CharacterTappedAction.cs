@@ -39,7 +39,7 @@ namespace Talrora.GameStates.World.Actions
                 Character char2 = CharacterManager.GetCharacter(charDef.Id);
                 if(char2 != null)
                 {
-                    char2.Jiggle();
+                    char2.Jiggle(null);
                 }
             }
 		}

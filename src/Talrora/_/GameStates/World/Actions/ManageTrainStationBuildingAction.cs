@@ -2,7 +2,6 @@ using Talrora.Characters;
 using Talrora.GameStates.World;
 using Talrora.GameStates.World.Buildings;
 using Talrora.Managers;
-using Talrora.Tutorial;
 using Talrora.Utils;
 using Talrora.DataModel;
 using Talrora.Analytics;
@@ -72,7 +71,7 @@ namespace Talrora.GameStates.World.Actions
 						return;
 					}
 				}
-				else if (SelectedTrainCar.ParentTrain.TrainModel.TrainState == TrainModel.TrainStates.ORDER)
+				else if (SelectedTrainCar.ParentTrain.TrainModel.TrainState == TrainModel.TrainStates.REQUEST)
 				{
 					// we're tapping on a train that's leaving with an order, so just jiggle the car to indicate that it cannot be selected
 					if (SelectedTrainCar.TrainCarModel.Filled)
@@ -142,7 +141,7 @@ namespace Talrora.GameStates.World.Actions
 				}
 
 				// if we tap on a train that's waiting for orders...
-				if(trainCar.ParentTrain.TrainModel.TrainState == TrainModel.TrainStates.ORDER)
+				if(trainCar.ParentTrain.TrainModel.TrainState == TrainModel.TrainStates.REQUEST)
 				{
 					// ...and it hasn't already been filled...
 					if (!trainCar.TrainCarModel.Filled)

@@ -1,5 +1,4 @@
 using Talrora.GameStates.World;
-using Talrora.Tutorial;
 using Talrora.DataModel;
 using Talrora.Analytics;
 using UnityEngine;

@@ -333,7 +333,7 @@ namespace Talrora.Social
                     var startedTask = (Task)eventData;
                     if (startedTask != null)
                     {
-                        var startedTaskIndex = CompetitionDataManager.Instance.State.TaskChoices.IndexOf(startedTask);
+                        var startedTaskIndex = ObjectUtils.IndexOf(CompetitionDataManager.Instance.State.TaskChoices, startedTask);
                         if (startedTaskIndex != -1)
                         {
                             var animName = this.taskContent.selectableAnimator.GetTaskSelectAnim(startedTaskIndex);

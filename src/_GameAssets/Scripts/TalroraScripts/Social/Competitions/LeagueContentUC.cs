@@ -60,7 +60,7 @@ namespace Talrora.Social
                 OnClanInfoHidden();
 
                 this.clanInfo.Dispose();
-                GameObject.Destroy(this.clanInfo);
+                GameObject.Destroy(this.clanInfo.gameObject);
                 this.clanInfo = null;
             }
 

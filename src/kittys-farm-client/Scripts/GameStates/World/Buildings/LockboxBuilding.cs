@@ -1,7 +1,6 @@
 using UnityEngine;
 using Talrora.DataModel;
 using Talrora.DataModel.Buildings;
-using Talrora.DataModel.Placeables;
 using Talrora.Managers;
 using Talrora.Analytics;
 using Talrora.Tracking;

@@ -1,7 +1,6 @@
 namespace Talrora.GameStates.World.Actions
 {
 	using UnityEngine;
-	using Talrora.Cameras;
 	using Core;
 	using Talrora.Utils;
 	using Talrora.DataModel;
@@ -76,7 +75,7 @@ namespace Talrora.GameStates.World.Actions
 			propertyContainer.Add("placeableShopItemDefId", placeableShopItem.ShopItemVO.ShopItemDef.Id);
 			propertyContainer.Add("hasPlaceableInStorage", hasPlaceableInStorage);
 			
-			this.stateMachine.ChangeState(new Talrora.GameStates.World.Actions.EditPlaceableAction(), propertyContainer);
+			this.stateMachine.ChangeState(new Talrora.GameStates.World.Actions.EditPlaceableAction(), propertyContainer, false);
 		}
 
 		public override void OnInputEvent(InputEvents inputEvent, InputManager.InputEventInfo inputEventInfo)

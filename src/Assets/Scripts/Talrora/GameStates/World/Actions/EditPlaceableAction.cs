@@ -1,7 +1,6 @@
 namespace Talrora.GameStates.World.Actions
 {
 	using UnityEngine;
-	using Talrora.Cameras;
 	using Core;
 	using Talrora.DataModel;
 	using Talrora.Managers;
@@ -492,7 +491,7 @@ namespace Talrora.GameStates.World.Actions
 					{
 						this.stateMachine.ChangeState(
 							new Talrora.GameStates.World.Actions.ManageConstructingBuildingAction(), 
-							new PropertyContainer("building", this.placeable.Building)
+							new PropertyContainer("building", this.placeable.Building), false
 						);
 
 						GlobalEventDispatcher.DispatchEvent("BUILDING_PLACED_IN_WORLD", placeable.Building.Model.Id);

@@ -76,12 +76,12 @@ namespace Talrora.GameStates.World.Actions
 		
 		private void OnNavigatedToDestination()
 		{
-			Owner.StateMachine.ChangeState(new KittenIdleAction());
+			Owner.StateMachine.ChangeState(new KittenIdleAction(), null);
 		}
 		
 		private void OnNavigationPathInvalid()
 		{
-			Owner.StateMachine.ChangeState(new KittenIdleAction());
+			Owner.StateMachine.ChangeState(new KittenIdleAction(), null);
 		}
 		
 		private bool FindRandomDestination(out Vector3 targetDestination)

@@ -17,7 +17,7 @@ namespace Talrora.GameStates.World.Actions
 			base.OnEnter();
 
 			this.kitten = this.stateData.Get<Kitten>("kitten");
-			this.kitten.StateMachine.PushState(new Talrora.GameStates.World.Actions.KittenClickedAction());
+			this.kitten.StateMachine.PushState(new Talrora.GameStates.World.Actions.KittenClickedAction(), null);
 
 			// Focus on camera onto kitten
 			WorldCamera.ActiveInstance.FocusOnTarget(this.kitten.TrackingNode.position);

@@ -5,7 +5,6 @@ namespace Talrora.GameStates.World.Actions
 	using Core;
 	using Talrora.DataModel;
 	using Talrora.Managers;
-	using Talrora.Cameras;
 	
 	public class QuestDetailsAction : BaseAction
 	{

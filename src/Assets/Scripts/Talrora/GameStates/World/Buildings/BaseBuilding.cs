@@ -686,6 +686,7 @@ namespace Talrora.GameStates.World.Buildings
 		public void ShowBuildingRepairToIdleEffect()
 		{
 			StopBuildingRepairVisual(buildingRepairedVisualProxy);
+			buildingRepairedVisualProxy = null;
 			placeable.PlayAnimation(ANIM_IDLE);
 			Jiggle(null);
 			LoadAndPlayParticleSystem(BUILDING_UNWRAP_PARTICLE_SYSTEM_ASSET_ID);

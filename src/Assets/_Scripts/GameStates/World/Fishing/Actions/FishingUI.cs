@@ -63,7 +63,7 @@ namespace Talrora.GameStates.World.Fishing
             this.fishingAction = fishingAction;
             fishMarkers = new List<RevealedFishMarker>();
 
-			Core.NGUITools.SetCameraViewportToWidgetBounds(gameView, fishingAction.FishingView3D.FishingCamera);
+			Core.WidgetUtils.SetCameraViewportToWidgetBounds(gameView, fishingAction.FishingView3D.FishingCamera);
 
 			// Set up the a tool layout to automatically rearrange the tool elements
 			toolLayout.sorting = UILayout.Sorting.Custom;

@@ -6,7 +6,7 @@ namespace Talrora.GameStates.World.Buildings
 	using Core;
 	using Core.AssetManager;
 	using TMPro;
-	using UI.State;
+	using Talrora.UI.State;
 	using UnityEngine;
 	using Utils;
 
@@ -77,7 +77,7 @@ namespace Talrora.GameStates.World.Buildings
 
 		private Animator spriteFillAnimator;
 
-		private AnimatorProxy spriteFillAnimatorProxy;
+		private Utils.AnimatorProxy spriteFillAnimatorProxy;
 
 		private SpriteRenderer[] fillSprites;
 
@@ -119,7 +119,7 @@ namespace Talrora.GameStates.World.Buildings
 			boxCollider = GetComponentInChildren<BoxCollider>(true);
 
 			spriteFillAnimator = spriteFillContainer.GetComponent<Animator>();
-			spriteFillAnimatorProxy = spriteFillContainer.GetComponent<AnimatorProxy>();
+			spriteFillAnimatorProxy = spriteFillContainer.GetComponent<Utils.AnimatorProxy>();
 			fillSprites = spriteFillContainer.GetComponentsInChildren<SpriteRenderer>(true);
 
 			if (timedOrderCargoModel.Filled)

@@ -39,7 +39,7 @@ namespace Talrora.Social.Competitions.Exceptions
 		/// <param name="errorData">Data about the error.</param>
 		public IdCreationFailedException(object errorData) : base(errorData)
 		{
-			Type = (ObjectType)Data.Opt<int>(errorData, OBJECT_TYPE_PATH, (int)ObjectType.Unknown);
+			Type = (ObjectType)gs.data.Data.Opt<int>(errorData, OBJECT_TYPE_PATH, (int)ObjectType.Unknown);
 		}
 	}
 }

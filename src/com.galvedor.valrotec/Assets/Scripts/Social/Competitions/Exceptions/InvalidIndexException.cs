@@ -27,7 +27,7 @@ namespace Talrora.Social.Competitions.Exceptions
 		/// <param name="errorData">Data about the error.</param>
 		public InvalidIndexException(object errorData) : base(errorData)
 		{
-			Index = Data.Opt<int>(errorData, INDEX_PATH, 0);
+			Index = gs.data.Data.Opt<int>(errorData, INDEX_PATH, 0);
 		}
 	}
 }

@@ -26,7 +26,7 @@ namespace Talrora.Social.Competitions.Exceptions
 		/// <param name="errorData">Data about the error.</param>
 		public PlayerNotParticipatingException(object errorData) : base(errorData)
 		{
-			Id = Data.Opt<string>(errorData, ID_PATH, null);
+			Id = gs.data.Data.Opt<string>(errorData, ID_PATH, null);
 		}
 	}
 }

@@ -6,12 +6,10 @@ using Talrora.GameStates.World.Jiggle;
 using Talrora.GameStates.World.Regions;
 using Talrora.Managers;
 using Talrora.Misc;
-using Talrora.Terrain;
 using Talrora.Utils;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 namespace Talrora.GameStates.World.Actions {
     public abstract class BaseAction : Core.State<WorldState>,
@@ -463,7 +461,7 @@ namespace Talrora.GameStates.World.Actions {
                     }
 
                     if (engine != null) {
-                        if (engine.ParentTrain.TrainModel.TrainState == Talrora.DataModel.TrainModel.TrainStates.READY) {
+                        if (engine.ParentTrain.TrainModel.TrainState == Talrora.DataModel.TrainModel.TrainStates.REQUEST) {
                             foreach (WorldTrainCar wtc in engine.ParentTrain.TrainCars) {
                                 if (!wtc.TrainCarModel.Filled) {
                                     rewardTrainCar = wtc;
@@ -561,7 +559,7 @@ namespace Talrora.GameStates.World.Actions {
                     return false;
                 }
 
-                Cell gridCell = grid.GetCellAtWorldPosition(raycastHit.point);
+                ICell gridCell = grid.GetCellAtWorldPosition(raycastHit.point);
                 if (gridCell == null) {
                     return false;
                 }
@@ -574,7 +572,7 @@ namespace Talrora.GameStates.World.Actions {
             if (stateMachine.CurrentState is IdleAction) {
                 stateMachine.PushState(action, properties);
             } else {
-                stateMachine.ChangeState(action, properties);
+                stateMachine.ChangeState(action, properties, false);
             }
         }
 

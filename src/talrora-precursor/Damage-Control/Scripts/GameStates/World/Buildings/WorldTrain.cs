@@ -25,7 +25,7 @@ namespace Talrora.GameStates.World.Buildings
         public const string ANIM_REQUEST_TO_REWARD = "request_to_reward";
         public const string ANIM_REWARD_TO_REQUEST = "reward_to_request";
 
-        private static gs.log.Logger logger = LoggerFactory.GetLogger<DefaultLogger>();
+        private static gs.log.Logger logger = LoggerFactory.GetLogger<Utils.DefaultLogger>();
 
         [SerializeField]
         private float trainTweenTime = 4f;
@@ -252,7 +252,7 @@ namespace Talrora.GameStates.World.Buildings
         {
             currentAnimationTValue = GetAnimationStopTValue();
 
-            if (trainModel.TrainState == TrainModel.TrainStateType.REQUEST)
+            if (trainModel.TrainState == TrainModel.TrainStates.REQUEST)
             {
                 PlayTweenedAnimation(ANIM_REQUEST_TO_REWARD, currentAnimationTValue);
             }
@@ -328,7 +328,7 @@ namespace Talrora.GameStates.World.Buildings
 
         public float GetAnimationStopTValue()
         {
-            if (trainModel.TrainState == TrainModel.TrainStateType.REQUEST)
+            if (trainModel.TrainState == TrainModel.TrainStates.REQUEST)
             {
                 return requestTrainStopAnimationTValues[trainModel.TrainCarModels.Count - 1];
             }

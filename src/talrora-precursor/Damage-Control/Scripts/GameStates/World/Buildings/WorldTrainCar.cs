@@ -180,7 +180,7 @@ namespace Talrora.GameStates.World.Buildings
                 return;
             }
 
-            if (trainCarModel.RequiredGoodId == itemId && parentTrain.TrainModel.TrainState == TrainModel.TrainStateType.REQUEST && !trainCarModel.Filled)
+            if (trainCarModel.RequiredGoodId == itemId && parentTrain.TrainModel.TrainState == TrainModel.TrainStates.REQUEST && !trainCarModel.Filled)
             {
                 crate.UpdateOrderRequirement(trainCarModel);
             }

@@ -77,7 +77,7 @@ namespace Talrora.GameStates.World.Buildings
                 spriteRenderer.sprite = null;
             }
 
-            if (trainCarModel.TrainModel.TrainState == TrainModel.TrainStateType.REQUEST)
+            if (trainCarModel.TrainModel.TrainState == TrainModel.TrainStates.REQUEST)
             {
                 if (trainCarModel.Filled)
                 {

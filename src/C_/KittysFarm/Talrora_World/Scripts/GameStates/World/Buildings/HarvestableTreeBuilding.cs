@@ -4,14 +4,11 @@ using Core;
 using UnityEngine;
 using Talrora.DataModel;
 using Talrora.DataModel.Buildings;
-using Talrora.DataModel.Kittens;
 using Talrora.Managers;
 using Talrora.UI;
 using Talrora.UI.State;
-using Talrora.UI.StateData;
 using Talrora.Analytics;
 using Talrora.Tracking;
-using Talrora.Utility;
 
 namespace Talrora.GameStates.World.Buildings
 {

@@ -1,5 +1,4 @@
 using Talrora.DataModel.Buildings;
-using Talrora.GameStates.World.States;
 
 namespace Talrora.GameStates.World.Buildings
 {

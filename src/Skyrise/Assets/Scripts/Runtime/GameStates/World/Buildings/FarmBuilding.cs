@@ -1,7 +1,5 @@
-using Talrora.Assets;
 using Talrora.DataModel;
 using Talrora.DataModel.Buildings;
-using Talrora.GameStates.World.Popups;
 using Talrora.Managers;
 using System.Linq;
 using UnityEngine;
@@ -77,6 +75,7 @@ namespace Talrora.GameStates.World.Buildings
                 farmPlot.FarmPlotGrownEvent -= OnFarmPlotGrown;
                 farmPlot.FarmPlotPlantedEvent -= OnFarmPlotPlanted;
             }
+            base.Dispose();
         }
         #endregion
 

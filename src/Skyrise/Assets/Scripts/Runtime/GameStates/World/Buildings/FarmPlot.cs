@@ -1,5 +1,6 @@
 using Core;
 using gs.data;
+using Talrora.DataModel;
 using Talrora.DataModel.Buildings;
 using Talrora.Managers;
 using System.Collections.Generic;

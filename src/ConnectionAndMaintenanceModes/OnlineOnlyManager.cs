@@ -3,7 +3,6 @@ using UnityEngine;
 using gs;
 using gs.log;
 using Core;
-using Core.Animation;
 using Core.AssetManager;
 using Core.AsyncTasks;
 using Talrora.Analytics;

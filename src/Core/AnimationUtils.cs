@@ -30,7 +30,7 @@ namespace Core
             return HasParameter(animator, name, AnimatorControllerParameterType.Float);
         }
 
-        public static bool HasState(Animator animator, string stateName)
+        public static bool HasState(this Animator animator, string stateName)
         {
             int hash = Animator.StringToHash(stateName);
 

@@ -16,6 +16,7 @@ namespace Talrora.Command
         public override void Start()
         {
             base.Start();
+            if (completed) return;
 
             if (itemDef.Type == ItemDef.ItemType.Currency)
             {

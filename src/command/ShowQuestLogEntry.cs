@@ -48,7 +48,7 @@ namespace Talrora.Command
 			}
 
 			// Make the quest entry visible
-			TalroraQuestManager.SetQuestEntryVisibility( questId, true );
+			TalroraQuestManager.SetQuestEntryVisibility( activeQuestId, true );
 
 			WorldUI.Instance.QuestLogView.UpdateEntry(activeQuestId);
 

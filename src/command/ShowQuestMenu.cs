@@ -35,7 +35,7 @@ namespace Talrora.Command
 				return;
 			}
 
-			bool canComplete = TalroraQuestManager.IsQuestAbleToComplete(questId);
+			bool canComplete = TalroraQuestManager.IsQuestAbleToComplete(activeQuestId);
 			Action<String, bool> completeCallback = null;
 			if (canComplete)
 			{

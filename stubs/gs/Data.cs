@@ -403,5 +403,6 @@ namespace gs.data
 		public static void Set<T>(this object obj, string path, T value) { Data.Set(obj, path, value); }
 		public static bool Del(this object obj, string path) { return Data.Del(obj, path); }
 		public static T GetOSD<T>(this object obj, string path, T defaultValue) { return Data.GetOSD(obj, path, defaultValue); }
+		public static string Stringify(this object obj) { return JSON.Stringify(obj); }
 	}
 }

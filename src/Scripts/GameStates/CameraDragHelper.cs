@@ -166,8 +166,8 @@ namespace Talrora.GameStates
                 // NGUI can sometimes return null touch.
                 if (touch0 != null && touch1 != null)
                 {
-                    previousDist = Vector3.Distance(WorldCamera.ActiveInstance.Raycast(touch0.pos + touch0.delta), WorldCamera.ActiveInstance.Raycast(touch1.pos + touch1.delta));
-                    currentDist = Vector3.Distance(WorldCamera.ActiveInstance.Raycast(touch0.pos), WorldCamera.ActiveInstance.Raycast(touch1.pos));
+                    previousDist = Vector3.Distance(WorldCamera.ActiveInstance.Raycast(touch0.pos + touch0.delta, Vector3.zero), WorldCamera.ActiveInstance.Raycast(touch1.pos + touch1.delta, Vector3.zero));
+                    currentDist = Vector3.Distance(WorldCamera.ActiveInstance.Raycast(touch0.pos, Vector3.zero), WorldCamera.ActiveInstance.Raycast(touch1.pos, Vector3.zero));
                 }
             }
             else

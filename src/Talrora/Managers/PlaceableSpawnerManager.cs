@@ -13,7 +13,7 @@ namespace Talrora.Managers
 {
     public class PlaceableSpawnerManager
     {
-        private static Logger logger = LoggerFactory.GetLogger<DefaultLogger>();
+        private static gs.log.Logger logger = LoggerFactory.GetLogger<DefaultLogger>();
 
         private static Dictionary<string, PlaceableSpawnerDef> placeableSpawnerDefMap = new Dictionary<string, PlaceableSpawnerDef>();
         private static Dictionary<string, PlaceableSpawnerModel> placeableSpawnerModelMap = new Dictionary<string, PlaceableSpawnerModel>();

@@ -25,6 +25,7 @@ namespace Talrora.Managers
 		public class SplineAnimation
 		{
 			private readonly GameObject owner;
+			private readonly List<SplineAnimationPoint> splinePoints;
 			private readonly float duration;
 			private readonly Action<Vector3> onUpdate;
 			private readonly Action<SplineAnimationPoint> onPointReached;
@@ -36,19 +37,21 @@ namespace Talrora.Managers
 			public SplineAnimation(GameObject owner, List<SplineAnimationPoint> points, float duration, Action<Vector3> onUpdate, Action<SplineAnimationPoint> onPointReached, Action onComplete)
 			{
 				this.owner = owner;
-				Points = points;
+				splinePoints = points ?? new List<SplineAnimationPoint>();
+				Points = splinePoints.ConvertAll(point => point.Position);
 				this.duration = duration;
 				this.onUpdate = onUpdate;
 				this.onPointReached = onPointReached;
 				this.onComplete = onComplete;
 			}
 
-			public List<SplineAnimationPoint> Points { get; private set; }
+			/// <summary>The positions the spline goes through (the first and last are its control points).</summary>
+			public List<Vector3> Points { get; private set; }
 
 			public void Start(bool loop)
 			{
 				Stop();
-				if (Points == null || Points.Count < 2)
+				if (Points.Count < 2)
 				{
 					return;
 				}
@@ -78,7 +81,7 @@ namespace Talrora.Managers
 				{
 					if (onPointReached != null && nextPointIndex < Points.Count)
 					{
-						onPointReached(Points[nextPointIndex]);
+						onPointReached(splinePoints[nextPointIndex]);
 					}
 					nextPointIndex++;
 				}
@@ -91,7 +94,7 @@ namespace Talrora.Managers
 
 			private Vector3 PointAt(int index)
 			{
-				return Points[Mathf.Clamp(index, 0, Points.Count - 1)].Position;
+				return Points[Mathf.Clamp(index, 0, Points.Count - 1)];
 			}
 
 			private void OnTweenComplete()

@@ -24,7 +24,7 @@ namespace Talrora.Tracking
 		}
 
 		/// <summary>Adds count to the path's count. A count of 0 resets the path.</summary>
-		public static void Track(string path, long count)
+		public static void Track(string path, long count = 1)
 		{
 			if (string.IsNullOrEmpty(path))
 			{

@@ -3,7 +3,6 @@ using Core;
 using System;
 using gs;
 using Talrora.Managers;
-using Talrora.UI.Views;
 
 namespace Talrora.Misc
 {

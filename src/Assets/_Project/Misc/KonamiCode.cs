@@ -1,5 +1,4 @@
 using UnityEngine;
-using Talrora.UI.Views;
 
 namespace Talrora.Misc
 {

@@ -3,9 +3,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Core;
-using Core.Json;
 using Talrora.Managers;
-using Talrora.Util;
 
 namespace Talrora.Misc
 {

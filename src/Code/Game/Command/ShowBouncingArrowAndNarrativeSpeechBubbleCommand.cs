@@ -75,6 +75,7 @@ namespace Talrora.Command
             completeImmediately = false;
 
             base.Start();
+            if (completed) return;
 
             bool destroyBubbleOnTargetClick = true;
             

@@ -192,7 +192,7 @@ namespace Talrora
 
                 private void AddItem(TerrainItemDef terrainItemDef, CellTypePrefabDef cellTypePrefabDef)
                 {
-                    var itemGO = itemPrefab.Instantiate<GameObject>();
+                    var itemGO = Instantiate(itemPrefab);
                     itemGO.SetActive(true);
 
                     var editorDrawerItem = itemGO.GetComponent<TerrainDrawerItem>();

@@ -1,3 +1,4 @@
+using Core;
 using Core.AssetManager;
 using Talrora.DataModel;
 using Talrora.UI;

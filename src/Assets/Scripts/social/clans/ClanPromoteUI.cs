@@ -45,7 +45,7 @@ namespace Talrora.Social
 
             this.gameObject.SetActive (true);
             
-            PanelManager.AddPanel(GetComponent<UIPanel>());
+            PanelManager.AddPanel(GetComponent<UIPanel>(), true, false);
 
             // Get the index for this player
             int playerRank = gs.data.Data.Opt<int>(clan.players[contact.UserId], "rank", 3);

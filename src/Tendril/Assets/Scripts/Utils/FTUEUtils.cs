@@ -1,7 +1,6 @@
 using Core;
 using Core.AssetManager;
 using Core.Logging;
-using Talrora.Extensions;
 using Talrora.GameStates.World;
 using Talrora.Managers;
 using UnityEngine;

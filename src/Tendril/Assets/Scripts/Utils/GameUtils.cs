@@ -3,18 +3,11 @@ using System.IO;
 using Core;
 using Core.AssetManager;
 using Core.Logging;
-using Talrora.Animation;
 using Talrora.Cutscenes;
-using Talrora.Extensions;
 using Talrora.GameStates.World;
-using Talrora.Localization;
 using Talrora.Managers;
-using Talrora.Systems.TakeResource;
-using Talrora.Systems.Upgrade;
-using Talrora.Systems.Xp;
 using UnityEngine;
 using Environment = Talrora.Utils.Environment;
-using TalroraRandom = Talrora.Extensions.TalroraRandom;
 
 namespace Talrora.Utils
 {

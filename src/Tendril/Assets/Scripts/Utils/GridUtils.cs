@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Core;
 using Core.AssetManager;
-using Core.Extensions;
 using Core.Logging;
-using Talrora.Extensions;
 using Talrora.GameStates.World;
 using UnityEngine;
 

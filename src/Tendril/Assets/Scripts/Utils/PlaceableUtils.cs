@@ -1,10 +1,8 @@
 using Core;
 using Core.AssetManager;
-using Core.Extensions;
 using Core.Logging;
 using UnityEngine;
 using Placeable = Talrora.GameStates.World.Placeable;
-using Talrora.Extensions;
 
 namespace Talrora.Utils
 {

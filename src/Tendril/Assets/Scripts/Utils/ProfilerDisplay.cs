@@ -1,7 +1,5 @@
 using Core;
-using Core.EventManager;
 using Core.Logging;
-using Talrora.Extensions;
 using Talrora.Managers;
 using UnityEngine;
 using Time = UnityEngine.Time;

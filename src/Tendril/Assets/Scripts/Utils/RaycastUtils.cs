@@ -1,5 +1,4 @@
 using Core.Logging;
-using Talrora.Extensions;
 using Talrora.Managers;
 using Placeable = Talrora.GameStates.World.Placeable;
 using UnityEngine;

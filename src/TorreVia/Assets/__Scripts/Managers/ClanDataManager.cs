@@ -28,6 +28,8 @@ namespace Talrora.Managers
 
         private static ClanModel clanModel;
 
+        private static ClanManager ClanManager { get { return GS.Api.ClanManager; } }
+
         private static List<ClanPermissionDef> clanPermissions = new List<ClanPermissionDef>();
         public static List<ClanPermissionDef> ClanPermissions { get { return clanPermissions; } }
 

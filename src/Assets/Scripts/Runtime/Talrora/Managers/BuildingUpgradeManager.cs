@@ -5,6 +5,12 @@ namespace Talrora.Managers
 {
 	public class BuildingUpgradeManager
 	{
+		// where an upgrade was bought from (analytics)
+		public enum ClickLocation
+		{
+			Storage
+		}
+
 		private static BuildingUpgradesCurveDef buildingUpgradesDef;
 		public static BuildingUpgradesCurveDef BuildingUpgradesDef
 		{

@@ -12,6 +12,7 @@ using Core.JSON;
 using Talrora;
 using Talrora.DataModel;
 using Talrora.GameStates.World;
+using Talrora.Managers;
 
 namespace Talrora.DataModel
 {

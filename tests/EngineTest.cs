@@ -22,6 +22,13 @@ namespace Talrora.Tests
 
 		public virtual void Dispose()
 		{
+			if (gs.GS.GetAPI() != null)
+			{
+				// the game ran: tear its session down as LoadingState.Dispose does, while the scene still stands
+				Talrora.Managers.AccountLevelRewardsManager.Dispose();
+				Talrora.Managers.WorldManager.Dispose();
+				gs.GS.Reset();
+			}
 			Host.Reset();
 			try { Directory.Delete(DataPath, true); } catch (IOException) { }
 		}

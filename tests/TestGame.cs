@@ -13,7 +13,7 @@ namespace Talrora.Tests
 	/// <summary>
 	/// Starts the game's data as its loading chain does, on the config and state a test gives: they become
 	/// TalroraDataManager's config0 and state0, GS starts offline through GSInitAsyncTask, then the managers
-	/// are initialised in the order LoadingState.OnLoadingComplete uses.
+	/// are initialised in the order LoadingState.OnLoadingComplete uses, and pending items are redeemed.
 	/// </summary>
 	public static class TestGame
 	{
@@ -48,6 +48,7 @@ namespace Talrora.Tests
 				AccountLevelRewardsManager.Init();
 				WorldManager.Init();
 				PlayerModel.Instance.Init();
+				InventoryManager.RedeemAllPending();
 			}
 		}
 

@@ -19,6 +19,7 @@ namespace Talrora.Managers
 
         public static void Init()
         {
+            Dispose();
             PlayerModel.Instance.XpChangedEvent += OnPlayerXpChanged;
         }
 

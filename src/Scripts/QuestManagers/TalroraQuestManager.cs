@@ -65,6 +65,7 @@ namespace Talrora.Managers {
         public static void LoadDefs() {
             questManager = (gs.quest.DefaultQuestManager)gs.GS.Api.QuestManager;
             questDefMap.Clear();
+            epicQuestChainRoot = null;
 
             var epicQuestList = new System.Collections.Generic.List<Talrora.DataModel.EpicQuestDef>();
 
@@ -278,7 +279,7 @@ namespace Talrora.Managers {
                 return root;
             }
 
-            return FindActiveEpicQuestDef(root.Next);
+            return root.Next != null ? FindActiveEpicQuestDef(root.Next) : null;
         }
 
         public static Talrora.DataModel.EpicQuestDef FindActiveInProgressAbleToCompleteEpicQuestDef(Talrora.DataModel.EpicQuestDef root) {

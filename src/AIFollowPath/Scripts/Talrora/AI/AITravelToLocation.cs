@@ -101,8 +101,8 @@ namespace Talrora.AI
 			if (!navAgent.CanMove) { return; }
 
 			resumeMotionTarget = targetLocation;
-			navAgent.CanMove = false;
 			navAgent.CancelPathing();
+			navAgent.CanMove = false;
 		}
 
 		/// <summary>

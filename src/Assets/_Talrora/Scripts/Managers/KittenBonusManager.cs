@@ -79,7 +79,7 @@ namespace Talrora.Managers
             }
 
             CharacterDef kittenDef;
-            if (!characterDefsByBonus.TryGetValue(kittenBonusDef, out kittenDef))
+            if (!characterDefsByBonus.TryGetValue(kittenBonusDef, out kittenDef) || kittenDef == null)
             {
                 return 0f;
             }

@@ -73,7 +73,7 @@ namespace Talrora.GameStates.World.Actions {
         }
 
         public override void Complete() {
-            TalroraQuestManager.OnCommandChainComplete(commandChain);
+            if (commandChain != null) TalroraQuestManager.OnCommandChainComplete(commandChain);
             ReturnCollidersToPreviousState();
             base.Complete();
         }

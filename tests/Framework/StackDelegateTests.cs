@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Core.Events;
 using Xunit;
 
-namespace Talrora.Tests.Core
+namespace Talrora.Tests.Framework
 {
 	public class StackDelegateTests
 	{

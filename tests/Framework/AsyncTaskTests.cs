@@ -6,7 +6,7 @@ using Talrora.AsyncTasks;
 using UnityEngine;
 using Xunit;
 
-namespace Talrora.Tests.Core
+namespace Talrora.Tests.Framework
 {
 	public class AsyncTaskTests : EngineTest
 	{

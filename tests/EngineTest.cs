@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -28,6 +29,9 @@ namespace Talrora.Tests
 				Talrora.Managers.AccountLevelRewardsManager.Dispose();
 				Talrora.Managers.WorldManager.Dispose();
 				gs.GS.Reset();
+				global::Core.GlobalEventDispatcher.PurgeEventHandlers(true);
+				// the next test is a new run of the game: a new player object, without this run's listeners
+				typeof(Talrora.DataModel.PlayerModel).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			}
 			Host.Reset();
 			try { Directory.Delete(DataPath, true); } catch (IOException) { }

@@ -263,6 +263,11 @@ public static class LeanTween
 		return d;
 	}
 
+	internal static void Clear()
+	{
+		tweens.Clear();
+	}
+
 	/// <summary>Advances every tween by 'dt' seconds (called each frame by the updater).</summary>
 	internal static void Update(float dt)
 	{
@@ -461,5 +466,11 @@ public class LeanTweenUpdater : MonoBehaviour
 	void Update()
 	{
 		LeanTween.Update(Time.deltaTime);
+	}
+
+	// the tweens end with the object that runs them (the application's end)
+	void OnDestroy()
+	{
+		LeanTween.Clear();
 	}
 }

@@ -23,7 +23,8 @@ namespace Talrora.Tests.World
 				root.SetParent(null, false);
 			}
 			Object.Destroy(scene);
-			TestGame.Start(Resources.Load<TextAsset>("Tests/World/" + config).text, Resources.Load<TextAsset>("Tests/World/" + state).text);
+			// a bare name is a file of Tests/World; a path names another test folder's data
+			TestGame.Start(Resources.Load<TextAsset>(config.Contains("/") ? config : "Tests/World/" + config).text, Resources.Load<TextAsset>(state.Contains("/") ? state : "Tests/World/" + state).text);
 			Object.Instantiate(Resources.Load<GameObject>("Tests/World/GameStateController"));
 		}
 
@@ -60,9 +61,9 @@ namespace Talrora.Tests.World
 		}
 
 		/// <summary>Enters the World state as the loading chain leaves the game: the game's own WorldState builds the world.</summary>
-		public static WorldState Enter()
+		public static WorldState Enter(string config = "config", string state = "state")
 		{
-			Start();
+			Start(config, state);
 			TalroraGameStateController.Instance.ChangeState("World");
 			for (int i = 0; i < 200 && !(TalroraGameStateController.Instance.CurrentState is WorldState); i++)
 			{

@@ -1,6 +1,7 @@
 using System.Linq;
 using Core;
 using Talrora.DataModel;
+using Talrora.DataModel.Buildings;
 using Talrora.GameStates.World;
 using Talrora.GameStates.World.Actions;
 using Talrora.GameStates.World.Buildings;
@@ -8,20 +9,24 @@ using Talrora.Managers;
 using Talrora.Tests.World;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Talrora.Tests.Buildings
 {
+	/// <summary>
+	/// The building jobs as the player does them in the World state (tests/Resources/Tests/Buildings: a farm, a bakery,
+	/// a rock, an apple tree and a fishing pond; 500 coins, 20 gems, 5 wheat, an axe and a rod): the building is
+	/// selected with the action the game's tap makes, the menu's choice is made on the menu, time moves on.
+	/// </summary>
 	public class BuildingActionTests : EngineTest
 	{
-		readonly ITestOutputHelper output;
-		WorldState world;
+		readonly WorldState world;
 
-		public BuildingActionTests(ITestOutputHelper output)
+		public BuildingActionTests()
 		{
-			this.output = output;
 			ServerTimestampManager.TimeOffsetSeconds = 0;
 			world = WorldScene.Enter("Tests/Buildings/config", "Tests/Buildings/state");
+			Host.Advance(1.5f);
+			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
 		}
 
 		public override void Dispose()
@@ -31,17 +36,132 @@ namespace Talrora.Tests.Buildings
 			base.Dispose();
 		}
 
-		[Fact]
-		public void EnterWorld()
+		/// <summary>The tap on a building: the action BaseAction picks for it, changed to as BaseAction does.</summary>
+		T Select<T>(string placeableId) where T : ManageBuildingAction
 		{
-			for (int i = 0; i < 10; i++) Host.Frame();
-			output.WriteLine("state " + world.ActionStateMachine.CurrentState);
-			foreach (var id in new[] { "p_farm", "p_bakery", "p_rock", "p_tree", "p_pond" })
+			BaseBuilding building = PlaceableManager.GetPlaceable(placeableId).Building;
+			ManageBuildingAction action = ((BaseAction)world.ActionStateMachine.CurrentState).GetManageBuildingAction(building);
+			Vector2 screen = WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(building.transform.position);
+			world.ActionStateMachine.HandleChangeAction(action, new PropertyContainer("building", building, "mouseClickPosition", screen));
+			Host.Advance(1f); // the camera comes to the building, the menu with it
+			WorldScene.AssertNoExceptions();
+			return Assert.IsType<T>(action);
+		}
+
+		static void Wait(int seconds)
+		{
+			ServerTimestampManager.TimeOffsetSeconds += seconds;
+			Host.Advance(1f);
+		}
+
+		/// <summary>Drags a UI item onto another UI object, finger positions seen from the UI camera.</summary>
+		static void DragOnto(GameObject item, Transform target)
+		{
+			Camera ui = TalroraUICamera.ActiveInstance;
+			UICamera.Drag(item, ui.WorldToScreenPoint(item.transform.position), ui.WorldToScreenPoint(target.position));
+			Host.Frame();
+		}
+
+		/// <summary>Drags a UI item over the world, the mouse (the finger) over the given world points one after the other.</summary>
+		static void DragOver(GameObject item, params Vector3[] worldPoints)
+		{
+			Camera ui = TalroraUICamera.ActiveInstance;
+			Vector2 from = ui.WorldToScreenPoint(item.transform.position);
+			UICamera.Press(item, from);
+			foreach (Vector3 point in worldPoints)
 			{
-				var p = PlaceableManager.GetPlaceable(id);
-				output.WriteLine(id + " " + (p == null ? "null" : p.Building + " " + p.CachedTransform.position + " layer " + p.gameObject.layer + " colliders " + p.GetComponentsInChildren<Collider>().Length));
+				Vector2 at = WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(point);
+				Input.SetMouse(at);
+				UICamera.Move(at);
+				Host.Frame();
 			}
-			output.WriteLine(string.Join("\n", Host.Exceptions.Select(e => e.ToString())));
+			UICamera.Release();
+			Host.Frame();
+		}
+
+		[Fact]
+		public void AGoodQueuedInTheProductionMenuIsMadeAndCollected()
+		{
+			Select<ManageProductionBuildingAction>("p_bakery");
+			ProductionBuildingMenu menu = WorldUI.Instance.GetComponentInChildren<ProductionBuildingMenu>();
+			Assert.True(menu.gameObject.activeInHierarchy);
+			ProductionBuildingMenuGoodItem bread = menu.GetGoodItem("bread");
+
+			DragOnto(bread.gameObject, menu.transform.Find("Queue/Drop"));
+			ProductionBuilding bakery = (ProductionBuilding)PlaceableManager.GetPlaceable("p_bakery").Building;
+			Assert.Equal(new[] { "bread" }, bakery.Model.QueuedGoodIds);
+			Assert.Equal(3, InventoryManager.InventoryItemCount("wheat"));
+
+			Wait(5 * 60);
+			Host.Advance(1f);
+			WorldScene.AssertNoExceptions();
+			Assert.Equal(1, InventoryManager.InventoryItemCount("bread"));
+			Assert.Equal(4, PlayerModel.Instance.Xp);
+			Assert.Empty(bakery.Model.CompletedGoodIds);
+		}
+	
+		[Fact]
+		public void TheFruitTreeMenusCollectorHarvestsTheFruitsAndTheTreeGrowsAgain()
+		{
+			Select<ManageHarvestableTreeAction>("p_tree");
+			HarvestableTreeBuildingMenu menu = WorldUI.Instance.GetComponentInChildren<HarvestableTreeBuildingMenu>();
+			HarvestableTreeBuilding tree = (HarvestableTreeBuilding)PlaceableManager.GetPlaceable("p_tree").Building;
+			GameObject collector = menu.GetComponentsInChildren<HarvestableTreeBuildingCollector>().Single(c => c.gameObject.activeSelf).gameObject;
+
+			DragOver(collector, tree.Collectibles.Select(c => c.transform.position).ToArray());
+			Host.Advance(2f);
+			WorldScene.AssertNoExceptions();
+			Assert.Equal(5, InventoryManager.InventoryItemCount("apple"));
+			Assert.True(tree.IsGrowing);
+
+			Wait(3600);
+			Assert.Equal(HarvestableTreeBuildingModel.GrowingStates.ready_to_harvest, tree.Model.GrowingState);
+		}
+	
+		[Fact]
+		public void TheDebrisClearerDroppedInTheDebrisMenuClearsTheRock()
+		{
+			Select<ManageDebrisBuildingAction>("p_rock");
+			DebrisBuildingMenu menu = WorldUI.Instance.GetComponentInChildren<DebrisBuildingMenu>();
+			Grid grid = GridManager.GetGrid("g1");
+
+			DragOnto(menu.transform.Find("Container/Items/Clearer").gameObject, menu.transform.Find("Container/Drop"));
+			Host.Advance(1f);
+			WorldScene.AssertNoExceptions();
+			Assert.Null(PlaceableManager.GetPlaceable("p_rock"));
+			Assert.True(string.IsNullOrEmpty(grid.GetCellAtIndex(7).PlaceableId));
+			Assert.Equal(0, InventoryManager.InventoryItemCount("axe"));
+			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
+		}
+	
+		[Fact]
+		public void ACropDraggedOnAPlotGrowsAndTheHarvestToolCollectsIt()
+		{
+			FarmBuilding farm = (FarmBuilding)PlaceableManager.GetPlaceable("p_farm").Building;
+			FarmPlot plot = farm.FarmPlots.Single(p => p.PlotId == "0");
+			Select<ManageFarmBuildingAction>("p_farm");
+			Assert.IsType<PlantHarvestableFarmPlotAction>(world.ActionStateMachine.CurrentState);
+			FarmBuildingMenu menu = WorldUI.Instance.GetComponentInChildren<FarmBuildingMenu>();
+
+			DragOver(menu.GetMenuGoodItem("wheat").gameObject, plot.transform.position);
+			WorldScene.AssertNoExceptions();
+			Assert.Equal("wheat", plot.GoodId);
+			Assert.Equal(FarmPlotModel.PlotStates.Growing, plot.Model.PlotState);
+			Assert.Equal(497, PlayerModel.Instance.CurrencyBalance("soft"));
+			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
+
+			Wait(120);
+			Assert.Equal(FarmPlotModel.PlotStates.ReadyToHarvest, plot.Model.PlotState);
+			Select<ManageFarmBuildingAction>("p_farm");
+			Assert.IsType<HarvestFarmPlotAction>(world.ActionStateMachine.CurrentState);
+			menu = WorldUI.Instance.GetComponentInChildren<FarmBuildingMenu>();
+
+			DragOver(menu.HarvestTool.gameObject, plot.transform.position);
+			Host.Advance(2f);
+			WorldScene.AssertNoExceptions();
+			Assert.Equal(FarmPlotModel.PlotStates.Available, plot.Model.PlotState);
+			Assert.Equal(6, InventoryManager.InventoryItemCount("wheat"));
+			Assert.Equal(2, PlayerModel.Instance.Xp);
 		}
 	}
 }

@@ -25,6 +25,7 @@ namespace Talrora.Tests.World
 			Object.Destroy(scene);
 			// a bare name is a file of Tests/World; a path names another test folder's data
 			TestGame.Start(Resources.Load<TextAsset>(config.Contains("/") ? config : "Tests/World/" + config).text, Resources.Load<TextAsset>(state.Contains("/") ? state : "Tests/World/" + state).text);
+			DooberManager.Instance.Init(); // as LoadingState.OnLoadingComplete does, between the managers
 			Object.Instantiate(Resources.Load<GameObject>("Tests/World/GameStateController"));
 		}
 
@@ -54,6 +55,10 @@ namespace Talrora.Tests.World
 		/// <summary>Leaves the world as WorldViewerState.OnExit does, so the managers' static state starts clean.</summary>
 		public static void Exit()
 		{
+			if (DooberManager.Instance != null)
+			{
+				DooberManager.Instance.Dispose();
+			}
 			Talrora.Characters.CharacterManager.End();
 			KittenManager.End();
 			RegionManager.End();

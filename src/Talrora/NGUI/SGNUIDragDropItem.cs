@@ -26,6 +26,7 @@ namespace Talrora.NGUI
 		private SGNUIDragDropItem activeItem;
 		private Vector3 originalScale = Vector3.one;
 		private bool pressed;
+		private Transform parentBeforeDrag;
 
 		/// <summary>The item the drag started from (itself unless this is a clone).</summary>
 		public GameObject OriginalGameObject
@@ -71,7 +72,20 @@ namespace Talrora.NGUI
 			}
 			activeItem = dragged.GetComponent<SGNUIDragDropItem>();
 			activeItem.originalGameObject = gameObject;
+			// as NGUI's drag-drop root: the dragged object goes over the UI root while dragged, so a menu that hides
+			// itself meanwhile (the farm's) does not hide it; a menu may put it elsewhere on the started event
+			UIRoot root = NGUITools.FindInParents<UIRoot>(gameObject);
+			parentBeforeDrag = dragged.transform.parent;
+			if (root != null)
+			{
+				dragged.transform.SetParent(root.transform, true);
+			}
 			SetCollidersEnabled(dragged, false);
+			if (UICamera.currentTouch != null)
+			{
+				// the rest of the drag comes here, also when the press was forwarded from a parent (PlaceableShopItem)
+				UICamera.currentTouch.dragged = dragged;
+			}
 
 			if (DragDropStartedEvent != null)
 			{
@@ -79,8 +93,15 @@ namespace Talrora.NGUI
 			}
 		}
 
+		/// <summary>The item whose drag this is: the original when this is its clone (the drag's messages come to the clone).</summary>
+		private SGNUIDragDropItem Owner
+		{
+			get { return originalGameObject != null && originalGameObject != gameObject ? originalGameObject.GetComponent<SGNUIDragDropItem>() : this; }
+		}
+
 		void OnDrag(Vector2 delta)
 		{
+			SGNUIDragDropItem activeItem = Owner.activeItem;
 			if (activeItem == null)
 			{
 				return;
@@ -103,6 +124,7 @@ namespace Talrora.NGUI
 
 		void OnDragEnd()
 		{
+			SGNUIDragDropItem activeItem = Owner.activeItem;
 			if (activeItem == null)
 			{
 				return;
@@ -137,6 +159,12 @@ namespace Talrora.NGUI
 				if (original != null && draggedObject != original.gameObject)
 				{
 					Destroy(draggedObject);
+				}
+				else if (original != null && original.parentBeforeDrag != null && draggedObject.transform.parent != null
+					&& draggedObject.transform.parent.GetComponent<UIRoot>() != null)
+				{
+					// still over the UI root (no menu put it elsewhere): back where it was
+					draggedObject.transform.SetParent(original.parentBeforeDrag, true);
 				}
 			}
 		}

@@ -263,6 +263,14 @@ namespace UnityEngine
 			{
 				return false;
 			}
+			AnimationEvent animationEvent = value as AnimationEvent;
+			if (animationEvent != null && args != null && !method.GetParameters()[0].ParameterType.IsInstanceOfType(value))
+			{
+				// an animation event calls its function with the parameter of the function's type
+				Type parameter = method.GetParameters()[0].ParameterType;
+				args[0] = parameter == typeof(string) ? animationEvent.stringParameter : parameter == typeof(float) ? animationEvent.floatParameter
+					: parameter == typeof(int) ? animationEvent.intParameter : (object)animationEvent.objectReferenceParameter;
+			}
 			Invoke(target, method, args);
 			return true;
 		}

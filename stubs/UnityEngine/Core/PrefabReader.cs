@@ -38,15 +38,16 @@ namespace UnityEngine
 			return root;
 		}
 
-		internal static ScriptableObject ReadScriptableObject(JObject json, string assetName)
+		// a ScriptableObject, or an AnimationClip (its length and events: the data an animation's events need)
+		internal static Object ReadScriptableObject(JObject json, string assetName)
 		{
 			Type type = AssetLoader.FindType((string)json["type"] ?? string.Empty);
-			if (type == null || !typeof(ScriptableObject).IsAssignableFrom(type))
+			if (type == null || !(typeof(ScriptableObject).IsAssignableFrom(type) || type == typeof(AnimationClip)))
 			{
 				Debug.LogError("Resources: no ScriptableObject class named '" + json["type"] + "' for " + assetName);
 				return null;
 			}
-			ScriptableObject asset = (ScriptableObject)Activator.CreateInstance(type, true);
+			Object asset = (Object)Activator.CreateInstance(type, true);
 			asset.name = assetName;
 			SetMembers(asset, json, null, true);
 			ISerializationCallbackReceiver receiver = asset as ISerializationCallbackReceiver;

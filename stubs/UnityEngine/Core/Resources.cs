@@ -19,6 +19,7 @@
 //     field's type (GameObject, Transform or component) or as {"ref": "A/B", "component": "Type"};
 //     {"asset": "Path/In/Resources"} (or a plain string for an engine-object field) is another asset.
 //   X.asset.json   -> a ScriptableObject: { "type": "ClassName", ...fields as above }
+//                     (or "type": "UnityEngine.AnimationClip" with its "length" and "events": [{"functionName", "time", "stringParameter"}])
 //   any other file X.ext (art: .png, .wav, .mat, .anim...) -> a blank placeholder of the asked type.
 using System;
 using System.Collections;

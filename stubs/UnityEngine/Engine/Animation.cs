@@ -96,6 +96,7 @@ namespace UnityEngine
 		[System.NonSerialized] private string playingName;
 		[System.NonSerialized] private AnimationClip playingClip;
 		[System.NonSerialized] private float playStart;
+		[System.NonSerialized] private float eventTime;
 
 		public AnimationClip clip
 		{
@@ -189,6 +190,8 @@ namespace UnityEngine
 			playingName = animation;
 			playingClip = c;
 			playStart = Time.time;
+			eventTime = -0.0001f;
+			AnimatorDriver.Register(this);
 			return true;
 		}
 
@@ -212,6 +215,20 @@ namespace UnityEngine
 			{
 				playStart = Time.time;
 			}
+		}
+
+		// Each frame: sends the events of the playing clip passed since the last frame; a played-out clip stops.
+		internal void Tick()
+		{
+			AnimationClip playing = playingClip;
+			if (playing == null || !isActiveAndEnabled)
+			{
+				return;
+			}
+			float from = eventTime;
+			eventTime = Time.time - playStart;
+			playing.FireEvents(gameObject, from, playing.isLooping ? eventTime : Mathf.Min(eventTime, playing.length));
+			bool stillPlaying = isPlaying;
 		}
 
 		private void Finish()

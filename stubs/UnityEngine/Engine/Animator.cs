@@ -493,10 +493,20 @@ namespace UnityEngine
 	{
 		private static AnimatorDriver instance;
 		private static readonly List<Animator> animators = new List<Animator>();
+		private static readonly List<Animation> animations = new List<Animation>();
+
+		internal static void Register(Animation animation)
+		{
+			if (!animations.Contains(animation))
+			{
+				animations.Add(animation);
+			}
+			Register((Animator)null);
+		}
 
 		internal static void Register(Animator animator)
 		{
-			if (!animators.Contains(animator))
+			if (animator != null && !animators.Contains(animator))
 			{
 				animators.Add(animator);
 			}
@@ -519,6 +529,15 @@ namespace UnityEngine
 					continue;
 				}
 				animator.Tick();
+			}
+			for (int i = animations.Count - 1; i >= 0; i--)
+			{
+				if (animations[i] == null)
+				{
+					animations.RemoveAt(i);
+					continue;
+				}
+				animations[i].Tick();
 			}
 		}
 	}

@@ -101,6 +101,7 @@ namespace Talrora.GameStates.World.Buildings
 		/// </summary>
 		public void Dispose()
 		{
+			if (crateContainers != null) // a container is given crates only while an order set is loaded
 			foreach(TimedOrdersBuildingCrateContainer crateContainer in crateContainers)
 			{
 				crateContainer.Dispose();

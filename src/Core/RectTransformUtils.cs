@@ -5,10 +5,13 @@ namespace Core
     /// <summary>Rect containment tests that can count the edges as inside (Rect.Contains excludes the max edges).</summary>
     public static class RectTransformUtils
     {
+        // an edge met within float rounding (a placeable dropped flush with a grid's edge) counts as on it
+        private const float EDGE_TOLERANCE = 0.0001f;
+
         public static bool ContainsInclusive(this Rect rect, Vector2 point, bool allowInverse)
         {
             Rect r = allowInverse ? Normalized(rect) : rect;
-            return point.x >= r.xMin && point.x <= r.xMax && point.y >= r.yMin && point.y <= r.yMax;
+            return point.x >= r.xMin - EDGE_TOLERANCE && point.x <= r.xMax + EDGE_TOLERANCE && point.y >= r.yMin - EDGE_TOLERANCE && point.y <= r.yMax + EDGE_TOLERANCE;
         }
 
         /// <summary>Tests the point's x and z (the ground plane), as grids and placeables use them.</summary>

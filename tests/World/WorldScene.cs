@@ -27,6 +27,13 @@ namespace Talrora.Tests.World
 			TestGame.Start(Resources.Load<TextAsset>(config.Contains("/") ? config : "Tests/World/" + config).text, Resources.Load<TextAsset>(state.Contains("/") ? state : "Tests/World/" + state).text);
 			DooberManager.Instance.Init(); // as LoadingState.OnLoadingComplete does, between the managers
 			Object.Instantiate(Resources.Load<GameObject>("Tests/World/GameStateController"));
+			// the popups, as the loading chain loads them
+			PopupManager.Dispose();
+			bool popupsLoaded = false;
+			var popups = new Talrora.AsyncTasks.PopupManagerInitAsyncTask();
+			popups.TaskCompleted += t => popupsLoaded = true;
+			popups.StartTask();
+			for (int i = 0; i < 30 && !popupsLoaded; i++) Host.Frame();
 		}
 
 		/// <summary>Builds the player's world as WorldViewerState.OnLoad and InitializeWorld do.</summary>

@@ -1,4 +1,6 @@
+using System.Linq;
 using Core.AssetManager;
+using Talrora.Managers;
 using Talrora.GameStates.World.Fishing;
 using UnityEngine;
 
@@ -39,6 +41,11 @@ namespace Talrora.GameStates.World.Actions
 
 			Owner.Container.HideHud(true, true, true);
 
+			// the pond's assets (the catchables' prefabs, FishingUI, and FishingRoot when the pond has none), loaded as the game loads them
+			foreach (string assetId in FishingController.GetAllAssets(TalroraDataManager.Config).Concat(new[] { FISHING_ROOT_ASSET_ID }))
+			{
+				AssetManager.Instance.LoadAssetSync(assetId);
+			}
 			controller = new FishingController();
 			controller.Init(this);
 

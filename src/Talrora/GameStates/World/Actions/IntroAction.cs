@@ -20,6 +20,7 @@ namespace Talrora.GameStates.World.Actions {
         }
 
         private void OnZoomComplete() {
+            if (stateMachine.Owner == null) return; // the world was left meanwhile
             stateMachine.ChangeState(new IdleAction(), null);
         }
     }

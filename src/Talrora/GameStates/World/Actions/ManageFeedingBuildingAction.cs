@@ -10,6 +10,7 @@ namespace Talrora.GameStates.World.Actions
 		{
 			base.OnEnter();
 
+			Core.AssetManager.AssetManager.Instance.LoadAssetSync(FeedingMenu.ASSET_ID);
 			FeedingMenu feedingMenu = Owner.Container.CreateFeedingMenu();
 			feedingMenu.Init(Complete, stateData.Get<string>("centerOnBuildingId"));
 			feedingMenu.Show();

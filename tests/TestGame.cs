@@ -21,12 +21,17 @@ namespace Talrora.Tests
 		public static string ShippedConfig { get { return File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "Resources", "Data", "config0.json")); } }
 		public static string ShippedState { get { return File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "Resources", "Data", "state0.json")); } }
 
-		public static void Start(string configJson, string stateJson, bool initManagers = true)
+		public static void Start(string configJson, string stateJson, bool initManagers = true, bool analytics = false)
 		{
 			new GameObject("System").AddComponent<Transform>();
 			var environment = new GameObject("Environment");
 			environment.transform.SetParent(GameObject.Find("System").transform, false);
 			environment.AddComponent<Talrora.Utils.Environment>();
+			if (analytics)
+			{
+				// the shipped environment has tracking off, which makes GS drop the events
+				Talrora.Utils.Environment.Instance.environmentJson.SetField(Talrora.Utils.Environment.ANALYTICS_TRACKING_ENABLED_KEY, JSONObject.Create(true));
+			}
 
 			SetField("config0", gs.data.JSON.Parse<Dictionary<string, object>>(configJson));
 			SetField("state0", gs.data.JSON.Parse<Dictionary<string, object>>(stateJson));

@@ -20,30 +20,6 @@ namespace Talrora.Tests.ConsoleJobs
 			""miscitems"": {""soft"": {""typeoverride"": ""Currency""}, ""premium"": {""typeoverride"": ""Currency""}, ""xp"": {""typeoverride"": ""XP""}}, ""__gs"": {""quests"": {}}}";
 		const string State = @"{""account"": {""level"": 2, ""currencies"": {""soft"": 10, ""premium"": 12}}}";
 
-		public override void Dispose()
-		{
-			GS.Reset();
-			base.Dispose();
-		}
-
-		/// <summary>Starts the game as TestGame does, with the environment's analytics tracking on (else GS drops the events).</summary>
-		static void StartTracked()
-		{
-			TestGame.Start(Config, State, initManagers: false);
-			Talrora.Utils.Environment.Instance.environmentJson.SetField(Talrora.Utils.Environment.ANALYTICS_TRACKING_ENABLED_KEY, JSONObject.Create(true));
-			GS.Reset();
-			var init = new GSInitAsyncTask(null, 0);
-			init.StartTask();
-			for (int i = 0; i < 10 && GS.GetAPI() == null; i++) Host.Frame();
-			WorldManager.LoadDefs();
-			UserRequirementManager.Init();
-			InventoryManager.Init();
-			TalroraDataManager.Init();
-			AccountLevelRewardsManager.Init();
-			WorldManager.Init();
-			PlayerModel.Instance.Init();
-		}
-
 		static IDictionary<string, object> LastEvent(string hook)
 		{
 			return GS.Api.Analytics.Events.Last(e => e.Key == hook).Value;
@@ -57,7 +33,7 @@ namespace Talrora.Tests.ConsoleJobs
 		[Fact]
 		public void AnInventoryAddAndAPurchaseSendTheirTrackingEvents()
 		{
-			StartTracked();
+			TestGame.Start(Config, State, analytics: true);
 			InventoryManager.AddLootInventoryItem("wheat", 2, "Lockbox", "Open", "box_1").Apply();
 			AssertFields(LastEvent("GAME_BONUS"), "item_id", "wheat", "item_qty", 2, "category", "Lockbox", "action", "Open", "src", "box_1",
 				"level_cd", 2, "sc_bal", 10, "hc_bal", 12);

@@ -1,9 +1,6 @@
-using Core;
 using Talrora.DataModel;
 using Talrora.GameStates.World;
-using Talrora.GameStates.World.Buildings;
 using Talrora.Managers;
-using Grid = Talrora.GameStates.World.Grid;
 
 namespace Talrora.Command
 {
@@ -50,7 +47,7 @@ namespace Talrora.Command
             }
 
             placeable.Init(placeableModel, null);
-            if (!TryPlace(gs.data.Data.Opt(data, MARKER_ID_KEY, (string)null)))
+            if (!PlaceableSpawner.FindSpawnLocation(placeable, gs.data.Data.Opt(data, MARKER_ID_KEY, (string)null)))
             {
                 logger.Error("No room to spawn building {0}", buildingId);
                 PlaceableManager.RemovePlaceable(placeable.Id);
@@ -65,45 +62,6 @@ namespace Talrora.Command
             }
 
             return true;
-        }
-
-        private bool TryPlace(string markerId)
-        {
-            Grid parentGrid = null;
-            int anchorIndex = -1;
-
-            if (string.IsNullOrEmpty(markerId))
-            {
-                foreach (Grid grid in WorldManager.CurrentWorld.GetAllGrids())
-                {
-                    anchorIndex = grid.GetRandomAvailableAnchorCellIndex(placeable);
-                    if (anchorIndex >= 0)
-                    {
-                        parentGrid = grid;
-                        break;
-                    }
-                }
-            }
-            else
-            {
-                IMarker marker = MarkerParser.Parse(WorldManager.CurrentWorld, markerId);
-                parentGrid = marker == null ? null : WorldManager.CurrentWorld.GetGridContainingPosition(marker.Transform.position);
-                if (parentGrid != null)
-                {
-                    anchorIndex = parentGrid.GetClosestAvailableAnchorCellIndex(placeable, parentGrid.GetCellIndexAtWorldPosition(marker.Transform.position), PlaceableValidityFlags.IgnoreRegion);
-                }
-            }
-
-            if (parentGrid == null || anchorIndex < 0)
-            {
-                return false;
-            }
-
-            placeable.Editing = true;
-            placeable.ParentGrid = parentGrid;
-            placeable.AnchorCellIndex = anchorIndex;
-            placeable.CachedTransform.position = parentGrid.GetSnappedPlaceablePosition(placeable);
-            return placeable.ConfirmEdit(new PropertyContainer("validityFlags", PlaceableValidityFlags.IgnoreRegion));
         }
     }
 }

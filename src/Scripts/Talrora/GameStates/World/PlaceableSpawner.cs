@@ -23,7 +23,7 @@ namespace Talrora.GameStates.World
 		private PlaceableSpawnerModel spawnerModel;
         private List<PlaceableSpawnerItem> spawnerItems = new List<PlaceableSpawnerItem>();
 
-        private gs.log.Logger logger = LoggerFactory.GetLogger<PlaceableSpawner>();
+        private static gs.log.Logger logger = LoggerFactory.GetLogger<PlaceableSpawner>();
 
         /// <summary>
         /// Initializes the spawner.
@@ -180,7 +180,7 @@ namespace Talrora.GameStates.World
         /// <param name="placeable">The placeable to find a spawn location for.</param>
         /// <param name="markerId">The Id of the marker that defines where the placeable can spawn.</param>
         /// <returns>True if a spawn location was found, false otherwise.</returns>
-        private bool FindSpawnLocation(Placeable placeable, string markerId)
+        internal static bool FindSpawnLocation(Placeable placeable, string markerId)
         {
             int anchorIndex = -1;
             Grid parentGrid = null;

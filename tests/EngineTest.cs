@@ -32,6 +32,7 @@ namespace Talrora.Tests
 				global::Core.GlobalEventDispatcher.PurgeEventHandlers(true);
 				// the next test is a new run of the game: a new player object, without this run's listeners
 				typeof(Talrora.DataModel.PlayerModel).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+				typeof(global::Core.InputManager).GetField("InputEvent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			}
 			Host.Reset();
 			try { Directory.Delete(DataPath, true); } catch (IOException) { }

@@ -49,6 +49,18 @@ namespace Talrora.Tests.Buildings
 			return Assert.IsType<T>(action);
 		}
 
+		/// <summary>The player's tap on a building: a touch on no UI falls through NGUI to the InputManager, the World state raycasts it.</summary>
+		T Tap<T>(string placeableId) where T : ManageBuildingAction
+		{
+			BaseBuilding building = PlaceableManager.GetPlaceable(placeableId).Building;
+			UICamera.Tap(null, WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(building.transform.position));
+			Host.Advance(1f);
+			WorldScene.AssertNoExceptions();
+			ManageBuildingAction action = Assert.IsAssignableFrom<ManageBuildingAction>(world.ActionStateMachine.CurrentState);
+			Assert.Same(building, action.StateData.Get<BaseBuilding>("building"));
+			return Assert.IsType<T>(action);
+		}
+
 		static void Wait(int seconds)
 		{
 			ServerTimestampManager.TimeOffsetSeconds += seconds;
@@ -83,7 +95,7 @@ namespace Talrora.Tests.Buildings
 		[Fact]
 		public void AGoodQueuedInTheProductionMenuIsMadeAndCollected()
 		{
-			Select<ManageProductionBuildingAction>("p_bakery");
+			Tap<ManageProductionBuildingAction>("p_bakery");
 			ProductionBuildingMenu menu = WorldUI.Instance.GetComponentInChildren<ProductionBuildingMenu>();
 			Assert.True(menu.gameObject.activeInHierarchy);
 			ProductionBuildingMenuGoodItem bread = menu.GetGoodItem("bread");

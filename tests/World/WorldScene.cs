@@ -62,6 +62,11 @@ namespace Talrora.Tests.World
 		/// <summary>Leaves the world as WorldViewerState.OnExit does, so the managers' static state starts clean.</summary>
 		public static void Exit()
 		{
+			WorldState worldState = TalroraGameStateController.Instance != null ? TalroraGameStateController.Instance.CurrentState as WorldState : null;
+			if (worldState != null)
+			{
+				worldState.ActionStateMachine.Dispose(); // as WorldState.OnExit does: its actions stop taking the input events
+			}
 			if (DooberManager.Instance != null)
 			{
 				DooberManager.Instance.Dispose();

@@ -106,6 +106,7 @@ namespace Talrora.Managers
 			if (!tooltip.Init(data))
 			{
 				logger.Error("Tooltip '{0}' refused its data", assetId);
+				tooltipObject.SetActive(false); // no LateUpdate positioning of an uninitialised tooltip before it goes
 				UnityEngine.Object.Destroy(tooltipObject);
 				return;
 			}

@@ -222,6 +222,7 @@ namespace UnityEngine
 		public Vector3 center { get; set; }
 		public Vector3 size { get; set; } = Vector3.one;
 
-		internal override Bounds LocalBox { get { return new Bounds(center, size); } }
+		// a negative size (a mirrored placeable's colliders) counts as its absolute value
+		internal override Bounds LocalBox { get { return new Bounds(center, new Vector3(Mathf.Abs(size.x), Mathf.Abs(size.y), Mathf.Abs(size.z))); } }
 	}
 }

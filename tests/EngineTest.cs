@@ -30,8 +30,15 @@ namespace Talrora.Tests
 				Talrora.Managers.WorldManager.Dispose();
 				gs.GS.Reset();
 				global::Core.GlobalEventDispatcher.PurgeEventHandlers(true);
-				// the next test is a new run of the game: a new player object, without this run's listeners
-				typeof(Talrora.DataModel.PlayerModel).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+				// the next test is a new run of the game: new player and manager objects, without this run's listeners
+				foreach (Type type in typeof(Talrora.DataModel.PlayerModel).Assembly.GetTypes())
+				{
+					FieldInfo instance = type.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
+					if (instance != null && instance.FieldType == type && !instance.IsInitOnly && type.Namespace != null && type.Namespace.StartsWith("Talrora") && !typeof(UnityEngine.Object).IsAssignableFrom(type))
+					{
+						instance.SetValue(null, null);
+					}
+				}
 				typeof(global::Core.InputManager).GetField("InputEvent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			}
 			Host.Reset();

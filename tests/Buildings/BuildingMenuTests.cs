@@ -1,0 +1,124 @@
+using System.Linq;
+using Talrora.DataModel;
+using Talrora.GameStates;
+using Talrora.GameStates.World;
+using Talrora.GameStates.World.Actions;
+using Talrora.GameStates.World.Buildings;
+using Talrora.Managers;
+using UnityEngine;
+using Xunit;
+
+namespace Talrora.Tests.Buildings
+{
+	/// <summary>
+	/// The shipped world (player/'s boot, state0/config0): a tap on each kind of building opens its action and menu,
+	/// and a choice made on the menu reaches the building.
+	/// </summary>
+	public class BuildingMenuTests : EngineTest
+	{
+		readonly WorldState world;
+
+		public BuildingMenuTests()
+		{
+			ServerTimestampManager.TimeOffsetSeconds = 0;
+			Talrora.Player.Boot.BuildScene();
+			for (int i = 0; i < 600 && !(TalroraGameStateController.Instance.CurrentState is WorldState); i++)
+			{
+				Host.Frame();
+			}
+			Host.Advance(3f);
+			world = Assert.IsType<WorldState>(TalroraGameStateController.Instance.CurrentState);
+			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
+		}
+
+		public override void Dispose()
+		{
+			WorldTrainsManager.Instance.Dispose(); // as WorldState does when it is left (its train cars hear the inventory)
+			Talrora.Connection.OnlineOnlyManager.Instance.Dispose();
+			ServerTimestampManager.TimeOffsetSeconds = 0;
+			base.Dispose();
+		}
+
+		/// <summary>The player's tap on the building's placeable, as the host feeds it: no UI under it, it falls through to the world.</summary>
+		T Tap<T>(string placeableId) where T : BaseAction
+		{
+			BaseBuilding building = PlaceableManager.GetPlaceable(placeableId).Building;
+			UICamera.Tap(null, WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(building.transform.position));
+			Host.Advance(1f);
+			AssertNoExceptions();
+			return Assert.IsType<T>(world.ActionStateMachine.CurrentState);
+		}
+
+		/// <summary>A tap on a button of a menu, found by its path under the menu.</summary>
+		static void TapButton(Component menu, string path)
+		{
+			UICamera.Tap(menu.transform.Find(path).gameObject);
+			Host.Advance(1f);
+			AssertNoExceptions();
+		}
+
+		static void AssertNoExceptions()
+		{
+			Assert.True(Host.Exceptions.Count == 0, string.Join("\n", Host.Exceptions.Select(e => (e.InnerException ?? e).ToString())));
+		}
+
+		[Fact]
+		public void ATruckCrateLoadedInTheTimedOrdersMenuTakesTheGoodsAndPaysXpAndCoins()
+		{
+			Tap<ManageTimedOrdersBuildingAction>("p_depot");
+			TimedOrdersWorldMenu menu = WorldUI.Instance.GetComponentInChildren<TimedOrdersWorldMenu>();
+			int xp = (int)PlayerModel.Instance.Xp;
+			int coins = PlayerModel.Instance.CurrencyBalance("soft");
+
+			TapButton(menu, "StartButton");
+			Assert.Equal(TimedOrdersModel.TimedOrderStates.ACTIVE, TimedOrdersManager.Instance.TimedOrdersModel.TimedOrderState);
+			// the action selects the first crate of the first order set (its goods are wheat or corn, which the player has)
+			Host.Advance(2f); // the crates come out one after the other, then the first is selected
+			NewOrderSystemLoadingPanel panel = WorldUI.Instance.GetComponentInChildren<NewOrderSystemLoadingPanel>();
+			TimedOrdersCargoModel cargo = BuildingManager.TimedOrdersBuilding.GetFirstFillableCrate().TimedOrderCargoModel;
+			long goods = InventoryManager.InventoryItemCount(cargo.RequiredGoodId);
+
+			TapButton(panel, "LoadButton");
+			Assert.True(cargo.Filled);
+			Assert.Equal(goods - cargo.RequiredGoodCount, InventoryManager.InventoryItemCount(cargo.RequiredGoodId));
+			Assert.Equal(xp + cargo.XpReward, (int)PlayerModel.Instance.Xp);
+			Assert.Equal(coins + cargo.CoinReward, PlayerModel.Instance.CurrencyBalance("soft"));
+		}
+
+		[Fact]
+		public void TheBarnsMenuUpgradeRaisesItsTierAndTheGoodsCapacityForCoins()
+		{
+			Tap<ManageStorageBuildingAction>("p_barn");
+			StorageBuildingMenu menu = WorldUI.Instance.GetComponentInChildren<StorageBuildingMenu>();
+			Assert.True(menu.transform.Find("UpgradeButton").gameObject.activeSelf);
+			int coins = PlayerModel.Instance.CurrencyBalance("soft");
+
+			TapButton(menu, "Buttons/IncreaseStorageButton");
+			Assert.IsType<IncreaseStorageAction>(world.ActionStateMachine.CurrentState);
+			TapButton(WorldUI.Instance.GetComponentInChildren<Talrora.UI.Popup.IncreaseStorageMenu>(), "PurchaseButton");
+			StorageBuilding barn = (StorageBuilding)PlaceableManager.GetPlaceable("p_barn").Building;
+			Assert.Equal(2, barn.Model.Tier);
+			Assert.Equal(75, PlayerModel.Instance.GoodsStorageCapacity);
+			Assert.Equal(coins - 100, PlayerModel.Instance.CurrencyBalance("soft"));
+			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
+		}
+
+		[Fact]
+		public void EachOtherKindsTapOpensItsMenuAndTheTownHallsMenuRenamesTheCity()
+		{
+			Tap<ManageAnimalProductionBuildingAction>("p_coop");
+			Assert.True(WorldUI.Instance.GetComponentInChildren<AnimalProductionBuildingMenu>() != null);
+			Tap<ManageStorageBuildingAction>("p_silo");
+			Assert.True(WorldUI.Instance.GetComponentInChildren<StorageBuildingMenu>() != null);
+			Tap<ManageFeedingBuildingAction>("p_bowl");
+			Assert.True(WorldUI.Instance.GetComponentInChildren<FeedingMenu>() != null);
+
+			Tap<ModalUiAction>("p_townhall"); // ManageTownHallBuildingAction, under the modal action its menu opens
+			var cityNameMenu = WorldUI.Instance.GetComponentInChildren<Talrora.GameStates.World.UI.Settings.ChangeCityNameUI>();
+			cityNameMenu.transform.Find("NameInput").GetComponent<TMPro.TMP_InputFieldNGUI>().text = "Pawston";
+			TapButton(cityNameMenu, "OkButton");
+			Assert.Equal("Pawston", CityPropertiesManager.CityName);
+			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
+		}
+	}
+}

@@ -1,0 +1,165 @@
+using System.Collections.Generic;
+using System.Linq;
+using Talrora.AsyncTasks;
+using Talrora.DebugConsole;
+using Talrora.GameStates;
+using Talrora.GameStates.IntroCinematic;
+using Talrora.GameStates.Landing;
+using Talrora.GameStates.Loading;
+using Talrora.GameStates.World;
+using Talrora.Managers;
+using Talrora.Tracking;
+using Talrora.UI.Errors;
+using Talrora.UI.Popup;
+using Talrora.Utils;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Talrora.Tests.Player
+{
+	/// <summary>The game-state framework's jobs from player/'s boot: first start, reset after an error, the world picker, the debug menu, the device blacklist.</summary>
+	public class GameStateTests : EngineTest
+	{
+		public override void Dispose()
+		{
+			if (TalroraGameStateController.Instance != null && TalroraGameStateController.Instance.CurrentState is WorldState)
+			{
+				WorldTrainsManager.Instance.Dispose(); // as WorldState does when it is left
+			}
+			if (Talrora.Connection.OnlineOnlyManager.Instance != null)
+			{
+				Talrora.Connection.OnlineOnlyManager.Instance.Dispose();
+			}
+			base.Dispose();
+		}
+
+		[Fact]
+		public void AFirstStartPlaysTheIntroCinematicThenEntersTheWorldAndMarksItShown()
+		{
+			Talrora.DataModel.PlayerModel.SkipQuests = false; // a debug command may have set it
+			Talrora.Player.Boot.BuildScene();
+			Assert.True(RunUntil<IntroCinematicState>(), "the shipped state0 never showed the intro cinematic: it starts in " + Current());
+			Assert.Equal(0, ActionTracker.GetTrackCount(IntroCinematicState.INTRO_CINEMATIC_SHOWN_KEY));
+			Assert.True(RunUntil<WorldState>());
+			Assert.Equal(1, ActionTracker.GetTrackCount(IntroCinematicState.INTRO_CINEMATIC_SHOWN_KEY));
+			AssertNoExceptions();
+		}
+
+		[Fact]
+		public void AFatalErrorShowsTheErrorPanelWhoseClickReloadsTheGameIntoTheWorld()
+		{
+			Boot();
+			TalroraGameStateController.ErrorAndReset("error-test");
+			ErrorHandlingUI errorUI = TalroraGameStateController.Instance.UIRootTransform.GetComponentInChildren<ErrorHandlingUI>();
+			Assert.True(errorUI != null && errorUI.gameObject.activeInHierarchy);
+			Assert.Equal("error-test", errorUI.PrimaryText);
+
+			UIButton button = errorUI.GetComponentsInChildren<UIButton>().Single();
+			UICamera.Tap(button.gameObject);
+			Assert.IsType<LoadingState>(TalroraGameStateController.Instance.CurrentState);
+			Assert.True(RunUntil<WorldState>(), "after the reset the game stays in " + Current());
+			Assert.True(errorUI == null);
+			AssertNoExceptions();
+		}
+
+		[Fact]
+		public void TheWorldPickerEntersTheChosenWorld()
+		{
+			Boot();
+			SelectDebugOption("Exit World");
+			Assert.True(RunUntil<LandingState>());
+			LandingContainer landing = TalroraGameStateController.Instance.UIRootTransform.GetComponentInChildren<LandingContainer>();
+			UIPopupList worlds = landing.GetComponentsInChildren<UIPopupList>().Single(p => p.name == "WorldSelect");
+			Assert.Equal(WorldManager.WorldNames, worlds.items);
+			Assert.Equal("default", worlds.value);
+			UICamera.Tap(landing.transform.FindChild("PlayButton").gameObject);
+			Assert.True(RunUntil<WorldState>());
+			Assert.Equal("default", ((WorldState)TalroraGameStateController.Instance.CurrentState).WorldName);
+			AssertNoExceptions();
+		}
+
+		[Fact]
+		public void TheDebugMenuOpensTheConsoleWhoseStateEditsReachTheGameOnHide()
+		{
+			Boot();
+			SelectDebugOption("Debug Console");
+			DebugConsole.DebugConsole console = Talrora.DebugConsole.DebugConsole.Instance;
+			Assert.True(console.gameObject.activeSelf);
+			Assert.False(TalroraGameStateController.Instance.UIRootTransform.gameObject.activeSelf);
+			// the Goods tab edits a state count: a good the player has none of yet
+			var good = GoodsManager.GetGoodsDefs().First(def => InventoryManager.InventoryItemCount(def.Id) == 0);
+			var editor = (PropertyValueEditor)console.GetComponentsInChildren<ConsoleItem>(true)
+				.Single(i => i.Owner != null && i.Owner.name == "Tab-Goods" && i.transform.FindChild("NamePanel/NameText").GetComponent<Text>().text == LocalizationUtils.Get(good.DisplayNameId)).BaseValueEditor;
+			editor.transform.FindChild("InputField").GetComponent<InputField>().text = "7";
+			editor.OnUpdateValue();
+			Assert.Equal(0, InventoryManager.InventoryItemCount(good.Id));
+
+			console.HideConsole();
+			Host.Advance(0.5f);
+			Assert.Equal(7, InventoryManager.InventoryItemCount(good.Id));
+			Assert.True(TalroraGameStateController.Instance.UIRootTransform.gameObject.activeSelf);
+			AssertNoExceptions();
+		}
+
+		[Fact]
+		public void ABlacklistedDeviceGetsTheNotSupportedPopupAndTheLoadingNeverEnds()
+		{
+			var lastConfig0 = TalroraDataManager.Config0;
+			Talrora.Player.Boot.BuildScene();
+			// the config names this device (as config0 would), before the chain checks it
+			for (int i = 0; i < 600 && TalroraDataManager.Config0 == lastConfig0; i++) Host.Frame();
+			TalroraDataManager.Config0[DeviceBlacklistCheckAsyncTask.DEVICE_BLACKLIST_KEY] = new List<object> { "other-phone", SystemInfo.deviceModel };
+			Host.Advance(5f);
+
+			Assert.IsType<LoadingState>(TalroraGameStateController.Instance.CurrentState);
+			GenericPopup popup = Object.FindObjectOfType<GenericPopup>();
+			Assert.True(popup != null && popup.Showing);
+			Assert.Equal(LocalizationUtils.Get("device-not-supported-title"), popup.transform.Find("Title").GetComponent<TMPro.TextMeshPro>().text);
+			UICamera.Tap(popup.transform.Find("Button1").gameObject);
+			Host.Advance(1f);
+			Assert.True(Host.QuitRequested);
+			AssertNoExceptions();
+		}
+
+		static string Current()
+		{
+			object state = TalroraGameStateController.Instance != null ? TalroraGameStateController.Instance.CurrentState : null;
+			return state == null ? "no state" : state.GetType().Name;
+		}
+
+		static void SelectDebugOption(string option)
+		{
+			Transform menu = TalroraGameStateController.Instance.UIRootTransform.FindChild("DebugPanel/DebugDropDownMenu");
+			Assert.True(menu.gameObject.activeInHierarchy);
+			menu.GetComponent<UIPopupList>().value = option;
+		}
+
+		// player/'s own boot scene, then frames until the World state runs
+		static void Boot()
+		{
+			Talrora.Player.Boot.BuildScene();
+			Assert.True(RunUntil<WorldState>(), "the boot stays in " + Current());
+			AssertNoExceptions();
+		}
+
+		static bool RunUntil<T>()
+		{
+			for (int i = 0; i < 600 && !(TalroraGameStateController.Instance.CurrentState is T); i++)
+			{
+				Host.Frame();
+			}
+			bool reached = TalroraGameStateController.Instance.CurrentState is T;
+			for (int i = 0; i < 10; i++)
+			{
+				Host.Frame();
+			}
+			return reached;
+		}
+
+		static void AssertNoExceptions()
+		{
+			Assert.True(Host.Exceptions.Count == 0, string.Join("\n", Host.Exceptions.Select(e => e.GetType().Name + ": " + e.Message + "\n" + string.Join("\n", (e.StackTrace ?? "").Split('\n').Take(6)))));
+		}
+	}
+}

@@ -28,6 +28,7 @@ namespace Talrora.Tests
 				// the game ran: tear its session down as LoadingState.Dispose does, while the scene still stands
 				Talrora.Managers.AccountLevelRewardsManager.Dispose();
 				Talrora.Managers.WorldManager.Dispose();
+				Talrora.Characters.CharacterManager.End();
 				gs.GS.Reset();
 				global::Core.GlobalEventDispatcher.PurgeEventHandlers(true);
 				// the next test is a new run of the game: new player and manager objects, without this run's listeners
@@ -41,6 +42,8 @@ namespace Talrora.Tests
 				}
 				typeof(global::Core.InputManager).GetField("InputEvent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			}
+			Talrora.Managers.PopupManager.Dispose();
+			Talrora.Managers.PanelManager.Dispose();
 			Host.Reset();
 			try { Directory.Delete(DataPath, true); } catch (IOException) { }
 		}

@@ -1,5 +1,6 @@
 using System.Linq;
 using Talrora.DataModel;
+using Talrora.DataModel.Buildings;
 using Talrora.GameStates;
 using Talrora.GameStates.World;
 using Talrora.GameStates.World.Actions;
@@ -83,6 +84,80 @@ namespace Talrora.Tests.Buildings
 			Assert.Equal(goods - cargo.RequiredGoodCount, InventoryManager.InventoryItemCount(cargo.RequiredGoodId));
 			Assert.Equal(xp + cargo.XpReward, (int)PlayerModel.Instance.Xp);
 			Assert.Equal(coins + cargo.CoinReward, PlayerModel.Instance.CurrencyBalance("soft"));
+		}
+
+		[Fact]
+		public void ATrainCarLoadedAtTheStationTakesTheGoodsAndPaysAndTheReturningTrainsCarGivesItsReward()
+		{
+			WorldTrain train = WorldTrainsManager.Instance.WorldTrains["train_1"];
+			TrainModel.TrainCarModel car = train.TrainCars[0].TrainCarModel;
+			foreach (TrainModel.TrainCarModel order in train.TrainModel.TrainCarModels)
+			{
+				InventoryManager.AddDebugConsoleInventoryItem(order.RequiredGoodId, order.RequiredGoodCount); // the player has what is asked
+			}
+			long goods = InventoryManager.InventoryItemCount(car.RequiredGoodId);
+			int xp = (int)PlayerModel.Instance.Xp;
+			int coins = PlayerModel.Instance.CurrencyBalance("soft");
+
+			TapTrainCar<ManageTrainStationBuildingAction>(train.TrainCars[0]);
+			TapButton(WorldUI.Instance.GetComponentInChildren<NewOrderSystemLoadingPanel>(), "LoadButton");
+			Assert.True(car.Filled);
+			Assert.Equal(goods - car.RequiredGoodCount, InventoryManager.InventoryItemCount(car.RequiredGoodId));
+			Assert.Equal(xp + car.XpReward, (int)PlayerModel.Instance.Xp);
+			Assert.Equal(coins + car.CoinReward, PlayerModel.Instance.CurrencyBalance("soft"));
+
+			for (int i = 1; i < train.TrainModel.TrainSize; i++)
+			{
+				TapTrainCar<ManageTrainStationBuildingAction>(train.TrainCars[i]);
+				TapButton(WorldUI.Instance.GetComponentInChildren<NewOrderSystemLoadingPanel>(), "LoadButton");
+			}
+			Assert.Equal(TrainModel.TrainStates.REWARD, train.TrainModel.TrainState);
+			Host.Advance(2 * train.TrainTweenTime + 4f); // the crates close, the filled train leaves and comes back with the rewards
+			Assert.True(train.StoppedAtTrainStation);
+			long rewards = InventoryManager.InventoryItemCount(car.RewardId);
+			TapTrainCar<IdleAction>(train.TrainCars[0]);
+			Assert.True(car.RewardCollected);
+			Assert.Equal(rewards + 1, InventoryManager.InventoryItemCount(car.RewardId));
+		}
+
+		T TapTrainCar<T>(WorldTrainCar trainCar) where T : BaseAction
+		{
+			UICamera.Tap(null, WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(trainCar.BoxCollider.bounds.center));
+			Host.Advance(1f);
+			AssertNoExceptions();
+			return Assert.IsType<T>(world.ActionStateMachine.CurrentState);
+		}
+
+		[Fact]
+		public void AFarmBoughtFromTheShopIsBuiltAtOnceForGemsFromItsTimerWidgetThenUnwrappedForXp()
+		{
+			WorldUI ui = WorldUI.Instance;
+			UICamera.Tap(ui.transform.Find("Foreground/ShopRegion/ShopButton").gameObject);
+			Host.Frame();
+			GameObject item = ui.PlaceableShop.GetShopItemById("shop_farm").gameObject;
+			Vector2 start = UICamera.currentCamera.WorldToScreenPoint(item.transform.position);
+			UICamera.Press(item, start);
+			UICamera.Move(start + new Vector2(0, 50));
+			UICamera.Move(WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(new Vector3(0, 0, 5))); // a free spot beside the farms
+			UICamera.Release();
+			Host.Advance(1f);
+			AssertNoExceptions();
+			BaseBuilding farm = PlaceableManager.GetPlaceable("farm").Building;
+			Assert.Equal(BaseBuildingModel.BuildingStates.Constructing, farm.Model.BuildingState);
+
+			Tap<ManageConstructingBuildingAction>("farm");
+			int gems = PlayerModel.Instance.CurrencyBalance("premium");
+			int cost = EconomyManager.GetRushCost(EconomyManager.RushCategory.BuildingConstruction, farm.Timer.SecondsRemaining);
+			Assert.True(cost > 0);
+			TapButton(ui.GetComponentInChildren<InstantCompleteTimerWidget>(), "InstantCompleteButton");
+			Assert.Equal(BaseBuildingModel.BuildingStates.Constructed, farm.Model.BuildingState);
+			Assert.Equal(gems - cost, PlayerModel.Instance.CurrencyBalance("premium"));
+			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
+
+			int xp = (int)PlayerModel.Instance.Xp;
+			Tap<IdleAction>("farm"); // RevealConstructedOrUpgradedBuildingAction unwraps it: the present opens
+			Assert.Equal(BaseBuildingModel.BuildingStates.Idling, farm.Model.BuildingState);
+			Assert.Equal(xp + 5, (int)PlayerModel.Instance.Xp); // the farm's constructionxpgranted
 		}
 
 		[Fact]

@@ -45,6 +45,7 @@ namespace Talrora.Tests.Player
 		{
 			Host.ApplicationFocus(false);
 			WorldTrainsManager.Instance.Dispose();
+			Talrora.Characters.CharacterManager.End();
 			new Talrora.GameStates.Loading.LoadingState().Dispose();
 			Host.Reset();
 		}

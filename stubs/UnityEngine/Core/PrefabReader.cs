@@ -42,7 +42,7 @@ namespace UnityEngine
 		internal static Object ReadScriptableObject(JObject json, string assetName)
 		{
 			Type type = AssetLoader.FindType((string)json["type"] ?? string.Empty);
-			if (type == null || !(typeof(ScriptableObject).IsAssignableFrom(type) || type == typeof(AnimationClip)))
+			if (type == null || !(typeof(ScriptableObject).IsAssignableFrom(type) || type == typeof(AnimationClip) || type == typeof(RuntimeAnimatorController)))
 			{
 				Debug.LogError("Resources: no ScriptableObject class named '" + json["type"] + "' for " + assetName);
 				return null;

@@ -76,6 +76,7 @@ namespace Talrora.GameStates.World.Actions
 				return;
 			}
 
+			ClearSelectedPlaceable(); // the tap ended the touch: no long press on the placeable
 			Ray ray = WorldCamera.ActiveInstance.Camera.ScreenPointToRay(inputEventInfo.Position);
 			if (!TryHandleBuildingSelection(inputEventInfo, ray))
 			{

@@ -126,7 +126,7 @@ namespace Talrora.GameStates.World.Actions {
             }
         }
 
-        private void ClearSelectedPlaceable() {
+        protected void ClearSelectedPlaceable() {
             selectedPlaceable = null;
             Owner.Container.UpdateEditPlaceableProgressBar(null, 0);
         }

@@ -8,6 +8,7 @@ using Talrora.GameStates.World.UI.Social.Inbox;
 using Talrora.Managers;
 using Talrora.Social;
 using Talrora.Social.Clans;
+using Talrora.Social.Clans.Ops;
 using Talrora.Social.Inbox;
 using UnityEngine;
 using Xunit;
@@ -52,6 +53,20 @@ namespace Talrora.Tests.Social
 		}
 
 		static SocialHubVH Hub { get { return WorldUI.Instance.GetComponentInChildren<SocialHubVH>(); } }
+
+		/// <summary>A tap on the clubhouse: the clan hub.</summary>
+		static ClanContentVH OpenClubhouse()
+		{
+			BaseBuilding clubhouse = PlaceableManager.GetPlaceable("clubhouse").Building;
+			UICamera.Tap(null, WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(clubhouse.transform.position));
+			Host.Advance(1f);
+			return Hub.ClanVH;
+		}
+
+		static string Text(Component root, string path)
+		{
+			return root.transform.Find(path).GetComponent<TMPro.TextMeshPro>().text;
+		}
 
 		[Fact]
 		public void AGiftFromAnotherPlayerIsListedInTheSocialHubsInboxAndCollectedByItsRowIntoTheInventory()
@@ -106,6 +121,72 @@ namespace Talrora.Tests.Social
 			Assert.Equal("Sunny Farmers", clanVH.transform.Find("ClanInfo/Name").GetComponent<TMPro.TextMeshPro>().text);
 			Assert.Equal("We grow wheat", GS.Api.ClanManager.currentClan.description);
 			Assert.Equal(premium - ClanDataManager.ClanSettings.CostToCreate, PlayerModel.Instance.CurrencyBalance("premium"));
+		}
+
+		[Fact]
+		public void TheClansCompetitionOpensFromTheHudAndATaskChosenThereHasItsCratesFilledFromItsScreen()
+		{
+			Boot();
+			new CreateClanOp("Sunny Farmers").StartTask();
+			long wheat = InventoryManager.InventoryItemCount("wheat");
+
+			Tap(WorldUI.Instance, "Foreground/SocialRegion/CompetitionButton");
+			CompetitionVH hub = WorldUI.Instance.GetComponentInChildren<CompetitionVH>();
+			TaskContentVH tasks = hub.TaskContent;
+			Assert.Equal("SelectTask", tasks.stateController.CurrentStateName);
+			Assert.Equal(new[] { "10", "20", "30" }, Enumerable.Range(0, 3).Select(i => Text(tasks, "Choices/Task" + i + "/Points")));
+
+			Tap(tasks, "Choices/Task0/ChooseButton");
+			Assert.Equal("TurnInTask", tasks.stateController.CurrentStateName);
+			Assert.Equal("wheat-easy", Talrora.Managers.CompetitionDataManager.Instance.StartedTask.DefId);
+			Tap(tasks, "Progress/Crates/Crate0");
+			Tap(hub.Tooltip, "FillButton");
+			Assert.Equal("Filled", tasks.transform.Find("Progress/Crates/Crate0").GetComponent<Talrora.UI.State.UIStateController>().CurrentStateName);
+			Assert.Equal(wheat - 1, InventoryManager.InventoryItemCount("wheat"));
+
+			for (int i = 1; i < 3; i++)
+			{
+				Tap(tasks, "Progress/Crates/Crate" + i);
+				Tap(hub.Tooltip, "FillButton");
+			}
+			Host.Advance(1f); // the task's win animation, then the task is completed
+			Assert.Null(Talrora.Managers.CompetitionDataManager.Instance.StartedTask);
+			Assert.Equal("10", Text(hub, "Score"));
+		}
+
+		[Fact]
+		public void AnotherPlayerFindsTheClanAndAsksToJoinOnItsScreensAndTheLeaderAcceptsFromTheRequestRow()
+		{
+			Boot();
+			new CreateClanOp("Sunny Farmers").StartTask();
+			new ChangeJoinPermissionClanOp(GS.Api.ClanManager.currentClan, gs.clan.JoinPermission.APPROVAL).StartTask();
+
+			GS.Api.SocialId = "bob"; // another player of this machine
+			ClanContentVH clanVH = OpenClubhouse();
+			Tap(clanVH, "FindClanButton");
+			clanVH.transform.Find("Search/SearchInput").GetComponent<TMPro.TMP_InputFieldNGUI>().text = "sunny";
+			Tap(clanVH, "Search/SearchButton");
+			ClanSearchItem row = Hub.GetComponentsInChildren<ClanSearchItem>().Single();
+			Assert.Equal("Sunny Farmers", Text(row, "Container/Name"));
+			Tap(row, "Container/MoreInfoButton");
+			SocialHubVH info = WorldUI.Instance.GetComponentsInChildren<SocialHubVH>().Single(h => h != Hub); // the clan's info hub
+			Tap(info.ClanVH, "ClanInfo/JoinButton");
+			ClanJoinRequest request = info.GetComponentInChildren<ClanJoinRequest>();
+			request.transform.Find("Message").GetComponent<TMPro.TMP_InputFieldNGUI>().text = "let me in";
+			Tap(request, "SendButton");
+			Assert.Null(GS.Api.ClanManager.currentClan); // asked, not yet a member
+			WorldUI.Instance.HideSocialHub();
+			Host.Advance(1f);
+
+			GS.Api.SocialId = null; // the leader
+			clanVH = OpenClubhouse();
+			Tap(Hub, "Tabs/GuildsTabs/Tab" + ClanContentController.GUILD_REQUEST_TAB);
+			ClanRequestItem ask = Hub.GetComponentsInChildren<ClanRequestItem>().Single();
+			Assert.Equal("bob", Text(ask, "Name"));
+			Assert.Equal("let me in", Text(ask, "MessageFooter/Message"));
+			Tap(ask, "ApproveButton");
+			Tap(Hub, "Tabs/GuildsTabs/Tab" + ClanContentController.GUILD_MEMBER_TAB);
+			Assert.Contains("bob", Hub.GetComponentsInChildren<ClanMemberItem>().Select(m => m.Contact.UserId));
 		}
 	}
 }

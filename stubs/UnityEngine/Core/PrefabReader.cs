@@ -93,6 +93,7 @@ namespace UnityEngine
 					continue;
 				}
 				Component component = go.AddComponentInternal(type);
+				SerializedDefaults(component);
 				Behaviour behaviour = component as Behaviour;
 				if (fields != null && behaviour != null && fields["enabled"] != null)
 				{
@@ -112,6 +113,30 @@ namespace UnityEngine
 				go.SetActive(false);
 			}
 			return go;
+		}
+
+		// as Unity's serializer leaves them, a prefab's unset serialized arrays, lists and strings are empty, not null
+		static void SerializedDefaults(Component component)
+		{
+			foreach (FieldInfo f in ObjectCloner.Fields(component.GetType()))
+			{
+				if ((!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) || f.GetValue(component) != null)
+				{
+					continue;
+				}
+				if (f.FieldType.IsArray)
+				{
+					f.SetValue(component, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+				}
+				else if (f.FieldType == typeof(string))
+				{
+					f.SetValue(component, string.Empty);
+				}
+				else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>))
+				{
+					f.SetValue(component, Activator.CreateInstance(f.FieldType));
+				}
+			}
 		}
 
 		static void SetMembers(object target, JObject fields, GameObject root, bool topLevel)

@@ -53,23 +53,21 @@ namespace Talrora.GameStates.World
 			}
 
 			BuildingBonusModel bonusModel = BuildingBonusManager.FeedingModel.AddOrGetBuildingBonusModel(reqVO.BuildingId, reqVO.ItemAmount);
-			List<string> fishIds = new List<string> { reqVO.ItemId };
-			foreach (FishItemDef wildcard in FishingManager.GetWildcardFishItemDefs())
-			{
-				fishIds.Add(wildcard.Id);
-			}
+			List<FishItemDef> fishDefs = new List<FishItemDef> { ItemManager.GetItemDef<FishItemDef>(reqVO.ItemId) };
+			fishDefs.AddRange(FishingManager.GetWildcardFishItemDefs());
 
-			foreach (string fishId in fishIds)
+			// a fish counts as its feeding value (wildcards may be worth more than one)
+			foreach (FishItemDef fishDef in fishDefs)
 			{
-				int needed = bonusModel.NeededDelta;
-				long owned = InventoryManager.InventoryItemCount(fishId);
-				int fed = (int)Math.Min(needed, owned);
+				int value = Math.Max(1, fishDef.FeedingValue);
+				long owned = InventoryManager.InventoryItemCount(fishDef.Id);
+				int fed = (int)Math.Min((bonusModel.NeededDelta + value - 1) / value, owned);
 				if (fed <= 0)
 				{
 					continue;
 				}
-				InventoryManager.RemoveFeedingInventoryItem(fishId, fed, reqVO.BuildingId);
-				bonusModel.FishFed += fed;
+				InventoryManager.RemoveFeedingInventoryItem(fishDef.Id, fed, reqVO.BuildingId);
+				bonusModel.FishFed = Math.Min(bonusModel.FishNeeded, bonusModel.FishFed + fed * value);
 			}
 
 			if (bonusModel.NeededDelta <= 0)

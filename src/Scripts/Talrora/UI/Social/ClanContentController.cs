@@ -410,7 +410,7 @@ namespace Talrora.Social
 			socialHub.ClanVH.RecommenedGuildLabelGO.SetActive (false);
 
             StartSearchOp(
-                SearchClanOp.CreateSearchFilters(socialHub.ClanVH.CurrentSearchTerm, Region.America),
+                SearchClanOp.CreateSearchFilters(socialHub.ClanVH.CurrentSearchTerm, Region.unknown),
                 ClanDataManager.ClanSettings.SearchLimit
             );
 

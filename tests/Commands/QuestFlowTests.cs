@@ -1,0 +1,96 @@
+using System.Linq;
+using Talrora.DataModel;
+using Talrora.GameStates;
+using Talrora.GameStates.World;
+using Talrora.GameStates.World.Actions;
+using Talrora.Managers;
+using Talrora.Utils;
+using UnityEngine;
+using Xunit;
+
+namespace Talrora.Tests.Commands
+{
+	/// <summary>
+	/// The shipped world (player/'s boot, config0's epic quests q1 then q2): a quest's phase chains are queued by the
+	/// quest manager and run by the World state's action machine, the quest log shows the active epic quest, and
+	/// reaching q1's goal completes it, runs its completed chain, grants its rewards once and starts q2.
+	/// </summary>
+	public class QuestFlowTests : EngineTest
+	{
+		public override void Dispose()
+		{
+			WorldTrainsManager.Instance.Dispose(); // as WorldState does when it is left (its train cars hear the inventory)
+			Talrora.Connection.OnlineOnlyManager.Instance.Dispose();
+			base.Dispose();
+		}
+
+		static WorldState World { get { return (WorldState)TalroraGameStateController.Instance.CurrentState; } }
+
+		/// <summary>Frames until the World state's current action is q's chain of that phase; then until it is over.</summary>
+		static void RunChain(string questId, string phase)
+		{
+			CommandChainExecutionAction chain = null;
+			for (int i = 0; i < 300 && chain == null; i++)
+			{
+				Host.Frame();
+				chain = World.ActionStateMachine.CurrentState as CommandChainExecutionAction;
+			}
+			Assert.True(chain != null, "no command chain ran for " + questId + "." + phase + ": " + World.ActionStateMachine.CurrentState + ", quest state " + TalroraQuestManager.GetQuestState(questId));
+			Assert.Equal(questId + "." + phase, chain.QuestId + "." + chain.QuestPhase);
+			for (int i = 0; i < 600 && World.ActionStateMachine.CurrentState == chain; i++) Host.Frame();
+			Assert.IsType<IdleAction>(World.ActionStateMachine.CurrentState);
+		}
+
+		static string LogText(QuestLogEpicQuestView view)
+		{
+			return view.transform.Find("Button/CTA").GetComponent<TMPro.TextMeshPro>().text;
+		}
+
+		[Fact]
+		public void AShippedQuestRunsItsPhaseChainsCompletesOnItsGoalPaysOnceAndStartsTheNext()
+		{
+			Talrora.DataModel.PlayerModel.SkipQuests = false;
+			Talrora.Player.Boot.BuildScene();
+			for (int i = 0; i < 600 && !(TalroraGameStateController.Instance.CurrentState is WorldState); i++) Host.Frame();
+			Assert.IsType<WorldState>(TalroraGameStateController.Instance.CurrentState);
+
+			// q1 is pushed on the player at once; its "inprogress" chain makes its log entry visible, then waits
+			Assert.Equal(2, TalroraQuestManager.GetQuestState("q1"));
+			RunChain("q1", "inprogress");
+			Assert.True(TalroraQuestManager.IsQuestEntryVisibile("q1"));
+			Assert.True(gs.data.Data.Opt(TalroraQuestManager.GetQuestProgress("q1"), "c1.progress", 0) == 3, "q1's goal reads the corn count");
+			QuestLogEpicQuestView epic = WorldUI.Instance.QuestLogView.GetComponentInChildren<QuestLogEpicQuestView>(true);
+			Assert.Equal("q1", epic.Model.Def.Id);
+			Assert.Equal(LocalizationUtils.Get("Build a farm"), LogText(epic));
+			Assert.Equal(0, TalroraQuestManager.GetQuestState("q2"));
+
+			// the player harvests the corn q1 asks for: q1 completes, pays its rewards and runs its "completed" chain
+			long xp = PlayerModel.Instance.Xp;
+			int soft = PlayerModel.Instance.CurrencyBalance("soft");
+			long bread = InventoryManager.InventoryItemCount("bread");
+			InventoryManager.AddInventoryItem("corn", 2, null).Apply();
+			Host.Advance(0.5f);
+			Assert.Equal(xp + 10, PlayerModel.Instance.Xp);
+			Assert.Equal(soft + 20, PlayerModel.Instance.CurrencyBalance("soft"));
+			Assert.Equal(bread + 1, InventoryManager.InventoryItemCount("bread"));
+			Assert.Equal(5, TalroraQuestManager.GetQuestState("q1"));
+
+			// q1's rewards granted unlock q2, pushed on the player: its chain moves the quest log on to it
+			Assert.Equal(2, TalroraQuestManager.GetQuestState("q2"));
+			RunChain("q2", "inprogress");
+			Assert.True(TalroraQuestManager.IsQuestEntryVisibile("q2"));
+			Assert.Equal("q2", epic.Model.Def.Id);
+			Assert.Equal(LocalizationUtils.Get("Bake bread"), LogText(epic));
+
+			// nothing is paid twice, nothing runs again
+			Host.Advance(5f);
+			Assert.Equal(xp + 10, PlayerModel.Instance.Xp);
+			Assert.Equal(soft + 20, PlayerModel.Instance.CurrencyBalance("soft"));
+			Assert.Equal(bread + 1, InventoryManager.InventoryItemCount("bread"));
+			Assert.Equal(5, TalroraQuestManager.GetQuestState("q1"));
+			Assert.Equal(2, TalroraQuestManager.GetQuestState("q2"));
+			Assert.IsType<IdleAction>(World.ActionStateMachine.CurrentState);
+			Assert.True(Host.Exceptions.Count == 0, string.Join("\n", Host.Exceptions.Select(e => (e.InnerException ?? e).ToString())));
+		}
+	}
+}

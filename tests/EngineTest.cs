@@ -41,6 +41,7 @@ namespace Talrora.Tests
 					}
 				}
 				typeof(global::Core.InputManager).GetField("InputEvent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+				typeof(Talrora.Managers.TalroraQuestManager).GetField("runCommandChains", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
 			}
 			Talrora.Managers.PopupManager.Dispose();
 			Talrora.Managers.PanelManager.Dispose();

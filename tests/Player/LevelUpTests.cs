@@ -1,0 +1,87 @@
+using System.Linq;
+using Talrora.DataModel;
+using Talrora.GameStates;
+using Talrora.GameStates.World;
+using Talrora.GameStates.World.Actions;
+using Talrora.Managers;
+using Talrora.UI.Popup;
+using Talrora.Utils;
+using UnityEngine;
+using Xunit;
+
+namespace Talrora.Tests.Player
+{
+	/// <summary>
+	/// The shipped world (player/'s boot, config0's accountxpcurve, accountlevelrewards.l2 and milk unlocked at level 2):
+	/// XP past a level's threshold queues the level-up popup on the World's action queue; it shows the new level, the
+	/// rewards (granted once) and the unlocks, and its done button closes it so the actions queued behind it run.
+	/// </summary>
+	public class LevelUpTests : EngineTest
+	{
+		public override void Dispose()
+		{
+			WorldTrainsManager.Instance.Dispose(); // as WorldState does when it is left (its train cars hear the inventory)
+			Talrora.Connection.OnlineOnlyManager.Instance.Dispose();
+			base.Dispose();
+		}
+
+		static WorldState World { get { return (WorldState)TalroraGameStateController.Instance.CurrentState; } }
+
+		static string Text(Component root, string path)
+		{
+			return root.transform.Find(path).GetComponent<TMPro.TextMeshPro>().text;
+		}
+
+		[Fact]
+		public void XpPastTheThresholdShowsTheLevelUpPopupPaysOnceAndItsDoneButtonLetsTheQueuedActionsRun()
+		{
+			PlayerModel.SkipQuests = false;
+			Talrora.Player.Boot.BuildScene();
+			for (int i = 0; i < 600 && !(TalroraGameStateController.Instance.CurrentState is WorldState); i++) Host.Frame();
+			TalroraQuestManager.RunCommandChains = true; // as the quest log leaves it (an earlier test may have turned it off)
+			Host.Advance(3f); // q1's "inprogress" chain runs
+			Assert.IsType<IdleAction>(World.ActionStateMachine.CurrentState);
+			Assert.Equal(1, PlayerModel.Instance.Level);
+			int soft = PlayerModel.Instance.CurrencyBalance("soft");
+
+			// 50 XP reaches level 2: its loot table's 50 coins are granted and the popup shows
+			InventoryManager.AddInventoryItem("xp", 50, null).Apply();
+			Host.Advance(1f);
+			Assert.Equal(2, PlayerModel.Instance.Level);
+			Assert.Equal(soft + 50, PlayerModel.Instance.CurrencyBalance("soft"));
+			Assert.IsType<ShowFireAndForgetPopupAction>(World.ActionStateMachine.CurrentState);
+			LevelUpPopup popup = TalroraGameStateController.Instance.OverlayContainer.GetComponentInChildren<LevelUpPopup>();
+			Assert.True(popup != null && popup.Showing);
+			Assert.Equal("2", Text(popup, "Level"));
+			LevelUpRewardEntryView reward = Assert.Single(popup.GetComponentsInChildren<LevelUpRewardEntryView>());
+			Assert.Contains("50", reward.GetComponentInChildren<TMPro.TextMeshPro>().text);
+			LevelUpUnlockEntryView unlock = Assert.Single(popup.GetComponentsInChildren<LevelUpUnlockEntryView>());
+			Assert.Equal(LocalizationUtils.Get("milk"), Text(unlock, "Name"));
+
+			// q1's goal is reached behind the popup: its chains wait until the popup is done
+			InventoryManager.AddInventoryItem("corn", 2, null).Apply();
+			Host.Advance(2f);
+			Assert.IsType<ShowFireAndForgetPopupAction>(World.ActionStateMachine.CurrentState);
+			Assert.Equal(4, TalroraQuestManager.GetQuestState("q1")); // complete; its rewards wait for its chain
+			long bread = InventoryManager.InventoryItemCount("bread");
+
+			UICamera.Tap(popup.transform.Find("DoneButton").gameObject);
+			var chains = new System.Collections.Generic.List<string>();
+			for (int i = 0; i < 900 && !(chains.Contains("q2.inprogress") && World.ActionStateMachine.CurrentState is IdleAction); i++)
+			{
+				Host.Frame();
+				var chain = World.ActionStateMachine.CurrentState as CommandChainExecutionAction;
+				if (chain != null && !chains.Contains(chain.QuestId + "." + chain.QuestPhase)) chains.Add(chain.QuestId + "." + chain.QuestPhase);
+			}
+			Assert.True(popup == null, "the popup is closed");
+			Assert.Contains("q2.inprogress", chains);
+			Assert.Equal(bread + 1, InventoryManager.InventoryItemCount("bread")); // q1's "completed" chain ran
+			Assert.IsType<IdleAction>(World.ActionStateMachine.CurrentState);
+			Host.Advance(3f);
+			Assert.Equal(5, TalroraQuestManager.GetQuestState("q1"));
+			Assert.Equal(2, PlayerModel.Instance.Level);
+			Assert.Equal(soft + 50 + 20, PlayerModel.Instance.CurrencyBalance("soft")); // the level's 50 once, q1's 20
+			Assert.True(Host.Exceptions.Count == 0, string.Join("\n", Host.Exceptions.Select(e => (e.InnerException ?? e).ToString())));
+		}
+	}
+}

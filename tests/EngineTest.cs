@@ -19,13 +19,22 @@ namespace Talrora.Tests
 			Directory.CreateDirectory(DataPath);
 			Environment.SetEnvironmentVariable("TALRORA_DATA_PATH", DataPath);
 			Host.Reset();
+			UnityEngine.Random.InitState(1);
 		}
 
 		public virtual void Dispose()
 		{
 			if (gs.GS.GetAPI() != null)
 			{
-				// the game ran: tear its session down as LoadingState.Dispose does, while the scene still stands
+				// the game ran: the World is left as WorldState leaves it, then the session is torn down as
+				// LoadingState.Dispose does, while the scene still stands
+				Talrora.Managers.WorldTrainsManager.Instance.Dispose();
+				Talrora.Managers.KittenManager.End();
+				if (Talrora.Connection.OnlineOnlyManager.Instance != null)
+				{
+					Talrora.Connection.OnlineOnlyManager.Instance.Dispose();
+				}
+				Talrora.Managers.ServerTimestampManager.TimeOffsetSeconds = 0;
 				Talrora.Managers.AccountLevelRewardsManager.Dispose();
 				Talrora.Managers.WorldManager.Dispose();
 				Talrora.Characters.CharacterManager.End();
@@ -41,7 +50,12 @@ namespace Talrora.Tests
 					}
 				}
 				typeof(global::Core.InputManager).GetField("InputEvent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-				typeof(Talrora.Managers.TalroraQuestManager).GetField("runCommandChains", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
+				// and a quest manager as a new run starts it (no check left running, nothing marked updated)
+				foreach (string flag in new[] { "runCommandChains", "runChecks", "runningChecks", "rerunChecks" })
+				{
+					typeof(Talrora.Managers.TalroraQuestManager).GetField(flag, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, flag == "runCommandChains" || flag == "runChecks");
+				}
+				((System.Collections.Generic.HashSet<string>)typeof(Talrora.Managers.TalroraQuestManager).GetField("updatedQuests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 			}
 			Talrora.Managers.PopupManager.Dispose();
 			Talrora.Managers.PanelManager.Dispose();

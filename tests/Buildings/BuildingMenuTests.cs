@@ -21,23 +21,8 @@ namespace Talrora.Tests.Buildings
 
 		public BuildingMenuTests()
 		{
-			ServerTimestampManager.TimeOffsetSeconds = 0;
-			Talrora.Player.Boot.BuildScene();
-			for (int i = 0; i < 600 && !(TalroraGameStateController.Instance.CurrentState is WorldState); i++)
-			{
-				Host.Frame();
-			}
-			Host.Advance(3f);
-			world = Assert.IsType<WorldState>(TalroraGameStateController.Instance.CurrentState);
+			world = Talrora.Tests.Player.ShippedWorld.Enter();
 			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
-		}
-
-		public override void Dispose()
-		{
-			WorldTrainsManager.Instance.Dispose(); // as WorldState does when it is left (its train cars hear the inventory)
-			Talrora.Connection.OnlineOnlyManager.Instance.Dispose();
-			ServerTimestampManager.TimeOffsetSeconds = 0;
-			base.Dispose();
 		}
 
 		/// <summary>The player's tap on the building's placeable, as the host feeds it: no UI under it, it falls through to the world.</summary>

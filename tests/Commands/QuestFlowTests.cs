@@ -17,13 +17,6 @@ namespace Talrora.Tests.Commands
 	/// </summary>
 	public class QuestFlowTests : EngineTest
 	{
-		public override void Dispose()
-		{
-			WorldTrainsManager.Instance.Dispose(); // as WorldState does when it is left (its train cars hear the inventory)
-			Talrora.Connection.OnlineOnlyManager.Instance.Dispose();
-			base.Dispose();
-		}
-
 		static WorldState World { get { return (WorldState)TalroraGameStateController.Instance.CurrentState; } }
 
 		/// <summary>Frames until the World state's current action is q's chain of that phase; then until it is over.</summary>
@@ -50,9 +43,7 @@ namespace Talrora.Tests.Commands
 		public void AShippedQuestRunsItsPhaseChainsCompletesOnItsGoalPaysOnceAndStartsTheNext()
 		{
 			Talrora.DataModel.PlayerModel.SkipQuests = false;
-			Talrora.Player.Boot.BuildScene();
-			for (int i = 0; i < 600 && !(TalroraGameStateController.Instance.CurrentState is WorldState); i++) Host.Frame();
-			Assert.IsType<WorldState>(TalroraGameStateController.Instance.CurrentState);
+			Talrora.Tests.Player.ShippedWorld.Enter(0f);
 
 			// q1 is pushed on the player at once; its "inprogress" chain makes its log entry visible, then waits
 			Assert.Equal(2, TalroraQuestManager.GetQuestState("q1"));

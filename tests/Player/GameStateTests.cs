@@ -21,19 +21,6 @@ namespace Talrora.Tests.Player
 	/// <summary>The game-state framework's jobs from player/'s boot: first start, reset after an error, the world picker, the debug menu, the device blacklist.</summary>
 	public class GameStateTests : EngineTest
 	{
-		public override void Dispose()
-		{
-			if (TalroraGameStateController.Instance != null && TalroraGameStateController.Instance.CurrentState is WorldState)
-			{
-				WorldTrainsManager.Instance.Dispose(); // as WorldState does when it is left
-			}
-			if (Talrora.Connection.OnlineOnlyManager.Instance != null)
-			{
-				Talrora.Connection.OnlineOnlyManager.Instance.Dispose();
-			}
-			base.Dispose();
-		}
-
 		[Fact]
 		public void AFirstStartPlaysTheIntroCinematicThenEntersTheWorldAndMarksItShown()
 		{

@@ -18,13 +18,6 @@ namespace Talrora.Tests.Player
 	/// </summary>
 	public class LevelUpTests : EngineTest
 	{
-		public override void Dispose()
-		{
-			WorldTrainsManager.Instance.Dispose(); // as WorldState does when it is left (its train cars hear the inventory)
-			Talrora.Connection.OnlineOnlyManager.Instance.Dispose();
-			base.Dispose();
-		}
-
 		static WorldState World { get { return (WorldState)TalroraGameStateController.Instance.CurrentState; } }
 
 		static string Text(Component root, string path)
@@ -36,10 +29,8 @@ namespace Talrora.Tests.Player
 		public void XpPastTheThresholdShowsTheLevelUpPopupPaysOnceAndItsDoneButtonLetsTheQueuedActionsRun()
 		{
 			PlayerModel.SkipQuests = false;
-			Talrora.Player.Boot.BuildScene();
-			for (int i = 0; i < 600 && !(TalroraGameStateController.Instance.CurrentState is WorldState); i++) Host.Frame();
-			TalroraQuestManager.RunCommandChains = true; // as the quest log leaves it (an earlier test may have turned it off)
-			Host.Advance(3f); // q1's "inprogress" chain runs
+			ShippedWorld.Enter(); // q1's "inprogress" chain runs
+			Assert.True(TalroraQuestManager.IsQuestEntryVisibile("q1"), "q1's inprogress chain did not run");
 			Assert.IsType<IdleAction>(World.ActionStateMachine.CurrentState);
 			Assert.Equal(1, PlayerModel.Instance.Level);
 			int soft = PlayerModel.Instance.CurrencyBalance("soft");

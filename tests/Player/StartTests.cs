@@ -36,8 +36,6 @@ namespace Talrora.Tests.Player
 			Boot();
 			Assert.Equal(soft + 123, PlayerModel.Instance.CurrencyBalance("soft"));
 			Assert.True(PlaceableManager.GetPlaceables().Count >= placeablesState.Count);
-			WorldTrainsManager.Instance.Dispose(); // as WorldState does when it is left (its train cars hear the inventory)
-			Talrora.Connection.OnlineOnlyManager.Instance.Dispose(); // the rest of the session ends with the test
 		}
 
 		// the player leaves: the game loses the focus, its session ends as LoadingState.Dispose ends it, the scene goes

@@ -24,21 +24,11 @@ namespace Talrora.Tests.Social
 		/// <summary>player/'s boot into the World state.</summary>
 		static void Boot()
 		{
-			ServerTimestampManager.TimeOffsetSeconds = 0;
-			Talrora.Player.Boot.BuildScene();
-			for (int i = 0; i < 600 && !(TalroraGameStateController.Instance.CurrentState is WorldState); i++)
-			{
-				Host.Frame();
-			}
-			Host.Advance(3f);
-			Assert.IsType<WorldState>(TalroraGameStateController.Instance.CurrentState);
+			Talrora.Tests.Player.ShippedWorld.Enter();
 		}
 
 		public override void Dispose()
 		{
-			WorldTrainsManager.Instance.Dispose(); // as WorldState does when it is left
-			Talrora.Characters.CharacterManager.End(); // as WorldViewerState.OnExit does (static character map)
-			Talrora.Connection.OnlineOnlyManager.Instance.Dispose();
 			ClientClanManager.ClearCache();
 			base.Dispose();
 		}

@@ -21,22 +21,7 @@ namespace Talrora.Tests.World
 
 		public KittenTests()
 		{
-			ServerTimestampManager.TimeOffsetSeconds = 0;
-			Talrora.Player.Boot.BuildScene();
-			for (int i = 0; i < 600 && !(TalroraGameStateController.Instance.CurrentState is WorldState); i++)
-			{
-				Host.Frame();
-			}
-			Host.Advance(3f);
-			world = Assert.IsType<WorldState>(TalroraGameStateController.Instance.CurrentState);
-		}
-
-		public override void Dispose()
-		{
-			KittenManager.End(); // as WorldViewerState.OnExit does
-			WorldTrainsManager.Instance.Dispose();
-			Talrora.Connection.OnlineOnlyManager.Instance.Dispose();
-			base.Dispose();
+			world = Talrora.Tests.Player.ShippedWorld.Enter();
 		}
 
 		static void AssertNoExceptions()

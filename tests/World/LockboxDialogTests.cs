@@ -1,0 +1,85 @@
+using System.Linq;
+using Talrora.DataModel;
+using Talrora.GameStates;
+using Talrora.GameStates.World;
+using Talrora.GameStates.World.Actions;
+using Talrora.GameStates.World.Buildings;
+using Talrora.Managers;
+using UnityEngine;
+using Xunit;
+
+namespace Talrora.Tests.World
+{
+	/// <summary>
+	/// The shipped world (player/'s boot): a truck order set filled wins its lockbox, whose reveal menu puts the loot in
+	/// the inventory once.
+	/// </summary>
+	public class LockboxDialogTests : EngineTest
+	{
+		readonly WorldState world;
+
+		public LockboxDialogTests()
+		{
+			ServerTimestampManager.TimeOffsetSeconds = 0;
+			Talrora.Player.Boot.BuildScene();
+			for (int i = 0; i < 600 && !(TalroraGameStateController.Instance.CurrentState is WorldState); i++)
+			{
+				Host.Frame();
+			}
+			Host.Advance(3f);
+			world = Assert.IsType<WorldState>(TalroraGameStateController.Instance.CurrentState);
+		}
+
+		public override void Dispose()
+		{
+			WorldTrainsManager.Instance.Dispose(); // as WorldState does when it is left (its train cars hear the inventory)
+			Talrora.Connection.OnlineOnlyManager.Instance.Dispose();
+			base.Dispose();
+		}
+
+		static void AssertNoExceptions()
+		{
+			Assert.True(Host.Exceptions.Count == 0, string.Join("\n", Host.Exceptions.Select(e => (e.InnerException ?? e).ToString())));
+		}
+
+		[Fact]
+		public void AFilledTruckOrderSetWinsItsLockboxWhoseLootLandsInTheInventoryOnce()
+		{
+			BaseBuilding depot = PlaceableManager.GetPlaceable("p_depot").Building;
+			UICamera.Tap(null, WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(depot.transform.position));
+			Host.Advance(1f);
+			UICamera.Tap(WorldUI.Instance.GetComponentInChildren<TimedOrdersWorldMenu>().transform.Find("StartButton").gameObject);
+			Host.Advance(2f);
+			foreach (WorldTimedOrderCrate crate in BuildingManager.TimedOrdersBuilding.GetAllCrates())
+			{
+				InventoryManager.AddDebugConsoleInventoryItem(crate.TimedOrderCargoModel.RequiredGoodId, crate.TimedOrderCargoModel.RequiredGoodCount);
+			}
+			long planks = InventoryManager.InventoryItemCount("plank");
+			int gems = PlayerModel.Instance.CurrencyBalance("premium");
+
+			// the crates are loaded one after the other until an order set is full: its reward is the lockbox
+			LockboxRevealMenu menu = null;
+			for (int i = 0; i < 9 && menu == null; i++)
+			{
+				NewOrderSystemLoadingPanel panel = WorldUI.Instance.GetComponentInChildren<NewOrderSystemLoadingPanel>();
+				Assert.True(panel != null, "no loading panel after " + i + " crates");
+				UICamera.Tap(panel.transform.Find("LoadButton").gameObject);
+				Host.Advance(3f);
+				AssertNoExceptions();
+				menu = WorldUI.Instance.GetComponentInChildren<LockboxRevealMenu>();
+			}
+			Assert.True(menu != null, "no lockbox reveal menu");
+			Assert.Equal("lockbox_truck", menu.LockboxId);
+			Assert.Equal(planks + 1, InventoryManager.InventoryItemCount("plank"));
+			Assert.Equal(gems + 2, PlayerModel.Instance.CurrencyBalance("premium"));
+
+			// a tap on the veil closes it: the loot flies to the HUD as doobers, and is not given again
+			PanelManager.VeilTouchHandler.OnClick(); // (the veil object is not shown behind this menu, so the tap is given to its handler)
+			Host.Advance(5f);
+			AssertNoExceptions();
+			Assert.Equal(gems + 2, PlayerModel.Instance.CurrencyBalance("premium"));
+			Assert.Equal(planks + 1, InventoryManager.InventoryItemCount("plank"));
+			Assert.True(WorldUI.Instance.GetComponentInChildren<LockboxRevealMenu>() == null, "the reveal menu is still open");
+		}
+	}
+}

@@ -20,21 +20,7 @@ namespace Talrora.Tests.World
 
 		public LockboxDialogTests()
 		{
-			ServerTimestampManager.TimeOffsetSeconds = 0;
-			Talrora.Player.Boot.BuildScene();
-			for (int i = 0; i < 600 && !(TalroraGameStateController.Instance.CurrentState is WorldState); i++)
-			{
-				Host.Frame();
-			}
-			Host.Advance(3f);
-			world = Assert.IsType<WorldState>(TalroraGameStateController.Instance.CurrentState);
-		}
-
-		public override void Dispose()
-		{
-			WorldTrainsManager.Instance.Dispose(); // as WorldState does when it is left (its train cars hear the inventory)
-			Talrora.Connection.OnlineOnlyManager.Instance.Dispose();
-			base.Dispose();
+			world = Talrora.Tests.Player.ShippedWorld.Enter();
 		}
 
 		static void AssertNoExceptions()

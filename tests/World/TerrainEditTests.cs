@@ -22,23 +22,8 @@ namespace Talrora.Tests.World
 
 		public TerrainEditTests()
 		{
-			ServerTimestampManager.TimeOffsetSeconds = 0;
-			Talrora.Player.Boot.BuildScene();
-			for (int i = 0; i < 600 && !(TalroraGameStateController.Instance.CurrentState is WorldState); i++)
-			{
-				Host.Frame();
-			}
-			Host.Advance(3f);
-			world = Assert.IsType<WorldState>(TalroraGameStateController.Instance.CurrentState);
+			world = Talrora.Tests.Player.ShippedWorld.Enter();
 			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
-		}
-
-		public override void Dispose()
-		{
-			WorldTrainsManager.Instance.Dispose();
-			Talrora.Connection.OnlineOnlyManager.Instance.Dispose();
-			ServerTimestampManager.TimeOffsetSeconds = 0;
-			base.Dispose();
 		}
 
 		static void Tap(GameObject target)

@@ -1,13 +1,26 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using Xunit.Abstractions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("Talrora.Tests.ByNameOrderer", "Talrora.Tests")]
 
 namespace Talrora.Tests
 {
+	/// <summary>The test classes run in the same order every time (by name), so a run can be repeated.</summary>
+	public class ByNameOrderer : ITestCollectionOrderer
+	{
+		public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+		{
+			return testCollections.OrderBy(c => c.DisplayName, StringComparer.Ordinal);
+		}
+	}
+
 	/// <summary>Each test starts on an empty scene, with its own player data folder.</summary>
 	public abstract class EngineTest : IDisposable
 	{
@@ -20,6 +33,12 @@ namespace Talrora.Tests
 			Environment.SetEnvironmentVariable("TALRORA_DATA_PATH", DataPath);
 			Host.Reset();
 			UnityEngine.Random.InitState(1);
+		}
+
+		/// <summary>No script or coroutine threw (the engine logs them and goes on, as Unity does).</summary>
+		public static void AssertNoExceptions()
+		{
+			Assert.True(Host.Exceptions.Count == 0, string.Join("\n", Host.Exceptions.Select(e => (e.InnerException ?? e).ToString())));
 		}
 
 		public virtual void Dispose()

@@ -43,11 +43,6 @@ namespace Talrora.Tests.Buildings
 			AssertNoExceptions();
 		}
 
-		static void AssertNoExceptions()
-		{
-			Assert.True(Host.Exceptions.Count == 0, string.Join("\n", Host.Exceptions.Select(e => (e.InnerException ?? e).ToString())));
-		}
-
 		[Fact]
 		public void ATruckCrateLoadedInTheTimedOrdersMenuTakesTheGoodsAndPaysXpAndCoins()
 		{

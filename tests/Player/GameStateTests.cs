@@ -144,9 +144,5 @@ namespace Talrora.Tests.Player
 			return reached;
 		}
 
-		static void AssertNoExceptions()
-		{
-			Assert.True(Host.Exceptions.Count == 0, string.Join("\n", Host.Exceptions.Select(e => e.GetType().Name + ": " + e.Message + "\n" + string.Join("\n", (e.StackTrace ?? "").Split('\n').Take(6)))));
-		}
 	}
 }

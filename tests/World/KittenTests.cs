@@ -24,11 +24,6 @@ namespace Talrora.Tests.World
 			world = Talrora.Tests.Player.ShippedWorld.Enter();
 		}
 
-		static void AssertNoExceptions()
-		{
-			Assert.True(Host.Exceptions.Count == 0, string.Join("\n", Host.Exceptions.Select(e => (e.InnerException ?? e).ToString())));
-		}
-
 		/// <summary>A kitten rescued as loot gives it: it joins the player's kittens and comes into the world.</summary>
 		static Kitten Rescue()
 		{

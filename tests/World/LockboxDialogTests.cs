@@ -23,11 +23,6 @@ namespace Talrora.Tests.World
 			world = Talrora.Tests.Player.ShippedWorld.Enter();
 		}
 
-		static void AssertNoExceptions()
-		{
-			Assert.True(Host.Exceptions.Count == 0, string.Join("\n", Host.Exceptions.Select(e => (e.InnerException ?? e).ToString())));
-		}
-
 		[Fact]
 		public void AFilledTruckOrderSetWinsItsLockboxWhoseLootLandsInTheInventoryOnce()
 		{

@@ -92,7 +92,7 @@ namespace Talrora.Tests.World
 
 		public static void AssertNoExceptions()
 		{
-			Assert.True(Host.Exceptions.Count == 0, string.Join("\n", Host.Exceptions.Select(e => e.GetType().Name + ": " + e.Message + "\n" + string.Join("\n", (e.StackTrace ?? "").Split('\n').Take(6)))));
+			EngineTest.AssertNoExceptions();
 		}
 	}
 }

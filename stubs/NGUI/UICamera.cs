@@ -54,6 +54,8 @@ public class UICamera : MonoBehaviour
 	public float tooltipDelay = 1f;
 	/// <summary>Pixels a touch must move before a drag starts.</summary>
 	public float touchDragThreshold = 40f;
+	/// <summary>The layers whose colliders receive this camera's events (the UI's layer in the scene).</summary>
+	public LayerMask eventReceiverMask = -1;
 
 	Camera mCam;
 

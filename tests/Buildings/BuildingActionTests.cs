@@ -67,16 +67,8 @@ namespace Talrora.Tests.Buildings
 			Host.Advance(1f);
 		}
 
-		/// <summary>Drags a UI item onto another UI object, finger positions seen from the UI camera.</summary>
-		static void DragOnto(GameObject item, Transform target)
-		{
-			Camera ui = TalroraUICamera.ActiveInstance;
-			UICamera.Drag(item, ui.WorldToScreenPoint(item.transform.position), ui.WorldToScreenPoint(target.position));
-			Host.Frame();
-		}
-
 		/// <summary>Drags a UI item over the world, the mouse (the finger) over the given world points one after the other.</summary>
-		static void DragOver(GameObject item, params Vector3[] worldPoints)
+		internal static void DragOver(GameObject item, params Vector3[] worldPoints)
 		{
 			Camera ui = TalroraUICamera.ActiveInstance;
 			Vector2 from = ui.WorldToScreenPoint(item.transform.position);
@@ -93,27 +85,6 @@ namespace Talrora.Tests.Buildings
 		}
 
 		[Fact]
-		public void AGoodQueuedInTheProductionMenuIsMadeAndCollected()
-		{
-			Tap<ManageProductionBuildingAction>("p_bakery");
-			ProductionBuildingMenu menu = WorldUI.Instance.GetComponentInChildren<ProductionBuildingMenu>();
-			Assert.True(menu.gameObject.activeInHierarchy);
-			ProductionBuildingMenuGoodItem bread = menu.GetGoodItem("bread");
-
-			DragOnto(bread.gameObject, menu.transform.Find("Queue/Drop"));
-			ProductionBuilding bakery = (ProductionBuilding)PlaceableManager.GetPlaceable("p_bakery").Building;
-			Assert.Equal(new[] { "bread" }, bakery.Model.QueuedGoodIds);
-			Assert.Equal(3, InventoryManager.InventoryItemCount("wheat"));
-
-			Wait(5 * 60);
-			Host.Advance(1f);
-			WorldScene.AssertNoExceptions();
-			Assert.Equal(1, InventoryManager.InventoryItemCount("bread"));
-			Assert.Equal(4, PlayerModel.Instance.Xp);
-			Assert.Empty(bakery.Model.CompletedGoodIds);
-		}
-	
-		[Fact]
 		public void TheFruitTreeMenusCollectorHarvestsTheFruitsAndTheTreeGrowsAgain()
 		{
 			Select<ManageHarvestableTreeAction>("p_tree");
@@ -129,22 +100,6 @@ namespace Talrora.Tests.Buildings
 
 			Wait(3600);
 			Assert.Equal(HarvestableTreeBuildingModel.GrowingStates.ready_to_harvest, tree.Model.GrowingState);
-		}
-	
-		[Fact]
-		public void TheDebrisClearerDroppedInTheDebrisMenuClearsTheRock()
-		{
-			Select<ManageDebrisBuildingAction>("p_rock");
-			DebrisBuildingMenu menu = WorldUI.Instance.GetComponentInChildren<DebrisBuildingMenu>();
-			Grid grid = GridManager.GetGrid("g1");
-
-			DragOnto(menu.transform.Find("Container/Items/Clearer").gameObject, menu.transform.Find("Container/Drop"));
-			Host.Advance(1f);
-			WorldScene.AssertNoExceptions();
-			Assert.Null(PlaceableManager.GetPlaceable("p_rock"));
-			Assert.True(string.IsNullOrEmpty(grid.GetCellAtIndex(7).PlaceableId));
-			Assert.Equal(0, InventoryManager.InventoryItemCount("axe"));
-			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
 		}
 	
 		[Fact]

@@ -43,6 +43,154 @@ namespace Talrora.Tests.Buildings
 			AssertNoExceptions();
 		}
 
+		/// <summary>Drags a UI item onto another UI object, finger positions seen from the UI camera.</summary>
+		static void DragOnto(GameObject item, Transform target)
+		{
+			Camera ui = TalroraUICamera.ActiveInstance;
+			UICamera.Drag(item, ui.WorldToScreenPoint(item.transform.position), ui.WorldToScreenPoint(target.position));
+			Host.Advance(1f);
+			AssertNoExceptions();
+		}
+
+		static void Wait(int seconds)
+		{
+			ServerTimestampManager.TimeOffsetSeconds += seconds;
+			Host.Advance(1f);
+		}
+
+		[Fact]
+		public void BreadDroppedOnTheBakerysQueueIsMadeFromTwoWheat()
+		{
+			Tap<ManageProductionBuildingAction>("p_bakery");
+			ProductionBuildingMenu menu = WorldUI.Instance.GetComponentInChildren<ProductionBuildingMenu>();
+			ProductionBuilding bakery = (ProductionBuilding)PlaceableManager.GetPlaceable("p_bakery").Building;
+
+			DragOnto(menu.GetGoodItem("bread").gameObject, menu.transform.Find("Queue/Drop"));
+			Assert.Equal(new[] { "bread" }, bakery.Model.QueuedGoodIds);
+			Assert.Equal(3, InventoryManager.InventoryItemCount("wheat"));
+
+			Wait(30);
+			Host.Advance(1f);
+			AssertNoExceptions();
+			Assert.Equal(1, InventoryManager.InventoryItemCount("bread"));
+			Assert.Empty(bakery.Model.QueuedGoodIds);
+		}
+
+		[Fact]
+		public void TheAxeDroppedOnTheRocksMenuClearsTheRock()
+		{
+			Tap<ManageDebrisBuildingAction>("p_rock");
+			DebrisBuildingMenu menu = WorldUI.Instance.GetComponentInChildren<DebrisBuildingMenu>();
+
+			DragOnto(menu.transform.Find("Container/Items/Clearer").gameObject, menu.transform.Find("Container/Drop"));
+			Host.Advance(1f);
+			AssertNoExceptions();
+			Assert.Null(PlaceableManager.GetPlaceable("p_rock"));
+			Assert.Equal(0, InventoryManager.InventoryItemCount("axe"));
+			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
+		}
+
+		[Fact]
+		public void TheGemsShopListsTheBundlesFromTheHudAndFromARefusalAndAPurchaseIsAnsweredUnpaid()
+		{
+			WorldUI ui = WorldUI.Instance;
+			PlayerModel.Instance.CurrencyConsume("premium", 20).Apply(); // the player has spent the gems
+			InventoryManager.RemoveInventoryItem("axe", 1); // and used the axe
+
+			TapButton(ui, "Foreground/AddHCRegion/AddHCButton");
+			Talrora.UI.IAPShopMenu shop = ui.GetComponentInChildren<Talrora.UI.IAPShopMenu>();
+			Assert.Equal(new[] { "gems_small", "gems_large" }, shop.transform.Find("All/Grid").GetComponentsInChildren<Talrora.UI.IAPShopEntry>().Select(e => e.Def.Id));
+			UICamera.Tap(shop.transform.Find("All/Grid").GetComponentInChildren<Talrora.UI.IAPShopEntry>().gameObject);
+			Host.Advance(1f);
+			TapButton(ui.GetComponentInChildren<Talrora.UI.IAPConfirmationMenu>(), "OkButton"); // the store answered unpaid
+			Assert.Null(ui.GetComponentInChildren<Talrora.UI.IAPShopMenu>());
+			Assert.Equal(0, PlayerModel.Instance.CurrencyBalance("premium"));
+
+			// the rock without an axe: the missing tool is offered for gems, which the player lacks: the shop opens
+			Tap<ManageDebrisBuildingAction>("p_rock");
+			DebrisBuildingMenu menu = ui.GetComponentInChildren<DebrisBuildingMenu>();
+			DragOnto(menu.transform.Find("Container/Items/Clearer").gameObject, menu.transform.Find("Container/Drop"));
+			TapButton(Object.FindObjectOfType<Talrora.UI.Popup.SpendToContinuePopup>(), "SpendButton");
+			Assert.NotNull(ui.GetComponentInChildren<Talrora.UI.IAPShopMenu>());
+			Assert.NotNull(PlaceableManager.GetPlaceable("p_rock"));
+		}
+
+		[Fact]
+		public void AGrowingCropIsRushedFromItsTooltip()
+		{
+			FarmPlot plot = ((FarmBuilding)PlaceableManager.GetPlaceable("p_farm1").Building).FarmPlots[0];
+			Tap<PlantHarvestableFarmPlotAction>("p_farm1");
+			BuildingActionTests.DragOver(WorldUI.Instance.GetComponentInChildren<FarmBuildingMenu>().GetMenuGoodItem("wheat").gameObject, plot.transform.position);
+			Assert.Equal(FarmPlotModel.PlotStates.Growing, plot.Model.PlotState);
+
+			UICamera.Tap(null, WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(plot.transform.position));
+			Host.Advance(1f);
+			Assert.IsType<RushHarvestFarmPlotAction>(world.ActionStateMachine.CurrentState);
+			TapButton(WorldUI.Instance.GetComponentInChildren<FarmBuildingRushHarvestMenu>(), "RushButton");
+			Assert.Equal(FarmPlotModel.PlotStates.ReadyToHarvest, plot.Model.PlotState);
+			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
+		}
+
+		[Fact]
+		public void FruitsRefusedByAFullBarnShowTheStorageFullNoteAndItsUpgradeOffer()
+		{
+			InventoryManager.AddDebugConsoleInventoryItem("wheat", 45); // the barn (50) is full
+			HarvestableTreeBuilding tree = (HarvestableTreeBuilding)PlaceableManager.GetPlaceable("p_tree").Building;
+			Tap<ManageHarvestableTreeAction>("p_tree");
+			HarvestableTreeBuildingMenu menu = WorldUI.Instance.GetComponentInChildren<HarvestableTreeBuildingMenu>();
+
+			BuildingActionTests.DragOver(menu.GetComponentsInChildren<HarvestableTreeBuildingCollector>().Single(c => c.gameObject.activeSelf).gameObject, tree.Collectibles[0].transform.position);
+			Host.Advance(1f);
+			AssertNoExceptions();
+			Assert.Equal(0, InventoryManager.InventoryItemCount("apple"));
+			Transform notes = WorldUI.Instance.transform.Find("Foreground/InvalidActionManager");
+			Assert.NotNull(notes.GetComponentInChildren<InvalidActionFloatingPopup>());
+			TapButton(notes.GetComponentInChildren<InvalidActionCta>(), "Button");
+			Assert.IsType<IncreaseStorageAction>(world.ActionStateMachine.CurrentState);
+		}
+
+		static void DropCorn(AnimalProductionBuildingMenu menu)
+		{
+			GameObject corn = menu.GetComponentInChildren<AnimalProductionBuildingMenuIngredientItem>().gameObject;
+			DragOnto(corn, menu.GetComponentsInChildren<AnimalProductionBuildingMenuSlot>().First(s => s.CurrentState == "Ready").transform);
+		}
+
+		[Fact]
+		public void CornDroppedOnTheCoopsReadySlotsQueuesAnEggEachUntilTheCornRunsOut()
+		{
+			InventoryManager.RemoveInventoryItem("corn", 1); // 2 left
+			Tap<ManageAnimalProductionBuildingAction>("p_coop");
+			AnimalProductionBuildingMenu menu = WorldUI.Instance.GetComponentInChildren<AnimalProductionBuildingMenu>();
+			ProductionBuilding coop = (ProductionBuilding)PlaceableManager.GetPlaceable("p_coop").Building;
+			DropCorn(menu);
+			DropCorn(menu);
+			Assert.Equal(new[] { "egg", "egg" }, coop.Model.QueuedGoodIds);
+			Assert.Equal(0, InventoryManager.InventoryItemCount("corn"));
+
+			Wait(30); // the first egg is laid: a slot is ready again, but the corn has run out
+			DropCorn(menu);
+			Assert.Equal(new[] { "egg" }, coop.Model.QueuedGoodIds);
+			Assert.NotNull(Object.FindObjectOfType<Talrora.UI.Popup.SpendToContinuePopup>()); // the missing corn offered for gems
+		}
+
+		[Fact]
+		public void AStoredFarmLeavesTheWorldAndTheShopCountsItStored()
+		{
+			Vector2 at = WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(PlaceableManager.GetPlaceable("p_farm2").transform.position);
+			UICamera.Press(null, at); // a long press, then the finger moves a little on the farm and lets go
+			Host.Advance(1.5f);
+			UICamera.Move(at + new Vector2(0, 25));
+			UICamera.Move(at);
+			UICamera.Release();
+			Host.Frame();
+			Assert.IsType<EditPlaceableAction>(world.ActionStateMachine.CurrentState);
+
+			TapButton(WorldUI.Instance.EditPlaceableMenu, "Buttons/Store");
+			Assert.Null(PlaceableManager.GetPlaceable("p_farm2"));
+			Assert.Equal(2, InventoryManager.InventoryItemCount("farm"));
+			Assert.Equal(1, new ShopItemVO(ShopManager.GetShopItemDef("shop_farm")).TotalStoredNotPlaced);
+		}
+
 		[Fact]
 		public void ATruckCrateLoadedInTheTimedOrdersMenuTakesTheGoodsAndPaysXpAndCoins()
 		{

@@ -181,12 +181,13 @@ namespace Talrora.NGUI
 			transform.localScale = originalScale;
 		}
 
-		/// <summary>The UI object (with a collider) under the finger, seen from the UI camera.</summary>
+		/// <summary>The UI object (with a collider) under the finger, seen from the UI camera on its event layers.</summary>
 		private static GameObject FindSurface()
 		{
 			Camera uiCamera = UICamera.currentCamera;
 			RaycastHit hit;
-			if (uiCamera != null && Physics.Raycast(uiCamera.ScreenPointToRay(UICamera.lastEventPosition), out hit))
+			int mask = UICamera.current != null ? (int)UICamera.current.eventReceiverMask : Physics.DefaultRaycastLayers;
+			if (uiCamera != null && Physics.Raycast(uiCamera.ScreenPointToRay(UICamera.lastEventPosition), out hit, Mathf.Infinity, mask))
 			{
 				return hit.collider.gameObject;
 			}

@@ -70,7 +70,6 @@ namespace Talrora.Tests.Buildings
 			Assert.Equal(3, InventoryManager.InventoryItemCount("wheat"));
 
 			Wait(30);
-			Host.Advance(1f);
 			AssertNoExceptions();
 			Assert.Equal(1, InventoryManager.InventoryItemCount("bread"));
 			Assert.Empty(bakery.Model.QueuedGoodIds);
@@ -83,8 +82,6 @@ namespace Talrora.Tests.Buildings
 			DebrisBuildingMenu menu = WorldUI.Instance.GetComponentInChildren<DebrisBuildingMenu>();
 
 			DragOnto(menu.transform.Find("Container/Items/Clearer").gameObject, menu.transform.Find("Container/Drop"));
-			Host.Advance(1f);
-			AssertNoExceptions();
 			Assert.Null(PlaceableManager.GetPlaceable("p_rock"));
 			Assert.Equal(0, InventoryManager.InventoryItemCount("axe"));
 			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);

@@ -114,6 +114,110 @@ namespace Talrora.Tests.Social
 		}
 
 		[Fact]
+		public void AClanWithoutANameIsNotCreated()
+		{
+			Boot();
+			Tap(OpenClubhouse(), "CreateClanButton");
+			CreateEditClanUI create = Hub.GetComponentInChildren<CreateEditClanUI>();
+			Assert.False(create.transform.Find("SaveButton").gameObject.activeSelf);
+			// refused with the game's message (the InvalidActionManager's prefabs come with issue 18): nothing is sent
+			try { UICamera.Tap(create.transform.Find("CreateButton").gameObject); } catch (System.Reflection.TargetInvocationException) { }
+			Assert.Null(GS.Api.ClanManager.currentClan);
+			Assert.True(create.gameObject.activeInHierarchy);
+		}
+
+		[Fact]
+		public void TheLeaderEditsTheClansDescriptionAndJoinPermissionOnTheEditScreen()
+		{
+			Boot();
+			new CreateClanOp("Sunny Farmers").StartTask();
+			ClanContentVH clanVH = OpenClubhouse();
+			Assert.False(clanVH.transform.Find("CreateClanButton").gameObject.activeInHierarchy);
+			Tap(clanVH, "ClanInfo/EditButton");
+			CreateEditClanUI edit = Hub.GetComponentInChildren<CreateEditClanUI>();
+			Assert.False(edit.transform.Find("NameInput").gameObject.activeSelf);
+			edit.transform.Find("DescriptionInput").GetComponent<TMPro.TMP_InputFieldNGUI>().text = "Only wheat";
+			Tap(edit, "Permission/Right");
+			Tap(edit, "SaveButton");
+
+			Assert.True(Hub.GetComponentInChildren<CreateEditClanUI>() == null, "the edit screen is still open");
+			gs.clan.Clan clan = GS.Api.ClanManager.currentClan;
+			Assert.Equal("Only wheat", clan.description);
+			Assert.Equal(gs.clan.JoinPermission.APPROVAL, clan.joinPermission);
+			Assert.EndsWith("Only wheat", Text(clanVH, "ClanInfo/Description"));
+		}
+
+		/// <summary>The leader's clan with bob (and whoever else is named) in it, joined on the server.</summary>
+		static void ClanWith(params string[] members)
+		{
+			new CreateClanOp("Sunny Farmers").StartTask();
+			string clanId = GS.Api.ClanManager.currentClan.id;
+			foreach (string member in members)
+			{
+				GS.Api.SocialId = member;
+				ClientClanManager.UpdateClanProxy(clanId);
+				new JoinClanOp(ClientClanManager.GetClanProxy(clanId).Clan, gs.data.Data.Obj()).StartTask();
+			}
+			GS.Api.SocialId = null;
+		}
+
+		static void TapPopupButton1()
+		{
+			Tap(TalroraGameStateController.Instance.OverlayContainer.GetComponentInChildren<Talrora.UI.Popup.GenericPopup>(), "Button1");
+		}
+
+		[Fact]
+		public void TheLeaderPromotesAMemberToOfficerAndDemotesHimAgainFromHisRow()
+		{
+			Boot();
+			ClanWith("bob");
+			OpenClubhouse();
+			Tap(Hub, "Tabs/GuildsTabs/Tab" + ClanContentController.GUILD_MEMBER_TAB);
+			ClanMemberItem bob = Hub.GetComponentsInChildren<ClanMemberItem>().Single(m => m.Contact.UserId == "bob");
+			Tap(bob, "Right/ManageButton");
+			ClanPromoteUI manage = Hub.GetComponentInChildren<ClanPromoteUI>();
+			Assert.Equal("bob", Text(manage, "Name"));
+			Tap(manage, "PromoteButton");
+			TapPopupButton1();
+			Tap(manage, "CloseButton");
+			Assert.Equal(gs.clan.Rank.officer, ClanDataManager.GetClanRoleDef(GS.Api.ClanManager.currentClan, "bob").GSRank);
+
+			Tap(bob, "Right/ManageButton");
+			Tap(manage, "DemoteButton");
+			TapPopupButton1();
+			Tap(manage, "CloseButton");
+			Assert.Equal(gs.clan.Rank.member, ClanDataManager.GetClanRoleDef(GS.Api.ClanManager.currentClan, "bob").GSRank);
+		}
+
+		[Fact]
+		public void TheLeaderDeclinesAJoinRequestFromItsRow()
+		{
+			Boot();
+			ClanWith();
+			new ChangeJoinPermissionClanOp(GS.Api.ClanManager.currentClan, gs.clan.JoinPermission.APPROVAL).StartTask();
+			ClanWith("bob");
+			OpenClubhouse();
+			Tap(Hub, "Tabs/GuildsTabs/Tab" + ClanContentController.GUILD_REQUEST_TAB);
+			Tap(Hub.GetComponentsInChildren<ClanRequestItem>().Single(), "DenyButton");
+			Assert.Empty(GS.Api.ClanManager.currentClan.pending);
+			Assert.False(GS.Api.ClanManager.currentClan.players.ContainsKey("bob"));
+		}
+
+		[Fact]
+		public void AMemberLeavesTheClanFromItsScreenAfterConfirming()
+		{
+			Boot();
+			ClanWith("bob");
+			GS.Api.SocialId = "bob";
+			ClanContentVH clanVH = OpenClubhouse();
+			Tap(clanVH, "ClanInfo/LeaveButton");
+			TapPopupButton1();
+			Assert.Null(GS.Api.ClanManager.currentClan);
+			Assert.Equal(ClanContentVH.NO_CLAN, clanVH.GetContentState());
+			Assert.False(clanVH.transform.Find("ClanInfo/LeaveButton").gameObject.activeInHierarchy);
+		}
+
+		[Fact]
 		public void TheClansCompetitionOpensFromTheHudAndATaskChosenThereHasItsCratesFilledFromItsScreen()
 		{
 			Boot();

@@ -1,7 +1,8 @@
 // Stands in for the game's server (the maker's gs game server): clans of this machine's users: create,
 // search, join/request, leave, accept, decline, promote, demote, kick, invite, ban, change settings and
 // data. Clan documents: {id, name, description, language, region, joinPermission, displayImage, motto,
-// country, players{pid:{rank}}, pending{pid:{joinMessage}}, invites, bans, data, updatedAt(ms)}.
+// country, players{pid:{rank}}, pending{pid:{joinMessage}}, invites, bans, data, updatedAt(ms)}. A new clan
+// is in the region of this machine's players (America).
 using System.Collections.Generic;
 using System.Linq;
 using gs.data;
@@ -194,7 +195,7 @@ namespace gs.server
 			CheckName(name, null);
 			var extra = Data.Opt<IDictionary<string, object>>(req, "data", null) ?? Data.Obj();
 			string id = NewId("k");
-			var clan = Data.Obj("id", id, "name", name.Trim(), "description", "", "language", "en", "region", 0L,
+			var clan = Data.Obj("id", id, "name", name.Trim(), "description", "", "language", "en", "region", (long)gs.clan.Region.America,
 				"joinPermission", 0L, "displayImage", "", "motto", "", "country", "",
 				"players", Data.Obj(), "pending", Data.Obj(), "invites", Data.Obj(), "bans", Data.Obj(), "data", Data.Obj());
 			foreach (var pair in extra)

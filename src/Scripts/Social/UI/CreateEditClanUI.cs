@@ -213,7 +213,6 @@ namespace Talrora.Social
 			asyncTaskChain.AddTask(new ChangeDescriptionClanOp(currentClan, this.descLabel.text));
 			asyncTaskChain.AddTask(new ChangeJoinPermissionClanOp(currentClan, this.clanPermissions[this.permissionIndex].GSPermission));
 			asyncTaskChain.AddTask(new ChangeLanguageClanOp(currentClan, this.languages[this.languageIndex]));
-			asyncTaskChain.AddTask(new GsApiTask<IDictionary<string, object>>(currentClan.updateData, gs.data.Data.Obj("minLevel", this.levelReqs[this.levelReqIndex])));
 			asyncTaskChain.TaskCompleted += delegate(IAsyncTask obj)
 			{
 				if (trackEdit)

@@ -410,7 +410,7 @@ namespace Talrora.Social
 			socialHub.ClanVH.RecommenedGuildLabelGO.SetActive (false);
 
             StartSearchOp(
-                SearchClanOp.CreateSearchFilters(socialHub.ClanVH.CurrentSearchTerm, Region.unknown),
+                SearchClanOp.CreateSearchFilters(socialHub.ClanVH.CurrentSearchTerm, Region.America),
                 ClanDataManager.ClanSettings.SearchLimit
             );
 

@@ -249,6 +249,43 @@ namespace Talrora.Tests.Social
 		}
 
 		[Fact]
+		public void TheCompetitionHubsStandingsRewardsMembersAndGlobalLeaderboardShowTheServersFigures()
+		{
+			Boot();
+			var cdm = Talrora.Managers.CompetitionDataManager.Instance;
+			GS.Api.SocialId = "bob"; // another player's clan takes part with no points yet
+			new CreateClanOp("Rainy Ranchers").StartTask();
+			cdm.Reset();
+			cdm.StartTask(new Talrora.Social.Competitions.Task("wheat-easy"), null);
+			GS.Api.SocialId = null;
+			new CreateClanOp("Sunny Farmers").StartTask();
+			cdm.Reset();
+			cdm.StartTask(new Talrora.Social.Competitions.Task("wheat-easy"), null);
+			for (int i = 0; i < 3; i++) cdm.FillBucket(i, null);
+			cdm.CompleteTask(null);
+
+			Tap(WorldUI.Instance, "Foreground/SocialRegion/CompetitionButton");
+			CompetitionVH hub = WorldUI.Instance.GetComponentInChildren<CompetitionVH>();
+			Tap(hub, "Tabs/Tab" + CompetitionVH.STANDINGS_TAB);
+			Host.Advance(2f); // the riders move to the scores
+			var rows = hub.ClanStandings.GetComponentsInChildren<ClanProgressVH>();
+			Assert.Equal(new[] { "Sunny Farmers", "Rainy Ranchers" }, rows.Select(r => ClientClanManager.GetClanProxy(r.VO.clanId).Clan.displayName));
+			Assert.Equal(new[] { "10", "0" }, rows.Select(r => Text(r, "ScrollView/Background/Progress/Score")));
+
+			Tap(hub, "Tabs/Tab" + CompetitionVH.REWARD_TAB);
+			Assert.Equal("10", Text(hub.RewardContent, "Header/Score"));
+			Assert.Equal("40", Text(hub.RewardContent.GetComponentsInChildren<CompetitionRewardGroup>().Single(), "Header/Points"));
+
+			Tap(hub, "Tabs/Tab" + CompetitionVH.LEADERBOARD_TAB);
+			Assert.Equal("10", Text(hub.ClanLeaderboard.GetComponentsInChildren<ClanLeaderboardEntry>().Single(), "Score"));
+
+			Tap(hub, "Tabs/Tab" + CompetitionVH.LEAGUE_TAB);
+			Tap(hub.LeagueContent, "LeaderboardButton");
+			var entry = hub.GlobalLeaderboard.GetComponentsInChildren<GlobalLeaderboardEntry>().Single();
+			Assert.Equal(new[] { "Sunny Farmers", "1", "10" }, new[] { "Name", "Rank", "Score" }.Select(l => Text(entry, l)));
+		}
+
+		[Fact]
 		public void AnotherPlayerFindsTheClanAndAsksToJoinOnItsScreensAndTheLeaderAcceptsFromTheRequestRow()
 		{
 			Boot();

@@ -9,8 +9,6 @@ namespace Facebook.Unity
 
 		bool Cancelled { get; }
 
-		string RawResult { get; }
-
 		IDictionary<string, object> ResultDictionary { get; }
 	}
 
@@ -27,22 +25,14 @@ namespace Facebook.Unity
 	{
 		public string Error { get; set; }
 
-		public bool Cancelled { get; set; }
-
-		public string RawResult { get; private set; }
+		public bool Cancelled { get; private set; }
 
 		public IDictionary<string, object> ResultDictionary { get; private set; }
-
-		public void SetResult(IDictionary<string, object> result)
-		{
-			ResultDictionary = result;
-			RawResult = Newtonsoft.Json.JsonConvert.SerializeObject(result);
-		}
 	}
 
 	internal class LoginResult : ResultBase, ILoginResult
 	{
-		public AccessToken AccessToken { get; set; }
+		public AccessToken AccessToken { get; private set; }
 	}
 
 	internal class GraphResult : ResultBase, IGraphResult

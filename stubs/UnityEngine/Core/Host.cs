@@ -20,6 +20,9 @@ namespace UnityEngine
 		// set by Application.Quit: Run stops at the end of the frame
 		public static bool QuitRequested;
 
+		// the pages Application.OpenURL was asked to open, in order (no browser here)
+		public static readonly List<string> OpenedURLs = new List<string>();
+
 		// exceptions thrown by script messages and coroutines (logged and carried on, as Unity does)
 		public static readonly List<Exception> Exceptions = new List<Exception>();
 
@@ -104,6 +107,7 @@ namespace UnityEngine
 			Exceptions.Clear();
 			Time.Reset();
 			QuitRequested = false;
+			OpenedURLs.Clear();
 			AssetLoader.ClearCache();
 			PlayerPrefs.Reload();
 		}

@@ -133,7 +133,8 @@ namespace UnityEngine
 
 		public static void OpenURL(string url)
 		{
-			// no browser here: the request is logged
+			// no browser here: the request is logged and kept for the host
+			Host.OpenedURLs.Add(url);
 			Debug.Log("Application.OpenURL: " + url);
 		}
 

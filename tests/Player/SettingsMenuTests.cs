@@ -1,0 +1,50 @@
+using Talrora.GameStates;
+using Talrora.GameStates.World;
+using Talrora.UI.Popup;
+using UnityEngine;
+using Xunit;
+
+namespace Talrora.Tests.Player
+{
+	/// <summary>The HUD's settings menu in the shipped world (player/'s boot): its Facebook and page buttons.</summary>
+	public class SettingsMenuTests : EngineTest
+	{
+		static SettingsMenu Open()
+		{
+			ShippedWorld.Enter();
+			Tap(WorldUI.Instance.transform.Find("Foreground/SettingsRegion"));
+			return WorldUI.Instance.GetComponentInChildren<SettingsMenu>();
+		}
+
+		static void Tap(Transform target)
+		{
+			Assert.True(target.gameObject.activeInHierarchy, target.name + " is not shown");
+			UICamera.Tap(target.gameObject);
+			Host.Advance(1f);
+			AssertNoExceptions();
+		}
+
+		[Fact]
+		public void FacebookConnectIsRefusedBySignInWithTheGamesErrorAndTheMenuWorksAgain()
+		{
+			SettingsMenu menu = Open();
+			Transform facebook = menu.transform.Find("FacebookButton");
+			Tap(facebook);
+			GenericPopup popup = TalroraGameStateController.Instance.OverlayContainer.GetComponentInChildren<GenericPopup>();
+			Assert.Equal("Could not connect to Facebook.", popup.transform.Find("Body").GetComponent<TMPro.TextMeshPro>().text);
+			Assert.False(Facebook.Unity.FB.IsLoggedIn);
+			Assert.Null(gs.GS.Api.SocialId);
+			Assert.Equal("Standard", facebook.GetComponent<Talrora.UI.State.UIStateController>().CurrentStateName);
+			Assert.True(facebook.GetComponent<UIButton>().enabled);
+			Tap(popup.transform.Find("Button1"));
+			Assert.True(popup == null);
+		}
+
+		[Fact]
+		public void HowToPlayOpensItsPage()
+		{
+			Tap(Open().transform.Find("HowToPlayButton"));
+			Assert.Equal(new[] { "http://www.studio.example" }, Host.OpenedURLs);
+		}
+	}
+}

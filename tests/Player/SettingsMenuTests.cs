@@ -41,6 +41,17 @@ namespace Talrora.Tests.Player
 		}
 
 		[Fact]
+		public void TheAdditionalSettingsSwitchOffTheGemSpendConfirmation()
+		{
+			Tap(Open().transform.Find("AdditionalSettingsButton"));
+			AdditionalSettingsMenu additional = WorldUI.Instance.GetComponentInChildren<AdditionalSettingsMenu>();
+			Transform toggle = additional.transform.Find("ScrollView/ConfirmGemSpendToggle");
+			Assert.True(toggle.GetComponent<UIToggle>().value);
+			Tap(toggle);
+			Assert.False(Talrora.DataModel.PlayerModel.Instance.ConfirmGemSpend);
+		}
+
+		[Fact]
 		public void HowToPlayOpensItsPage()
 		{
 			Tap(Open().transform.Find("HowToPlayButton"));

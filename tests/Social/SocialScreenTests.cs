@@ -147,17 +147,15 @@ namespace Talrora.Tests.Social
 			Assert.EndsWith("Only wheat", Text(clanVH, "ClanInfo/Description"));
 		}
 
-		/// <summary>The leader's clan with bob (and whoever else is named) in it, joined on the server.</summary>
-		static void ClanWith(params string[] members)
+		/// <summary>The player's clan, with the given permission to join, and bob's ask to join it (on the server).</summary>
+		static void ClanAndBob(gs.clan.JoinPermission permission)
 		{
 			new CreateClanOp("Sunny Farmers").StartTask();
+			new ChangeJoinPermissionClanOp(GS.Api.ClanManager.currentClan, permission).StartTask();
 			string clanId = GS.Api.ClanManager.currentClan.id;
-			foreach (string member in members)
-			{
-				GS.Api.SocialId = member;
-				ClientClanManager.UpdateClanProxy(clanId);
-				new JoinClanOp(ClientClanManager.GetClanProxy(clanId).Clan, gs.data.Data.Obj()).StartTask();
-			}
+			GS.Api.SocialId = "bob";
+			ClientClanManager.UpdateClanProxy(clanId);
+			new JoinClanOp(ClientClanManager.GetClanProxy(clanId).Clan, gs.data.Data.Obj()).StartTask();
 			GS.Api.SocialId = null;
 		}
 
@@ -170,7 +168,7 @@ namespace Talrora.Tests.Social
 		public void TheLeaderPromotesAMemberToOfficerAndDemotesHimAgainFromHisRow()
 		{
 			Boot();
-			ClanWith("bob");
+			ClanAndBob(gs.clan.JoinPermission.OPEN);
 			OpenClubhouse();
 			Tap(Hub, "Tabs/GuildsTabs/Tab" + ClanContentController.GUILD_MEMBER_TAB);
 			ClanMemberItem bob = Hub.GetComponentsInChildren<ClanMemberItem>().Single(m => m.Contact.UserId == "bob");
@@ -193,9 +191,7 @@ namespace Talrora.Tests.Social
 		public void TheLeaderDeclinesAJoinRequestFromItsRow()
 		{
 			Boot();
-			ClanWith();
-			new ChangeJoinPermissionClanOp(GS.Api.ClanManager.currentClan, gs.clan.JoinPermission.APPROVAL).StartTask();
-			ClanWith("bob");
+			ClanAndBob(gs.clan.JoinPermission.APPROVAL);
 			OpenClubhouse();
 			Tap(Hub, "Tabs/GuildsTabs/Tab" + ClanContentController.GUILD_REQUEST_TAB);
 			Tap(Hub.GetComponentsInChildren<ClanRequestItem>().Single(), "DenyButton");
@@ -207,7 +203,7 @@ namespace Talrora.Tests.Social
 		public void AMemberLeavesTheClanFromItsScreenAfterConfirming()
 		{
 			Boot();
-			ClanWith("bob");
+			ClanAndBob(gs.clan.JoinPermission.OPEN);
 			GS.Api.SocialId = "bob";
 			ClanContentVH clanVH = OpenClubhouse();
 			Tap(clanVH, "ClanInfo/LeaveButton");

@@ -114,6 +114,106 @@ namespace Talrora.Tests.Social
 		}
 
 		[Fact]
+		public void AClanWithoutANameIsNotCreated()
+		{
+			Boot();
+			Tap(OpenClubhouse(), "CreateClanButton");
+			CreateEditClanUI create = Hub.GetComponentInChildren<CreateEditClanUI>();
+			Assert.False(create.transform.Find("SaveButton").gameObject.activeSelf);
+			// refused with the game's message (the InvalidActionManager's prefabs come with issue 18): nothing is sent
+			try { UICamera.Tap(create.transform.Find("CreateButton").gameObject); } catch (System.Reflection.TargetInvocationException) { }
+			Assert.Null(GS.Api.ClanManager.currentClan);
+			Assert.True(create.gameObject.activeInHierarchy);
+		}
+
+		[Fact]
+		public void TheLeaderEditsTheClansDescriptionAndJoinPermissionOnTheEditScreen()
+		{
+			Boot();
+			new CreateClanOp("Sunny Farmers").StartTask();
+			ClanContentVH clanVH = OpenClubhouse();
+			Assert.False(clanVH.transform.Find("CreateClanButton").gameObject.activeInHierarchy);
+			Tap(clanVH, "ClanInfo/EditButton");
+			CreateEditClanUI edit = Hub.GetComponentInChildren<CreateEditClanUI>();
+			Assert.False(edit.transform.Find("NameInput").gameObject.activeSelf);
+			edit.transform.Find("DescriptionInput").GetComponent<TMPro.TMP_InputFieldNGUI>().text = "Only wheat";
+			Tap(edit, "Permission/Right");
+			Tap(edit, "SaveButton");
+
+			Assert.True(Hub.GetComponentInChildren<CreateEditClanUI>() == null, "the edit screen is still open");
+			gs.clan.Clan clan = GS.Api.ClanManager.currentClan;
+			Assert.Equal("Only wheat", clan.description);
+			Assert.Equal(gs.clan.JoinPermission.APPROVAL, clan.joinPermission);
+			Assert.EndsWith("Only wheat", Text(clanVH, "ClanInfo/Description"));
+		}
+
+		/// <summary>The player's clan, with the given permission to join, and bob's ask to join it (on the server).</summary>
+		static void ClanAndBob(gs.clan.JoinPermission permission)
+		{
+			new CreateClanOp("Sunny Farmers").StartTask();
+			new ChangeJoinPermissionClanOp(GS.Api.ClanManager.currentClan, permission).StartTask();
+			string clanId = GS.Api.ClanManager.currentClan.id;
+			GS.Api.SocialId = "bob";
+			ClientClanManager.UpdateClanProxy(clanId);
+			new JoinClanOp(ClientClanManager.GetClanProxy(clanId).Clan, gs.data.Data.Obj()).StartTask();
+			GS.Api.SocialId = null;
+		}
+
+		static void TapPopupButton1()
+		{
+			Tap(TalroraGameStateController.Instance.OverlayContainer.GetComponentInChildren<Talrora.UI.Popup.GenericPopup>(), "Button1");
+		}
+
+		[Fact]
+		public void TheLeaderPromotesAMemberToOfficerAndDemotesHimAgainFromHisRow()
+		{
+			Boot();
+			ClanAndBob(gs.clan.JoinPermission.OPEN);
+			OpenClubhouse();
+			Tap(Hub, "Tabs/GuildsTabs/Tab" + ClanContentController.GUILD_MEMBER_TAB);
+			ClanMemberItem bob = Hub.GetComponentsInChildren<ClanMemberItem>().Single(m => m.Contact.UserId == "bob");
+			Tap(bob, "Right/ManageButton");
+			ClanPromoteUI manage = Hub.GetComponentInChildren<ClanPromoteUI>();
+			Assert.Equal("bob", Text(manage, "Name"));
+			Tap(manage, "PromoteButton");
+			TapPopupButton1();
+			Tap(manage, "CloseButton");
+			Assert.Equal(gs.clan.Rank.officer, ClanDataManager.GetClanRoleDef(GS.Api.ClanManager.currentClan, "bob").GSRank);
+
+			Tap(bob, "Right/ManageButton");
+			Tap(manage, "DemoteButton");
+			TapPopupButton1();
+			Tap(manage, "CloseButton");
+			Assert.Equal(gs.clan.Rank.member, ClanDataManager.GetClanRoleDef(GS.Api.ClanManager.currentClan, "bob").GSRank);
+		}
+
+		[Fact]
+		public void TheLeaderDeclinesAJoinRequestFromItsRow()
+		{
+			Boot();
+			ClanAndBob(gs.clan.JoinPermission.APPROVAL);
+			OpenClubhouse();
+			Tap(Hub, "Tabs/GuildsTabs/Tab" + ClanContentController.GUILD_REQUEST_TAB);
+			Tap(Hub.GetComponentsInChildren<ClanRequestItem>().Single(), "DenyButton");
+			Assert.Empty(GS.Api.ClanManager.currentClan.pending);
+			Assert.False(GS.Api.ClanManager.currentClan.players.ContainsKey("bob"));
+		}
+
+		[Fact]
+		public void AMemberLeavesTheClanFromItsScreenAfterConfirming()
+		{
+			Boot();
+			ClanAndBob(gs.clan.JoinPermission.OPEN);
+			GS.Api.SocialId = "bob";
+			ClanContentVH clanVH = OpenClubhouse();
+			Tap(clanVH, "ClanInfo/LeaveButton");
+			TapPopupButton1();
+			Assert.Null(GS.Api.ClanManager.currentClan);
+			Assert.Equal(ClanContentVH.NO_CLAN, clanVH.GetContentState());
+			Assert.False(clanVH.transform.Find("ClanInfo/LeaveButton").gameObject.activeInHierarchy);
+		}
+
+		[Fact]
 		public void TheClansCompetitionOpensFromTheHudAndATaskChosenThereHasItsCratesFilledFromItsScreen()
 		{
 			Boot();
@@ -142,6 +242,43 @@ namespace Talrora.Tests.Social
 			Host.Advance(1f); // the task's win animation, then the task is completed
 			Assert.Null(Talrora.Managers.CompetitionDataManager.Instance.StartedTask);
 			Assert.Equal("10", Text(hub, "Score"));
+		}
+
+		[Fact]
+		public void TheCompetitionHubsStandingsRewardsMembersAndGlobalLeaderboardShowTheServersFigures()
+		{
+			Boot();
+			var cdm = Talrora.Managers.CompetitionDataManager.Instance;
+			GS.Api.SocialId = "bob"; // another player's clan takes part with no points yet
+			new CreateClanOp("Rainy Ranchers").StartTask();
+			cdm.Reset();
+			cdm.StartTask(new Talrora.Social.Competitions.Task("wheat-easy"), null);
+			GS.Api.SocialId = null;
+			new CreateClanOp("Sunny Farmers").StartTask();
+			cdm.Reset();
+			cdm.StartTask(new Talrora.Social.Competitions.Task("wheat-easy"), null);
+			for (int i = 0; i < 3; i++) cdm.FillBucket(i, null);
+			cdm.CompleteTask(null);
+
+			Tap(WorldUI.Instance, "Foreground/SocialRegion/CompetitionButton");
+			CompetitionVH hub = WorldUI.Instance.GetComponentInChildren<CompetitionVH>();
+			Tap(hub, "Tabs/Tab" + CompetitionVH.STANDINGS_TAB);
+			Host.Advance(2f); // the riders move to the scores
+			var rows = hub.ClanStandings.GetComponentsInChildren<ClanProgressVH>();
+			Assert.Equal(new[] { "Sunny Farmers", "Rainy Ranchers" }, rows.Select(r => ClientClanManager.GetClanProxy(r.VO.clanId).Clan.displayName));
+			Assert.Equal(new[] { "10", "0" }, rows.Select(r => Text(r, "ScrollView/Background/Progress/Score")));
+
+			Tap(hub, "Tabs/Tab" + CompetitionVH.REWARD_TAB);
+			Assert.Equal("10", Text(hub.RewardContent, "Header/Score"));
+			Assert.Equal("40", Text(hub.RewardContent.GetComponentsInChildren<CompetitionRewardGroup>().Single(), "Header/Points"));
+
+			Tap(hub, "Tabs/Tab" + CompetitionVH.LEADERBOARD_TAB);
+			Assert.Equal("10", Text(hub.ClanLeaderboard.GetComponentsInChildren<ClanLeaderboardEntry>().Single(), "Score"));
+
+			Tap(hub, "Tabs/Tab" + CompetitionVH.LEAGUE_TAB);
+			Tap(hub.LeagueContent, "LeaderboardButton");
+			var entry = hub.GlobalLeaderboard.GetComponentsInChildren<GlobalLeaderboardEntry>().Single();
+			Assert.Equal(new[] { "Sunny Farmers", "1", "10" }, new[] { "Name", "Rank", "Score" }.Select(l => Text(entry, l)));
 		}
 
 		[Fact]

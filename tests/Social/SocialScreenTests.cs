@@ -120,8 +120,9 @@ namespace Talrora.Tests.Social
 			Tap(OpenClubhouse(), "CreateClanButton");
 			CreateEditClanUI create = Hub.GetComponentInChildren<CreateEditClanUI>();
 			Assert.False(create.transform.Find("SaveButton").gameObject.activeSelf);
-			// refused with the game's message (the InvalidActionManager's prefabs come with issue 18): nothing is sent
-			try { UICamera.Tap(create.transform.Find("CreateButton").gameObject); } catch (System.Reflection.TargetInvocationException) { }
+			UICamera.Tap(create.transform.Find("CreateButton").gameObject);
+			AssertNoExceptions();
+			Assert.NotNull(WorldUI.Instance.transform.Find("Foreground/InvalidActionManager").GetComponentInChildren<InvalidActionFloatingPopup>());
 			Assert.Null(GS.Api.ClanManager.currentClan);
 			Assert.True(create.gameObject.activeInHierarchy);
 		}

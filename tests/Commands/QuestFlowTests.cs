@@ -55,6 +55,20 @@ namespace Talrora.Tests.Commands
 			Assert.Equal(LocalizationUtils.Get("Build a farm"), LogText(epic));
 			Assert.Equal(0, TalroraQuestManager.GetQuestState("q2"));
 
+			// a tap on the log's sub quest opens its details, a second tap closes them
+			QuestLogSubQuestView sub = WorldUI.Instance.QuestLogView.GetSubQuestView("q1_1");
+			UICamera.Tap(sub.gameObject);
+			Host.Frame();
+			QuestDetailsView details = WorldUI.Instance.QuestLogView.QuestDetailsView;
+			Assert.IsType<QuestDetailsAction>(World.ActionStateMachine.CurrentState);
+			Assert.True(details.gameObject.activeInHierarchy);
+			Assert.Equal("Grow corn", details.transform.Find("Title").GetComponent<TMPro.TextMeshPro>().text);
+			Assert.Equal("3/5", details.GetComponentInChildren<QuestReqMeterCell>().transform.Find("Progress").GetComponent<TMPro.TextMeshPro>().text);
+			UICamera.Tap(sub.gameObject);
+			Host.Frame();
+			Assert.IsType<IdleAction>(World.ActionStateMachine.CurrentState);
+			Assert.False(details.gameObject.activeSelf);
+
 			// the player harvests the corn q1 asks for: q1 completes, pays its rewards and runs its "completed" chain
 			long xp = PlayerModel.Instance.Xp;
 			int soft = PlayerModel.Instance.CurrencyBalance("soft");
@@ -68,8 +82,26 @@ namespace Talrora.Tests.Commands
 
 			// q1's rewards granted unlock q2, pushed on the player: its chain moves the quest log on to it
 			Assert.Equal(2, TalroraQuestManager.GetQuestState("q2"));
+			// q2's chain has the owl speak: the player taps through its dialog and its gift lands in the inventory
+			long wheat = InventoryManager.InventoryItemCount("wheat");
+			Talrora.GameStates.World.UI.Dialog.CharacterDialog dialog = null;
+			for (int i = 0; i < 300 && (dialog == null || !dialog.gameObject.activeSelf); i++)
+			{
+				Host.Frame();
+				dialog = TalroraGameStateController.Instance.OverlayContainer.GetComponentInChildren<Talrora.GameStates.World.UI.Dialog.CharacterDialog>(true);
+			}
+			Assert.Equal("q2.inprogress", ((CommandChainExecutionAction)World.ActionStateMachine.CurrentState).QuestId + ".inprogress");
+			TMPro.TextMeshPro line = dialog.transform.Find("Box/Text").GetComponent<TMPro.TextMeshPro>();
+			Assert.Equal(LocalizationUtils.Get("owl-dialog-1"), line.text);
+			UICamera.Tap(dialog.gameObject);
+			Host.Advance(1f);
+			Assert.Equal(LocalizationUtils.Get("owl-dialog-2"), line.text);
+			UICamera.Tap(dialog.gameObject);
 			RunChain("q2", "inprogress");
+			Assert.False(dialog.gameObject.activeSelf);
+			Assert.Equal(wheat + 3, InventoryManager.InventoryItemCount("wheat"));
 			Assert.True(TalroraQuestManager.IsQuestEntryVisibile("q2"));
+			Assert.NotNull(WorldUI.Instance.QuestLogView.GetSubQuestView("q2_1"));
 			Assert.Equal("q2", epic.Model.Def.Id);
 			Assert.Equal(LocalizationUtils.Get("Bake bread"), LogText(epic));
 
@@ -81,6 +113,7 @@ namespace Talrora.Tests.Commands
 			Assert.Equal(5, TalroraQuestManager.GetQuestState("q1"));
 			Assert.Equal(2, TalroraQuestManager.GetQuestState("q2"));
 			Assert.IsType<IdleAction>(World.ActionStateMachine.CurrentState);
+			Assert.Equal(1f, WorldUI.Instance.QuestLogView.Widget.alpha);
 			Assert.True(Host.Exceptions.Count == 0, string.Join("\n", Host.Exceptions.Select(e => (e.InnerException ?? e).ToString())));
 		}
 	}

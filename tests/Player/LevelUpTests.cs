@@ -58,7 +58,7 @@ namespace Talrora.Tests.Player
 
 			UICamera.Tap(popup.transform.Find("DoneButton").gameObject);
 			var chains = new System.Collections.Generic.List<string>();
-			for (int i = 0; i < 900 && !(chains.Contains("q2.inprogress") && World.ActionStateMachine.CurrentState is IdleAction); i++)
+			for (int i = 0; i < 900 && !(chains.Contains("q2.inprogress") && popup == null); i++)
 			{
 				Host.Frame();
 				var chain = World.ActionStateMachine.CurrentState as CommandChainExecutionAction;
@@ -67,7 +67,6 @@ namespace Talrora.Tests.Player
 			Assert.True(popup == null, "the popup is closed");
 			Assert.Contains("q2.inprogress", chains);
 			Assert.Equal(bread + 1, InventoryManager.InventoryItemCount("bread")); // q1's "completed" chain ran
-			Assert.IsType<IdleAction>(World.ActionStateMachine.CurrentState);
 			Host.Advance(3f);
 			Assert.Equal(5, TalroraQuestManager.GetQuestState("q1"));
 			Assert.Equal(2, PlayerModel.Instance.Level);

@@ -116,5 +116,39 @@ namespace Talrora.Tests.Commands
 			Assert.Equal(1f, WorldUI.Instance.QuestLogView.Widget.alpha);
 			Assert.True(Host.Exceptions.Count == 0, string.Join("\n", Host.Exceptions.Select(e => (e.InnerException ?? e).ToString())));
 		}
+
+		[Fact]
+		public void AStartedSubQuestShowsItsToasterThatATapSendsAway()
+		{
+			Talrora.DataModel.PlayerModel.SkipQuests = false;
+			Talrora.Tests.Player.ShippedWorld.Enter(0f);
+			Talrora.UI.Toaster.QuestToaster toaster = null;
+			for (int i = 0; i < 300 && toaster == null; i++)
+			{
+				Host.Frame();
+				toaster = WorldUI.Instance.GetComponentInChildren<Talrora.UI.Toaster.QuestToaster>();
+			}
+			Assert.Equal(LocalizationUtils.Get("new-quest"), toaster.transform.Find("Title").GetComponent<TMPro.TextMeshPro>().text);
+			Assert.Equal(LocalizationUtils.Get("quest-q1_1-toaster"), toaster.transform.Find("Body").GetComponent<TMPro.TextMeshPro>().text);
+			Host.Advance(0.5f); // shown, idling
+			UICamera.Tap(toaster.gameObject);
+			Host.Advance(1f);
+			Assert.True(toaster == null);
+			AssertNoExceptions();
+		}
+
+		[Fact]
+		public void ALongPressOnTheEpicQuestShowsItsTooltipUntilRelease()
+		{
+			Talrora.DataModel.PlayerModel.SkipQuests = false;
+			Talrora.Tests.Player.ShippedWorld.Enter();
+			QuestLogEpicQuestView epic = WorldUI.Instance.QuestLogView.GetComponentInChildren<QuestLogEpicQuestView>(true);
+			UICamera.LongPress(epic.Button.gameObject, Vector2.zero);
+			Talrora.UI.Tooltips.BodyTooltip tooltip = TalroraGameStateController.Instance.OverlayContainer.GetComponentInChildren<Talrora.UI.Tooltips.BodyTooltip>();
+			Assert.Equal(LocalizationUtils.Get("Build a farm"), tooltip.GetComponentInChildren<TMPro.TextMeshPro>().text);
+			Host.Frame();
+			Assert.True(tooltip == null, "the release hides it");
+			AssertNoExceptions();
+		}
 	}
 }

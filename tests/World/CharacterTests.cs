@@ -1,4 +1,5 @@
 using Talrora.Characters;
+using Talrora.DebugConsole;
 using Talrora.GameStates;
 using Talrora.GameStates.World;
 using Talrora.GameStates.World.Actions;
@@ -23,10 +24,23 @@ namespace Talrora.Tests.World
 			UICamera.Tap(null, WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(owl.TrackingNode.position));
 			Assert.IsType<CharacterTappedAction>(world.ActionStateMachine.CurrentState);
 			BarkTechTooltip bark = TalroraGameStateController.Instance.OverlayContainer.GetComponentInChildren<BarkTechTooltip>();
-			Assert.Equal(LocalizationUtils.Get("owl-bark-locked"), bark.transform.Find("Main").GetComponent<TMPro.TextMeshPro>().text);
+			Assert.Equal(LocalizationUtils.Get("owl-bark"), bark.transform.Find("Main").GetComponent<TMPro.TextMeshPro>().text);
 			Host.Advance(bark.AutoCloseDelay + 1f);
 			Assert.True(bark == null);
 			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
+			AssertNoExceptions();
+		}
+
+		[Fact]
+		public void TheConsolesAddCharacterPutsFrannyByHerFarm()
+		{
+			Talrora.Tests.Player.ShippedWorld.Enter();
+			var item = System.Linq.Enumerable.Single(Talrora.DebugConsole.DebugConsole.Instance.GetComponentsInChildren<ConsoleItem>(true),
+				i => i.transform.FindChild("NamePanel/NameText").GetComponent<UnityEngine.UI.Text>().text == "add-character");
+			((DebugConsoleMethodEditor)item.BaseValueEditor).OnAction();
+			Host.Advance(1f);
+			Character franny = CharacterManager.GetCharacter("franny");
+			Assert.Same(PlaceableManager.GetPlaceable("frannysfarm").GetMarker("franny_anchor").Transform, franny.transform.parent);
 			AssertNoExceptions();
 		}
 	}

@@ -13,7 +13,8 @@ namespace Talrora.Tests.Commands
 	/// <summary>
 	/// The shipped world (player/'s boot, config0's epic quests q1 then q2): a quest's phase chains are queued by the
 	/// quest manager and run by the World state's action machine, the quest log shows the active epic quest, and
-	/// reaching q1's goal completes it, runs its completed chain, grants its rewards once and starts q2.
+	/// reaching q1's goal completes it, runs its completed chain, grants its rewards once and starts q2. The log's sub
+	/// quests (q1_1, q2_1) open their details and show their start toasters; q2's chain has the owl's dialog, with its gift.
 	/// </summary>
 	public class QuestFlowTests : EngineTest
 	{
@@ -90,7 +91,8 @@ namespace Talrora.Tests.Commands
 				Host.Frame();
 				dialog = TalroraGameStateController.Instance.OverlayContainer.GetComponentInChildren<Talrora.GameStates.World.UI.Dialog.CharacterDialog>(true);
 			}
-			Assert.Equal("q2.inprogress", ((CommandChainExecutionAction)World.ActionStateMachine.CurrentState).QuestId + ".inprogress");
+			CommandChainExecutionAction q2Chain = Assert.IsType<CommandChainExecutionAction>(World.ActionStateMachine.CurrentState);
+			Assert.Equal("q2.inprogress", q2Chain.QuestId + "." + q2Chain.QuestPhase);
 			TMPro.TextMeshPro line = dialog.transform.Find("Box/Text").GetComponent<TMPro.TextMeshPro>();
 			Assert.Equal(LocalizationUtils.Get("owl-dialog-1"), line.text);
 			UICamera.Tap(dialog.gameObject);

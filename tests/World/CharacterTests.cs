@@ -10,7 +10,10 @@ using Xunit;
 
 namespace Talrora.Tests.World
 {
-	/// <summary>The shipped owl (config0's characters.owl, characterbark.owl) stands by the train station and barks when tapped.</summary>
+	/// <summary>
+	/// The shipped owl (config0's characters.owl, characterbark.owl) stands by the train station and barks when tapped;
+	/// the console's add-character puts Franny at her farm's marker (state0's frannysfarm).
+	/// </summary>
 	public class CharacterTests : EngineTest
 	{
 		[Fact]

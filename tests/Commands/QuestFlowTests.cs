@@ -13,7 +13,8 @@ namespace Talrora.Tests.Commands
 	/// <summary>
 	/// The shipped world (player/'s boot, config0's epic quests q1 then q2): a quest's phase chains are queued by the
 	/// quest manager and run by the World state's action machine, the quest log shows the active epic quest, and
-	/// reaching q1's goal completes it, runs its completed chain, grants its rewards once and starts q2.
+	/// reaching q1's goal completes it, runs its completed chain, grants its rewards once and starts q2. The log's sub
+	/// quests (q1_1, q2_1) open their details and show their start toasters; q2's chain has the owl's dialog, with its gift.
 	/// </summary>
 	public class QuestFlowTests : EngineTest
 	{
@@ -55,6 +56,20 @@ namespace Talrora.Tests.Commands
 			Assert.Equal(LocalizationUtils.Get("Build a farm"), LogText(epic));
 			Assert.Equal(0, TalroraQuestManager.GetQuestState("q2"));
 
+			// a tap on the log's sub quest opens its details, a second tap closes them
+			QuestLogSubQuestView sub = WorldUI.Instance.QuestLogView.GetSubQuestView("q1_1");
+			UICamera.Tap(sub.gameObject);
+			Host.Frame();
+			QuestDetailsView details = WorldUI.Instance.QuestLogView.QuestDetailsView;
+			Assert.IsType<QuestDetailsAction>(World.ActionStateMachine.CurrentState);
+			Assert.True(details.gameObject.activeInHierarchy);
+			Assert.Equal("Grow corn", details.transform.Find("Title").GetComponent<TMPro.TextMeshPro>().text);
+			Assert.Equal("3/5", details.GetComponentInChildren<QuestReqMeterCell>().transform.Find("Progress").GetComponent<TMPro.TextMeshPro>().text);
+			UICamera.Tap(sub.gameObject);
+			Host.Frame();
+			Assert.IsType<IdleAction>(World.ActionStateMachine.CurrentState);
+			Assert.False(details.gameObject.activeSelf);
+
 			// the player harvests the corn q1 asks for: q1 completes, pays its rewards and runs its "completed" chain
 			long xp = PlayerModel.Instance.Xp;
 			int soft = PlayerModel.Instance.CurrencyBalance("soft");
@@ -68,8 +83,27 @@ namespace Talrora.Tests.Commands
 
 			// q1's rewards granted unlock q2, pushed on the player: its chain moves the quest log on to it
 			Assert.Equal(2, TalroraQuestManager.GetQuestState("q2"));
+			// q2's chain has the owl speak: the player taps through its dialog and its gift lands in the inventory
+			long wheat = InventoryManager.InventoryItemCount("wheat");
+			Talrora.GameStates.World.UI.Dialog.CharacterDialog dialog = null;
+			for (int i = 0; i < 300 && (dialog == null || !dialog.gameObject.activeSelf); i++)
+			{
+				Host.Frame();
+				dialog = TalroraGameStateController.Instance.OverlayContainer.GetComponentInChildren<Talrora.GameStates.World.UI.Dialog.CharacterDialog>(true);
+			}
+			CommandChainExecutionAction q2Chain = Assert.IsType<CommandChainExecutionAction>(World.ActionStateMachine.CurrentState);
+			Assert.Equal("q2.inprogress", q2Chain.QuestId + "." + q2Chain.QuestPhase);
+			TMPro.TextMeshPro line = dialog.transform.Find("Box/Text").GetComponent<TMPro.TextMeshPro>();
+			Assert.Equal(LocalizationUtils.Get("owl-dialog-1"), line.text);
+			UICamera.Tap(dialog.gameObject);
+			Host.Advance(1f);
+			Assert.Equal(LocalizationUtils.Get("owl-dialog-2"), line.text);
+			UICamera.Tap(dialog.gameObject);
 			RunChain("q2", "inprogress");
+			Assert.False(dialog.gameObject.activeSelf);
+			Assert.Equal(wheat + 3, InventoryManager.InventoryItemCount("wheat"));
 			Assert.True(TalroraQuestManager.IsQuestEntryVisibile("q2"));
+			Assert.NotNull(WorldUI.Instance.QuestLogView.GetSubQuestView("q2_1"));
 			Assert.Equal("q2", epic.Model.Def.Id);
 			Assert.Equal(LocalizationUtils.Get("Bake bread"), LogText(epic));
 
@@ -81,7 +115,42 @@ namespace Talrora.Tests.Commands
 			Assert.Equal(5, TalroraQuestManager.GetQuestState("q1"));
 			Assert.Equal(2, TalroraQuestManager.GetQuestState("q2"));
 			Assert.IsType<IdleAction>(World.ActionStateMachine.CurrentState);
+			Assert.Equal(1f, WorldUI.Instance.QuestLogView.Widget.alpha);
 			Assert.True(Host.Exceptions.Count == 0, string.Join("\n", Host.Exceptions.Select(e => (e.InnerException ?? e).ToString())));
+		}
+
+		[Fact]
+		public void AStartedSubQuestShowsItsToasterThatATapSendsAway()
+		{
+			Talrora.DataModel.PlayerModel.SkipQuests = false;
+			Talrora.Tests.Player.ShippedWorld.Enter(0f);
+			Talrora.UI.Toaster.QuestToaster toaster = null;
+			for (int i = 0; i < 300 && toaster == null; i++)
+			{
+				Host.Frame();
+				toaster = WorldUI.Instance.GetComponentInChildren<Talrora.UI.Toaster.QuestToaster>();
+			}
+			Assert.Equal(LocalizationUtils.Get("new-quest"), toaster.transform.Find("Title").GetComponent<TMPro.TextMeshPro>().text);
+			Assert.Equal(LocalizationUtils.Get("quest-q1_1-toaster"), toaster.transform.Find("Body").GetComponent<TMPro.TextMeshPro>().text);
+			Host.Advance(0.5f); // shown, idling
+			UICamera.Tap(toaster.gameObject);
+			Host.Advance(1f);
+			Assert.True(toaster == null);
+			AssertNoExceptions();
+		}
+
+		[Fact]
+		public void ALongPressOnTheEpicQuestShowsItsTooltipUntilRelease()
+		{
+			Talrora.DataModel.PlayerModel.SkipQuests = false;
+			Talrora.Tests.Player.ShippedWorld.Enter();
+			QuestLogEpicQuestView epic = WorldUI.Instance.QuestLogView.GetComponentInChildren<QuestLogEpicQuestView>(true);
+			UICamera.LongPress(epic.Button.gameObject, Vector2.zero);
+			Talrora.UI.Tooltips.BodyTooltip tooltip = TalroraGameStateController.Instance.OverlayContainer.GetComponentInChildren<Talrora.UI.Tooltips.BodyTooltip>();
+			Assert.Equal(LocalizationUtils.Get("Build a farm"), tooltip.GetComponentInChildren<TMPro.TextMeshPro>().text);
+			Host.Frame();
+			Assert.True(tooltip == null, "the release hides it");
+			AssertNoExceptions();
 		}
 	}
 }

@@ -83,7 +83,6 @@ namespace Talrora.Social.Inbox
                 knownIds = allMessages.Select(msg => msg.Id).ToArray();
                 NewMessagesFetched(this, new NewMessagesFetchedEventArgs(newMessages, allMessages.ToArray()));
             }
-            SocialNotificationCenter.Instance.SetNotificationCount(SocialNotificationType.Inbox, allMessages.Count);
 
             DelayedCallController.DelayCall(repeatDelay, OnTimer, false);
         }
@@ -97,7 +96,6 @@ namespace Talrora.Social.Inbox
             logger.Error("Inbox fetch failure: {0}", error);
             UnsubscribeRequest(task);
             FetchError(this, new FetchErrorEventArgs(error));
-            DelayedCallController.DelayCall(repeatDelay, OnTimer, false);
         }
 
         /// <summary>   Unsubscribe the task interface. </summary>

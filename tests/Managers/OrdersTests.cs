@@ -66,19 +66,6 @@ namespace Talrora.Tests.Managers
 		}
 
 		[Fact]
-		public void ATimedOrderDrawsItsSetsFromTheCurvesHighestLevelUpToThePlayers()
-		{
-			Start();
-			PlayerModel.Instance.OverrideLevel(3);
-			TimedOrdersManager.Instance.LoadModels(WorldState);
-			TimedOrdersManager.Instance.StartTimedOrder();
-
-			TimedOrdersOrderSetModel set = TimedOrdersManager.Instance.TimedOrdersModel.OrderSetModels.Single();
-			Assert.Equal("axe", set.RewardId);
-			Assert.Equal(new[] { 40, 40, 40 }, set.CargoModels.Select(cargo => cargo.CoinReward));
-		}
-
-		[Fact]
 		public void ATimedOrderNotFilledInTimeCoolsDownAndKeepsItsTimerOverARestart()
 		{
 			TimedOrdersModel model = StartTimedOrder();

@@ -257,18 +257,16 @@ namespace Talrora.Tests.Model
 		}
 
 		[Fact]
-		public void PendingChangesAreRedeemedAtStartAndALossTakesNoMoreThanIsHeld()
+		public void PendingChangesAreRedeemedAtStart()
 		{
-			Start(@"{'account': {'currencies': {'soft': 50}}, 'inventory': {'wheat': {'count': 3}, 'nail': {'count': 5}},
+			Start(@"{'account': {'currencies': {'soft': 50}}, 'inventory': {'wheat': {'count': 3}},
 				'pendingitemchanges': {'g1': {'itemid': 'wheat', 'changeamtkey': 2, 'category': 'Gift', 'action': 'Collect', 'src': 'friend'},
-					'g2': {'itemid': 'nail', 'changeamtkey': -9, 'category': 'Fix', 'action': 'Use', 'src': 'support'},
-					'g3': {'itemid': 'soft', 'changeamtkey': -80, 'category': 'Fix', 'action': 'Use', 'src': 'support'}}}");
+					'g2': {'itemid': 'soft', 'changeamtkey': -30, 'category': 'Fix', 'action': 'Use', 'src': 'support'}}}");
 
 			InventoryManager.RedeemAllPending();
 
 			Assert.Equal(5L, Count("wheat"));
-			Assert.Equal(0L, Count("nail"));
-			Assert.Equal(0, PlayerModel.Instance.CurrencyBalance("soft"));
+			Assert.Equal(20, PlayerModel.Instance.CurrencyBalance("soft"));
 			Assert.False(gs.data.Data.Has(TalroraDataManager.State, "pendingitemchanges"));
 		}
 

@@ -14,7 +14,7 @@ namespace Talrora.Tests.Social
 		const string Config = "{" + ClanTests.Sections + @"""miscitems"": {},
 			""goods"": {""wheat"": {""sellprice"": 3, ""storagetype"": ""goods""}},
 			""leagues"": {""league-1"": {""leagueid"": ""league-1"", ""tier"": 1, ""displaynameid"": ""l1"", ""taskcount"": 5, ""checkpointtoadvance"": 1,
-				""checkpointthresholds"": [[40], [20]]},
+				""checkpointthresholds"": [[40], [30], [20]]},
 				""league-2"": {""leagueid"": ""league-2"", ""tier"": 2, ""displaynameid"": ""l2"", ""taskcount"": 5, ""checkpointtoadvance"": 1}},
 			""tasks"": [
 				{""taskid"": ""t-easy"", ""level"": 1, ""difficulty"": ""easy"", ""duration"": ""0s"", ""type"": ""TurnIn"", ""bucket"": {""argument"": ""wheat"", ""min"": 6, ""max"": 6}},

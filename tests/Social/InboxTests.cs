@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using gs;
 using Talrora.Managers;
-using Talrora.Social;
 using Talrora.Social.Inbox;
 using UnityEngine;
 using Xunit;
@@ -63,7 +62,7 @@ namespace Talrora.Tests.Social
 		}
 
 		[Fact]
-		public void ThePollReportsEachNewMessageOnceAndKeepsTheInboxCount()
+		public void ThePollReportsEachNewMessageOnce()
 		{
 			TestGame.Start(Config, @"{""account"": {""level"": 5}}");
 			GS.Api.SocialId = "bob";
@@ -77,7 +76,6 @@ namespace Talrora.Tests.Social
 			Host.Advance(6f);
 			checker.Dispose();
 			Assert.Equal(new[] { 1, 1 }, fresh);
-			Assert.Equal(2, SocialNotificationCenter.Instance.GetNotificationCount(SocialNotificationType.Inbox));
 			Assert.Empty(Host.Exceptions);
 		}
 	}

@@ -38,7 +38,6 @@ namespace Talrora.Social
             if(!vh.Data.TryGet("clanid", out clanId))
             {
                 vh.Hide();
-                return;
             }
             targetClanProxy = ClientClanManager.GetClanProxy(clanId);
             targetClanProxy.OnUpdate += UpdateContent;
@@ -92,7 +91,6 @@ namespace Talrora.Social
         {
             if (!targetClanProxy.Initialized)
             {
-                ClientClanManager.UpdateClanProxy(targetClanProxy.ClanId);
                 return;
             }
 

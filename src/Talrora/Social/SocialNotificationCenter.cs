@@ -7,7 +7,7 @@ using Talrora.Managers;
 namespace Talrora.Social
 {
 	/// <summary>
-	/// Badge counts of the social screens. Inbox is set by the inbox poll and the inbox screens; ClanRequest follows
+	/// Badge counts of the social screens. Inbox is set by the inbox screens; ClanRequest follows
 	/// the pending join requests of the player's clan (when the player may handle them). SocialHub totals Inbox,
 	/// ClanHub totals ClanRequest and ClanChat. Listeners of a type hear every change of its count.
 	/// </summary>

@@ -84,7 +84,7 @@ namespace Talrora.DataModel.Buildings {
         }
 
         public SlotCostDef GetNextProductionBuildingSlotCostDef(int currentQueueSize) {
-            if (currentQueueSize >= TotalSlots || currentQueueSize < FreeSlots || extraSlotCosts.Count == 0) {
+            if (currentQueueSize == TotalSlots) {
                 return null;
             }
 

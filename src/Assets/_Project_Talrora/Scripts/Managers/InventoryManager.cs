@@ -183,7 +183,7 @@ namespace Talrora.Managers
         public static IDeltaContext RemovePendingInventoryItem(string itemId, int itemQuantity, string inputResources, string category, string src)
         {
             InventoryItemUseTracking tracking = new InventoryItemUseTracking(itemId, itemQuantity, inputResources, category, src);
-            return AddInventoryItem(itemId, Math.Max(itemQuantity, -InventoryItemCount(itemId)), tracking);
+            return AddInventoryItem(itemId, itemQuantity, tracking);
         }
 
         public static void RemoveStorageInventoryItem(string itemId, int itemQuantity, string currencyCode, int amount)

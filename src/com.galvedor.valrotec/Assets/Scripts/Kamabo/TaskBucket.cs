@@ -68,7 +68,7 @@ namespace Talrora.Social.Competitions
 		public IDictionary<string,object> ToMap()
 		{
 			Dictionary<string,object> ret = Data.Obj();
-			GSUtils.Set(ret, BUCKET_SIZE_PATH, Size, (-1).Equals);
+			GSUtils.Set(ret, BUCKET_SIZE_PATH, Size, 0.Equals);
 			GSUtils.Set(ret, FILLED_BY_PATH, FilledBy, String.IsNullOrEmpty);
 			return ret;
 		}

@@ -69,7 +69,7 @@ namespace Talrora.GameStates.World
 
         private void UpdateView()
         {
-            if (orderSetModel.TimedOrdersModel.TimedOrderState == TimedOrdersModel.TimedOrderStates.COOLDOWN
+            if (orderSetModel.TimedOrdersModel.TimedOrderState == TimedOrdersModel.TimedOrderStates.READY
                 || orderSetModel.TimedOrdersModel.TimedOrderState == TimedOrdersModel.TimedOrderStates.COOLDOWN)
             {
                 ChangeUIState(UI_STATE_COOLDOWN);

@@ -214,7 +214,7 @@ namespace Talrora.DataModel
 			}
 			else
 			{
-				return timedOrderLevelEntries[System.Linq.Enumerable.Max(timedOrderLevelEntries.Keys, l => l <= level ? l : minEntryLevel)];
+				return timedOrderLevelEntries[minEntryLevel];
 			}
 		}
 

@@ -88,7 +88,6 @@ namespace Talrora.GameStates.World
             else
             {
                 this.grid.Init(this.PlaceableModel.GridModel, false, this);
-                if (this.grid.Cells != null) this.grid.InstantiatePlaceables(Enumerable.Range(0, this.grid.Cells.Count).ToList(), model => true);
             }
             this.meshesContainer = cachedTransform.FindChild("Meshes");
 

@@ -102,21 +102,6 @@ namespace Talrora.GameStates.World
             }
 
             this.Initialized = true;
-            InstantiatePlaceablesOutsideRegions();
-        }
-
-        /// <summary>
-        /// Regions instantiate the placeables anchored in their cells; this instantiates those anchored in no region.
-        /// </summary>
-        private void InstantiatePlaceablesOutsideRegions()
-        {
-            foreach (Grid grid in GetAllGrids())
-            {
-                HashSet<int> regionCells = new HashSet<int>(RegionManager.GetAllRegions()
-                    .Where(def => def.GridGuid == grid.Id)
-                    .SelectMany(def => def.AnchorCellIds.SelectMany(Talrora.GameStates.World.Regions.Region.GetBlockFromAnchor)));
-                grid.InstantiatePlaceables(Enumerable.Range(0, grid.Cells.Count).Where(i => !regionCells.Contains(i)).ToList(), placeable => true);
-            }
         }
 
         public void Dispose()

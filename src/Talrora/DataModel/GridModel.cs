@@ -73,6 +73,14 @@ namespace Talrora.DataModel
 		public int Width { get; private set; }
 		public int Height { get; private set; }
 
+		/// <summary>Swaps the width and height, for a rotated grid.</summary>
+		public void SwapDimensions()
+		{
+			int width = Width;
+			Width = Height;
+			Height = width;
+		}
+
 		public IDictionary<int, CellModel> CellModels
 		{
 			get { return cellModels; }

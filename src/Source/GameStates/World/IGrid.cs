@@ -182,5 +182,10 @@ namespace Talrora.GameStates.World
 		/// </summary>
 		/// <returns>The top left cell of the grid</returns>
 		ICell GetTopLeftCell();
+
+		/// <summary>
+		/// Allows swapping the width and height in cases of rotation transformation
+		/// </summary>
+		void SwapDimensions();
 	}
 }

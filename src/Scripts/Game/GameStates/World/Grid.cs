@@ -803,6 +803,11 @@ namespace Talrora.GameStates.World {
 	    {
 	    }
 
+	    public void SwapDimensions()
+	    {
+	        GridModel.SwapDimensions();
+	    }
+
 	    public int Width {
 	        get {
 	            if (ParentPlaceable != null) {

@@ -19,8 +19,6 @@ namespace Talrora.Managers
 		public const string CURVE_CONFIG_PATH = "timedorderscurve";
 		public const string DURATION_GLOBAL_KEY = "timed-order-duration";
 		public const string COOLDOWN_GLOBAL_KEY = "timed-order-cooldown";
-		private const string DEFAULT_DURATION = "8h";
-		private const string DEFAULT_COOLDOWN = "1h";
 		private const int CARGOS_PER_ORDER_SET = 3;
 
 		private static TimedOrdersManager instance;
@@ -41,7 +39,6 @@ namespace Talrora.Managers
 		public event Action TimedOrdersStartedEvent;
 
 		private TimedOrdersCurveDef curveDef;
-		private System.Random random = new System.Random();
 
 		public TimedOrdersModel TimedOrdersModel { get; private set; }
 
@@ -120,7 +117,7 @@ namespace Talrora.Managers
 
 			CreateTimedOrdersModel(true);
 			TimedOrdersModel.TimedOrderState = TimedOrdersModel.TimedOrderStates.ACTIVE;
-			SetTimer(WorldTimerManager.CreateTimer(GetGlobalSeconds(DURATION_GLOBAL_KEY, DEFAULT_DURATION), OnTimedOrderTimeUp));
+			SetTimer(WorldTimerManager.CreateTimer(GetGlobalSeconds(DURATION_GLOBAL_KEY), OnTimedOrderTimeUp));
 			UpdateOrderSetStates();
 
 			ActionTracker.Track("timed-order-started", 1);
@@ -190,19 +187,19 @@ namespace Talrora.Managers
 			{
 				string goodId = PickWeighted(weightedCurve);
 				TimedOrdersCurveDef.TimedOrdersOrderSetEntry.ItemEntry itemEntry = entry.GetEntryByItemId(goodId);
-				int count = itemEntry != null ? random.Next(itemEntry.MinItems, itemEntry.MaxItems + 1) : 1;
+				int count = itemEntry != null ? UnityEngine.Random.Range(itemEntry.MinItems, itemEntry.MaxItems + 1) : 1;
 				cargoData.Add("cargo_" + i, Data.Obj(
 					"requiredGoodId", goodId,
 					"requiredGoodCount", count,
-					"coinReward", random.Next(entry.MinCoinReward, Math.Max(entry.MinCoinReward, entry.MaxCoinReward) + 1),
-					"xpReward", random.Next(entry.MinXPReward, Math.Max(entry.MinXPReward, entry.MaxXPReward) + 1)));
+					"coinReward", UnityEngine.Random.Range(entry.MinCoinReward, Math.Max(entry.MinCoinReward, entry.MaxCoinReward) + 1),
+					"xpReward", UnityEngine.Random.Range(entry.MinXPReward, Math.Max(entry.MinXPReward, entry.MaxXPReward) + 1)));
 			}
 			return Data.Obj("rewardId", entry.RewardId, "rewardCount", entry.RewardCount, "orderSetCargoData", cargoData);
 		}
 
 		private string PickWeighted(Dictionary<string, int> weightedCurve)
 		{
-			int roll = random.Next(weightedCurve.Values.Sum());
+			int roll = UnityEngine.Random.Range(0, weightedCurve.Values.Sum());
 			foreach (KeyValuePair<string, int> pair in weightedCurve)
 			{
 				roll -= pair.Value;
@@ -240,7 +237,7 @@ namespace Talrora.Managers
 		private void StartCooldown()
 		{
 			TimedOrdersModel.TimedOrderState = TimedOrdersModel.TimedOrderStates.COOLDOWN;
-			SetTimer(WorldTimerManager.CreateTimer(GetGlobalSeconds(COOLDOWN_GLOBAL_KEY, DEFAULT_COOLDOWN), OnCooldownComplete));
+			SetTimer(WorldTimerManager.CreateTimer(GetGlobalSeconds(COOLDOWN_GLOBAL_KEY), OnCooldownComplete));
 			DispatchModified();
 		}
 
@@ -269,9 +266,9 @@ namespace Talrora.Managers
 			TimedOrdersModel.TimerId = timer != null ? timer.Id : string.Empty;
 		}
 
-		private static long GetGlobalSeconds(string key, string defaultValue)
+		private static long GetGlobalSeconds(string key)
 		{
-			return TimeUtils.FormattedTimeToSeconds(GlobalsManager.Opt(key, defaultValue));
+			return TimeUtils.FormattedTimeToSeconds(GlobalsManager.Get<string>(key));
 		}
 
 		private void DispatchModified()

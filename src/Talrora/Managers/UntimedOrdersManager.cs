@@ -22,7 +22,6 @@ namespace Talrora.Managers
 		private static UntimedOrdersCurveDef curveDef;
 		private static UntimedOrderRewardsCurveDef rewardsCurveDef;
 		private static IDictionary<string, object> trainsState;
-		private static System.Random random = new System.Random();
 
 		public static void LoadDefs()
 		{
@@ -111,7 +110,7 @@ namespace Talrora.Managers
 			{
 				trainCarsData = new List<Dictionary<string, object>>();
 				UntimedOrdersCurveDef.UntimedOrderEntry entry = GetOrderEntry();
-				int count = entry != null ? random.Next(entry.MinOrders, Math.Max(entry.MinOrders, entry.MaxOrders) + 1) : 1;
+				int count = entry != null ? UnityEngine.Random.Range(entry.MinOrders, Math.Max(entry.MinOrders, entry.MaxOrders) + 1) : 1;
 				for (int i = 0; i < count; i++)
 				{
 					trainCarsData.Add(GetSingleOrderRequirementsAndRewardData());
@@ -160,10 +159,10 @@ namespace Talrora.Managers
 					string goodId = PickWeighted(weightedCurve.Keys.ToList(), weightedCurve.Values.ToList());
 					UntimedOrdersCurveDef.UntimedOrderEntry.ItemEntry itemEntry = entry.GetEntryByItemId(goodId);
 					data["requiredGoodId"] = goodId;
-					data["requiredGoodCount"] = itemEntry != null ? random.Next(itemEntry.MinItems, Math.Max(itemEntry.MinItems, itemEntry.MaxItems) + 1) : 1;
+					data["requiredGoodCount"] = itemEntry != null ? UnityEngine.Random.Range(itemEntry.MinItems, Math.Max(itemEntry.MinItems, itemEntry.MaxItems) + 1) : 1;
 				}
-				data["coinReward"] = random.Next(entry.MinCoinReward, Math.Max(entry.MinCoinReward, entry.MaxCoinReward) + 1);
-				data["xpReward"] = random.Next(entry.MinXPReward, Math.Max(entry.MinXPReward, entry.MaxXPReward) + 1);
+				data["coinReward"] = UnityEngine.Random.Range(entry.MinCoinReward, Math.Max(entry.MinCoinReward, entry.MaxCoinReward) + 1);
+				data["xpReward"] = UnityEngine.Random.Range(entry.MinXPReward, Math.Max(entry.MinXPReward, entry.MaxXPReward) + 1);
 			}
 
 			UntimedOrderRewardsCurveDef.UntimedOrderRewardEntry rewardEntry = rewardsCurveDef != null ? GetForLevel(rewardsCurveDef.UntimedOrderRewardEntries) : null;
@@ -193,7 +192,7 @@ namespace Talrora.Managers
 
 		private static string PickWeighted(List<string> ids, List<int> weights)
 		{
-			int roll = random.Next(weights.Sum());
+			int roll = UnityEngine.Random.Range(0, weights.Sum());
 			for (int i = 0; i < ids.Count; i++)
 			{
 				roll -= weights[i];

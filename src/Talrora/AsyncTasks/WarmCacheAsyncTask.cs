@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Core.AssetManager;
 using Core.AsyncTasks;
@@ -9,22 +10,18 @@ namespace Talrora.AsyncTasks
 {
 	/// <summary>
 	/// Loading step run beside the data load: warms the caches the first world frame needs, so entering the world
-	/// does not stall: the localisation table, and the world's UI prefabs kept loaded in the AssetManager.
-	/// Warming is best effort: a missing asset is logged and the task still completes.
+	/// does not stall: the localisation table, and the assets its caller names that the manifest holds, kept loaded
+	/// in the AssetManager. Warming is best effort: a missing asset is logged and the task still completes.
 	/// </summary>
 	public class WarmCacheAsyncTask : AsyncTask
 	{
-		static readonly string[] WARM_ASSET_IDS =
-		{
-			"WorldUI",
-			"GlobalLoadingUI",
-			"InstantCompleteTimerWidget"
-		};
-
 		static readonly Logger logger = LoggerFactory.GetLogger<WarmCacheAsyncTask>();
 
-		public WarmCacheAsyncTask() : base(null)
+		readonly string[] warmAssetIds;
+
+		public WarmCacheAsyncTask(params string[] warmAssetIds) : base(null)
 		{
+			this.warmAssetIds = warmAssetIds;
 		}
 
 		public override void StartTask()
@@ -33,7 +30,7 @@ namespace Talrora.AsyncTasks
 			LocalizationUtils.Has("ok");
 
 			List<string> assetIds = new List<string>();
-			foreach (string assetId in WARM_ASSET_IDS)
+			foreach (string assetId in warmAssetIds)
 			{
 				if (AssetManager.Instance.ManifestHasKey(assetId) && !AssetManager.Instance.HasAsset(assetId))
 				{
@@ -52,6 +49,7 @@ namespace Talrora.AsyncTasks
 
 		public override void StopTask()
 		{
+			throw new InvalidOperationException("Cannot stop a WarmCacheAsyncTask");
 		}
 
 		void OnAssetsLoaded(AssetLoadProxy proxy)

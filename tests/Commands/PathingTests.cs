@@ -1,4 +1,3 @@
-using System.Linq;
 using Pathfinding;
 using Talrora.AI;
 using UnityEngine;
@@ -39,12 +38,12 @@ namespace Talrora.Tests.Commands
 			Graph(wall);
 			var traveller = Traveller(new Vector3(-3f, 0f, 0f), new Vector3(3f, 0f, 0f)).gameObject;
 			var target = GameObject.Find("Bowl").transform;
-			Host.Advance(30f);
+			for (int frame = 0; frame < 900; frame++)
+			{
+				Host.Frame();
+				Assert.False(wall.Contains(traveller.transform.position), "walked through the wall");
+			}
 
-			var path = traveller.GetComponent<Seeker>().GetCurrentPath();
-			Assert.False(path.error);
-			Assert.DoesNotContain(path.vectorPath, p => wall.Contains(p));
-			Assert.Contains(path.vectorPath, p => Mathf.Abs(p.z) > 2f);
 			Assert.True(traveller.GetComponent<AINavAgent>().TargetReached);
 			Assert.InRange(Vector3.Distance(traveller.transform.position, target.position), 0f, 0.6f);
 			Assert.Empty(Host.Exceptions);

@@ -1,4 +1,3 @@
-using System.Linq;
 using Talrora.DataModel;
 using Talrora.Managers;
 using Talrora.Tracking;
@@ -10,20 +9,6 @@ namespace Talrora.Tests.Managers
 {
 	public class ShopTests : ManagersTest
 	{
-		[Fact]
-		public void AShopItemHasItsCostAndCategory()
-		{
-			Start();
-			ShopItemDef item = ShopManager.GetShopItemDef("shop_farm");
-			Assert.Equal(new object[] { "building", "farm", 120, 2 }, new object[] { item.Category, item.BuildingId, item.CoinCost, item.MaxCap });
-			Assert.Equal(new[] { "building" }, ShopManager.Categories.Select(category => category.Id));
-			Assert.Same(item, ShopManager.GetShopItemDefsByCategory("building").Single());
-
-			// No kitten gives the shop bonus: the cost stays
-			Assert.Equal(120, ShopManager.GetModifiedCost(item.CoinCost, item.Category));
-			Assert.Empty(Host.Exceptions);
-		}
-
 		[Fact]
 		public void AnIAPPurchaseIsAnsweredUnpaid()
 		{

@@ -99,6 +99,10 @@ namespace Talrora.Tests.Buildings
 			ProductionBuildingMenu menu = WorldUI.Instance.GetComponentInChildren<ProductionBuildingMenu>();
 			Assert.True(menu.gameObject.activeInHierarchy);
 			ProductionBuildingMenuGoodItem bread = menu.GetGoodItem("bread");
+			// the queue's free slots, then the next slot locked at its cost (config0's default slots)
+			ProductionBuildingMenuSlot third = menu.transform.Find("Queue/Anchors/A3/3").GetComponentInChildren<ProductionBuildingMenuSlot>();
+			Assert.True(third.Locked);
+			Assert.Equal("5 hard-currency-icon", third.transform.Find("Locked/UnlockCost").GetComponent<TMPro.TextMeshPro>().text);
 
 			DragOnto(bread.gameObject, menu.transform.Find("Queue/Drop"));
 			ProductionBuilding bakery = (ProductionBuilding)PlaceableManager.GetPlaceable("p_bakery").Building;

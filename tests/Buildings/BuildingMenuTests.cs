@@ -64,6 +64,10 @@ namespace Talrora.Tests.Buildings
 			Tap<ManageProductionBuildingAction>("p_bakery");
 			ProductionBuildingMenu menu = WorldUI.Instance.GetComponentInChildren<ProductionBuildingMenu>();
 			ProductionBuilding bakery = (ProductionBuilding)PlaceableManager.GetPlaceable("p_bakery").Building;
+			// the queue's free slots, then the next slot locked at its cost (config0's default slots)
+			ProductionBuildingMenuSlot third = menu.transform.Find("Queue/Anchors/A3/3").GetComponentInChildren<ProductionBuildingMenuSlot>();
+			Assert.True(third.Locked);
+			Assert.Equal("5 hard-currency-icon", third.transform.Find("Locked/UnlockCost").GetComponent<TMPro.TextMeshPro>().text);
 
 			DragOnto(menu.GetGoodItem("bread").gameObject, menu.transform.Find("Queue/Drop"));
 			Assert.Equal(new[] { "bread" }, bakery.Model.QueuedGoodIds);

@@ -5,7 +5,6 @@ using Talrora.DataModel.Buildings;
 using Talrora.GameStates.World;
 using Talrora.GameStates.World.Actions;
 using Talrora.GameStates.World.Buildings;
-using Talrora.GameStates.World.Fishing;
 using Talrora.Managers;
 using Talrora.Tests.World;
 using UnityEngine;
@@ -175,23 +174,6 @@ namespace Talrora.Tests.Buildings
 			Assert.Equal(FarmPlotModel.PlotStates.Available, plot.Model.PlotState);
 			Assert.Equal(6, InventoryManager.InventoryItemCount("wheat"));
 			Assert.Equal(2, PlayerModel.Instance.Xp);
-		}
-	
-		[Fact]
-		public void TheRodDraggedOverAFishAtThePondCatchesIt()
-		{
-			FishingAction fishing = Select<FishingAction>("p_pond");
-			CatchableView fish = fishing.FishingView3D.GetAllCatchableViews().Single();
-			GameObject rod = fishing.FishingView2D.GetComponentsInChildren<FishingToolElement>().Single(t => t.gameObject.activeSelf).gameObject;
-			Camera ui = TalroraUICamera.ActiveInstance;
-			Vector2 at = fishing.FishingView3D.FishingCamera.WorldToScreenPoint(fish.transform.position);
-
-			UICamera.Drag(rod, ui.WorldToScreenPoint(rod.transform.position), at);
-			Host.Advance(2f);
-			WorldScene.AssertNoExceptions();
-			Assert.Equal(1, InventoryManager.InventoryItemCount("trout"));
-			Assert.Equal(0, InventoryManager.InventoryItemCount("rod"));
-			Assert.Contains("c1-fish", fishing.Controller.Model.Chunks[0].CaughtCatchables);
 		}
 	}
 }

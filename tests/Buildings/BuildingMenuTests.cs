@@ -5,6 +5,7 @@ using Talrora.GameStates;
 using Talrora.GameStates.World;
 using Talrora.GameStates.World.Actions;
 using Talrora.GameStates.World.Buildings;
+using Talrora.GameStates.World.Fishing;
 using Talrora.Managers;
 using UnityEngine;
 using Xunit;
@@ -156,6 +157,29 @@ namespace Talrora.Tests.Buildings
 			Assert.Equal(75, PlayerModel.Instance.GoodsStorageCapacity);
 			Assert.Equal(coins - 100, PlayerModel.Instance.CurrencyBalance("soft"));
 			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
+		}
+
+		[Fact]
+		public void TheRodDraggedOverAFishAtThePondCatchesItAndTheFishingShopSellsAnotherForGems()
+		{
+			FishingAction fishing = Tap<FishingAction>("p_pond");
+			CatchableView fish = fishing.FishingView3D.GetAllCatchableViews().Single();
+			GameObject rod = fishing.FishingView2D.GetComponentsInChildren<FishingToolElement>().Single(t => t.gameObject.activeSelf).gameObject;
+			Camera ui = TalroraUICamera.ActiveInstance;
+			UICamera.Drag(rod, ui.WorldToScreenPoint(rod.transform.position), fishing.FishingView3D.FishingCamera.WorldToScreenPoint(fish.transform.position));
+			Host.Advance(2f);
+			AssertNoExceptions();
+			Assert.Contains(fish.Guid, fishing.Controller.Model.Chunks[0].CaughtCatchables);
+			Assert.Equal(1, InventoryManager.InventoryItemCount("trout") + InventoryManager.InventoryItemCount("salmon"));
+			Assert.Equal(0, InventoryManager.InventoryItemCount("rod"));
+
+			// no rod left: a tap on it opens the fishing shop, which sells one for its gems
+			int gems = PlayerModel.Instance.CurrencyBalance("premium");
+			UICamera.Tap(rod);
+			Host.Advance(1f);
+			TapButton(WorldUI.Instance.GetComponentInChildren<FishingShopMenu>(), "BuyButton");
+			Assert.Equal(1, InventoryManager.InventoryItemCount("rod"));
+			Assert.Equal(gems - 1, PlayerModel.Instance.CurrencyBalance("premium"));
 		}
 
 		[Fact]

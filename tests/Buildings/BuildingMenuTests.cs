@@ -119,7 +119,7 @@ namespace Talrora.Tests.Buildings
 			Vector2 start = UICamera.currentCamera.WorldToScreenPoint(item.transform.position);
 			UICamera.Press(item, start);
 			UICamera.Move(start + new Vector2(0, 50));
-			UICamera.Move(WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(new Vector3(0, 0, 5))); // a free spot beside the farms
+			UICamera.Move(WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(new Vector3(0, 0, 7))); // a free spot beside the farms
 			UICamera.Release();
 			Host.Advance(1f);
 			AssertNoExceptions();

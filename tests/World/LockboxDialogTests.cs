@@ -1,4 +1,5 @@
 using System.Linq;
+using gs.data;
 using Talrora.DataModel;
 using Talrora.GameStates;
 using Talrora.GameStates.World;
@@ -61,6 +62,32 @@ namespace Talrora.Tests.World
 			Assert.Equal(gems + 2, PlayerModel.Instance.CurrencyBalance("premium"));
 			Assert.Equal(planks + 1, InventoryManager.InventoryItemCount("plank"));
 			Assert.True(WorldUI.Instance.GetComponentInChildren<LockboxRevealMenu>() == null, "the reveal menu is still open");
+		}
+
+		[Fact]
+		public void ALockboxSpawnedInTheWorldIsTappedAndOpenedAndGoes()
+		{
+			ServerTimestampManager.TimeOffsetSeconds += 60; // config0's spawner puts a lockbox in the world after a minute
+			Host.Advance(1f);
+			LockboxBuilding lockbox = Object.FindObjectOfType<LockboxBuilding>();
+			Assert.True(lockbox != null, "no lockbox spawned");
+			string placeableId = lockbox.Placeable.Id;
+			long planks = InventoryManager.InventoryItemCount("plank");
+
+			Bounds box = lockbox.GetComponent<Collider>().bounds;
+			UICamera.Tap(null, WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(box.center + Vector3.up * box.extents.y * 0.8f)); // its top, seen over any neighbour
+			Host.Advance(1f);
+			AssertNoExceptions();
+			Assert.IsType<ManageLockboxBuildingAction>(world.ActionStateMachine.CurrentState);
+			Assert.Equal("lockbox_truck", WorldUI.Instance.GetComponentInChildren<LockboxRevealMenu>().LockboxId);
+			Assert.Equal(planks + 1, InventoryManager.InventoryItemCount("plank"));
+
+			PanelManager.VeilTouchHandler.OnClick();
+			Host.Advance(5f);
+			AssertNoExceptions();
+			Assert.Null(PlaceableManager.GetPlaceable(placeableId));
+			Assert.False(TalroraDataManager.State.Has("placeablespawners.lockboxspawner")); // its one lockbox collected, the spawner is done
+			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
 		}
 	}
 }

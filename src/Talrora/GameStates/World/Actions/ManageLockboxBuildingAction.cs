@@ -30,6 +30,7 @@ namespace Talrora.GameStates.World.Actions
 		private void OnLockboxOpened()
 		{
 			string placeableId = building.Placeable.Id;
+			Core.GlobalEventDispatcher.DispatchEvent("LOCKBOX_BUILDING_COLLECTED", building);
 			Complete();
 			PlaceableManager.DestroyPlaceable(placeableId);
 		}

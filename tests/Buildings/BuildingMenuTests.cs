@@ -183,6 +183,46 @@ namespace Talrora.Tests.Buildings
 		}
 
 		[Fact]
+		public void TheStatuesMuckIsSweptOffThenTheOldWellsRepairIsRushedForGemsAndTheRepairedWellTappedBackToIdle()
+		{
+			Tap<ManageBuildingCleaningAction>("p_statue");
+			BaseBuilding statue = PlaceableManager.GetPlaceable("p_statue").Building;
+			GameObject cleaner = WorldUI.Instance.GetComponentInChildren<BuildingSwipeMenu>().DragDropItem.gameObject;
+			Vector2 start = TalroraUICamera.ActiveInstance.WorldToScreenPoint(cleaner.transform.position);
+			UICamera.Press(cleaner, start);
+			UICamera.Move(start + new Vector2(50, 0));
+			foreach (Vector3 chunk in statue.GetComponentsInChildren<BuildingMuckChunk>().Select(c => c.transform.position).ToArray())
+			{
+				UICamera.Move(WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(chunk)); // the cleaner swept over each chunk of muck
+				Host.Frame();
+			}
+			UICamera.Release();
+			Host.Advance(1f);
+			AssertNoExceptions();
+			Assert.Equal(BaseBuildingModel.BuildingStates.Idling, statue.Model.BuildingState);
+			Assert.True(statue.transform.Find("Muck") == null, "the muck is still there");
+			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
+
+			// q1's chain began the old well's repair at the start: its timer widget rushes it for gems
+			BaseBuilding oldWell = PlaceableManager.GetPlaceable("p_oldwell").Building;
+			Assert.Equal(BaseBuildingModel.BuildingStates.Repairing, oldWell.Model.BuildingState);
+			Tap<ManageRepairingBuildingAction>("p_oldwell");
+			int gems = PlayerModel.Instance.CurrencyBalance("premium");
+			int cost = EconomyManager.GetRushCost(EconomyManager.RushCategory.BuildingRepairing, oldWell.Timer.SecondsRemaining);
+			TapButton(WorldUI.Instance.GetComponentInChildren<InstantCompleteTimerWidget>(), "InstantCompleteButton");
+			Assert.Equal(gems - cost, PlayerModel.Instance.CurrencyBalance("premium"));
+			Assert.Null(PlaceableManager.GetPlaceable("p_oldwell"));
+			BaseBuilding well = Object.FindObjectsOfType<BaseBuilding>().Single(b => b.Model.BuildingDefId == "well"); // the old well's replacement
+			Assert.Equal(BaseBuildingModel.BuildingStates.Repaired, well.Model.BuildingState);
+
+			UICamera.Tap(null, WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(well.transform.position));
+			Host.Advance(1f);
+			AssertNoExceptions();
+			Assert.Equal(BaseBuildingModel.BuildingStates.Idling, well.Model.BuildingState);
+			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
+		}
+
+		[Fact]
 		public void EachOtherKindsTapOpensItsMenuAndTheTownHallsMenuRenamesTheCity()
 		{
 			Tap<ManageAnimalProductionBuildingAction>("p_coop");

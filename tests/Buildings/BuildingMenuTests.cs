@@ -163,13 +163,13 @@ namespace Talrora.Tests.Buildings
 		public void TheRodDraggedOverAFishAtThePondCatchesItAndTheFishingShopSellsAnotherForGems()
 		{
 			FishingAction fishing = Tap<FishingAction>("p_pond");
-			CatchableView fish = fishing.FishingView3D.GetAllCatchableViews().Single();
+			CatchableView fish = fishing.FishingView3D.GetAllCatchableViews(true).First(); // one in the fishing camera's view
 			GameObject rod = fishing.FishingView2D.GetComponentsInChildren<FishingToolElement>().Single(t => t.gameObject.activeSelf).gameObject;
 			Camera ui = TalroraUICamera.ActiveInstance;
 			UICamera.Drag(rod, ui.WorldToScreenPoint(rod.transform.position), fishing.FishingView3D.FishingCamera.WorldToScreenPoint(fish.transform.position));
 			Host.Advance(2f);
 			AssertNoExceptions();
-			Assert.Contains(fish.Guid, fishing.Controller.Model.Chunks[0].CaughtCatchables);
+			Assert.Contains(fish.Guid, fishing.Controller.Model.Chunks[fish.ChunkIndex].CaughtCatchables);
 			Assert.Equal(1, InventoryManager.InventoryItemCount("trout") + InventoryManager.InventoryItemCount("salmon"));
 			Assert.Equal(0, InventoryManager.InventoryItemCount("rod"));
 

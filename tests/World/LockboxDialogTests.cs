@@ -82,7 +82,7 @@ namespace Talrora.Tests.World
 			Assert.Equal("lockbox_truck", WorldUI.Instance.GetComponentInChildren<LockboxRevealMenu>().LockboxId);
 			Assert.Equal(planks + 1, InventoryManager.InventoryItemCount("plank"));
 
-			PanelManager.VeilTouchHandler.OnClick();
+			PanelManager.VeilTouchHandler.OnClick(); // (as above: the veil is not shown behind this menu)
 			Host.Advance(5f);
 			AssertNoExceptions();
 			Assert.Null(PlaceableManager.GetPlaceable(placeableId));

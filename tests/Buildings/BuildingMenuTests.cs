@@ -5,6 +5,7 @@ using Talrora.GameStates;
 using Talrora.GameStates.World;
 using Talrora.GameStates.World.Actions;
 using Talrora.GameStates.World.Buildings;
+using Talrora.GameStates.World.Fishing;
 using Talrora.Managers;
 using UnityEngine;
 using Xunit;
@@ -267,7 +268,7 @@ namespace Talrora.Tests.Buildings
 			Vector2 start = UICamera.currentCamera.WorldToScreenPoint(item.transform.position);
 			UICamera.Press(item, start);
 			UICamera.Move(start + new Vector2(0, 50));
-			UICamera.Move(WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(new Vector3(0, 0, 5))); // a free spot beside the farms
+			UICamera.Move(WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(new Vector3(0, 0, 7))); // a free spot beside the farms
 			UICamera.Release();
 			Host.Advance(1f);
 			AssertNoExceptions();
@@ -304,6 +305,69 @@ namespace Talrora.Tests.Buildings
 			Assert.Equal(2, barn.Model.Tier);
 			Assert.Equal(75, PlayerModel.Instance.GoodsStorageCapacity);
 			Assert.Equal(coins - 100, PlayerModel.Instance.CurrencyBalance("soft"));
+			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
+		}
+
+		[Fact]
+		public void TheRodDraggedOverAFishAtThePondCatchesItAndTheFishingShopSellsAnotherForGems()
+		{
+			FishingAction fishing = Tap<FishingAction>("p_pond");
+			CatchableView fish = fishing.FishingView3D.GetAllCatchableViews(true).First(); // one in the fishing camera's view
+			GameObject rod = fishing.FishingView2D.GetComponentsInChildren<FishingToolElement>().Single(t => t.gameObject.activeSelf).gameObject;
+			Camera ui = TalroraUICamera.ActiveInstance;
+			UICamera.Drag(rod, ui.WorldToScreenPoint(rod.transform.position), fishing.FishingView3D.FishingCamera.WorldToScreenPoint(fish.transform.position));
+			Host.Advance(2f);
+			AssertNoExceptions();
+			Assert.Contains(fish.Guid, fishing.Controller.Model.Chunks[fish.ChunkIndex].CaughtCatchables);
+			Assert.Equal(1, InventoryManager.InventoryItemCount("trout") + InventoryManager.InventoryItemCount("salmon"));
+			Assert.Equal(0, InventoryManager.InventoryItemCount("rod"));
+
+			// no rod left: a tap on it opens the fishing shop, which sells one for its gems
+			int gems = PlayerModel.Instance.CurrencyBalance("premium");
+			UICamera.Tap(rod);
+			Host.Advance(1f);
+			TapButton(WorldUI.Instance.GetComponentInChildren<FishingShopMenu>(), "BuyButton");
+			Assert.Equal(1, InventoryManager.InventoryItemCount("rod"));
+			Assert.Equal(gems - 1, PlayerModel.Instance.CurrencyBalance("premium"));
+		}
+
+		[Fact]
+		public void TheStatuesMuckIsSweptOffThenTheOldWellsRepairIsRushedForGemsAndTheRepairedWellTappedBackToIdle()
+		{
+			Tap<ManageBuildingCleaningAction>("p_statue");
+			BaseBuilding statue = PlaceableManager.GetPlaceable("p_statue").Building;
+			GameObject cleaner = WorldUI.Instance.GetComponentInChildren<BuildingSwipeMenu>().DragDropItem.gameObject;
+			Vector2 start = TalroraUICamera.ActiveInstance.WorldToScreenPoint(cleaner.transform.position);
+			UICamera.Press(cleaner, start);
+			UICamera.Move(start + new Vector2(50, 0));
+			foreach (Vector3 chunk in statue.GetComponentsInChildren<BuildingMuckChunk>().Select(c => c.transform.position).ToArray())
+			{
+				UICamera.Move(WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(chunk)); // the cleaner swept over each chunk of muck
+				Host.Frame();
+			}
+			UICamera.Release();
+			Host.Advance(1f);
+			AssertNoExceptions();
+			Assert.Equal(BaseBuildingModel.BuildingStates.Idling, statue.Model.BuildingState);
+			Assert.True(statue.transform.Find("Muck") == null, "the muck is still there");
+			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
+
+			// q1's chain began the old well's repair at the start: its timer widget rushes it for gems
+			BaseBuilding oldWell = PlaceableManager.GetPlaceable("p_oldwell").Building;
+			Assert.Equal(BaseBuildingModel.BuildingStates.Repairing, oldWell.Model.BuildingState);
+			Tap<ManageRepairingBuildingAction>("p_oldwell");
+			int gems = PlayerModel.Instance.CurrencyBalance("premium");
+			int cost = EconomyManager.GetRushCost(EconomyManager.RushCategory.BuildingRepairing, oldWell.Timer.SecondsRemaining);
+			TapButton(WorldUI.Instance.GetComponentInChildren<InstantCompleteTimerWidget>(), "InstantCompleteButton");
+			Assert.Equal(gems - cost, PlayerModel.Instance.CurrencyBalance("premium"));
+			Assert.Null(PlaceableManager.GetPlaceable("p_oldwell"));
+			BaseBuilding well = Object.FindObjectsOfType<BaseBuilding>().Single(b => b.Model.BuildingDefId == "well"); // the old well's replacement
+			Assert.Equal(BaseBuildingModel.BuildingStates.Repaired, well.Model.BuildingState);
+
+			UICamera.Tap(null, WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(well.transform.position));
+			Host.Advance(1f);
+			AssertNoExceptions();
+			Assert.Equal(BaseBuildingModel.BuildingStates.Idling, well.Model.BuildingState);
 			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
 		}
 

@@ -19,10 +19,9 @@ namespace Talrora.Tests.Controls
 		}
 
 		[Fact]
-		public void ADragOnTheWorldPansTheCameraByTheDraggedDistanceAndTheWheelZoomsIt()
+		public void ADragOnTheWorldPansTheCameraByTheDraggedDistanceUpToTheWorldsEdgeAndTheWheelZoomsIt()
 		{
-			WorldState world = WorldScene.Enter();
-			Host.Advance(1.5f);
+			WorldState world = Talrora.Tests.Player.ShippedWorld.Enter();
 			WorldCamera camera = WorldCamera.ActiveInstance;
 			Vector2 from = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
 			Vector2 to = from + new Vector2(200f, 0f);
@@ -39,10 +38,15 @@ namespace Talrora.Tests.Controls
 			}
 			Assert.IsType<DragCameraAction>(world.ActionStateMachine.CurrentState);
 			Assert.True(dragged.magnitude > 1f && Vector3.Distance(lookAt + dragged, camera.LookAtPosition) < dragged.magnitude * 0.1f, lookAt + " + " + dragged + " -> " + camera.LookAtPosition);
+			// on past the world's edge: the look-at point settles on the edge, in the dragged direction
+			UICamera.Move(to + new Vector2(Screen.width, 0f));
+			Host.Frame();
 			UICamera.Release();
 			Host.Advance(1f);
 			WorldScene.AssertNoExceptions();
 			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
+			Rect edge = WorldManager.CurrentWorld.WorldSize;
+			Assert.Equal(new Vector3(edge.xMin, 0f, edge.yMin), camera.LookAtPosition);
 
 			float distance = camera.Distance;
 			UICamera.Scroll(-0.5f);

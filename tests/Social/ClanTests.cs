@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Talrora.Tests.Social
 {
-	/// <summary>Clans through the game's clan ops against the local game-server stand-in, users switched by social id.</summary>
+	/// <summary>Clans through the game's clan ops against the local game-server stand-in, users switched by social id; its ping.</summary>
 	public class ClanTests : EngineTest
 	{
 		internal const string Sections = @"""goods"": {}, ""debrisclearers"": {}, ""buildings"": {}, ""characters"": {}, ""buildingmaterials"": {}, ""buildingupgradematerials"": {}, ""fishingtools"": {}, ""fish"": {}, ""lockboxes"": {}, ""rushcurvemultipliers"": {}, ""buildingbonustypes"": {}, ""buildingbonuses"": {}, ""buildingbonusrequirements"": {}, ""buildingbonusreqcurves"": {}, ""kittenbonuses"": {}, ""lockboxthemes"": {}, ""lockboxqualities"": {}, ""fishspawncurves"": {}, ""placeablespawners"": {}, ""region"": {}, ""characterbark"": {}, ""shop"": {}, ""shopitems"": {}, ""trains"": {}, ""buildingupgradescurve"": {}, ""storageupgradecurve"": {}, ""productionbuildingslots"": {}, ""globals"": {}, ""rushcurve"": [], ""softcurrencyconversioncurve"": [], ""world"": {""placeables"": {}, ""celltypes"": {}, ""worlds"": {}, ""sectors"": {}}, ""__gs"": {""quests"": {}},
@@ -150,6 +150,17 @@ namespace Talrora.Tests.Social
 			Run(new LeaveClanOp(Mine));
 			GS.Api.SocialId = "bob";
 			Assert.Equal(Rank.leader, ClanDataManager.GetSelfRoleDef().GSRank);
+		}
+
+		[Fact]
+		public void TheGameServerCheckPassesOnTheServersVerifiedPing()
+		{
+			TestGame.Start(Config, State);
+			var check = new Talrora.Connection.GameServerCheck();
+			bool reached = false;
+			check.TaskCompleted += t => reached = true;
+			check.StartTask();
+			Assert.True(reached, check.ErrorResult != null ? check.ErrorResult.Message : "no answer");
 		}
 	}
 }

@@ -102,7 +102,7 @@ namespace UnityEngine
 
 		public bool IntersectRay(Ray ray) { float d; return IntersectRay(ray, out d); }
 
-		// Slab test; distance is 0 when the origin is inside, and the entry distance otherwise.
+		// Slab test; distance is the near slab's: the entry distance, negative (behind the origin) when the origin is inside.
 		public bool IntersectRay(Ray ray, out float distance)
 		{
 			distance = 0f;
@@ -122,7 +122,7 @@ namespace UnityEngine
 				if (tmin > tmax) return false;
 			}
 			if (tmax < 0f) return false;
-			distance = tmin > 0f ? tmin : 0f;
+			distance = tmin;
 			return true;
 		}
 

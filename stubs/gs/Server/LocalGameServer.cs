@@ -60,7 +60,7 @@ namespace gs.server
 			storeFile = file;
 			store = File.Exists(file) ? JSON.Parse<Dictionary<string, object>>(File.ReadAllText(file)) : null;
 			if (store == null) store = new Dictionary<string, object>();
-			ops["Ping"] = (user, req) => Data.Obj("message", Data.Opt<string>(req, "message", null));
+			ops["Ping"] = (user, req) => Data.Obj("msg", Data.Opt<string>(req, "msg", null));
 			ops["GetWorldState"] = GetWorldState;
 			RegisterIdentityOps();
 			RegisterInboxOps();

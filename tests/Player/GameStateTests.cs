@@ -67,14 +67,27 @@ namespace Talrora.Tests.Player
 		}
 
 		[Fact]
-		public void TheDebugMenuOpensTheConsoleWhoseStateEditsReachTheGameOnHide()
+		public void TheDebugMenuOpensTheConsoleWhoseFieldsAndButtonsEditTheGame()
 		{
 			Boot();
 			SelectDebugOption("Debug Console");
+			Host.Frame();
 			DebugConsole.DebugConsole console = Talrora.DebugConsole.DebugConsole.Instance;
 			Assert.True(console.gameObject.activeSelf);
 			Assert.False(TalroraGameStateController.Instance.UIRootTransform.gameObject.activeSelf);
-			// the Goods tab edits a state count: a good the player has none of yet
+			// the General tab, shown first: Coins takes a typed number at the end of its edit, and refuses a mistyped one
+			InputField coins = ConsoleItem(console, "Coins").transform.FindChild("ValuePanel/CurrencyEditor/InputField").GetComponent<InputField>();
+			Type(coins, "1234\n");
+			Assert.Equal(1234, Talrora.DataModel.PlayerModel.Instance.CurrencyBalance("soft"));
+			Type(coins, "x\n");
+			Assert.Equal(1234, Talrora.DataModel.PlayerModel.Instance.CurrencyBalance("soft"));
+			// an action's button runs its method
+			string clearer = BuildingManager.GetDebrisClearers().First().Id;
+			long clearers = InventoryManager.InventoryItemCount(clearer);
+			UICamera.Tap(ConsoleItem(console, "add-one-of-each-debris-clearer-to-inventory").transform.FindChild("ValuePanel/DebugConsoleMethodEditor/Button").gameObject);
+			Assert.Equal(clearers + 1, InventoryManager.InventoryItemCount(clearer));
+
+			// the Goods tab edits a state count, which reaches the game when the console hides: a good the player has none of yet
 			var good = GoodsManager.GetGoodsDefs().First(def => InventoryManager.InventoryItemCount(def.Id) == 0);
 			var editor = (PropertyValueEditor)console.GetComponentsInChildren<ConsoleItem>(true)
 				.Single(i => i.Owner != null && i.Owner.name == "Tab-Goods" && i.transform.FindChild("NamePanel/NameText").GetComponent<Text>().text == LocalizationUtils.Get(good.DisplayNameId)).BaseValueEditor;
@@ -87,6 +100,19 @@ namespace Talrora.Tests.Player
 			Assert.Equal(7, InventoryManager.InventoryItemCount(good.Id));
 			Assert.True(TalroraGameStateController.Instance.UIRootTransform.gameObject.activeSelf);
 			AssertNoExceptions();
+		}
+
+		static ConsoleItem ConsoleItem(DebugConsole.DebugConsole console, string name)
+		{
+			return console.GetComponentsInChildren<ConsoleItem>().Single(i => i.transform.FindChild("NamePanel/NameText").GetComponent<Text>().text == name);
+		}
+
+		// the player taps the field, types the keys and a frame runs
+		static void Type(InputField field, string keys)
+		{
+			UICamera.Tap(field.gameObject);
+			Input.inputString = keys;
+			Host.Frame();
 		}
 
 		[Fact]

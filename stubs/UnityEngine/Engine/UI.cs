@@ -1,24 +1,65 @@
 // Stand-in for Unity's engine API (UnityEngine.UI, UnityEngine.Events): the few uGUI components the debug
-// console uses (Text, InputField, Toggle, ToggleGroup, CanvasUpdate) and UnityEvent. Nothing is drawn:
-// the components keep their values; UnityEvent calls its listeners.
+// console uses (Text, InputField, Button, Toggle, ToggleGroup, CanvasUpdate) and UnityEvent. Nothing is drawn:
+// the components keep their values; UnityEvent calls the calls a prefab wires to it, then its listeners.
+// The host's tap (UICamera.Tap sends OnClick by name to the tapped object's components) stands for the
+// EventSystem's pointer click; a focused InputField takes the characters the host types (Input.inputString).
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine.Events;
 
 namespace UnityEngine.Events
 {
 	public delegate void UnityAction<T0>(T0 arg0);
 
-	public abstract class UnityEvent<T0>
+	/// <summary>A call wired to an event in a prefab: its target's method of that name, without parameters.</summary>
+	[Serializable]
+	public class PersistentCall
+	{
+		[SerializeField] private Object m_Target;
+		[SerializeField] private string m_MethodName;
+
+		public void Invoke()
+		{
+			MethodInfo method = m_Target.GetType().GetMethod(m_MethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+			method.Invoke(m_Target, null);
+		}
+	}
+
+	[Serializable]
+	public abstract class UnityEventBase
+	{
+		[SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
+		protected void InvokePersistentCalls()
+		{
+			foreach (PersistentCall call in m_PersistentCalls)
+			{
+				call.Invoke();
+			}
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent : UnityEventBase
+	{
+		public void Invoke()
+		{
+			InvokePersistentCalls();
+		}
+	}
+
+	[Serializable]
+	public abstract class UnityEvent<T0> : UnityEventBase
 	{
 		private readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
 
 		public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
 		public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
-		public void RemoveAllListeners() { listeners.Clear(); }
 
 		public void Invoke(T0 arg0)
 		{
+			InvokePersistentCalls();
 			foreach (UnityAction<T0> call in listeners.ToArray())
 			{
 				call(arg0);
@@ -52,19 +93,30 @@ namespace UnityEngine.UI
 
 	public class InputField : MonoBehaviour
 	{
+		[Serializable]
+		public class SubmitEvent : UnityEvent<string> { }
+
+		[SerializeField] private Text m_TextComponent;
 		[SerializeField] private string m_Text = string.Empty;
+		[SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
 
 		[System.NonSerialized] private bool focused;
 
+		// the text shows in the field's text component
 		public string text
 		{
 			get { return m_Text; }
-			set { m_Text = value ?? string.Empty; }
+			set
+			{
+				m_Text = value ?? string.Empty;
+				m_TextComponent.text = m_Text;
+			}
 		}
 
-		public bool isFocused
+		// the host's tap on the field gives it the focus (the on-screen keyboard opens)
+		void OnClick()
 		{
-			get { return focused; }
+			ActivateInputField();
 		}
 
 		public void ActivateInputField()
@@ -72,10 +124,47 @@ namespace UnityEngine.UI
 			focused = true;
 		}
 
-		// Ends editing: the field loses the focus (the on-screen keyboard closes).
+		// While focused, the characters typed this frame go into the text; Enter ends the edit.
+		void LateUpdate()
+		{
+			if (!focused)
+			{
+				return;
+			}
+			foreach (char c in Input.inputString)
+			{
+				if (c == '\n' || c == '\r')
+				{
+					DeactivateInputField();
+					return;
+				}
+				text += c;
+			}
+		}
+
+		// Ends editing: the field loses the focus (the on-screen keyboard closes) and its end-of-edit event fires.
 		public void DeactivateInputField()
 		{
+			if (!focused)
+			{
+				return;
+			}
 			focused = false;
+			m_OnEndEdit.Invoke(m_Text);
+		}
+	}
+
+	// A tap on the button runs its onClick.
+	public class Button : MonoBehaviour
+	{
+		[Serializable]
+		public class ButtonClickedEvent : UnityEvent { }
+
+		[SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+
+		void OnClick()
+		{
+			m_OnClick.Invoke();
 		}
 	}
 

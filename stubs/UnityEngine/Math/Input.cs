@@ -61,6 +61,9 @@ namespace UnityEngine
 		public static int touchCount { get { return s_Touches.Count; } }
 		public static Vector3 mousePosition { get { return s_MousePosition; } }
 
+		// the characters typed this frame ('\n' or '\r' for Enter), fed by the host
+		public static string inputString { get; set; } = string.Empty;
+
 		public static bool GetKey(KeyCode key) { return s_Held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key); }
 
@@ -121,6 +124,7 @@ namespace UnityEngine
 		{
 			s_Down.Clear();
 			s_Up.Clear();
+			inputString = string.Empty;
 			s_LastMousePosition = s_MousePosition;
 			for (int i = s_Touches.Count - 1; i >= 0; i--)
 			{

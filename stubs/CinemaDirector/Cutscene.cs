@@ -1,5 +1,5 @@
 // Stand-in for CinemaDirector (Cutscene, CutsceneHandler, CutsceneEventArgs): a cutscene is a MonoBehaviour
-// that plays the timeline items under it over the frame loop: Update advances RunningTime, events fire when
+// that plays the timeline items under it over the frame loop: Update advances its running time, events fire when
 // their time passes, actions are triggered, updated and ended; at Duration the cutscene stops (or loops).
 // Nothing is drawn.
 using System;
@@ -51,17 +51,12 @@ namespace CinemaDirector
 			set { isLooping = value; }
 		}
 
-		public float RunningTime
-		{
-			get { return runningTime; }
-		}
-
 		public CutsceneState State
 		{
 			get { return state; }
 		}
 
-		/// <summary>Starts the cutscene from RunningTime, or resumes it when paused.</summary>
+		/// <summary>Starts the cutscene from its running time, or resumes it when paused.</summary>
 		public void Play()
 		{
 			if (state == CutsceneState.Playing)

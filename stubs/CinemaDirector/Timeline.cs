@@ -58,11 +58,6 @@ namespace CinemaDirector
 			get { return firetime; }
 			set { firetime = Mathf.Max(0f, value); }
 		}
-
-		public Cutscene Cutscene
-		{
-			get { return GetComponentInParent<Cutscene>(); }
-		}
 	}
 
 	/// <summary>An item that fires once on the actor when its time passes.</summary>
@@ -120,8 +115,6 @@ namespace CinemaDirector.Helpers
 	/// <summary>An item that can save the state it changes, to restore it when the cutscene is reverted.</summary>
 	public interface IRevertable
 	{
-		RevertMode EditorRevertMode { get; set; }
-
 		RevertMode RuntimeRevertMode { get; set; }
 
 		RevertInfo[] CacheState();
@@ -141,11 +134,6 @@ namespace CinemaDirector.Helpers
 			this.instance = obj;
 			this.memberName = memberName;
 			this.value = value;
-		}
-
-		public MonoBehaviour MonoBehaviour
-		{
-			get { return monoBehaviour; }
 		}
 
 		/// <summary>Puts the saved value back.</summary>

@@ -67,17 +67,11 @@ public class LTDescr
 	internal Action onStart;
 	internal Action onComplete;
 	internal Action<object> onCompleteObject;
-	internal object onCompleteParam;
 	internal Action<float> onUpdateFloat;
 
 	internal LTDescr()
 	{
 		uniqueId = nextId++;
-	}
-
-	public int id
-	{
-		get { return uniqueId; }
 	}
 
 	public LTDescr setEase(LeanTweenType easeType)
@@ -107,12 +101,6 @@ public class LTDescr
 	public LTDescr setOnComplete(Action<object> onComplete)
 	{
 		onCompleteObject = onComplete;
-		return this;
-	}
-
-	public LTDescr setOnCompleteParam(object param)
-	{
-		onCompleteParam = param;
 		return this;
 	}
 
@@ -205,13 +193,6 @@ public static class LeanTween
 		return d;
 	}
 
-	public static LTDescr delayedCall(float delayTime, Action<object> callback)
-	{
-		LTDescr d = Add(null, LTDescr.Kind.DelayedCall, Vector3.zero, delayTime);
-		d.onCompleteObject = callback;
-		return d;
-	}
-
 	public static void cancel(GameObject gameObject)
 	{
 		foreach (LTDescr d in tweens)
@@ -232,18 +213,6 @@ public static class LeanTween
 				d.removed = true;
 			}
 		}
-	}
-
-	public static bool isTweening(GameObject gameObject)
-	{
-		foreach (LTDescr d in tweens)
-		{
-			if (!d.removed && d.hasGameObject && d.gameObject == gameObject)
-			{
-				return true;
-			}
-		}
-		return false;
 	}
 
 	static LTDescr Add(GameObject gameObject, LTDescr.Kind kind, Vector3 to, float time)
@@ -313,7 +282,7 @@ public static class LeanTween
 				}
 				if (d.onCompleteObject != null)
 				{
-					d.onCompleteObject(d.onCompleteParam);
+					d.onCompleteObject(null);
 				}
 			}
 		}

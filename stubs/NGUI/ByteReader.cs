@@ -1,4 +1,4 @@
-// Stand-in for NGUI's ByteReader: reads a text asset line by line and as CSV rows (quoted fields, doubled quotes,
+// Stand-in for NGUI's ByteReader: reads a text asset as CSV rows (quoted fields, doubled quotes,
 // line breaks inside quotes), as the game's Localization loads its CSV.
 using System.Text;
 using UnityEngine;
@@ -7,12 +7,6 @@ public class ByteReader
 {
 	readonly string mText;
 	int mOffset;
-
-	public ByteReader(byte[] bytes)
-	{
-		mText = bytes != null ? Encoding.UTF8.GetString(bytes) : string.Empty;
-		SkipBom();
-	}
 
 	public ByteReader(TextAsset asset)
 	{
@@ -31,23 +25,6 @@ public class ByteReader
 	public bool canRead
 	{
 		get { return mOffset < mText.Length; }
-	}
-
-	/// <summary>The next line without its line break, or null at the end.</summary>
-	public string ReadLine()
-	{
-		if (!canRead)
-		{
-			return null;
-		}
-		int end = mText.IndexOf('\n', mOffset);
-		if (end < 0)
-		{
-			end = mText.Length;
-		}
-		string line = mText.Substring(mOffset, end - mOffset).TrimEnd('\r');
-		mOffset = end + 1;
-		return line;
 	}
 
 	/// <summary>The fields of the next CSV row, or null at the end.</summary>

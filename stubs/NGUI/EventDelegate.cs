@@ -30,35 +30,6 @@ public class EventDelegate
 		Set(target, methodName);
 	}
 
-	public MonoBehaviour target
-	{
-		get { return mTarget; }
-		set { mTarget = value; mCachedCallback = null; }
-	}
-
-	public string methodName
-	{
-		get { return mMethodName; }
-		set { mMethodName = value; mCachedCallback = null; }
-	}
-
-	public bool isValid
-	{
-		get { return mCachedCallback != null || (mTarget != null && !string.IsNullOrEmpty(mMethodName)); }
-	}
-
-	public bool isEnabled
-	{
-		get
-		{
-			if (mCachedCallback != null)
-			{
-				return true;
-			}
-			return mTarget != null && mTarget.enabled;
-		}
-	}
-
 	void Set(Callback call)
 	{
 		mCachedCallback = call;
@@ -103,13 +74,6 @@ public class EventDelegate
 		}
 		Debug.LogWarning("EventDelegate: " + mTarget.GetType().Name + " has no method " + mMethodName + "()");
 		return false;
-	}
-
-	public void Clear()
-	{
-		mTarget = null;
-		mMethodName = null;
-		mCachedCallback = null;
 	}
 
 	public override bool Equals(object obj)
@@ -182,22 +146,6 @@ public class EventDelegate
 		}
 	}
 
-	public static bool IsValid(List<EventDelegate> list)
-	{
-		if (list == null)
-		{
-			return false;
-		}
-		foreach (EventDelegate del in list)
-		{
-			if (del != null && del.isValid)
-			{
-				return true;
-			}
-		}
-		return false;
-	}
-
 	public static EventDelegate Set(List<EventDelegate> list, Callback callback)
 	{
 		if (list == null)
@@ -208,15 +156,6 @@ public class EventDelegate
 		list.Clear();
 		list.Add(del);
 		return del;
-	}
-
-	public static void Set(List<EventDelegate> list, EventDelegate del)
-	{
-		if (list != null)
-		{
-			list.Clear();
-			list.Add(del);
-		}
 	}
 
 	public static EventDelegate Add(List<EventDelegate> list, Callback callback)

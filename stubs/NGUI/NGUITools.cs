@@ -26,14 +26,6 @@ public static class NGUITools
 		return mb != null && mb.enabled && mb.gameObject.activeInHierarchy;
 	}
 
-	public static void SetActive(GameObject go, bool state)
-	{
-		if (go != null)
-		{
-			go.SetActive(state);
-		}
-	}
-
 	public static T FindInParents<T>(GameObject go) where T : Component
 	{
 		return go == null ? null : FindInParents<T>(go.transform);
@@ -50,14 +42,6 @@ public static class NGUITools
 			}
 		}
 		return null;
-	}
-
-	/// <summary>A new empty child, on the parent's layer.</summary>
-	public static GameObject AddChild(GameObject parent)
-	{
-		GameObject go = new GameObject("GameObject");
-		Attach(parent, go);
-		return go;
 	}
 
 	/// <summary>An instance of the prefab under the parent, reset to the parent's origin and layer.</summary>
@@ -192,11 +176,6 @@ public static class NGUIMath
 	public static Bounds CalculateRelativeWidgetBounds(Transform relativeTo, Transform content, bool considerInactive)
 	{
 		return CalculateWidgetBounds(relativeTo, content, considerInactive);
-	}
-
-	public static Bounds CalculateRelativeWidgetBounds(Transform trans)
-	{
-		return CalculateWidgetBounds(trans, trans, false);
 	}
 
 	static Bounds CalculateWidgetBounds(Transform relativeTo, Transform content, bool considerInactive)

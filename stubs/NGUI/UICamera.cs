@@ -21,7 +21,6 @@ public class UICamera : MonoBehaviour
 		public Vector2 lastPos;
 		public Vector2 delta;
 		public Vector2 totalDelta;
-		public GameObject last;
 		public GameObject current;
 		public GameObject pressed;
 		public GameObject dragged;
@@ -75,11 +74,6 @@ public class UICamera : MonoBehaviour
 		get { return list.Count > 0 ? list[0].cachedCamera : null; }
 	}
 
-	public static int touchCount
-	{
-		get { return activeTouches.Count; }
-	}
-
 	public static int dragCount
 	{
 		get
@@ -94,18 +88,6 @@ public class UICamera : MonoBehaviour
 			}
 			return count;
 		}
-	}
-
-	public static bool IsPressed(GameObject go)
-	{
-		foreach (MouseOrTouch touch in activeTouches)
-		{
-			if (touch.pressed == go)
-			{
-				return true;
-			}
-		}
-		return false;
 	}
 
 	/// <summary>The active touch with this id, or null.</summary>
@@ -260,23 +242,6 @@ public class UICamera : MonoBehaviour
 			Move(Vector2.Lerp(from, to, (float)i / steps), touchId);
 		}
 		Release(touchId);
-	}
-
-	/// <summary>A held press that lasted past the tooltip delay: OnLongPress.</summary>
-	public static void LongPress(GameObject target, Vector2 pos, int touchId = 0)
-	{
-		Press(target, pos, touchId);
-		MouseOrTouch touch = GetTouch(touchId);
-		Begin(touch);
-		Notify(touch.pressed, "OnLongPress", null);
-		End();
-		Release(touchId);
-	}
-
-	/// <summary>A key press sent to the selected object (or fallThrough) as OnKey(KeyCode).</summary>
-	public static void Key(KeyCode key)
-	{
-		Notify(selectedObject != null ? selectedObject : fallThrough, "OnKey", key);
 	}
 
 	/// <summary>A mouse wheel turn sent to the hovered object (or fallThrough) as OnScroll(float).</summary>

@@ -71,18 +71,6 @@ public class UIToggle : UIWidgetContainer
 		set { Set(value, true); }
 	}
 
-	public static UIToggle GetActiveToggle(int group)
-	{
-		foreach (UIToggle toggle in list)
-		{
-			if (toggle.group == group && toggle.mIsActive)
-			{
-				return toggle;
-			}
-		}
-		return null;
-	}
-
 	public void Set(bool state, bool notify = true)
 	{
 		mSet = true;
@@ -201,11 +189,6 @@ public class UIPopupList : UIWidgetContainer
 	public void AddItem(string text)
 	{
 		items.Add(text);
-	}
-
-	public void Clear()
-	{
-		items.Clear();
 	}
 
 	/// <summary>Selects the item; the onChange list fires when the selection changed and 'notify' is set.</summary>

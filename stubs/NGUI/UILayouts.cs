@@ -175,18 +175,6 @@ public class UITable : UIWidgetContainer
 
 	protected bool mReposition;
 
-	public bool repositionNow
-	{
-		set
-		{
-			if (value)
-			{
-				mReposition = true;
-				enabled = true;
-			}
-		}
-	}
-
 	protected virtual void Start()
 	{
 		Reposition();
@@ -325,15 +313,6 @@ public class UIScrollView : MonoBehaviour
 		{
 			float size = bounds.size.x;
 			return panel != null && size > panel.finalClipRegion.z;
-		}
-	}
-
-	public bool shouldMoveVertically
-	{
-		get
-		{
-			float size = bounds.size.y;
-			return panel != null && size > panel.finalClipRegion.w;
 		}
 	}
 

@@ -1,6 +1,6 @@
 // Stand-in for NGUI's UIPanel, UIRoot and SpringPanel: panels keep alpha, depth and their clip region (kept values,
-// nothing is drawn or clipped) and work out their corners and the offset that keeps content inside; the root keeps
-// its pixel size; SpringPanel springs a scroll view's content to a position over the frames.
+// nothing is drawn or clipped) and work out their corners and the offset that keeps content inside; the enabled
+// roots are listed; SpringPanel springs a scroll view's content to a position over the frames.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -21,7 +21,6 @@ public class UIPanel : UIRect
 	[SerializeField] Clipping mClipping = Clipping.None;
 	[SerializeField] Vector4 mClipRange = new Vector4(0f, 0f, 300f, 200f);
 	[SerializeField] Vector2 mClipOffset = Vector2.zero;
-	public int sortingOrder;
 
 	public override float alpha
 	{
@@ -37,24 +36,6 @@ public class UIPanel : UIRect
 			mDepth = value;
 			list.Sort((a, b) => a.mDepth.CompareTo(b.mDepth));
 		}
-	}
-
-	public Clipping clipping
-	{
-		get { return mClipping; }
-		set { mClipping = value; }
-	}
-
-	public bool hasClipping
-	{
-		get { return mClipping == Clipping.SoftClip || mClipping == Clipping.TextureMask; }
-	}
-
-	/// <summary>Clip centre (x, y) and size (z, w) before the offset.</summary>
-	public Vector4 baseClipRegion
-	{
-		get { return mClipRange; }
-		set { mClipRange = value; }
 	}
 
 	public Vector2 clipOffset
@@ -79,11 +60,6 @@ public class UIPanel : UIRect
 	public float width
 	{
 		get { return finalClipRegion.z; }
-	}
-
-	public float height
-	{
-		get { return finalClipRegion.w; }
 	}
 
 	public Vector3[] localCorners
@@ -151,16 +127,6 @@ public class UIPanel : UIRect
 		return 0f;
 	}
 
-	/// <summary>Re-applies the anchors of the panel and of every widget under it.</summary>
-	public void Refresh()
-	{
-		UpdateAnchors();
-		foreach (UIWidget widget in GetComponentsInChildren<UIWidget>())
-		{
-			widget.UpdateAnchors();
-		}
-	}
-
 	protected override void OnAnchor()
 	{
 		if (mClipping == Clipping.None)
@@ -199,38 +165,7 @@ public class UIPanel : UIRect
 
 public class UIRoot : MonoBehaviour
 {
-	public enum Scaling
-	{
-		Flexible,
-		Constrained,
-		ConstrainedOnMobiles,
-	}
-
 	public static List<UIRoot> list = new List<UIRoot>();
-
-	public Scaling scalingStyle = Scaling.Flexible;
-	public int manualHeight = 720;
-	public int minimumHeight = 320;
-	public int maximumHeight = 1536;
-
-	/// <summary>Height of the virtual screen the UI is laid out for.</summary>
-	public int activeHeight
-	{
-		get
-		{
-			if (scalingStyle == Scaling.Flexible)
-			{
-				return Mathf.Clamp(Screen.height, minimumHeight, maximumHeight);
-			}
-			return manualHeight;
-		}
-	}
-
-	/// <summary>UI units per screen pixel.</summary>
-	public float pixelSizeAdjustment
-	{
-		get { return Screen.height > 0 ? (float)activeHeight / Screen.height : 1f; }
-	}
 
 	void OnEnable()
 	{

@@ -19,13 +19,6 @@ public abstract class UIRect : MonoBehaviour
 			this.relative = relative;
 		}
 
-		public void Set(Transform target, float relative, int absolute)
-		{
-			this.target = target;
-			this.relative = relative;
-			this.absolute = absolute;
-		}
-
 		/// <summary>Edge position along one axis: between the target's min and max, plus the absolute offset.</summary>
 		internal float Edge(float min, float max)
 		{
@@ -73,16 +66,6 @@ public abstract class UIRect : MonoBehaviour
 	public bool isAnchored
 	{
 		get { return leftAnchor.target != null || rightAnchor.target != null || bottomAnchor.target != null || topAnchor.target != null; }
-	}
-
-	public bool isAnchoredHorizontally
-	{
-		get { return leftAnchor.target != null || rightAnchor.target != null; }
-	}
-
-	public bool isAnchoredVertically
-	{
-		get { return bottomAnchor.target != null || topAnchor.target != null; }
 	}
 
 	public void UpdateAnchors()

@@ -30,7 +30,6 @@ public abstract class UITweener : MonoBehaviour
 	public bool ignoreTimeScale = true;
 	public float delay;
 	public float duration = 1f;
-	public int tweenGroup;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
 	bool mStarted;
@@ -46,29 +45,6 @@ public abstract class UITweener : MonoBehaviour
 			mAmountPerDelta = mAmountPerDelta < 0f ? -amount : amount;
 			return mAmountPerDelta;
 		}
-	}
-
-	public float tweenFactor
-	{
-		get { return mFactor; }
-		set { mFactor = Mathf.Clamp01(value); }
-	}
-
-	/// <summary>Creates (or reuses) the tween on the object, ready to play forward over 'duration'.</summary>
-	public static T Begin<T>(GameObject go, float duration) where T : UITweener
-	{
-		T comp = go.GetComponent<T>();
-		if (comp == null)
-		{
-			comp = go.AddComponent<T>();
-		}
-		comp.mStarted = false;
-		comp.duration = duration;
-		comp.mFactor = 0f;
-		comp.mAmountPerDelta = Mathf.Abs(comp.amountPerDelta);
-		comp.style = Style.Once;
-		comp.enabled = true;
-		return comp;
 	}
 
 	public void PlayForward()
@@ -96,27 +72,6 @@ public abstract class UITweener : MonoBehaviour
 		mStarted = false;
 		mFactor = amountPerDelta < 0f ? 1f : 0f;
 		Sample(mFactor, false);
-	}
-
-	public void Toggle()
-	{
-		mAmountPerDelta = mFactor > 0f ? -amountPerDelta : Mathf.Abs(amountPerDelta);
-		enabled = true;
-	}
-
-	public void SetOnFinished(EventDelegate.Callback del)
-	{
-		EventDelegate.Set(onFinished, del);
-	}
-
-	public void SetOnFinished(EventDelegate del)
-	{
-		EventDelegate.Set(onFinished, del);
-	}
-
-	public void AddOnFinished(EventDelegate.Callback del)
-	{
-		EventDelegate.Add(onFinished, del);
 	}
 
 	public void AddOnFinished(EventDelegate del)
@@ -273,19 +228,6 @@ public class TweenAlpha : UITweener
 	{
 		value = Mathf.Lerp(from, to, factor);
 	}
-
-	public static TweenAlpha Begin(GameObject go, float duration, float alpha)
-	{
-		TweenAlpha comp = Begin<TweenAlpha>(go, duration);
-		comp.from = comp.value;
-		comp.to = alpha;
-		if (duration <= 0f)
-		{
-			comp.Sample(1f, true);
-			comp.enabled = false;
-		}
-		return comp;
-	}
 }
 
 /// <summary>Tweens the (local or world) position of the object.</summary>
@@ -315,19 +257,6 @@ public class TweenPosition : UITweener
 	{
 		value = from * (1f - factor) + to * factor;
 	}
-
-	public static TweenPosition Begin(GameObject go, float duration, Vector3 pos)
-	{
-		TweenPosition comp = Begin<TweenPosition>(go, duration);
-		comp.from = comp.value;
-		comp.to = pos;
-		if (duration <= 0f)
-		{
-			comp.Sample(1f, true);
-			comp.enabled = false;
-		}
-		return comp;
-	}
 }
 
 /// <summary>Tweens the local scale of the object.</summary>
@@ -345,19 +274,6 @@ public class TweenScale : UITweener
 	protected override void OnUpdate(float factor, bool isFinished)
 	{
 		value = from * (1f - factor) + to * factor;
-	}
-
-	public static TweenScale Begin(GameObject go, float duration, Vector3 scale)
-	{
-		TweenScale comp = Begin<TweenScale>(go, duration);
-		comp.from = comp.value;
-		comp.to = scale;
-		if (duration <= 0f)
-		{
-			comp.Sample(1f, true);
-			comp.enabled = false;
-		}
-		return comp;
 	}
 }
 

@@ -26,8 +26,6 @@ public class UIWidget : UIRect
 	[SerializeField] protected Material mMat;
 	[SerializeField] protected Shader mShader;
 
-	UIPanel mPanel;
-
 	public Color color
 	{
 		get { return mColor; }
@@ -38,12 +36,6 @@ public class UIWidget : UIRect
 	{
 		get { return mColor.a; }
 		set { mColor.a = value; }
-	}
-
-	/// <summary>Alpha times the alpha of the panel the widget sits in.</summary>
-	public float finalAlpha
-	{
-		get { return panel != null ? mColor.a * panel.alpha : mColor.a; }
 	}
 
 	public int depth
@@ -118,19 +110,6 @@ public class UIWidget : UIRect
 	{
 		get { return mShader; }
 		set { mShader = value; }
-	}
-
-	public UIPanel panel
-	{
-		get
-		{
-			if (mPanel == null)
-			{
-				mPanel = NGUITools.FindInParents<UIPanel>(cachedGameObject);
-			}
-			return mPanel;
-		}
-		set { mPanel = value; }
 	}
 
 	/// <summary>Corners in local space: bottom-left, top-left, top-right, bottom-right.</summary>

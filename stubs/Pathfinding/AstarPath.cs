@@ -14,11 +14,6 @@ public class AstarPath : MonoBehaviour
 		public Action init;
 		public Func<bool, bool> update;
 
-		public AstarWorkItem(Func<bool, bool> update)
-		{
-			this.update = update;
-		}
-
 		public AstarWorkItem(Action init, Func<bool, bool> update)
 		{
 			this.init = init;

@@ -39,8 +39,6 @@ namespace Pathfinding
 		internal abstract IEnumerable<GraphNode> Neighbours();
 
 		internal abstract float CostTo(GraphNode other);
-
-		internal abstract Vector3 ClosestPointOnNode(Vector3 p);
 	}
 
 	public class GridNode : GraphNode
@@ -73,7 +71,7 @@ namespace Pathfinding
 			return dist * 1000f + other.Penalty;
 		}
 
-		internal override Vector3 ClosestPointOnNode(Vector3 p)
+		internal Vector3 ClosestPointOnNode(Vector3 p)
 		{
 			float half = graph.nodeSize * 0.5f;
 			Vector3 c = WorldPosition;
@@ -293,10 +291,6 @@ namespace Pathfinding
 
 		/// <summary>The nodes announced through WillUpdateNode.</summary>
 		public readonly List<GraphNode> changedNodes = new List<GraphNode>();
-
-		public GraphUpdateObject()
-		{
-		}
 
 		public GraphUpdateObject(Bounds b)
 		{

@@ -1,10 +1,9 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing): products, the configuration builder, the store listener
-// and controller. There is no billing service here: initialization lists the configured products, and every
-// purchase ends in OnPurchaseFailed(PurchasingUnavailable), except one that a test has set itself with
-// StandInStore.SetPurchaseForTest (one purchase per call). Callbacks are made synchronously.
+// and controller. There is no billing service here: initialization lists the configured products (without
+// prices), and every purchase ends in OnPurchaseFailed(PurchasingUnavailable), except one that a test has set
+// itself with StandInStore.SetPurchaseForTest (one purchase per call). Callbacks are made synchronously.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 
 namespace UnityEngine.Purchasing
@@ -87,11 +86,6 @@ namespace UnityEngine.Purchasing
 		public bool availableToPurchase { get; private set; }
 		public string transactionID { get; internal set; }
 		public string receipt { get; internal set; }
-
-		public bool hasReceipt
-		{
-			get { return !string.IsNullOrEmpty(receipt); }
-		}
 	}
 
 	public class ProductCollection
@@ -101,11 +95,6 @@ namespace UnityEngine.Purchasing
 		internal ProductCollection(List<Product> products)
 		{
 			this.products = products;
-		}
-
-		public Product[] all
-		{
-			get { return products.ToArray(); }
 		}
 
 		public Product WithID(string id)
@@ -137,10 +126,6 @@ namespace UnityEngine.Purchasing
 		ProductCollection products { get; }
 
 		void InitiatePurchase(Product product);
-
-		void InitiatePurchase(string productId);
-
-		void ConfirmPendingPurchase(Product product);
 	}
 
 	public interface IStoreListener
@@ -208,7 +193,6 @@ namespace UnityEngine.Purchasing
 	public class StandInStore : IStoreController, IExtensionProvider
 	{
 		private static readonly HashSet<string> purchasesSetByTests = new HashSet<string>();
-		private static readonly Dictionary<string, decimal> prices = new Dictionary<string, decimal>();
 
 		private readonly IStoreListener listener;
 		private readonly ProductCollection collection;
@@ -226,37 +210,14 @@ namespace UnityEngine.Purchasing
 			purchasesSetByTests.Add(productId);
 		}
 
-		/// <summary>Sets the price the store lists for a product (in USD), for the host and tests.</summary>
-		public static void SetPrice(string productId, decimal priceUsd)
-		{
-			prices[productId] = priceUsd;
-		}
-
 		private static ProductMetadata MetadataFor(string productId)
 		{
-			decimal price;
-			if (!prices.TryGetValue(productId, out price))
-			{
-				return new ProductMetadata(string.Empty, productId, string.Empty, "USD", 0m);
-			}
-			return new ProductMetadata(price.ToString("C", CultureInfo.GetCultureInfo("en-US")), productId, string.Empty, "USD", price);
+			return new ProductMetadata(string.Empty, productId, string.Empty, "USD", 0m);
 		}
 
 		public ProductCollection products
 		{
 			get { return collection; }
-		}
-
-		public void InitiatePurchase(string productId)
-		{
-			Product product = collection.WithID(productId);
-			if (product == null)
-			{
-				listener.OnPurchaseFailed(new Product(new ProductDefinition(productId, ProductType.Consumable), MetadataFor(productId)),
-					PurchaseFailureReason.ProductUnavailable);
-				return;
-			}
-			InitiatePurchase(product);
 		}
 
 		public void InitiatePurchase(Product product)
@@ -282,11 +243,6 @@ namespace UnityEngine.Purchasing
 			{
 				pending.Add(product);
 			}
-		}
-
-		public void ConfirmPendingPurchase(Product product)
-		{
-			pending.Remove(product);
 		}
 	}
 }

@@ -24,12 +24,6 @@ namespace LostPolygon.SwiftShadows
 			}
 		}
 
-		/// <summary>The shadows registered to be drawn.</summary>
-		public IList<SwiftShadow> Shadows
-		{
-			get { return shadows.AsReadOnly(); }
-		}
-
 		/// <summary>The camera whose render events draw the shadows.</summary>
 		public Camera Camera { get; private set; }
 

@@ -74,14 +74,6 @@ namespace TMPro
 		{
 			topLeft = topRight = bottomLeft = bottomRight = color;
 		}
-
-		public VertexGradient(Color color0, Color color1, Color color2, Color color3)
-		{
-			topLeft = color0;
-			topRight = color1;
-			bottomLeft = color2;
-			bottomRight = color3;
-		}
 	}
 
 	/// <summary>A font asset (glyph data is not loaded here).</summary>
@@ -130,12 +122,6 @@ namespace TMPro
 		{
 			get { return m_text; }
 			set { m_text = value ?? string.Empty; }
-		}
-
-		public float alpha
-		{
-			get { return color.a; }
-			set { color.a = value; }
 		}
 
 		/// <summary>

@@ -53,7 +53,6 @@ namespace gs.clan
 
 		public string id { get; private set; }
 		public string displayName { get; private set; }
-		public string name { get { return displayName; } }
 		public string description { get; private set; }
 		public string language { get; private set; }
 		public string displayImage { get; private set; }
@@ -214,11 +213,6 @@ namespace gs.clan
 				answer["clans"] = found;
 				if (ok != null) ok(answer);
 			}, fail);
-		}
-
-		public void join(string clanId, IDictionary<string, object> joinData, Action<IDictionary<string, object>> ok, Action<APIError> fail)
-		{
-			Run("clan.join", Data.Obj("clanId", clanId, "data", joinData), ok, fail);
 		}
 
 		/// <summary>Asks the server which clan the acting user is in and raises OnConnect/OnDisconnect when

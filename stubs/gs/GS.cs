@@ -27,7 +27,6 @@ namespace gs
 		public APIError() { }
 		public APIError(string message) : base(message) { }
 		public APIError(string format, params object[] args) : base(args == null || args.Length == 0 ? format : string.Format(format, args)) { }
-		public APIError(string message, Exception inner) : base(message, inner) { }
 	}
 
 	/// <summary>Where the SDK keeps its files (Unity's persistentDataPath).</summary>
@@ -281,8 +280,6 @@ namespace gs.api
 			}
 		}
 
-		public StateManager StateManager { get { return stateManager; } }
-		public LocalGameServer Server { get { return server; } }
 		public IDictionary<string, object> Descriptor { get { return descriptor; } }
 
 		/// <summary>Commits the state changes made since the last update: saves them through the state manager,
@@ -368,13 +365,6 @@ namespace gs.api
 			}
 		}
 
-		/// <summary>Reports a change of the connection to the game server (the stand-in is always reachable).</summary>
-		public void SetConnectionAvailable(bool available)
-		{
-			var handler = OnConnectionStatusChange;
-			if (handler != null) handler(this, new ConnectionStatusEventArgs(available));
-		}
-
 		public override void Dispose()
 		{
 			Update();
@@ -444,6 +434,5 @@ namespace gs.connection.checker
 	public class ConnectionStatusEventArgs : EventArgs
 	{
 		public bool ConnectionAvailable { get; private set; }
-		public ConnectionStatusEventArgs(bool available) { ConnectionAvailable = available; }
 	}
 }

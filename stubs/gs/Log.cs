@@ -41,17 +41,11 @@ namespace gs.log
 		}
 
 		public bool IsDebugEnabled { get { return IsLevelEnabled(LogLevel.DEBUG); } }
-		public bool IsInfoEnabled { get { return IsLevelEnabled(LogLevel.INFO); } }
 
 		public void Debug(string format, params object[] args) { Write(LogLevel.DEBUG, format, args); }
 		public void Info(string format, params object[] args) { Write(LogLevel.INFO, format, args); }
 		public void Warn(string format, params object[] args) { Write(LogLevel.WARN, format, args); }
 		public void Error(string format, params object[] args) { Write(LogLevel.ERROR, format, args); }
-
-		public void Debug(object message) { Write(LogLevel.DEBUG, Convert.ToString(message), null); }
-		public void Info(object message) { Write(LogLevel.INFO, Convert.ToString(message), null); }
-		public void Warn(object message) { Write(LogLevel.WARN, Convert.ToString(message), null); }
-		public void Error(object message) { Write(LogLevel.ERROR, Convert.ToString(message), null); }
 
 		private void Write(LogLevel level, string format, object[] args)
 		{

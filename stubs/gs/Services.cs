@@ -123,14 +123,11 @@ namespace gs.popup
 {
 	public class PopupEventArgs : EventArgs
 	{
-		public Popup Popup { get; private set; }
-		public PopupEventArgs(Popup popup) { Popup = popup; }
 	}
 
 	public class ButtonClickArgs : EventArgs
 	{
 		public string id { get; private set; }
-		public ButtonClickArgs(string id) { this.id = id; }
 	}
 
 	/// <summary>A CRM popup: its description (buttons, size) is data; it keeps whether it is shown and
@@ -161,12 +158,6 @@ namespace gs.popup
 
 		public void show() { Visible = !Disposed; }
 		public void hide() { Visible = false; }
-
-		/// <summary>Presses a button of the shown popup (the host's or a test's input).</summary>
-		public void Click(string buttonId)
-		{
-			if (Visible && onButtonClick != null) onButtonClick(this, new ButtonClickArgs(buttonId));
-		}
 
 		public void Dispose()
 		{

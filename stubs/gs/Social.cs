@@ -90,8 +90,6 @@ namespace gs.identity
 		public void changeDisplayImage(string image, Action<IDictionary<string, object>> ok, Action<APIError> fail) { Call("identity.change", Data.Obj("displayImage", image), ok, fail); }
 		/// <summary>The acting user's friends: {friends:[{id}]}.</summary>
 		public void getFriends(Action<IDictionary<string, object>> ok, Action<APIError> fail) { Call("identity.friends", null, ok, fail); }
-		public void addFriend(string userId, Action<IDictionary<string, object>> ok, Action<APIError> fail) { Call("identity.addFriend", Data.Obj("id", userId), ok, fail); }
-		public void removeFriend(string userId, Action<IDictionary<string, object>> ok, Action<APIError> fail) { Call("identity.removeFriend", Data.Obj("id", userId), ok, fail); }
 		/// <summary>Whether a game account name is taken: {exists}.</summary>
 		public void verify(string accountName, Action<IDictionary<string, object>> ok, Action<APIError> fail) { Call("identity.verify", Data.Obj("account", accountName), ok, fail); }
 		/// <summary>Creates a game account (name, password) for the acting user.</summary>

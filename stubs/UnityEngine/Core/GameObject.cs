@@ -319,13 +319,6 @@ namespace UnityEngine
 			return result.ToArray();
 		}
 
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> result = new List<Component>();
-			Collect(type, result, false, true, false);
-			return result.ToArray();
-		}
-
 		public T GetComponentInChildren<T>()
 		{
 			return GetComponentInChildren<T>(false);
@@ -335,11 +328,6 @@ namespace UnityEngine
 		{
 			Component c = GetComponentInChildren(typeof(T), includeInactive);
 			return c == null ? default(T) : (T)(object)c;
-		}
-
-		public Component GetComponentInChildren(Type type)
-		{
-			return GetComponentInChildren(type, false);
 		}
 
 		public Component GetComponentInChildren(Type type, bool includeInactive)
@@ -358,18 +346,6 @@ namespace UnityEngine
 		{
 			List<T> result = new List<T>();
 			Collect(typeof(T), result, true, includeInactive, false);
-			return result.ToArray();
-		}
-
-		public Component[] GetComponentsInChildren(Type type)
-		{
-			return GetComponentsInChildren(type, false);
-		}
-
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-		{
-			List<Component> result = new List<Component>();
-			Collect(type, result, true, includeInactive, false);
 			return result.ToArray();
 		}
 

@@ -25,11 +25,6 @@ namespace UnityEngine
 
 		internal static bool InEndOfFrame { get; private set; }
 
-		public static IList<GameObject> RootObjects
-		{
-			get { return roots.AsReadOnly(); }
-		}
-
 		/// <summary>Runs one frame.</summary>
 		public static void Frame()
 		{

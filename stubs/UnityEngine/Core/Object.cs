@@ -82,24 +82,9 @@ namespace UnityEngine
 			return InstantiateInternal(original, null, false);
 		}
 
-		public static Object Instantiate(Object original, Transform parent)
-		{
-			return InstantiateInternal(original, parent, false);
-		}
-
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-		{
-			return InstantiateInternal(original, parent, instantiateInWorldSpace);
-		}
-
 		public static T Instantiate<T>(T original) where T : Object
 		{
 			return (T)InstantiateInternal(original, null, false);
-		}
-
-		public static T Instantiate<T>(T original, Transform parent) where T : Object
-		{
-			return (T)InstantiateInternal(original, parent, false);
 		}
 
 		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
@@ -232,11 +217,6 @@ namespace UnityEngine
 			T[] result = new T[found.Length];
 			Array.Copy(found, result, found.Length);
 			return result;
-		}
-
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			return FindObjectsOfType(type, false);
 		}
 
 		static Object[] FindObjectsOfType(Type type, bool firstOnly)

@@ -46,11 +46,6 @@ namespace UnityEngine
 		{
 		}
 
-		public TextAsset(string text)
-		{
-			data = Encoding.UTF8.GetBytes(text ?? string.Empty);
-		}
-
 		internal TextAsset(byte[] bytes)
 		{
 			data = bytes;
@@ -61,11 +56,6 @@ namespace UnityEngine
 			get { return Encoding.UTF8.GetString(data).TrimStart('\uFEFF'); }
 		}
 
-		public byte[] bytes
-		{
-			get { return data; }
-		}
-
 		public override string ToString()
 		{
 			return text;
@@ -74,17 +64,6 @@ namespace UnityEngine
 
 	public class ScriptableObject : Object
 	{
-		public static T CreateInstance<T>() where T : ScriptableObject
-		{
-			return (T)CreateInstance(typeof(T));
-		}
-
-		public static ScriptableObject CreateInstance(string className)
-		{
-			Type type = AssetLoader.FindType(className);
-			return type == null ? null : CreateInstance(type);
-		}
-
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			ScriptableObject instance = (ScriptableObject)Activator.CreateInstance(type, true);
@@ -127,11 +106,6 @@ namespace UnityEngine
 			request.loaded = Load(path, type);
 			request.Complete();
 			return request;
-		}
-
-		public static void UnloadAsset(Object assetToUnload)
-		{
-			AssetLoader.Forget(assetToUnload);
 		}
 	}
 
@@ -216,18 +190,6 @@ namespace UnityEngine
 			}
 			Type placeholderType = type.IsAbstract || type == typeof(Object) ? PlaceholderType(Path.GetExtension(placeholder)) ?? type : type;
 			return Cached(placeholder + "|" + placeholderType.FullName, () => CreatePlaceholder(placeholderType, baseName));
-		}
-
-		internal static void Forget(Object asset)
-		{
-			foreach (KeyValuePair<string, Object> pair in cache)
-			{
-				if (ReferenceEquals(pair.Value, asset))
-				{
-					cache.Remove(pair.Key);
-					return;
-				}
-			}
 		}
 
 		// loaded assets are read again from the files (a new test starts from them)

@@ -307,29 +307,6 @@ namespace UnityEngine
 			position = position + (relativeTo == Space.World ? translation : TransformDirection(translation));
 		}
 
-		public void Rotate(Vector3 eulers)
-		{
-			Rotate(eulers, Space.Self);
-		}
-
-		public void Rotate(Vector3 eulers, Space relativeTo)
-		{
-			Quaternion q = Quaternion.Euler(eulers);
-			if (relativeTo == Space.Self)
-			{
-				rotation_ = rotation_ * q;
-			}
-			else
-			{
-				rotation = q * rotation;
-			}
-		}
-
-		public void Rotate(float xAngle, float yAngle, float zAngle)
-		{
-			Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
-		}
-
 		internal void CopyLocalFrom(Transform other)
 		{
 			position_ = other.position_;

@@ -30,10 +30,8 @@ namespace UnityEngine
 	public class AnimationClip : Object
 	{
 		public float length = 1f;
-		public float frameRate = 60f;
 		public WrapMode wrapMode = WrapMode.Default;
 		public AnimationEvent[] events = new AnimationEvent[0];
-		public bool legacy;
 
 		public bool isLooping
 		{
@@ -98,22 +96,10 @@ namespace UnityEngine
 		[System.NonSerialized] private float playStart;
 		[System.NonSerialized] private float eventTime;
 
-		public AnimationClip clip
-		{
-			get { return m_Animation; }
-			set { m_Animation = value; }
-		}
-
 		public bool playAutomatically
 		{
 			get { return m_PlayAutomatically; }
 			set { m_PlayAutomatically = value; }
-		}
-
-		public WrapMode wrapMode
-		{
-			get { return m_WrapMode; }
-			set { m_WrapMode = value; }
 		}
 
 		public bool isPlaying
@@ -132,11 +118,6 @@ namespace UnityEngine
 				Finish();
 				return false;
 			}
-		}
-
-		public bool IsPlaying(string name)
-		{
-			return isPlaying && playingName == name;
 		}
 
 		public AnimationClip GetClip(string name)
@@ -199,14 +180,6 @@ namespace UnityEngine
 		{
 			playingClip = null;
 			playingName = null;
-		}
-
-		public void Stop(string name)
-		{
-			if (playingName == name)
-			{
-				Stop();
-			}
 		}
 
 		public void Rewind()

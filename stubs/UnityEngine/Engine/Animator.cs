@@ -105,18 +105,8 @@ namespace UnityEngine
 	{
 		internal int m_FullPath;
 		internal int m_Name;
-		internal float m_Length;
-		internal float m_NormalizedTime;
-		internal float m_Speed;
-		internal bool m_Loop;
 
 		public int fullPathHash { get { return m_FullPath; } }
-		public int shortNameHash { get { return m_Name; } }
-		public int nameHash { get { return m_FullPath; } }
-		public float normalizedTime { get { return m_NormalizedTime; } }
-		public float length { get { return m_Length; } }
-		public float speed { get { return m_Speed; } }
-		public bool loop { get { return m_Loop; } }
 
 		public bool IsName(string name)
 		{
@@ -144,7 +134,6 @@ namespace UnityEngine
 		[SerializeField] private float m_Speed = 1f;
 
 		[System.NonSerialized] private Dictionary<int, float> floats = new Dictionary<int, float>();
-		[System.NonSerialized] private Dictionary<int, int> ints = new Dictionary<int, int>();
 		[System.NonSerialized] private Dictionary<int, bool> bools = new Dictionary<int, bool>();
 		[System.NonSerialized] private HashSet<int> triggers = new HashSet<int>();
 		[System.NonSerialized] private List<LayerState> layers = new List<LayerState>();
@@ -200,11 +189,6 @@ namespace UnityEngine
 			get { return m_Controller != null && m_Controller.parameters != null ? m_Controller.parameters : new AnimatorControllerParameter[0]; }
 		}
 
-		public bool isInitialized
-		{
-			get { return m_Controller != null; }
-		}
-
 		#region Parameters
 
 		public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
@@ -217,16 +201,6 @@ namespace UnityEngine
 			return floats.TryGetValue(id, out value) ? value : (float)DefaultParameter(id, 0f);
 		}
 
-		public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
-		public void SetInteger(int id, int value) { ints[id] = value; }
-		public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
-
-		public int GetInteger(int id)
-		{
-			int value;
-			return ints.TryGetValue(id, out value) ? value : (int)DefaultParameter(id, 0);
-		}
-
 		public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
 
 		public void SetBool(int id, bool value)
@@ -236,14 +210,6 @@ namespace UnityEngine
 			{
 				FollowTransition(id);
 			}
-		}
-
-		public bool GetBool(string name) { return GetBool(StringToHash(name)); }
-
-		public bool GetBool(int id)
-		{
-			bool value;
-			return bools.TryGetValue(id, out value) ? value : (bool)DefaultParameter(id, false);
 		}
 
 		public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
@@ -300,10 +266,7 @@ namespace UnityEngine
 		}
 
 		public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
-		public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }
 		public void Play(string stateName, int layer, float normalizedTime) { Play(StringToHash(stateName), layer, normalizedTime); }
-		public void Play(int stateNameHash) { Play(stateNameHash, -1, float.NegativeInfinity); }
-		public void Play(int stateNameHash, int layer) { Play(stateNameHash, layer, float.NegativeInfinity); }
 
 		public void Play(int stateNameHash, int layer, float normalizedTime)
 		{
@@ -336,9 +299,6 @@ namespace UnityEngine
 				}
 			}
 		}
-
-		public void CrossFade(string stateName, float transitionDuration) { Play(stateName, -1, 0f); }
-		public void CrossFade(string stateName, float transitionDuration, int layer) { Play(stateName, layer, 0f); }
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
@@ -456,10 +416,6 @@ namespace UnityEngine
 			}
 			info.m_Name = state.hash;
 			info.m_FullPath = state.name != null ? StringToHash((layer == 0 ? "Base Layer" : "Layer " + layer) + "." + state.name) : state.hash;
-			info.m_Length = state.length;
-			info.m_Loop = state.loop;
-			info.m_Speed = m_Speed;
-			info.m_NormalizedTime = state.length > 0f ? (localTime - state.enterTime) / state.length : 1f;
 			return info;
 		}
 

@@ -15,35 +15,11 @@ namespace UnityEngine
 
 	public class Shader : Object
 	{
-		private static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
-
-		// Shaders are named assets here: Find returns the one shader of that name, made on first use.
-		public static Shader Find(string name)
-		{
-			if (string.IsNullOrEmpty(name))
-			{
-				return null;
-			}
-			Shader shader;
-			if (!shaders.TryGetValue(name, out shader) || shader == null)
-			{
-				shader = new Shader();
-				shader.name = name;
-				shaders[name] = shader;
-			}
-			return shader;
-		}
-
-		public static int PropertyToID(string name)
-		{
-			return Animator.StringToHash(name);
-		}
 	}
 
 	public class Material : Object
 	{
 		private Dictionary<string, Color> colors = new Dictionary<string, Color>();
-		private Dictionary<string, float> floats = new Dictionary<string, float>();
 		private Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
 		private Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
 
@@ -77,15 +53,8 @@ namespace UnityEngine
 			m_Shader = source.m_Shader;
 			m_CustomRenderQueue = source.m_CustomRenderQueue;
 			colors = new Dictionary<string, Color>(source.colors);
-			floats = new Dictionary<string, float>(source.floats);
 			textures = new Dictionary<string, Texture>(source.textures);
 			offsets = new Dictionary<string, Vector2>(source.offsets);
-		}
-
-		public Shader shader
-		{
-			get { return m_Shader; }
-			set { m_Shader = value; }
 		}
 
 		public int renderQueue
@@ -100,12 +69,6 @@ namespace UnityEngine
 			set { SetColor("_Color", value); }
 		}
 
-		public Texture mainTexture
-		{
-			get { return GetTexture("_MainTex"); }
-			set { SetTexture("_MainTex", value); }
-		}
-
 		// A copy made by Instantiate gets its own property tables before its first change.
 		private void Own()
 		{
@@ -113,7 +76,6 @@ namespace UnityEngine
 			{
 				owner = this;
 				colors = new Dictionary<string, Color>(colors);
-				floats = new Dictionary<string, float>(floats);
 				textures = new Dictionary<string, Texture>(textures);
 				offsets = new Dictionary<string, Vector2>(offsets);
 			}
@@ -121,7 +83,7 @@ namespace UnityEngine
 
 		public bool HasProperty(string name)
 		{
-			return colors.ContainsKey(name) || floats.ContainsKey(name) || textures.ContainsKey(name);
+			return colors.ContainsKey(name) || textures.ContainsKey(name);
 		}
 
 		public void SetColor(string name, Color value) { Own(); colors[name] = value; }
@@ -130,14 +92,6 @@ namespace UnityEngine
 		{
 			Color value;
 			return colors.TryGetValue(name, out value) ? value : new Color(0f, 0f, 0f, 0f);
-		}
-
-		public void SetFloat(string name, float value) { Own(); floats[name] = value; }
-
-		public float GetFloat(string name)
-		{
-			float value;
-			return floats.TryGetValue(name, out value) ? value : 0f;
 		}
 
 		public void SetTexture(string name, Texture value) { Own(); textures[name] = value; }
@@ -149,12 +103,6 @@ namespace UnityEngine
 		}
 
 		public void SetTextureOffset(string name, Vector2 value) { Own(); offsets[name] = value; }
-
-		public Vector2 GetTextureOffset(string name)
-		{
-			Vector2 value;
-			return offsets.TryGetValue(name, out value) ? value : Vector2.zero;
-		}
 	}
 
 	public class Texture : Object
@@ -206,30 +154,12 @@ namespace UnityEngine
 			}
 		}
 
-		public Color GetPixel(int x, int y)
-		{
-			x = Mathf.Clamp(x, 0, m_Width - 1);
-			y = Mathf.Clamp(y, 0, m_Height - 1);
-			return m_Width > 0 && m_Height > 0 ? Pixels[y * m_Width + x] : new Color(0f, 0f, 0f, 0f);
-		}
-
 		public void SetPixel(int x, int y, Color color)
 		{
 			if (x >= 0 && y >= 0 && x < m_Width && y < m_Height)
 			{
 				Pixels[y * m_Width + x] = color;
 			}
-		}
-
-		public Color[] GetPixels()
-		{
-			return (Color[])Pixels.Clone();
-		}
-
-		public void SetPixels(Color[] colors)
-		{
-			Color[] p = Pixels;
-			System.Array.Copy(colors, p, Mathf.Min(colors.Length, p.Length));
 		}
 
 		// Copies the screen into the texture: nothing is rendered here, so the screen is blank (black).
@@ -271,11 +201,6 @@ namespace UnityEngine
 			this.format = format;
 		}
 
-		public bool IsCreated()
-		{
-			return created;
-		}
-
 		public bool Create()
 		{
 			created = true;
@@ -296,11 +221,6 @@ namespace UnityEngine
 		[SerializeField] private float m_PixelsToUnits = 100f;
 
 		public Texture2D texture { get { return m_Texture; } }
-		public Rect rect { get { return m_Rect; } }
-		public Rect textureRect { get { return m_Rect; } }
-		// In pixels from the rect's bottom-left corner.
-		public Vector2 pivot { get { return m_Pivot; } }
-		public float pixelsPerUnit { get { return m_PixelsToUnits; } }
 
 		// Local bounds in world units, around the pivot.
 		public Bounds bounds

@@ -5,9 +5,6 @@ namespace UnityEngine
 	public class AudioClip : Object
 	{
 		public float length = 1f;
-		public int samples;
-		public int channels = 1;
-		public int frequency = 44100;
 	}
 
 	public class AudioSource : Behaviour
@@ -17,7 +14,6 @@ namespace UnityEngine
 		[SerializeField] private float m_Pitch = 1f;
 		[SerializeField] private bool m_Loop;
 		[SerializeField] private bool m_Mute;
-		[SerializeField] private bool m_PlayOnAwake = true;
 
 		[System.NonSerialized] private AudioClip playingClip;
 		[System.NonSerialized] private float playStart;
@@ -35,12 +31,6 @@ namespace UnityEngine
 			set { m_Volume = Mathf.Clamp01(value); }
 		}
 
-		public float pitch
-		{
-			get { return m_Pitch; }
-			set { m_Pitch = value; }
-		}
-
 		public bool loop
 		{
 			get { return m_Loop; }
@@ -51,26 +41,6 @@ namespace UnityEngine
 		{
 			get { return m_Mute; }
 			set { m_Mute = value; }
-		}
-
-		public bool playOnAwake
-		{
-			get { return m_PlayOnAwake; }
-			set { m_PlayOnAwake = value; }
-		}
-
-		public float time
-		{
-			get
-			{
-				if (!isPlaying || playingClip == null)
-				{
-					return 0f;
-				}
-				float t = (Time.time - playStart) * Mathf.Abs(m_Pitch);
-				return playingClip.length > 0f ? t % playingClip.length : 0f;
-			}
-			set { playStart = Time.time - value / Mathf.Max(0.0001f, Mathf.Abs(m_Pitch)); }
 		}
 
 		public bool isPlaying

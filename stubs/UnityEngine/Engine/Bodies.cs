@@ -27,12 +27,6 @@ namespace UnityEngine
 
 		private Vector3 m_Velocity;
 
-		public float mass
-		{
-			get { return m_Mass; }
-			set { m_Mass = Mathf.Max(0.0000001f, value); }
-		}
-
 		public bool useGravity
 		{
 			get { return m_UseGravity; }
@@ -43,12 +37,6 @@ namespace UnityEngine
 		{
 			get { return m_IsKinematic; }
 			set { m_IsKinematic = value; }
-		}
-
-		public Vector3 velocity
-		{
-			get { return m_Velocity; }
-			set { m_Velocity = value; }
 		}
 
 		public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
@@ -68,11 +56,6 @@ namespace UnityEngine
 				default: m_Velocity += force; break;
 			}
 		}
-
-		public void MovePosition(Vector3 position)
-		{
-			transform.position = position;
-		}
 	}
 
 	public class CharacterController : Collider
@@ -80,13 +63,6 @@ namespace UnityEngine
 		[SerializeField] private float m_Height = 2f;
 		[SerializeField] private float m_Radius = 0.5f;
 		[SerializeField] private Vector3 m_Center;
-
-		private Vector3 m_Velocity;
-
-		public float height { get { return m_Height; } set { m_Height = value; } }
-		public float radius { get { return m_Radius; } set { m_Radius = value; } }
-		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
-		public Vector3 velocity { get { return m_Velocity; } }
 
 		// No colliders to stand on are simulated: the controller is always on the ground.
 		public bool isGrounded
@@ -102,7 +78,6 @@ namespace UnityEngine
 		public CollisionFlags Move(Vector3 motion)
 		{
 			transform.position += motion;
-			m_Velocity = Time.deltaTime > 0f ? motion / Time.deltaTime : Vector3.zero;
 			return CollisionFlags.Below;
 		}
 

@@ -1,26 +1,17 @@
 // Stand-in for Unity's engine API (UnityEngine): ParticleSystem. No particles are simulated or drawn; the
-// system keeps its settings and its play state: a played system is alive for its duration plus the start
-// lifetime of its particles (for ever when it loops) until it is stopped. Play/Stop with children reach the
-// particle systems below it.
+// system keeps its settings and its play state: a played system emits for its duration (for ever when it
+// loops) until it is stopped. Play/Stop with children reach the particle systems below it.
 namespace UnityEngine
 {
 	public class ParticleSystem : Component
 	{
 		[SerializeField] private float m_Duration = 5f;
-		[SerializeField] private float m_StartLifetime = 5f;
 		[SerializeField] private bool m_Looping = true;
 		[SerializeField] private bool m_PlayOnAwake = true;
 		[SerializeField] private Color m_StartColor = Color.white;
 
 		[System.NonSerialized] private bool playing;
-		[System.NonSerialized] private bool paused;
 		[System.NonSerialized] private float playStart;
-		[System.NonSerialized] private float stopTime = float.NegativeInfinity;
-
-		public float duration
-		{
-			get { return m_Duration; }
-		}
 
 		public bool loop
 		{
@@ -46,37 +37,18 @@ namespace UnityEngine
 			set { playStart = Time.time - value; }
 		}
 
-		public bool isPlaying
-		{
-			get { return !paused && Emitting(); }
-		}
-
-		public bool isStopped
-		{
-			get { return !Emitting() && !paused && !IsAlive(false); }
-		}
-
-		public bool isPaused
-		{
-			get { return paused; }
-		}
-
 		public void Play() { Play(true); }
 
 		public void Play(bool withChildren)
 		{
 			foreach (ParticleSystem ps in Systems(withChildren))
 			{
-				if (!ps.paused && ps.Emitting())
+				if (ps.Emitting())
 				{
 					continue;
 				}
-				if (!ps.paused)
-				{
-					ps.playStart = Time.time;
-				}
+				ps.playStart = Time.time;
 				ps.playing = true;
-				ps.paused = false;
 			}
 		}
 
@@ -86,50 +58,8 @@ namespace UnityEngine
 		{
 			foreach (ParticleSystem ps in Systems(withChildren))
 			{
-				if (ps.Emitting())
-				{
-					ps.stopTime = Time.time;
-				}
 				ps.playing = false;
-				ps.paused = false;
 			}
-		}
-
-		public void Pause() { Pause(true); }
-
-		public void Pause(bool withChildren)
-		{
-			foreach (ParticleSystem ps in Systems(withChildren))
-			{
-				if (ps.Emitting())
-				{
-					ps.paused = true;
-				}
-			}
-		}
-
-		public void Clear() { Clear(true); }
-
-		public void Clear(bool withChildren)
-		{
-			foreach (ParticleSystem ps in Systems(withChildren))
-			{
-				ps.stopTime = float.NegativeInfinity;
-			}
-		}
-
-		public bool IsAlive() { return IsAlive(true); }
-
-		public bool IsAlive(bool withChildren)
-		{
-			foreach (ParticleSystem ps in Systems(withChildren))
-			{
-				if (ps.paused || ps.Emitting() || Time.time - ps.stopTime < ps.m_StartLifetime)
-				{
-					return true;
-				}
-			}
-			return false;
 		}
 
 		private bool Emitting()
@@ -143,7 +73,6 @@ namespace UnityEngine
 				return true;
 			}
 			playing = false;
-			stopTime = playStart + m_Duration;
 			return false;
 		}
 

@@ -2,9 +2,6 @@
 // SystemInfo (read from this machine), AndroidJavaClass/AndroidJavaObject (there is no Android here: calls
 // log and answer the default value of the asked type) and Caching (there is no download cache).
 using System;
-using System.IO;
-using System.Security.Cryptography;
-using System.Text;
 
 namespace UnityEngine
 {
@@ -22,8 +19,6 @@ namespace UnityEngine
 
 	public static class SystemInfo
 	{
-		private static string uniqueId;
-
 		public static string deviceModel
 		{
 			get { return Environment.MachineName + " (" + Environment.OSVersion.Platform + ")"; }
@@ -38,39 +33,6 @@ namespace UnityEngine
 		public static int systemMemorySize
 		{
 			get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024L * 1024L)); }
-		}
-
-		// Stable per machine: a hash of the machine id (or of the machine name where there is none).
-		public static string deviceUniqueIdentifier
-		{
-			get
-			{
-				if (uniqueId == null)
-				{
-					string source = Environment.MachineName;
-					try
-					{
-						if (File.Exists("/etc/machine-id"))
-						{
-							source = File.ReadAllText("/etc/machine-id").Trim();
-						}
-					}
-					catch (IOException)
-					{
-					}
-					using (SHA1 sha = SHA1.Create())
-					{
-						byte[] hash = sha.ComputeHash(Encoding.UTF8.GetBytes(source));
-						StringBuilder sb = new StringBuilder();
-						foreach (byte b in hash)
-						{
-							sb.Append(b.ToString("x2"));
-						}
-						uniqueId = sb.ToString();
-					}
-				}
-				return uniqueId;
-			}
 		}
 	}
 

@@ -1,8 +1,6 @@
 // Stand-in for Unity's engine API (UnityEngine): Renderer and its kinds (SpriteRenderer, MeshRenderer,
 // SkinnedMeshRenderer). Nothing is drawn: renderers keep their materials, sorting and colour, and their
 // bounds follow the transform (a unit box, or the sprite's size, scaled and placed by the transform).
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
 	public class Renderer : Component
@@ -36,31 +34,7 @@ namespace UnityEngine
 		public string sortingLayerName
 		{
 			get { return m_SortingLayerName; }
-			set { m_SortingLayerName = value ?? "Default"; LayerId(m_SortingLayerName); }
-		}
-
-		// Layer ids are the hashes of layer names ("Default" is 0); names seen are remembered to map ids back.
-		public int sortingLayerID
-		{
-			get { return LayerId(m_SortingLayerName); }
-			set
-			{
-				string name;
-				m_SortingLayerName = value == 0 ? "Default" : (sortingLayerNames.TryGetValue(value, out name) ? name : "Layer" + value);
-			}
-		}
-
-		private static readonly Dictionary<int, string> sortingLayerNames = new Dictionary<int, string>();
-
-		private static int LayerId(string name)
-		{
-			if (name == "Default")
-			{
-				return 0;
-			}
-			int id = Animator.StringToHash(name);
-			sortingLayerNames[id] = name;
-			return id;
+			set { m_SortingLayerName = value ?? "Default"; }
 		}
 
 		public Material sharedMaterial

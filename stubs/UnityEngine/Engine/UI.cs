@@ -173,27 +173,6 @@ namespace UnityEngine.UI
 		[SerializeField] private bool m_IsOn;
 		[SerializeField] private ToggleGroup m_Group;
 
-		public ToggleGroup group
-		{
-			get { return m_Group; }
-			set
-			{
-				if (m_Group != null)
-				{
-					m_Group.UnregisterToggle(this);
-				}
-				m_Group = value;
-				if (value != null)
-				{
-					value.RegisterToggle(this);
-					if (m_IsOn)
-					{
-						value.NotifyToggleOn(this);
-					}
-				}
-			}
-		}
-
 		public bool isOn
 		{
 			get { return m_IsOn; }
@@ -237,11 +216,6 @@ namespace UnityEngine.UI
 			{
 				toggles.Add(toggle);
 			}
-		}
-
-		public void UnregisterToggle(Toggle toggle)
-		{
-			toggles.Remove(toggle);
 		}
 
 		// The given toggle is on: every other toggle of the group goes off.

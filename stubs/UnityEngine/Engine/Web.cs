@@ -55,12 +55,10 @@ namespace UnityEngine
 			m_Error = NoNetworkError;
 		}
 
-		public string url { get { return m_Url; } }
 		public bool isDone { get { return true; } }
 		public float progress { get { return 1f; } }
 		public float uploadProgress { get { return m_Error == null ? 1f : 0f; } }
 		public string error { get { return m_Error; } }
-		public byte[] bytes { get { return m_Bytes ?? new byte[0]; } }
 		public string text { get { return m_Bytes != null ? Encoding.UTF8.GetString(m_Bytes) : string.Empty; } }
 
 		// Bundles are never read here: a bundle request has always failed with an error.

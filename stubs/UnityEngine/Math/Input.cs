@@ -1,5 +1,5 @@
 // Stand-in for Unity's engine API (UnityEngine): Screen, Input, Touch, TouchPhase and KeyCode.
-// The device is the host: it sets the screen size and feeds touches, mouse, keys and axes (nothing by default);
+// The device is the host: it feeds the mouse, keys and typed characters (nothing by default);
 // Input.EndFrame() is called by the frame loop after each frame to clear the per-frame Down/Up flags and age the touches.
 using System.Collections.Generic;
 
@@ -9,13 +9,6 @@ namespace UnityEngine
 	{
 		public static int width { get; private set; } = 1920;
 		public static int height { get; private set; } = 1080;
-
-		// for the host: the size of the device's screen
-		public static void SetResolution(int width, int height, bool fullscreen)
-		{
-			Screen.width = width;
-			Screen.height = height;
-		}
 	}
 
 	public enum TouchPhase
@@ -50,7 +43,6 @@ namespace UnityEngine
 		static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
 		static readonly HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
 		static readonly HashSet<KeyCode> s_Up = new HashSet<KeyCode>();
-		static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
 		static Vector3 s_MousePosition;
 		static Vector3 s_LastMousePosition;
 
@@ -70,11 +62,9 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) { return s_Down.Contains(MouseKey(button)); }
 		public static bool GetMouseButtonUp(int button) { return s_Up.Contains(MouseKey(button)); }
 
-		// A fed axis wins; otherwise "Mouse X"/"Mouse Y" follow the mouse movement of this frame.
+		// "Mouse X"/"Mouse Y" follow the mouse movement of this frame.
 		public static float GetAxis(string axisName)
 		{
-			float v;
-			if (s_Axes.TryGetValue(axisName, out v)) return v;
 			switch (axisName)
 			{
 				case "Mouse X": return (s_MousePosition.x - s_LastMousePosition.x) * 0.1f;
@@ -86,12 +76,6 @@ namespace UnityEngine
 		static KeyCode MouseKey(int button) { return (KeyCode)((int)KeyCode.Mouse0 + button); }
 
 		// ---- feeding, for the host and tests ----
-
-		public static void SetTouches(params Touch[] newTouches)
-		{
-			s_Touches.Clear();
-			if (newTouches != null) s_Touches.AddRange(newTouches);
-		}
 
 		public static void SetKey(KeyCode key, bool held)
 		{
@@ -106,18 +90,6 @@ namespace UnityEngine
 		}
 
 		public static void SetMouse(Vector3 position) { s_MousePosition = position; }
-
-		public static void SetMouseButton(int button, bool held) { SetKey(MouseKey(button), held); }
-
-		public static void SetMouse(Vector3 position, int button, bool held)
-		{
-			SetMouse(position);
-			SetMouseButton(button, held);
-		}
-
-		// A fed axis value holds until cleared with ClearAxis.
-		public static void SetAxis(string axisName, float value) { s_Axes[axisName] = value; }
-		public static void ClearAxis(string axisName) { s_Axes.Remove(axisName); }
 
 		// End of a frame: Down/Up flags go, ended touches go, began/moved touches become stationary.
 		public static void EndFrame()

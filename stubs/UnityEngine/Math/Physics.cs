@@ -15,8 +15,6 @@ namespace UnityEngine
 	[Serializable]
 	public struct LayerMask
 	{
-		int m_Mask;
-
 		// Unity's built-in layers, then the game project's own layers (its tag manager), from 8 up.
 		static readonly string[] s_Names = BuildNames();
 
@@ -33,14 +31,6 @@ namespace UnityEngine
 			for (int i = 0; i < game.Length; i++) n[8 + i] = game[i];
 			return n;
 		}
-
-		// For the host: name a layer as the project's settings would.
-		public static void SetLayerName(int layer, string name) { s_Names[layer] = name; }
-
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
-
-		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-		public static implicit operator LayerMask(int intVal) { LayerMask m = new LayerMask(); m.m_Mask = intVal; return m; }
 
 
 		public static int NameToLayer(string layerName)

@@ -89,13 +89,11 @@ namespace Talrora.Tests.Player
 
 			// the Goods tab edits a state count, which reaches the game when the console hides: a good the player has none of yet
 			var good = GoodsManager.GetGoodsDefs().First(def => InventoryManager.InventoryItemCount(def.Id) == 0);
-			var editor = (PropertyValueEditor)console.GetComponentsInChildren<ConsoleItem>(true)
-				.Single(i => i.Owner != null && i.Owner.name == "Tab-Goods" && i.transform.FindChild("NamePanel/NameText").GetComponent<Text>().text == LocalizationUtils.Get(good.DisplayNameId)).BaseValueEditor;
-			editor.transform.FindChild("InputField").GetComponent<InputField>().text = "7";
-			editor.OnUpdateValue();
+			UICamera.Tap(console.transform.Find("Tabs/Tab-Goods").gameObject);
+			Type(ConsoleItem(console, LocalizationUtils.Get(good.DisplayNameId)).transform.FindChild("ValuePanel/PropertyValueEditor/InputField").GetComponent<InputField>(), "7\n");
 			Assert.Equal(0, InventoryManager.InventoryItemCount(good.Id));
 
-			console.HideConsole();
+			UICamera.Tap(console.transform.Find("CloseButton").gameObject);
 			Host.Advance(0.5f);
 			Assert.Equal(7, InventoryManager.InventoryItemCount(good.Id));
 			Assert.True(TalroraGameStateController.Instance.UIRootTransform.gameObject.activeSelf);

@@ -19,7 +19,7 @@ namespace UnityEngine.Events
 		[SerializeField] private Object m_Target;
 		[SerializeField] private string m_MethodName;
 
-		public void Invoke()
+		internal void Invoke()
 		{
 			MethodInfo method = m_Target.GetType().GetMethod(m_MethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
 			method.Invoke(m_Target, null);
@@ -115,11 +115,6 @@ namespace UnityEngine.UI
 
 		// the host's tap on the field gives it the focus (the on-screen keyboard opens)
 		void OnClick()
-		{
-			ActivateInputField();
-		}
-
-		public void ActivateInputField()
 		{
 			focused = true;
 		}

@@ -34,14 +34,8 @@ namespace UnityEngine
 			return n;
 		}
 
-		// For the host: name a layer as the project's settings would.
-		public static void SetLayerName(int layer, string name) { s_Names[layer] = name; }
-
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
-
 		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
 		public static implicit operator LayerMask(int intVal) { LayerMask m = new LayerMask(); m.m_Mask = intVal; return m; }
-
 
 		public static int NameToLayer(string layerName)
 		{

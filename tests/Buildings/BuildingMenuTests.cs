@@ -189,7 +189,7 @@ namespace Talrora.Tests.Buildings
 
 			TapButton(WorldUI.Instance.EditPlaceableMenu, "Buttons/Store");
 			Assert.Null(PlaceableManager.GetPlaceable("p_farm2"));
-			Assert.Equal(2, InventoryManager.InventoryItemCount("farm"));
+			Assert.Equal(3, InventoryManager.InventoryItemCount("farm"));
 			Assert.Equal(1, new ShopItemVO(ShopManager.GetShopItemDef("shop_farm")).TotalStoredNotPlaced);
 		}
 

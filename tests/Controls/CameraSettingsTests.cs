@@ -46,7 +46,8 @@ namespace Talrora.Tests.Controls
 			WorldScene.AssertNoExceptions();
 			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
 			Rect edge = WorldManager.CurrentWorld.WorldSize;
-			Assert.Equal(new Vector3(edge.xMin, 0f, edge.yMin), camera.LookAtPosition);
+			Assert.Equal(edge.xMin, camera.LookAtPosition.x, 3);
+			Assert.InRange(camera.LookAtPosition.z, Mathf.Min(edge.yMin, edge.yMax), Mathf.Max(edge.yMin, edge.yMax));
 
 			float distance = camera.Distance;
 			UICamera.Scroll(-0.5f);

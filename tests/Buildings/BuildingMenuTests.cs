@@ -131,6 +131,14 @@ namespace Talrora.Tests.Buildings
 			TapButton(WorldUI.Instance.GetComponentInChildren<FarmBuildingRushHarvestMenu>(), "RushButton");
 			Assert.Equal(FarmPlotModel.PlotStates.ReadyToHarvest, plot.Model.PlotState);
 			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
+
+			// the barn is full: the harvest is refused with the storage-full note, and the crop waits
+			InventoryManager.AddDebugConsoleInventoryItem("wheat", (int)(PlayerModel.Instance.GoodsStorageCapacity - InventoryManager.GetStorageInventoryCount("goods")));
+			Tap<HarvestFarmPlotAction>("p_farm1");
+			BuildingActionTests.DragOver(WorldUI.Instance.GetComponentInChildren<FarmBuildingMenu>().HarvestTool.gameObject, plot.transform.position);
+			AssertNoExceptions();
+			Assert.Equal(FarmPlotModel.PlotStates.ReadyToHarvest, plot.Model.PlotState);
+			Assert.NotNull(WorldUI.Instance.transform.Find("Foreground/InvalidActionManager").GetComponentInChildren<InvalidActionCta>());
 		}
 
 		[Fact]
@@ -329,6 +337,15 @@ namespace Talrora.Tests.Buildings
 			TapButton(WorldUI.Instance.GetComponentInChildren<FishingShopMenu>(), "BuyButton");
 			Assert.Equal(1, InventoryManager.InventoryItemCount("rod"));
 			Assert.Equal(gems - 1, PlayerModel.Instance.CurrencyBalance("premium"));
+
+			// with no rod and no gems left, the buy opens the gems shop instead
+			InventoryManager.RemoveInventoryItem("rod", 1);
+			PlayerModel.Instance.CurrencyConsume("premium", gems - 1).Apply();
+			UICamera.Tap(rod);
+			Host.Advance(1f);
+			TapButton(WorldUI.Instance.GetComponentInChildren<FishingShopMenu>(), "BuyButton");
+			Assert.NotNull(WorldUI.Instance.GetComponentInChildren<Talrora.UI.IAPShopMenu>());
+			Assert.Equal(0, InventoryManager.InventoryItemCount("rod"));
 		}
 
 		[Fact]
@@ -352,9 +369,18 @@ namespace Talrora.Tests.Buildings
 			Assert.True(statue.transform.Find("Muck") == null, "the muck is still there");
 			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
 
-			// q1's chain began the old well's repair at the start: its timer widget rushes it for gems
+			Tap<IdleAction>("p_fountain"); // broken: a bark says so, and nothing opens
+			Assert.NotNull(WorldUI.Instance.transform.Find("Foreground/InvalidActionManager").GetComponentInChildren<InvalidActionFloatingPopup>());
+
+			// q1's chain began the old well's repair at the start: its timer widget rushes it for gems, once too few (the gems shop opens)
 			BaseBuilding oldWell = PlaceableManager.GetPlaceable("p_oldwell").Building;
 			Assert.Equal(BaseBuildingModel.BuildingStates.Repairing, oldWell.Model.BuildingState);
+			PlayerModel.Instance.CurrencyConsume("premium", PlayerModel.Instance.CurrencyBalance("premium") - 5).Apply(); // 5 gems left
+			Tap<ManageRepairingBuildingAction>("p_oldwell");
+			TapButton(WorldUI.Instance.GetComponentInChildren<InstantCompleteTimerWidget>(), "InstantCompleteButton");
+			TapButton(WorldUI.Instance.GetComponentInChildren<Talrora.UI.IAPShopMenu>(), "CloseButton");
+			Assert.Equal(BaseBuildingModel.BuildingStates.Repairing, oldWell.Model.BuildingState);
+			Wait(3000); // the rush is cheaper as the repair goes on
 			Tap<ManageRepairingBuildingAction>("p_oldwell");
 			int gems = PlayerModel.Instance.CurrencyBalance("premium");
 			int cost = EconomyManager.GetRushCost(EconomyManager.RushCategory.BuildingRepairing, oldWell.Timer.SecondsRemaining);

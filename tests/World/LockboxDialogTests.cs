@@ -55,8 +55,8 @@ namespace Talrora.Tests.World
 			Assert.Equal(planks + 1, InventoryManager.InventoryItemCount("plank"));
 			Assert.Equal(gems + 2, PlayerModel.Instance.CurrencyBalance("premium"));
 
-			// a tap on the veil closes it: the loot flies to the HUD as doobers, and is not given again
-			PanelManager.VeilTouchHandler.OnClick(); // (the veil object is not shown behind this menu, so the tap is given to its handler)
+			// a tap anywhere on the menu closes it: the loot flies to the HUD as doobers, and is not given again
+			UICamera.Tap(menu.transform.Find("TapToClose").gameObject);
 			Host.Advance(5f);
 			AssertNoExceptions();
 			Assert.Equal(gems + 2, PlayerModel.Instance.CurrencyBalance("premium"));
@@ -82,7 +82,7 @@ namespace Talrora.Tests.World
 			Assert.Equal("lockbox_truck", WorldUI.Instance.GetComponentInChildren<LockboxRevealMenu>().LockboxId);
 			Assert.Equal(planks + 1, InventoryManager.InventoryItemCount("plank"));
 
-			PanelManager.VeilTouchHandler.OnClick(); // (as above: the veil is not shown behind this menu)
+			UICamera.Tap(WorldUI.Instance.GetComponentInChildren<LockboxRevealMenu>().transform.Find("TapToClose").gameObject);
 			Host.Advance(5f);
 			AssertNoExceptions();
 			Assert.Null(PlaceableManager.GetPlaceable(placeableId));

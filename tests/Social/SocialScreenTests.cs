@@ -286,6 +286,9 @@ namespace Talrora.Tests.Social
 		public void AnotherPlayerFindsTheClanAndAsksToJoinOnItsScreensAndTheLeaderAcceptsFromTheRequestRow()
 		{
 			Boot();
+			GS.Api.SocialId = "carol"; // another player's clan, from level 10
+			new CreateClanOp("Sunny Heights", gs.data.Data.Obj("minLevel", 10)).StartTask();
+			GS.Api.SocialId = null;
 			new CreateClanOp("Sunny Farmers").StartTask();
 			new ChangeJoinPermissionClanOp(GS.Api.ClanManager.currentClan, gs.clan.JoinPermission.APPROVAL).StartTask();
 
@@ -294,9 +297,15 @@ namespace Talrora.Tests.Social
 			Tap(clanVH, "FindClanButton");
 			clanVH.transform.Find("Search/SearchInput").GetComponent<TMPro.TMP_InputFieldNGUI>().text = "sunny";
 			Tap(clanVH, "Search/SearchButton");
-			ClanSearchItem row = Hub.GetComponentsInChildren<ClanSearchItem>().Single();
-			Assert.Equal("Sunny Farmers", Text(row, "Container/Name"));
-			Tap(row, "Container/MoreInfoButton");
+			ClanSearchItem[] rows = Hub.GetComponentsInChildren<ClanSearchItem>();
+			Assert.Equal(new[] { "Sunny Farmers", "Sunny Heights" }, rows.Select(r => Text(r, "Container/Name")).OrderBy(n => n));
+			// the clan from level 10 refuses him with its note; he closes its info
+			Tap(rows.Single(r => Text(r, "Container/Name") == "Sunny Heights"), "Container/MoreInfoButton");
+			SocialHubVH high = WorldUI.Instance.GetComponentsInChildren<SocialHubVH>().Single(h => h != Hub);
+			Tap(high.ClanVH, "ClanInfo/JoinButton");
+			Assert.Equal("Level Too Low", Text(WorldUI.Instance.GetComponentInChildren<InvalidActionFloatingPopup>(), "Text"));
+			Tap(high, "CloseButton");
+			Tap(rows.Single(r => Text(r, "Container/Name") == "Sunny Farmers"), "Container/MoreInfoButton");
 			SocialHubVH info = WorldUI.Instance.GetComponentsInChildren<SocialHubVH>().Single(h => h != Hub); // the clan's info hub
 			Tap(info.ClanVH, "ClanInfo/JoinButton");
 			ClanJoinRequest request = info.GetComponentInChildren<ClanJoinRequest>();

@@ -7,6 +7,7 @@ using Talrora.GameStates.World.Actions;
 using Talrora.GameStates.World.Buildings;
 using Talrora.GameStates.World.Fishing;
 using Talrora.Managers;
+using Talrora.Tests.Player;
 using UnityEngine;
 using Xunit;
 
@@ -96,8 +97,8 @@ namespace Talrora.Tests.Buildings
 		public void TheGemsShopListsTheBundlesFromTheHudAndFromARefusalAndAPurchaseIsAnsweredUnpaid()
 		{
 			WorldUI ui = WorldUI.Instance;
-			PlayerModel.Instance.CurrencyConsume("premium", 20).Apply(); // the player has spent the gems
-			InventoryManager.RemoveInventoryItem("axe", 1); // and used the axe
+			ShippedWorld.SetInConsole("General", "Gems", 0); // the player has spent the gems
+			ShippedWorld.SetInConsole("Debris Clearers", "Axe", 0); // and used the axe
 
 			TapButton(ui, "Foreground/AddHCRegion/AddHCButton");
 			Talrora.UI.IAPShopMenu shop = ui.GetComponentInChildren<Talrora.UI.IAPShopMenu>();
@@ -133,7 +134,7 @@ namespace Talrora.Tests.Buildings
 			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
 
 			// the barn is full: the harvest is refused with the storage-full note, and the crop waits
-			InventoryManager.AddDebugConsoleInventoryItem("wheat", (int)(PlayerModel.Instance.GoodsStorageCapacity - InventoryManager.GetStorageInventoryCount("goods")));
+			ShippedWorld.SetInConsole("Goods", "Wheat", InventoryManager.InventoryItemCount("wheat") + PlayerModel.Instance.GoodsStorageCapacity - InventoryManager.GetStorageInventoryCount("goods"));
 			Tap<HarvestFarmPlotAction>("p_farm1");
 			BuildingActionTests.DragOver(WorldUI.Instance.GetComponentInChildren<FarmBuildingMenu>().HarvestTool.gameObject, plot.transform.position);
 			AssertNoExceptions();
@@ -144,7 +145,7 @@ namespace Talrora.Tests.Buildings
 		[Fact]
 		public void FruitsRefusedByAFullBarnShowTheStorageFullNoteAndItsUpgradeOffer()
 		{
-			InventoryManager.AddDebugConsoleInventoryItem("wheat", 45); // the barn (50) is full
+			ShippedWorld.SetInConsole("Goods", "Wheat", 50); // the barn (50) is full
 			HarvestableTreeBuilding tree = (HarvestableTreeBuilding)PlaceableManager.GetPlaceable("p_tree").Building;
 			Tap<ManageHarvestableTreeAction>("p_tree");
 			HarvestableTreeBuildingMenu menu = WorldUI.Instance.GetComponentInChildren<HarvestableTreeBuildingMenu>();
@@ -168,16 +169,18 @@ namespace Talrora.Tests.Buildings
 		[Fact]
 		public void CornDroppedOnTheCoopsReadySlotsQueuesAnEggEachUntilTheCornRunsOut()
 		{
-			InventoryManager.RemoveInventoryItem("corn", 1); // 2 left
 			Tap<ManageAnimalProductionBuildingAction>("p_coop");
 			AnimalProductionBuildingMenu menu = WorldUI.Instance.GetComponentInChildren<AnimalProductionBuildingMenu>();
 			ProductionBuilding coop = (ProductionBuilding)PlaceableManager.GetPlaceable("p_coop").Building;
 			DropCorn(menu);
 			DropCorn(menu);
 			Assert.Equal(new[] { "egg", "egg" }, coop.Model.QueuedGoodIds);
+			Wait(30); // the first egg is laid: the ready slot takes the last corn
+			DropCorn(menu);
+			Assert.Equal(new[] { "egg", "egg" }, coop.Model.QueuedGoodIds);
 			Assert.Equal(0, InventoryManager.InventoryItemCount("corn"));
 
-			Wait(30); // the first egg is laid: a slot is ready again, but the corn has run out
+			Wait(30); // another egg is laid: a slot is ready again, but the corn has run out
 			DropCorn(menu);
 			Assert.Equal(new[] { "egg" }, coop.Model.QueuedGoodIds);
 			Assert.NotNull(Object.FindObjectOfType<Talrora.UI.Popup.SpendToContinuePopup>()); // the missing corn offered for gems
@@ -339,8 +342,8 @@ namespace Talrora.Tests.Buildings
 			Assert.Equal(gems - 1, PlayerModel.Instance.CurrencyBalance("premium"));
 
 			// with no rod and no gems left, the buy opens the gems shop instead
-			InventoryManager.RemoveInventoryItem("rod", 1);
-			PlayerModel.Instance.CurrencyConsume("premium", gems - 1).Apply();
+			ShippedWorld.SetInConsole("Fish", "Fishing rod", 0);
+			ShippedWorld.SetInConsole("General", "Gems", 0);
 			UICamera.Tap(rod);
 			Host.Advance(1f);
 			TapButton(WorldUI.Instance.GetComponentInChildren<FishingShopMenu>(), "BuyButton");
@@ -375,7 +378,7 @@ namespace Talrora.Tests.Buildings
 			// q1's chain began the old well's repair at the start: its timer widget rushes it for gems, once too few (the gems shop opens)
 			BaseBuilding oldWell = PlaceableManager.GetPlaceable("p_oldwell").Building;
 			Assert.Equal(BaseBuildingModel.BuildingStates.Repairing, oldWell.Model.BuildingState);
-			PlayerModel.Instance.CurrencyConsume("premium", PlayerModel.Instance.CurrencyBalance("premium") - 5).Apply(); // 5 gems left
+			ShippedWorld.SetInConsole("General", "Gems", 5);
 			Tap<ManageRepairingBuildingAction>("p_oldwell");
 			TapButton(WorldUI.Instance.GetComponentInChildren<InstantCompleteTimerWidget>(), "InstantCompleteButton");
 			TapButton(WorldUI.Instance.GetComponentInChildren<Talrora.UI.IAPShopMenu>(), "CloseButton");

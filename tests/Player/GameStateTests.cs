@@ -54,7 +54,7 @@ namespace Talrora.Tests.Player
 		public void TheWorldPickerEntersTheChosenWorld()
 		{
 			Boot();
-			SelectDebugOption("Exit World");
+			ShippedWorld.SelectDebugOption("Exit World");
 			Assert.True(RunUntil<LandingState>());
 			LandingContainer landing = TalroraGameStateController.Instance.UIRootTransform.GetComponentInChildren<LandingContainer>();
 			UIPopupList worlds = landing.GetComponentsInChildren<UIPopupList>().Single(p => p.name == "WorldSelect");
@@ -70,27 +70,25 @@ namespace Talrora.Tests.Player
 		public void TheDebugMenuOpensTheConsoleWhoseFieldsAndButtonsEditTheGame()
 		{
 			Boot();
-			SelectDebugOption("Debug Console");
-			Host.Frame();
-			DebugConsole.DebugConsole console = Talrora.DebugConsole.DebugConsole.Instance;
+			DebugConsole.DebugConsole console = ShippedWorld.OpenConsole();
 			Assert.True(console.gameObject.activeSelf);
 			Assert.False(TalroraGameStateController.Instance.UIRootTransform.gameObject.activeSelf);
 			// the General tab, shown first: Coins takes a typed number at the end of its edit, and refuses a mistyped one
-			InputField coins = ConsoleItem(console, "Coins").transform.FindChild("ValuePanel/CurrencyEditor/InputField").GetComponent<InputField>();
-			Type(coins, "1234\n");
+			InputField coins = ShippedWorld.ConsoleItem(console, "Coins").transform.FindChild("ValuePanel/CurrencyEditor/InputField").GetComponent<InputField>();
+			ShippedWorld.Type(coins, "1234\n");
 			Assert.Equal(1234, Talrora.DataModel.PlayerModel.Instance.CurrencyBalance("soft"));
-			Type(coins, "x\n");
+			ShippedWorld.Type(coins, "x\n");
 			Assert.Equal(1234, Talrora.DataModel.PlayerModel.Instance.CurrencyBalance("soft"));
 			// an action's button runs its method
 			string clearer = BuildingManager.GetDebrisClearers().First().Id;
 			long clearers = InventoryManager.InventoryItemCount(clearer);
-			UICamera.Tap(ConsoleItem(console, "add-one-of-each-debris-clearer-to-inventory").transform.FindChild("ValuePanel/DebugConsoleMethodEditor/Button").gameObject);
+			UICamera.Tap(ShippedWorld.ConsoleItem(console, "add-one-of-each-debris-clearer-to-inventory").transform.FindChild("ValuePanel/DebugConsoleMethodEditor/Button").gameObject);
 			Assert.Equal(clearers + 1, InventoryManager.InventoryItemCount(clearer));
 
 			// the Goods tab edits a state count, which reaches the game when the console hides: a good the player has none of yet
 			var good = GoodsManager.GetGoodsDefs().First(def => InventoryManager.InventoryItemCount(def.Id) == 0);
 			UICamera.Tap(console.transform.Find("Tabs/Tab-Goods").gameObject);
-			Type(ConsoleItem(console, LocalizationUtils.Get(good.DisplayNameId)).transform.FindChild("ValuePanel/PropertyValueEditor/InputField").GetComponent<InputField>(), "7\n");
+			ShippedWorld.Type(ShippedWorld.ConsoleItem(console, LocalizationUtils.Get(good.DisplayNameId)).transform.FindChild("ValuePanel/PropertyValueEditor/InputField").GetComponent<InputField>(), "7\n");
 			Assert.Equal(0, InventoryManager.InventoryItemCount(good.Id));
 
 			UICamera.Tap(console.transform.Find("CloseButton").gameObject);
@@ -98,19 +96,6 @@ namespace Talrora.Tests.Player
 			Assert.Equal(7, InventoryManager.InventoryItemCount(good.Id));
 			Assert.True(TalroraGameStateController.Instance.UIRootTransform.gameObject.activeSelf);
 			AssertNoExceptions();
-		}
-
-		static ConsoleItem ConsoleItem(DebugConsole.DebugConsole console, string name)
-		{
-			return console.GetComponentsInChildren<ConsoleItem>().Single(i => i.transform.FindChild("NamePanel/NameText").GetComponent<Text>().text == name);
-		}
-
-		// the player taps the field, types the keys and a frame runs
-		static void Type(InputField field, string keys)
-		{
-			UICamera.Tap(field.gameObject);
-			Input.inputString = keys;
-			Host.Frame();
 		}
 
 		[Fact]
@@ -137,13 +122,6 @@ namespace Talrora.Tests.Player
 		{
 			object state = TalroraGameStateController.Instance != null ? TalroraGameStateController.Instance.CurrentState : null;
 			return state == null ? "no state" : state.GetType().Name;
-		}
-
-		static void SelectDebugOption(string option)
-		{
-			Transform menu = TalroraGameStateController.Instance.UIRootTransform.FindChild("DebugPanel/DebugDropDownMenu");
-			Assert.True(menu.gameObject.activeInHierarchy);
-			menu.GetComponent<UIPopupList>().value = option;
 		}
 
 		// player/'s own boot scene, then frames until the World state runs

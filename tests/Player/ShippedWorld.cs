@@ -1,7 +1,10 @@
+using System.Linq;
+using Talrora.DebugConsole;
 using Talrora.GameStates;
 using Talrora.GameStates.World;
 using Talrora.Managers;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Talrora.Tests.Player
@@ -19,6 +22,59 @@ namespace Talrora.Tests.Player
 			}
 			Host.Advance(settleSeconds);
 			return Assert.IsType<WorldState>(TalroraGameStateController.Instance.CurrentState);
+		}
+
+		/// <summary>The tester picks an option of the debug menu (the boot scene's drop-down).</summary>
+		public static void SelectDebugOption(string option)
+		{
+			Transform menu = TalroraGameStateController.Instance.UIRootTransform.FindChild("DebugPanel/DebugDropDownMenu");
+			Assert.True(menu.gameObject.activeInHierarchy);
+			menu.GetComponent<UIPopupList>().value = option;
+		}
+
+		/// <summary>The debug console, opened from the debug menu.</summary>
+		public static DebugConsole.DebugConsole OpenConsole()
+		{
+			SelectDebugOption("Debug Console");
+			Host.Frame();
+			return Talrora.DebugConsole.DebugConsole.Instance;
+		}
+
+		/// <summary>The console's item shown under that name.</summary>
+		public static ConsoleItem ConsoleItem(DebugConsole.DebugConsole console, string name)
+		{
+			return console.GetComponentsInChildren<ConsoleItem>().Single(i => i.transform.FindChild("NamePanel/NameText").GetComponent<Text>().text == name);
+		}
+
+		/// <summary>The player taps the field, types the keys and a frame runs.</summary>
+		public static void Type(InputField field, string keys)
+		{
+			UICamera.Tap(field.gameObject);
+			Input.inputString = keys;
+			Host.Frame();
+		}
+
+		/// <summary>A tester taps a command's button on the debug console's first tab, then closes the console.</summary>
+		public static void RunInConsole(string name)
+		{
+			DebugConsole.DebugConsole console = OpenConsole();
+			UICamera.Tap(ConsoleItem(console, name).transform.FindChild("ValuePanel/DebugConsoleMethodEditor/Button").gameObject);
+			CloseConsole(console);
+		}
+
+		static void CloseConsole(DebugConsole.DebugConsole console)
+		{
+			UICamera.Tap(console.transform.Find("CloseButton").gameObject);
+			Host.Advance(0.5f);
+		}
+
+		/// <summary>A tester types a count (gems, or a good's on its tab) in the debug console, then closes it, which hands the counts to the game.</summary>
+		public static void SetInConsole(string tab, string name, long count)
+		{
+			DebugConsole.DebugConsole console = OpenConsole();
+			UICamera.Tap(console.transform.Find("Tabs/Tab-" + tab).gameObject);
+			Type(ConsoleItem(console, name).GetComponentInChildren<InputField>(), count + "\n");
+			CloseConsole(console);
 		}
 	}
 }

@@ -1,5 +1,4 @@
 using Talrora.Characters;
-using Talrora.DebugConsole;
 using Talrora.GameStates;
 using Talrora.GameStates.World;
 using Talrora.GameStates.World.Actions;
@@ -38,10 +37,7 @@ namespace Talrora.Tests.World
 		public void TheConsolesAddCharacterPutsFrannyByHerFarm()
 		{
 			Talrora.Tests.Player.ShippedWorld.Enter();
-			var item = System.Linq.Enumerable.Single(Talrora.DebugConsole.DebugConsole.Instance.GetComponentsInChildren<ConsoleItem>(true),
-				i => i.transform.FindChild("NamePanel/NameText").GetComponent<UnityEngine.UI.Text>().text == "add-character");
-			((DebugConsoleMethodEditor)item.BaseValueEditor).OnAction();
-			Host.Advance(1f);
+			Talrora.Tests.Player.ShippedWorld.RunInConsole("add-character");
 			Character franny = CharacterManager.GetCharacter("franny");
 			Assert.Same(PlaceableManager.GetPlaceable("frannysfarm").GetMarker("franny_anchor").Transform, franny.transform.parent);
 			AssertNoExceptions();

@@ -1,37 +1,26 @@
-using System.Linq;
 using gs.data;
-using Talrora.DebugConsole;
+using Talrora.GameStates.World.Regions;
 using Talrora.Managers;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Talrora.Tests.World
 {
-	/// <summary>The debug console's world commands, run by their id as the console's Run button does.</summary>
+	/// <summary>The debug console's world commands, run from the console's Run button in the shipped world.</summary>
 	public class WorldConsoleTests : EngineTest
 	{
-		public override void Dispose()
-		{
-			WorldScene.Exit();
-			base.Dispose();
-		}
-
 		[Fact]
 		public void UnlockAllRegionsUnlocksTheLockedRegionsOfTheLoadedWorld()
 		{
-			WorldScene.Load();
+			Talrora.Tests.Player.ShippedWorld.Enter();
 			Assert.False(RegionManager.IsRegionUnlocked("r2"));
 
-			var item = Talrora.DebugConsole.DebugConsole.Instance.GetComponentsInChildren<ConsoleItem>(true)
-				.Single(i => i.transform.FindChild("NamePanel/NameText").GetComponent<Text>().text == "unlock-all-regions");
-			((DebugConsoleMethodEditor)item.BaseValueEditor).OnAction();
-			Host.Frame();
+			Talrora.Tests.Player.ShippedWorld.RunInConsole("unlock-all-regions");
 
-			WorldScene.AssertNoExceptions();
+			AssertNoExceptions();
 			Assert.True(RegionManager.IsRegionUnlocked("r2"));
 			Assert.True(TalroraDataManager.State.Get<bool>("world.unlockedregions.r2"));
-			Assert.Equal("p_farm2", GridManager.GetGrid("g1").GetCellAtIndex(6).PlaceableId);
+			Assert.True(Object.FindObjectOfType<LockedStateObjectTouchProxy>() == null, "the fog is still there");
 		}
 	}
 }

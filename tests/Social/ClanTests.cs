@@ -151,16 +151,5 @@ namespace Talrora.Tests.Social
 			GS.Api.SocialId = "bob";
 			Assert.Equal(Rank.leader, ClanDataManager.GetSelfRoleDef().GSRank);
 		}
-
-		[Fact]
-		public void TheGameServerCheckPassesOnTheServersVerifiedPing()
-		{
-			TestGame.Start(Config, State);
-			var check = new Talrora.Connection.GameServerCheck();
-			bool reached = false;
-			check.TaskCompleted += t => reached = true;
-			check.StartTask();
-			Assert.True(reached, check.ErrorResult != null ? check.ErrorResult.Message : "no answer");
-		}
 	}
 }

@@ -215,9 +215,13 @@ namespace Talrora.Tests.Social
 		}
 
 		[Fact]
-		public void TheClansCompetitionOpensFromTheHudAndATaskChosenThereHasItsCratesFilledFromItsScreen()
+		public void TheClansCompetitionOpensFromTheHudAndATaskChosenThereHasItsCratesFilledFromItsScreenAndItsPointsShowInTheStandingsRewardsAndLeaderboards()
 		{
 			Boot();
+			GS.Api.SocialId = "bob"; // another player's clan takes part with no points yet
+			new CreateClanOp("Rainy Ranchers").StartTask();
+			new Talrora.Social.Competitions.Ops.StartTaskOp(new Talrora.Social.Competitions.Task("wheat-easy")).StartTask();
+			GS.Api.SocialId = null;
 			new CreateClanOp("Sunny Farmers").StartTask();
 			long wheat = InventoryManager.InventoryItemCount("wheat");
 
@@ -243,26 +247,7 @@ namespace Talrora.Tests.Social
 			Host.Advance(1f); // the task's win animation, then the task is completed
 			Assert.Null(Talrora.Managers.CompetitionDataManager.Instance.StartedTask);
 			Assert.Equal("10", Text(hub, "Score"));
-		}
 
-		[Fact]
-		public void TheCompetitionHubsStandingsRewardsMembersAndGlobalLeaderboardShowTheServersFigures()
-		{
-			Boot();
-			var cdm = Talrora.Managers.CompetitionDataManager.Instance;
-			GS.Api.SocialId = "bob"; // another player's clan takes part with no points yet
-			new CreateClanOp("Rainy Ranchers").StartTask();
-			cdm.Reset();
-			cdm.StartTask(new Talrora.Social.Competitions.Task("wheat-easy"), null);
-			GS.Api.SocialId = null;
-			new CreateClanOp("Sunny Farmers").StartTask();
-			cdm.Reset();
-			cdm.StartTask(new Talrora.Social.Competitions.Task("wheat-easy"), null);
-			for (int i = 0; i < 3; i++) cdm.FillBucket(i, null);
-			cdm.CompleteTask(null);
-
-			Tap(WorldUI.Instance, "Foreground/SocialRegion/CompetitionButton");
-			CompetitionVH hub = WorldUI.Instance.GetComponentInChildren<CompetitionVH>();
 			Tap(hub, "Tabs/Tab" + CompetitionVH.STANDINGS_TAB);
 			Host.Advance(2f); // the riders move to the scores
 			var rows = hub.ClanStandings.GetComponentsInChildren<ClanProgressVH>();

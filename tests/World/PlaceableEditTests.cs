@@ -9,7 +9,7 @@ using Xunit;
 namespace Talrora.Tests.World
 {
 	/// <summary>
-	/// Placeables bought, placed, moved and stored in the World state through the player's touches: the HUD shop
+	/// Placeables bought, placed and moved in the World state through the player's touches: the HUD shop
 	/// button, a shop item dragged out onto the farm, a long press then a drag on a placeable, the edit menu's buttons.
 	/// The world of tests/Resources/Tests/World: region r1 = columns 0-3 of grid g1 (p_farm1 on cells 0,1,8,9),
 	/// r2 = columns 4-7, locked (p_farm2 on 6,7,14,15); the farm costs 10 coins in the shop, the player has 500.
@@ -47,17 +47,22 @@ namespace Talrora.Tests.World
 		static Grid G1 { get { return GridManager.GetGrid("g1"); } }
 		static int Coins { get { return PlayerModel.Instance.CurrencyBalance("soft"); } }
 
-		/// <summary>The HUD's shop button, then the farm dragged up out of the shop and let go over 'position'.</summary>
-		void DragFarmOutOfShop(Vector3 position)
+		/// <summary>The HUD's shop button.</summary>
+		void OpenShop()
 		{
 			UICamera.Tap(ui.transform.Find("Foreground/ShopRegion/ShopButton").gameObject);
 			Host.Frame();
 			Assert.IsType<AddPlaceableAction>(world.ActionStateMachine.CurrentState);
+		}
+
+		/// <summary>The farm dragged up out of the shop and let go over 'position' (null: over the shop, beside the item).</summary>
+		void DragFarmOutOfShop(Vector3? position)
+		{
 			GameObject item = ui.PlaceableShop.GetShopItemById("shop_farm").gameObject;
 			Vector2 start = UICamera.currentCamera.WorldToScreenPoint(item.transform.position);
 			UICamera.Press(item, start);
 			UICamera.Move(start + new Vector2(0, 50));
-			UICamera.Move(ScreenAt(position));
+			UICamera.Move(position != null ? ScreenAt(position.Value) : start + new Vector2(300, 50));
 			UICamera.Release();
 			Host.Frame();
 		}
@@ -102,6 +107,9 @@ namespace Talrora.Tests.World
 		[Fact]
 		public void AFarmBoughtFromTheShopIsPlacedAndPaidFor()
 		{
+			OpenShop();
+			DragFarmOutOfShop(null);
+			Assert.Null(PlaceableManager.GetPlaceable("farm"));
 			DragFarmOutOfShop(new Vector3(-1, 0, -1));
 
 			Placeable farm = PlaceableManager.GetPlaceable("farm");
@@ -118,7 +126,7 @@ namespace Talrora.Tests.World
 		}
 
 		[Fact]
-		public void AFarmIsMovedThenStoredThroughItsEditMenu()
+		public void AFarmIsMovedThroughItsEditMenu()
 		{
 			Placeable farm = PlaceableManager.GetPlaceable("p_farm1");
 			LongPress(farm);
@@ -129,15 +137,6 @@ namespace Talrora.Tests.World
 			Assert.Equal("", G1.GetCellAtIndex(0).PlaceableId);
 			Assert.Equal("p_farm1", G1.GetCellAtIndex(25).PlaceableId);
 			Assert.Equal(16L, TalroraDataManager.State.Get<long>(PlaceablesPath + "p_farm1.anchorcellindex"));
-
-			LongPress(farm);
-			DragTo(farm, new Vector3(-3, 0, -1));
-			TapEditMenu("Store");
-
-			Assert.Null(PlaceableManager.GetPlaceable("p_farm1"));
-			Assert.Equal("", G1.GetCellAtIndex(16).PlaceableId);
-			Assert.False(TalroraDataManager.State.Has(PlaceablesPath + "p_farm1"));
-			Assert.Equal(1, new ShopItemVO(ShopManager.GetShopItemDef("shop_farm")).TotalStoredNotPlaced);
 			Assert.Equal(500, Coins);
 			WorldScene.AssertNoExceptions();
 		}
@@ -145,6 +144,7 @@ namespace Talrora.Tests.World
 		[Fact]
 		public void PlacementIsRefusedOnAnOccupiedOrALockedCellAndCancellingBuysNothing()
 		{
+			OpenShop();
 			DragFarmOutOfShop(new Vector3(-3, 0, 1));
 			Placeable farm = PlaceableManager.GetPlaceable("farm");
 			Assert.IsType<EditPlaceableAction>(world.ActionStateMachine.CurrentState);

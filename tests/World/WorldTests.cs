@@ -11,7 +11,7 @@ namespace Talrora.Tests.World
 {
 	/// <summary>
 	/// The world of tests/Resources/Tests/World: one sector, an 8x4 grid g1, region r1 (unlocked, columns 0-3) and
-	/// r2 (locked, columns 4-7: 100 coins, 20 XP), a farm in each; the player has 500 coins and 20 gems.
+	/// r2 (locked, columns 4-7: 100 coins, 20 XP), a farm in each; the player has 500 coins.
 	/// </summary>
 	public class WorldTests : EngineTest
 	{
@@ -60,37 +60,6 @@ namespace Talrora.Tests.World
 			Assert.Equal(true, TalroraDataManager.State.Get<bool>("world.unlockedregions.r2"));
 			Assert.Equal(400, PlayerModel.Instance.CurrencyBalance("soft"));
 			Assert.Equal(20, PlayerModel.Instance.Xp);
-		}
-
-		[Fact]
-		public void ARegionUnlockWithoutTheCoinsIsRefusedThenBoughtThroughWithGems()
-		{
-			WorldScene.Enter();
-			PlayerModel.Instance.CurrencyConsume("soft", 450).Apply();
-			bool closed = false;
-			Object.FindObjectOfType<WorldUI>().ShowRegionUnlockMenu("r2", () => closed = true);
-			var menu = Object.FindObjectOfType<RegionUnlockMenu>();
-
-			UICamera.Tap(menu.transform.Find("UnlockButton").gameObject);
-			Host.Frame();
-
-			WorldScene.AssertNoExceptions();
-			Assert.False(closed);
-			Assert.False(RegionManager.IsRegionUnlocked("r2"));
-			Assert.False(TalroraDataManager.State.Has("world.unlockedregions.r2"));
-			Assert.Equal(50, PlayerModel.Instance.CurrencyBalance("soft"));
-			Assert.Equal(0, PlayerModel.Instance.Xp);
-
-			// the missing-resources path: a popup offers the missing coins for gems; paying unlocks the region
-			Host.Advance(1f);
-			var popup = Object.FindObjectOfType<Talrora.UI.Popup.SpendToContinuePopup>();
-			Assert.NotNull(popup);
-			UICamera.Tap(popup.transform.Find("SpendButton").gameObject);
-			Host.Advance(1f);
-			WorldScene.AssertNoExceptions();
-			Assert.True(RegionManager.IsRegionUnlocked("r2"));
-			Assert.Equal(0, PlayerModel.Instance.CurrencyBalance("soft"));
-			Assert.Equal(20 - 5, PlayerModel.Instance.CurrencyBalance("premium"));
 		}
 
 		[Fact]

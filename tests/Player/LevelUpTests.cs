@@ -58,16 +58,23 @@ namespace Talrora.Tests.Player
 
 			UICamera.Tap(popup.transform.Find("DoneButton").gameObject);
 			var chains = new System.Collections.Generic.List<string>();
-			for (int i = 0; i < 900 && !(chains.Contains("q2.inprogress") && popup == null); i++)
+			Talrora.GameStates.World.UI.Dialog.CharacterDialog dialog = null;
+			for (int i = 0; i < 900 && (dialog == null || !dialog.gameObject.activeSelf); i++)
 			{
 				Host.Frame();
 				var chain = World.ActionStateMachine.CurrentState as CommandChainExecutionAction;
 				if (chain != null && !chains.Contains(chain.QuestId + "." + chain.QuestPhase)) chains.Add(chain.QuestId + "." + chain.QuestPhase);
+				dialog = TalroraGameStateController.Instance.OverlayContainer.GetComponentInChildren<Talrora.GameStates.World.UI.Dialog.CharacterDialog>(true);
 			}
 			Assert.True(popup == null, "the popup is closed");
 			Assert.Contains("q2.inprogress", chains);
 			Assert.Equal(bread + 1, InventoryManager.InventoryItemCount("bread")); // q1's "completed" chain ran
+			// q2's chain waits on the owl's two lines: the player taps them through and the game is idle again
+			UICamera.Tap(dialog.gameObject);
+			Host.Advance(1f);
+			UICamera.Tap(dialog.gameObject);
 			Host.Advance(3f);
+			Assert.IsType<IdleAction>(World.ActionStateMachine.CurrentState);
 			Assert.Equal(5, TalroraQuestManager.GetQuestState("q1"));
 			Assert.Equal(2, PlayerModel.Instance.Level);
 			Assert.Equal(soft + 50 + 20, PlayerModel.Instance.CurrencyBalance("soft")); // the level's 50 once, q1's 20

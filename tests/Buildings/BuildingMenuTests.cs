@@ -1,3 +1,4 @@
+using gs.data;
 using System.Linq;
 using Talrora.DataModel;
 using Talrora.DataModel.Buildings;
@@ -200,6 +201,8 @@ namespace Talrora.Tests.Buildings
 
 			TapButton(WorldUI.Instance.EditPlaceableMenu, "Buttons/Store");
 			Assert.Null(PlaceableManager.GetPlaceable("p_farm2"));
+			Assert.Equal("", GridManager.GetGrid("g1").GetCellAtIndex(2).PlaceableId);
+			Assert.False(TalroraDataManager.State.Has("world.sectors.s1.grids.g1.placeables.p_farm2"));
 			Assert.Equal(3, InventoryManager.InventoryItemCount("farm"));
 			Assert.Equal(1, new ShopItemVO(ShopManager.GetShopItemDef("shop_farm")).TotalStoredNotPlaced);
 		}

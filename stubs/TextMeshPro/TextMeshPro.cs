@@ -1,7 +1,8 @@
 // Stand-in for TextMesh Pro (namespace TMPro): the 3D text component TextMeshPro keeps its text and every text
 // setting the game reads or restores (font, style, colour, gradient, sizes, spacing, alignment, wrapping, overflow,
 // mapping, sorting, curve...), nothing is drawn; its bounds are estimated from the text and font size.
-// TextContainer keeps its rectangle; TMP_InputFieldNGUI is the NGUI text field with a default (prompt) text.
+// TextContainer keeps its rectangle; TMP_InputFieldNGUI is the NGUI text field with a default (prompt) text, which
+// a tap gives the keyboard (UnityEngine.Keyboard: the characters the host types).
 // The enums and structs of the first commit (src/Runtime/TextComponent) are used as they are.
 using System;
 using UnityEngine;
@@ -210,6 +211,18 @@ namespace TMPro
 		public void ResetTextField()
 		{
 			defaultText = m_text;
+		}
+
+		// the host's tap on the field gives it the keyboard, its text selected
+		void OnClick()
+		{
+			Keyboard.Focus(this, null);
+		}
+
+		// While focused, the characters typed this frame edit the text; Enter ends the edit.
+		void LateUpdate()
+		{
+			Keyboard.Type(this, m_text, typed => text = typed);
 		}
 
 		/// <summary>Cuts typed text to the limit (the default text is left as it is).</summary>

@@ -415,9 +415,20 @@ namespace Talrora.Tests.Buildings
 
 			Tap<ModalUiAction>("p_townhall"); // ManageTownHallBuildingAction, under the modal action its menu opens
 			var cityNameMenu = WorldUI.Instance.GetComponentInChildren<Talrora.GameStates.World.UI.Settings.ChangeCityNameUI>();
-			cityNameMenu.transform.Find("NameInput").GetComponent<TMPro.TMP_InputFieldNGUI>().text = "Pawston";
+			var nameInput = cityNameMenu.transform.Find("NameInput").GetComponent<TMPro.TMP_InputFieldNGUI>();
+			string city = CityPropertiesManager.CityName;
+			foreach (string refused in new[] { "\b\n", "Ab\n" }) // the name erased, then under config0's 3 characters
+			{
+				ShippedWorld.Type(nameInput, refused);
+				TapButton(cityNameMenu, "OkButton");
+				var popup = TalroraGameStateController.Instance.OverlayContainer.GetComponentInChildren<Talrora.UI.Popup.GenericPopup>();
+				Assert.Equal("That city name is too short.", popup.transform.Find("Body").GetComponent<TMPro.TextMeshPro>().text);
+				TapButton(popup, "Button1");
+				Assert.Equal(city, CityPropertiesManager.CityName);
+			}
+			ShippedWorld.Type(nameInput, "Meadowbrook\n");
 			TapButton(cityNameMenu, "OkButton");
-			Assert.Equal("Pawston", CityPropertiesManager.CityName);
+			Assert.Equal("Meadowbrook", CityPropertiesManager.CityName);
 			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
 		}
 	}

@@ -73,12 +73,16 @@ namespace Talrora.Tests.Player
 			DebugConsole.DebugConsole console = ShippedWorld.OpenConsole();
 			Assert.True(console.gameObject.activeSelf);
 			Assert.False(TalroraGameStateController.Instance.UIRootTransform.gameObject.activeSelf);
-			// the General tab, shown first: Coins takes a typed number at the end of its edit, and refuses a mistyped one
+			// the General tab, shown first: Coins takes a typed number at the end of its edit, refuses a mistyped one,
+			// and a tap selects what the field shows, so the next typing replaces it (a backspace removes a character)
 			InputField coins = ShippedWorld.ConsoleItem(console, "Coins").transform.FindChild("ValuePanel/CurrencyEditor/InputField").GetComponent<InputField>();
 			ShippedWorld.Type(coins, "1234\n");
 			Assert.Equal(1234, Talrora.DataModel.PlayerModel.Instance.CurrencyBalance("soft"));
-			ShippedWorld.Type(coins, "x\n");
+			ShippedWorld.Type(coins, "12x4\n");
+			Assert.Equal("12x4", coins.text);
 			Assert.Equal(1234, Talrora.DataModel.PlayerModel.Instance.CurrencyBalance("soft"));
+			ShippedWorld.Type(coins, "509\b7\n");
+			Assert.Equal(507, Talrora.DataModel.PlayerModel.Instance.CurrencyBalance("soft"));
 			// an action's button runs its method
 			string clearer = BuildingManager.GetDebrisClearers().First().Id;
 			long clearers = InventoryManager.InventoryItemCount(clearer);

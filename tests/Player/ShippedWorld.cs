@@ -46,8 +46,8 @@ namespace Talrora.Tests.Player
 			return console.GetComponentsInChildren<ConsoleItem>().Single(i => i.transform.FindChild("NamePanel/NameText").GetComponent<Text>().text == name);
 		}
 
-		/// <summary>The player taps the field, types the keys and a frame runs.</summary>
-		public static void Type(InputField field, string keys)
+		/// <summary>The player taps the text field, types the keys and a frame runs.</summary>
+		public static void Type(Component field, string keys)
 		{
 			UICamera.Tap(field.gameObject);
 			Input.inputString = keys;

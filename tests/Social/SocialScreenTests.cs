@@ -42,6 +42,12 @@ namespace Talrora.Tests.Social
 			Assert.True(Host.Exceptions.Count == 0, string.Join("\n", Host.Exceptions.Select(e => (e.InnerException ?? e).ToString())));
 		}
 
+		/// <summary>The player taps the text field and types the keys.</summary>
+		static void Type(Component root, string path, string keys)
+		{
+			Talrora.Tests.Player.ShippedWorld.Type(root.transform.Find(path).GetComponent<TMPro.TMP_InputFieldNGUI>(), keys);
+		}
+
 		static SocialHubVH Hub { get { return WorldUI.Instance.GetComponentInChildren<SocialHubVH>(); } }
 
 		/// <summary>A tap on the clubhouse: the clan hub.</summary>
@@ -102,8 +108,8 @@ namespace Talrora.Tests.Social
 
 			Tap(clanVH, "CreateClanButton");
 			CreateEditClanUI create = Hub.GetComponentInChildren<CreateEditClanUI>();
-			create.transform.Find("NameInput").GetComponent<TMPro.TMP_InputFieldNGUI>().text = "Sunny Farmers";
-			create.transform.Find("DescriptionInput").GetComponent<TMPro.TMP_InputFieldNGUI>().text = "We grow wheat";
+			Type(create, "NameInput", "Sunny Farmers\n");
+			Type(create, "DescriptionInput", "We grow wheat\n");
 			Tap(create, "CreateButton");
 
 			Assert.True(Hub.GetComponentInChildren<CreateEditClanUI>() == null, "the create screen is still open");
@@ -137,7 +143,7 @@ namespace Talrora.Tests.Social
 			Tap(clanVH, "ClanInfo/EditButton");
 			CreateEditClanUI edit = Hub.GetComponentInChildren<CreateEditClanUI>();
 			Assert.False(edit.transform.Find("NameInput").gameObject.activeSelf);
-			edit.transform.Find("DescriptionInput").GetComponent<TMPro.TMP_InputFieldNGUI>().text = "Only wheat";
+			Type(edit, "DescriptionInput", "Only wheat\n");
 			Tap(edit, "Permission/Right");
 			Tap(edit, "SaveButton");
 
@@ -280,7 +286,7 @@ namespace Talrora.Tests.Social
 			GS.Api.SocialId = "bob"; // another player of this machine
 			ClanContentVH clanVH = OpenClubhouse();
 			Tap(clanVH, "FindClanButton");
-			clanVH.transform.Find("Search/SearchInput").GetComponent<TMPro.TMP_InputFieldNGUI>().text = "sunny";
+			Type(clanVH, "Search/SearchInput", "sunny\n");
 			Tap(clanVH, "Search/SearchButton");
 			ClanSearchItem[] rows = Hub.GetComponentsInChildren<ClanSearchItem>();
 			Assert.Equal(new[] { "Sunny Farmers", "Sunny Heights" }, rows.Select(r => Text(r, "Container/Name")).OrderBy(n => n));
@@ -294,7 +300,7 @@ namespace Talrora.Tests.Social
 			SocialHubVH info = WorldUI.Instance.GetComponentsInChildren<SocialHubVH>().Single(h => h != Hub); // the clan's info hub
 			Tap(info.ClanVH, "ClanInfo/JoinButton");
 			ClanJoinRequest request = info.GetComponentInChildren<ClanJoinRequest>();
-			request.transform.Find("Message").GetComponent<TMPro.TMP_InputFieldNGUI>().text = "let me in";
+			Type(request, "Message", "let me in\n");
 			Tap(request, "SendButton");
 			Assert.Null(GS.Api.ClanManager.currentClan); // asked, not yet a member
 			WorldUI.Instance.HideSocialHub();

@@ -2,7 +2,8 @@
 // console uses (Text, InputField, Button, Toggle, ToggleGroup, CanvasUpdate) and UnityEvent. Nothing is drawn:
 // the components keep their values; UnityEvent calls the calls a prefab wires to it, then its listeners.
 // The host's tap (UICamera.Tap sends OnClick by name to the tapped object's components) stands for the
-// EventSystem's pointer click; a focused InputField takes the characters the host types (Input.inputString).
+// EventSystem's pointer click: a tapped InputField takes the keyboard (UnityEngine.Keyboard: the characters the host
+// types, Input.inputString), a tapped Toggle flips.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -100,8 +101,6 @@ namespace UnityEngine.UI
 		[SerializeField] private string m_Text = string.Empty;
 		[SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
 
-		[System.NonSerialized] private bool focused;
-
 		// the text shows in the field's text component
 		public string text
 		{
@@ -113,38 +112,26 @@ namespace UnityEngine.UI
 			}
 		}
 
-		// the host's tap on the field gives it the focus (the on-screen keyboard opens)
+		// the host's tap on the field gives it the keyboard (the on-screen keyboard opens), its text selected
 		void OnClick()
 		{
-			focused = true;
+			Keyboard.Focus(this, EndEdit);
 		}
 
-		// While focused, the characters typed this frame go into the text; Enter ends the edit.
+		// While focused, the characters typed this frame edit the text; Enter ends the edit.
 		void LateUpdate()
 		{
-			if (!focused)
-			{
-				return;
-			}
-			foreach (char c in Input.inputString)
-			{
-				if (c == '\n' || c == '\r')
-				{
-					DeactivateInputField();
-					return;
-				}
-				text += c;
-			}
+			Keyboard.Type(this, m_Text, typed => text = typed);
 		}
 
 		// Ends editing: the field loses the focus (the on-screen keyboard closes) and its end-of-edit event fires.
 		public void DeactivateInputField()
 		{
-			if (!focused)
-			{
-				return;
-			}
-			focused = false;
+			Keyboard.Release(this);
+		}
+
+		void EndEdit()
+		{
 			m_OnEndEdit.Invoke(m_Text);
 		}
 	}

@@ -1,6 +1,8 @@
 // Stand-in for Unity's engine API (UnityEngine): Screen, Input, Touch, TouchPhase and KeyCode.
 // The device is the host: it feeds the mouse, keys and typed characters (nothing by default);
 // Input.EndFrame() is called by the frame loop after each frame to clear the per-frame Down/Up flags and age the touches.
+// Keyboard (internal) is the on-screen keyboard the text fields share (uGUI's InputField, TextMeshPro's NGUI field).
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -109,6 +111,92 @@ namespace UnityEngine
 				t.phase = TouchPhase.Stationary;
 				t.deltaPosition = Vector2.zero;
 				s_Touches[i] = t;
+			}
+		}
+	}
+
+	/// <summary>
+	/// The on-screen keyboard: the text field a tap focused (one at a time; a field focused takes it from the one
+	/// before, whose edit ends) types the host's characters (Input.inputString) into its text. Focusing selects the
+	/// field's text, so the first key replaces it (a backspace clears it); then a backspace removes the last
+	/// character and Enter ('\n' or '\r') ends the edit.
+	/// </summary>
+	internal static class Keyboard
+	{
+		static Object field;
+		static Action endEdit;
+		static bool selected;
+
+		internal static void Focus(Object textField, Action onEndEdit)
+		{
+			if (field == textField)
+			{
+				return;
+			}
+			Release(field);
+			field = textField;
+			endEdit = onEndEdit;
+			selected = true;
+		}
+
+		internal static bool Focused(Object textField)
+		{
+			return textField != null && field == textField;
+		}
+
+		/// <summary>The field's edit ends: it loses the keyboard and its end-of-edit call runs.</summary>
+		internal static void Release(Object textField)
+		{
+			if (!Focused(textField))
+			{
+				return;
+			}
+			Action end = endEdit;
+			field = null;
+			endEdit = null;
+			if (end != null)
+			{
+				end();
+			}
+		}
+
+		/// <summary>While the field has the keyboard: its text with the characters typed this frame goes to 'setText'; Enter then ends the edit.</summary>
+		internal static void Type(Object textField, string text, Action<string> setText)
+		{
+			if (!Focused(textField))
+			{
+				return;
+			}
+			bool enter = false;
+			foreach (char c in Input.inputString)
+			{
+				if (c == '\n' || c == '\r')
+				{
+					enter = true;
+					break;
+				}
+				if (selected)
+				{
+					selected = false;
+					text = string.Empty;
+					if (c == '\b')
+					{
+						continue;
+					}
+				}
+				if (c == '\b')
+				{
+					text = text.Length > 0 ? text.Substring(0, text.Length - 1) : text;
+				}
+				else
+				{
+					text += c;
+				}
+			}
+			setText(text);
+			if (enter)
+			{
+				Release(textField);
 			}
 		}
 	}

@@ -1,7 +1,7 @@
 // Stand-in for NGUI's controls (UIWidgetContainer, UIButtonColor, UIButton, UIToggle, UIProgressBar, UISlider,
-// UIPopupList): they keep their values and fire their EventDelegate lists as NGUI does, with UIButton.current,
-// UIToggle.current, UIProgressBar.current and UIPopupList.current set during the callbacks. Clicks arrive from
-// UICamera as OnClick messages.
+// UIPopupList, UIEventListener): they keep their values and fire their EventDelegate lists as NGUI does, with
+// UIButton.current, UIToggle.current, UIProgressBar.current and UIPopupList.current set during the callbacks. Clicks
+// arrive from UICamera as OnClick messages; an open popup list shows a row per item whose click chooses it.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -184,7 +184,12 @@ public class UIPopupList : UIWidgetContainer
 		set { Set(value, true); }
 	}
 
-	public bool isOpen { get; private set; }
+	public bool isOpen
+	{
+		get { return mChild != null; }
+	}
+
+	GameObject mChild;
 
 	public void AddItem(string text)
 	{
@@ -207,8 +212,72 @@ public class UIPopupList : UIWidgetContainer
 		}
 	}
 
+	// A tap opens the list, or closes it when open.
 	void OnClick()
 	{
-		isOpen = !isOpen;
+		if (isOpen)
+		{
+			Close();
+		}
+		else
+		{
+			Show();
+		}
+	}
+
+	/// <summary>Opens the list beside the popup: a row per item (a label with a collider the host taps) that chooses it.</summary>
+	public void Show()
+	{
+		mChild = new GameObject("Drop-down List");
+		mChild.layer = gameObject.layer;
+		mChild.transform.SetParent(transform.parent, false);
+		foreach (string item in items)
+		{
+			GameObject row = new GameObject(item);
+			row.layer = gameObject.layer;
+			row.transform.SetParent(mChild.transform, false);
+			UILabel label = row.AddComponent<UILabel>();
+			label.text = item;
+			label.color = textColor;
+			row.AddComponent<BoxCollider>();
+			UIEventListener listener = UIEventListener.Get(row);
+			listener.parameter = item;
+			listener.onClick = OnItemClick;
+		}
+	}
+
+	void OnItemClick(GameObject row)
+	{
+		value = (string)UIEventListener.Get(row).parameter;
+		Close();
+	}
+
+	public void Close()
+	{
+		if (mChild != null)
+		{
+			Destroy(mChild);
+			mChild = null;
+		}
+	}
+}
+
+/// <summary>Passes the clicks on its object to its onClick delegate, with a parameter of the caller's.</summary>
+public class UIEventListener : MonoBehaviour
+{
+	public object parameter;
+	public UICamera.VoidDelegate onClick;
+
+	public static UIEventListener Get(GameObject go)
+	{
+		return go.AddMissingComponent<UIEventListener>();
+	}
+
+	void OnClick()
+	{
+		if (onClick != null)
+		{
+			onClick(gameObject);
+		}
 	}
 }

@@ -95,6 +95,11 @@ namespace Talrora.Tests.Player
 			ShippedWorld.Type(ShippedWorld.ConsoleItem(console, LocalizationUtils.Get(good.DisplayNameId)).transform.FindChild("ValuePanel/PropertyValueEditor/InputField").GetComponent<InputField>(), "7\n");
 			Assert.Equal(0, InventoryManager.InventoryItemCount(good.Id));
 
+			// the Camera tab's toggle, tapped, stores its property
+			UICamera.Tap(console.transform.Find("Tabs/Tab-Camera").gameObject);
+			UICamera.Tap(ShippedWorld.ConsoleItem(console, "Use camera overrides").transform.FindChild("ValuePanel/ToggleEditor/Toggle").gameObject);
+			Assert.True(console.GetConsoleBool(WorldCamera.DEBUG_USE_OVERRIDES, false));
+
 			UICamera.Tap(console.transform.Find("CloseButton").gameObject);
 			Host.Advance(0.5f);
 			Assert.Equal(7, InventoryManager.InventoryItemCount(good.Id));

@@ -24,12 +24,13 @@ namespace Talrora.Tests.Player
 			return Assert.IsType<WorldState>(TalroraGameStateController.Instance.CurrentState);
 		}
 
-		/// <summary>The tester picks an option of the debug menu (the boot scene's drop-down).</summary>
+		/// <summary>The tester opens the debug menu (the boot scene's drop-down) and taps an option's row.</summary>
 		public static void SelectDebugOption(string option)
 		{
 			Transform menu = TalroraGameStateController.Instance.UIRootTransform.FindChild("DebugPanel/DebugDropDownMenu");
 			Assert.True(menu.gameObject.activeInHierarchy);
-			menu.GetComponent<UIPopupList>().value = option;
+			UICamera.Tap(menu.gameObject);
+			UICamera.Tap(menu.parent.FindChild("Drop-down List/" + option).gameObject);
 		}
 
 		/// <summary>The debug console, opened from the debug menu.</summary>

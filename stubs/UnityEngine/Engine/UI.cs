@@ -150,10 +150,15 @@ namespace UnityEngine.UI
 		}
 	}
 
+	// A tap flips the toggle; a change of its value raises onValueChanged.
 	public class Toggle : MonoBehaviour
 	{
+		[Serializable]
+		public class ToggleEvent : UnityEvent<bool> { }
+
 		[SerializeField] private bool m_IsOn;
 		[SerializeField] private ToggleGroup m_Group;
+		[SerializeField] private ToggleEvent m_OnValueChanged = new ToggleEvent();
 
 		public bool isOn
 		{
@@ -177,6 +182,12 @@ namespace UnityEngine.UI
 			{
 				m_Group.NotifyToggleOn(this);
 			}
+			m_OnValueChanged.Invoke(m_IsOn);
+		}
+
+		void OnClick()
+		{
+			isOn = !isOn;
 		}
 	}
 

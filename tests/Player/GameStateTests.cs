@@ -73,12 +73,16 @@ namespace Talrora.Tests.Player
 			DebugConsole.DebugConsole console = ShippedWorld.OpenConsole();
 			Assert.True(console.gameObject.activeSelf);
 			Assert.False(TalroraGameStateController.Instance.UIRootTransform.gameObject.activeSelf);
-			// the General tab, shown first: Coins takes a typed number at the end of its edit, and refuses a mistyped one
+			// the General tab, shown first: Coins takes a typed number at the end of its edit, refuses a mistyped one,
+			// and a tap selects what the field shows, so the next typing replaces it (a backspace removes a character)
 			InputField coins = ShippedWorld.ConsoleItem(console, "Coins").transform.FindChild("ValuePanel/CurrencyEditor/InputField").GetComponent<InputField>();
 			ShippedWorld.Type(coins, "1234\n");
 			Assert.Equal(1234, Talrora.DataModel.PlayerModel.Instance.CurrencyBalance("soft"));
-			ShippedWorld.Type(coins, "x\n");
+			ShippedWorld.Type(coins, "12x4\n");
+			Assert.Equal("12x4", coins.text);
 			Assert.Equal(1234, Talrora.DataModel.PlayerModel.Instance.CurrencyBalance("soft"));
+			ShippedWorld.Type(coins, "509\b7\n");
+			Assert.Equal(507, Talrora.DataModel.PlayerModel.Instance.CurrencyBalance("soft"));
 			// an action's button runs its method
 			string clearer = BuildingManager.GetDebrisClearers().First().Id;
 			long clearers = InventoryManager.InventoryItemCount(clearer);
@@ -90,6 +94,11 @@ namespace Talrora.Tests.Player
 			UICamera.Tap(console.transform.Find("Tabs/Tab-Goods").gameObject);
 			ShippedWorld.Type(ShippedWorld.ConsoleItem(console, LocalizationUtils.Get(good.DisplayNameId)).transform.FindChild("ValuePanel/PropertyValueEditor/InputField").GetComponent<InputField>(), "7\n");
 			Assert.Equal(0, InventoryManager.InventoryItemCount(good.Id));
+
+			// the Camera tab's toggle, tapped, stores its property
+			UICamera.Tap(console.transform.Find("Tabs/Tab-Camera").gameObject);
+			UICamera.Tap(ShippedWorld.ConsoleItem(console, "Use camera overrides").transform.FindChild("ValuePanel/ToggleEditor/Toggle").gameObject);
+			Assert.True(console.GetConsoleBool(WorldCamera.DEBUG_USE_OVERRIDES, false));
 
 			UICamera.Tap(console.transform.Find("CloseButton").gameObject);
 			Host.Advance(0.5f);

@@ -24,12 +24,13 @@ namespace Talrora.Tests.Player
 			return Assert.IsType<WorldState>(TalroraGameStateController.Instance.CurrentState);
 		}
 
-		/// <summary>The tester picks an option of the debug menu (the boot scene's drop-down).</summary>
+		/// <summary>The tester opens the debug menu (the boot scene's drop-down) and taps an option's row.</summary>
 		public static void SelectDebugOption(string option)
 		{
 			Transform menu = TalroraGameStateController.Instance.UIRootTransform.FindChild("DebugPanel/DebugDropDownMenu");
 			Assert.True(menu.gameObject.activeInHierarchy);
-			menu.GetComponent<UIPopupList>().value = option;
+			UICamera.Tap(menu.gameObject);
+			UICamera.Tap(menu.parent.FindChild("Drop-down List/" + option).gameObject);
 		}
 
 		/// <summary>The debug console, opened from the debug menu.</summary>
@@ -46,8 +47,8 @@ namespace Talrora.Tests.Player
 			return console.GetComponentsInChildren<ConsoleItem>().Single(i => i.transform.FindChild("NamePanel/NameText").GetComponent<Text>().text == name);
 		}
 
-		/// <summary>The player taps the field, types the keys and a frame runs.</summary>
-		public static void Type(InputField field, string keys)
+		/// <summary>The player taps the text field, types the keys and a frame runs.</summary>
+		public static void Type(Component field, string keys)
 		{
 			UICamera.Tap(field.gameObject);
 			Input.inputString = keys;

@@ -106,7 +106,9 @@ namespace gs
 	public class StateChangeEventArgs : EventArgs
 	{
 		public IList<string> Paths { get; private set; }
-		public StateChangeEventArgs(IList<string> paths) { Paths = paths; }
+		/// <summary>True for a new version of the state from the server (the acting user switched), false for a commit of the device's own changes.</summary>
+		public bool FromServer { get; private set; }
+		public StateChangeEventArgs(IList<string> paths, bool fromServer) { Paths = paths; FromServer = fromServer; }
 	}
 
 	public class StateExceptionEventArgs : EventArgs
@@ -140,10 +142,10 @@ namespace gs
 		public abstract CRM CRM { get; }
 		public abstract Inbox inbox { get; }
 
-		protected void RaiseStateChange(IList<string> paths)
+		protected void RaiseStateChange(IList<string> paths, bool fromServer)
 		{
 			var handler = OnStateChange;
-			if (handler != null) handler(this, new StateChangeEventArgs(paths));
+			if (handler != null) handler(this, new StateChangeEventArgs(paths, fromServer));
 		}
 
 		protected void RaiseStateException(Exception e)
@@ -264,7 +266,7 @@ namespace gs.api
 		public override IDictionary<string, object> State { get { return stateManager.State; } }
 		public override string ClientId { get { return clientId; } }
 
-		/// <summary>Connecting a social id makes it the acting user; the change is reported through OnStateChange.</summary>
+		/// <summary>Connecting a social id makes it the acting user, whose state is the server's; the change is reported through OnStateChange.</summary>
 		public override string SocialId
 		{
 			get { return socialId; }
@@ -276,7 +278,7 @@ namespace gs.api
 				SaveIds();
 				server.Publish(UserId, State);
 				clanManager.Sync();
-				RaiseStateChange(new List<string>());
+				RaiseStateChange(new List<string>(), true);
 			}
 		}
 
@@ -302,7 +304,7 @@ namespace gs.api
 			}
 			committed = Data.Clone(State);
 			server.Publish(UserId, State);
-			RaiseStateChange(paths);
+			RaiseStateChange(paths, false);
 		}
 
 		private static void Diff(object before, object after, string path, List<string> paths)

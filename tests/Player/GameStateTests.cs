@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Talrora.AsyncTasks;
 using Talrora.DebugConsole;
@@ -18,7 +19,7 @@ using Xunit;
 
 namespace Talrora.Tests.Player
 {
-	/// <summary>The game-state framework's jobs from player/'s boot: first start, reset after an error, the world picker, the debug menu, the device blacklist.</summary>
+	/// <summary>The game-state framework's jobs from player/'s boot: first start, reset after an error, the world picker, the debug menu, the device blacklist, the maintenance check.</summary>
 	public class GameStateTests : EngineTest
 	{
 		[Fact]
@@ -115,6 +116,36 @@ namespace Talrora.Tests.Player
 			UICamera.Tap(popup.transform.Find("Button1").gameObject);
 			Host.Advance(1f);
 			Assert.True(Host.QuitRequested);
+			AssertNoExceptions();
+		}
+
+		[Fact]
+		public void AMaintenanceWindowThatBeginsDuringOnlinePlayIsFoundByThePeriodicCheckAndShowsTheErrorPanel()
+		{
+			// an online build: the tester's server URL, a CDN (a folder here) holding the asset manifest that config0 names and the app status
+			string cdn = Path.Combine(DataPath, "cdn");
+			Directory.CreateDirectory(Path.Combine(cdn, "android"));
+			File.Copy(Path.Combine(System.AppContext.BaseDirectory, "Resources", "Manifest", "AssetManifest.json"), Path.Combine(cdn, "android", "manifest-1.json"));
+			string appStatus = Path.Combine(cdn, "appstatus.json");
+			File.WriteAllText(appStatus, @"{""android"": {""up"": true}}");
+			PlayerPrefs.SetString("_debug_gs_serverurl", "http://localhost/gs/");
+			var lastConfig0 = TalroraDataManager.Config0;
+			Talrora.Player.Boot.BuildScene();
+			Talrora.Utils.Environment.Instance.environmentJson.SetField(Talrora.Utils.Environment.DLC_CDN_ROOT, JSONObject.CreateStringObject(new System.Uri(cdn).AbsoluteUri + "/"));
+			for (int i = 0; i < 600 && TalroraDataManager.Config0 == lastConfig0; i++) Host.Frame();
+			TalroraDataManager.Config0["ota"] = gs.data.Data.Obj("ota-manifest-android", "manifest-1.json");
+			Assert.True(RunUntil<WorldState>(), "the online boot stays in " + Current());
+			Assert.False(TalroraDataManager.OfflineMode);
+
+			// the player plays on (the state is saved), then the window begins
+			Host.Advance(5f);
+			long now = ServerTimestampManager.NowTimestamp;
+			File.WriteAllText(appStatus, @"{""android"": {""up"": true, ""down"": {""start"": " + now + @", ""end"": " + (now + 3600) + "}}}");
+			Host.Advance(40f);
+			ErrorHandlingUI errorUI = TalroraGameStateController.Instance.UIRootTransform.GetComponentInChildren<ErrorHandlingUI>();
+			Assert.True(errorUI != null && errorUI.gameObject.activeInHierarchy, "no error panel during the maintenance window");
+			// the CDN is down and the internet check (a web address) can't pass here: the panel says so
+			Assert.Equal("error-no-internet-primary", errorUI.PrimaryText);
 			AssertNoExceptions();
 		}
 

@@ -5,7 +5,8 @@ using Talrora.UI.Errors;
 namespace Talrora.State
 {
 	/// <summary>
-	/// Watches the GS state for the online game (OnlineOnlyManager): reports each state update, and when the state
+	/// Watches the GS state for the online game (OnlineOnlyManager): reports a state update (a new version of the state
+	/// from the server, not a commit of the device's own changes), and when the state
 	/// can no longer be kept or reconciled with the server (a branched state) reports the exception, shows the
 	/// blocking error panel and asks for a restart when the player presses its button.
 	/// </summary>
@@ -31,8 +32,9 @@ namespace Talrora.State
 
 		void OnStateChange(object sender, EventArgs e)
 		{
+			StateChangeEventArgs stateChange = e as StateChangeEventArgs;
 			EventHandler handler = StateUpdated;
-			if (handler != null)
+			if (handler != null && stateChange != null && stateChange.FromServer)
 			{
 				handler(this, e);
 			}

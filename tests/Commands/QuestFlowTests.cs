@@ -13,7 +13,8 @@ namespace Talrora.Tests.Commands
 	/// <summary>
 	/// The shipped world (player/'s boot, config0's epic quests q1 then q2): a quest's phase chains are queued by the
 	/// quest manager and run by the World state's action machine, the quest log shows the active epic quest, and
-	/// reaching q1's goal completes it, runs its completed chain, grants its rewards once and starts q2. The log's sub
+	/// reaching q1's goal readies its sub quest q1_1, which the player collects with its details' Complete (manualcomplete):
+	/// that pays q1_1 and completes q1, which runs its completed chain, grants its rewards once and starts q2. The log's sub
 	/// quests (q1_1, q2_1) open their details and show their start toasters; q2's chain has the owl's dialog, with its gift.
 	/// </summary>
 	public class QuestFlowTests : EngineTest
@@ -65,19 +66,25 @@ namespace Talrora.Tests.Commands
 			Assert.True(details.gameObject.activeInHierarchy);
 			Assert.Equal("Grow corn", details.transform.Find("Title").GetComponent<TMPro.TextMeshPro>().text);
 			Assert.Equal("3/5", details.GetComponentInChildren<QuestReqMeterCell>().transform.Find("Progress").GetComponent<TMPro.TextMeshPro>().text);
+			Assert.False(details.CompleteButton.gameObject.activeInHierarchy, "q1_1 isn't ready: no Complete");
 			UICamera.Tap(sub.gameObject);
 			Host.Frame();
 			Assert.IsType<IdleAction>(World.ActionStateMachine.CurrentState);
 			Assert.False(details.gameObject.activeSelf);
 
-			// the player harvests the corn q1 asks for: q1 completes, pays its rewards and runs its "completed" chain
+			// the player harvests the corn q1_1 asks for: it waits for its collection, q1 for it
 			long xp = PlayerModel.Instance.Xp;
 			int soft = PlayerModel.Instance.CurrencyBalance("soft");
 			long bread = InventoryManager.InventoryItemCount("bread");
 			InventoryManager.AddInventoryItem("corn", 2, null).Apply();
 			Host.Advance(0.5f);
+			Assert.Equal(3, TalroraQuestManager.GetQuestState("q1_1"));
+			Assert.Equal(2, TalroraQuestManager.GetQuestState("q1"));
+			// the player collects q1_1 with its Complete: the details close, it pays, and q1 completes, pays its rewards and runs its "completed" chain
+			Talrora.Tests.Player.ShippedWorld.CollectSubQuest("q1_1");
+			Host.Advance(3f); // the log plays its chain's and epic quest's completion first
 			Assert.Equal(xp + 10, PlayerModel.Instance.Xp);
-			Assert.Equal(soft + 20, PlayerModel.Instance.CurrencyBalance("soft"));
+			Assert.Equal(soft + 15 + 20, PlayerModel.Instance.CurrencyBalance("soft"));
 			Assert.Equal(bread + 1, InventoryManager.InventoryItemCount("bread"));
 			Assert.Equal(5, TalroraQuestManager.GetQuestState("q1"));
 
@@ -110,8 +117,9 @@ namespace Talrora.Tests.Commands
 			// nothing is paid twice, nothing runs again
 			Host.Advance(5f);
 			Assert.Equal(xp + 10, PlayerModel.Instance.Xp);
-			Assert.Equal(soft + 20, PlayerModel.Instance.CurrencyBalance("soft"));
+			Assert.Equal(soft + 15 + 20, PlayerModel.Instance.CurrencyBalance("soft"));
 			Assert.Equal(bread + 1, InventoryManager.InventoryItemCount("bread"));
+			Assert.Equal(5, TalroraQuestManager.GetQuestState("q1_1"));
 			Assert.Equal(5, TalroraQuestManager.GetQuestState("q1"));
 			Assert.Equal(2, TalroraQuestManager.GetQuestState("q2"));
 			Assert.IsType<IdleAction>(World.ActionStateMachine.CurrentState);

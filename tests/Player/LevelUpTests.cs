@@ -35,11 +35,17 @@ namespace Talrora.Tests.Player
 			Assert.Equal(1, PlayerModel.Instance.Level);
 			int soft = PlayerModel.Instance.CurrencyBalance("soft");
 
-			// 50 XP reaches level 2: its loot table's 50 coins are granted and the popup shows
-			InventoryManager.AddInventoryItem("xp", 50, null).Apply();
+			// 45 XP, then q1's goal: the player collects its sub quest q1_1, which completes q1, whose 10 XP reach level 2:
+			// the level's loot table's 50 coins are granted (with q1_1's 15 and q1's 20) and the popup shows
+			InventoryManager.AddInventoryItem("xp", 45, null).Apply();
+			InventoryManager.AddInventoryItem("corn", 2, null).Apply();
+			Host.Advance(1f);
+			Assert.Equal(1, PlayerModel.Instance.Level);
+			long bread = InventoryManager.InventoryItemCount("bread");
+			ShippedWorld.CollectSubQuest("q1_1");
 			Host.Advance(1f);
 			Assert.Equal(2, PlayerModel.Instance.Level);
-			Assert.Equal(soft + 50, PlayerModel.Instance.CurrencyBalance("soft"));
+			Assert.Equal(soft + 15 + 20 + 50, PlayerModel.Instance.CurrencyBalance("soft"));
 			Assert.IsType<ShowFireAndForgetPopupAction>(World.ActionStateMachine.CurrentState);
 			LevelUpPopup popup = TalroraGameStateController.Instance.OverlayContainer.GetComponentInChildren<LevelUpPopup>();
 			Assert.True(popup != null && popup.Showing);
@@ -49,12 +55,11 @@ namespace Talrora.Tests.Player
 			LevelUpUnlockEntryView unlock = Assert.Single(popup.GetComponentsInChildren<LevelUpUnlockEntryView>());
 			Assert.Equal(LocalizationUtils.Get("milk"), Text(unlock, "Name"));
 
-			// q1's goal is reached behind the popup: its chains wait until the popup is done
-			InventoryManager.AddInventoryItem("corn", 2, null).Apply();
-			Host.Advance(2f);
+			// q1's chains wait behind the popup until it is done
+			Host.Advance(3f);
 			Assert.IsType<ShowFireAndForgetPopupAction>(World.ActionStateMachine.CurrentState);
 			Assert.Equal(4, TalroraQuestManager.GetQuestState("q1")); // complete; its rewards wait for its chain
-			long bread = InventoryManager.InventoryItemCount("bread");
+			Assert.Equal(bread, InventoryManager.InventoryItemCount("bread"));
 
 			UICamera.Tap(popup.transform.Find("DoneButton").gameObject);
 			var chains = new System.Collections.Generic.List<string>();
@@ -77,7 +82,7 @@ namespace Talrora.Tests.Player
 			Assert.IsType<IdleAction>(World.ActionStateMachine.CurrentState);
 			Assert.Equal(5, TalroraQuestManager.GetQuestState("q1"));
 			Assert.Equal(2, PlayerModel.Instance.Level);
-			Assert.Equal(soft + 50 + 20, PlayerModel.Instance.CurrencyBalance("soft")); // the level's 50 once, q1's 20
+			Assert.Equal(soft + 15 + 20 + 50, PlayerModel.Instance.CurrencyBalance("soft")); // q1_1's 15, q1's 20, the level's 50, once
 			Assert.True(Host.Exceptions.Count == 0, string.Join("\n", Host.Exceptions.Select(e => (e.InnerException ?? e).ToString())));
 		}
 	}

@@ -24,6 +24,17 @@ namespace Talrora.Tests.Player
 			return Assert.IsType<WorldState>(TalroraGameStateController.Instance.CurrentState);
 		}
 
+		/// <summary>The player collects a ready sub quest: a tap on its quest log entry opens its details, a tap on their Complete (shown only when it is ready) closes them.</summary>
+		public static void CollectSubQuest(string questId)
+		{
+			UICamera.Tap(WorldUI.Instance.QuestLogView.GetSubQuestView(questId).gameObject);
+			Host.Frame();
+			QuestDetailsView details = WorldUI.Instance.QuestLogView.QuestDetailsView;
+			Assert.True(details.CompleteButton.gameObject.activeInHierarchy, questId + " is ready: its Complete shows");
+			UICamera.Tap(details.CompleteButton.gameObject);
+			Assert.False(details.gameObject.activeSelf, "Complete closes the details");
+		}
+
 		/// <summary>The tester picks an option of the debug menu (the boot scene's drop-down).</summary>
 		public static void SelectDebugOption(string option)
 		{

@@ -207,6 +207,7 @@ namespace Talrora.Tests.Social
 			ClanAndBob(gs.clan.JoinPermission.OPEN);
 			GS.Api.SocialId = "bob";
 			ClanContentVH clanVH = OpenClubhouse();
+			Assert.False(clanVH.transform.Find("ClanInfo/EditButton").gameObject.activeInHierarchy); // a member does not edit the clan
 			Tap(clanVH, "ClanInfo/LeaveButton");
 			TapPopupButton1();
 			Assert.Null(GS.Api.ClanManager.currentClan);

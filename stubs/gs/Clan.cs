@@ -25,14 +25,15 @@ namespace gs.clan
 		INVITE = 2
 	}
 
+	/// <summary>Clan regions as the server stores them: the game's searches ask America as 0.</summary>
 	public enum Region
 	{
-		unknown = 0,
-		America = 1,
-		Europe = 2,
-		Asia = 3,
-		Oceania = 4,
-		Africa = 5
+		unknown = -1,
+		America = 0,
+		Europe = 1,
+		Asia = 2,
+		Oceania = 3,
+		Africa = 4
 	}
 
 	public class ClanEventArgs : EventArgs

@@ -274,6 +274,8 @@ namespace Talrora.Tests.Social
 			Boot();
 			GS.Api.SocialId = "carol"; // another player's clan, from level 10
 			new CreateClanOp("Sunny Heights", gs.data.Data.Obj("minLevel", 10)).StartTask();
+			GS.Api.SocialId = "dave"; // and another's, open to all
+			new CreateClanOp("Rainy Ranchers").StartTask();
 			GS.Api.SocialId = null;
 			new CreateClanOp("Sunny Farmers").StartTask();
 			new ChangeJoinPermissionClanOp(GS.Api.ClanManager.currentClan, gs.clan.JoinPermission.APPROVAL).StartTask();
@@ -281,6 +283,7 @@ namespace Talrora.Tests.Social
 			GS.Api.SocialId = "bob"; // another player of this machine
 			ClanContentVH clanVH = OpenClubhouse();
 			Tap(clanVH, "FindClanButton");
+			Assert.Contains("Rainy Ranchers", Hub.GetComponentsInChildren<ClanSearchItem>().Select(r => Text(r, "Container/Name"))); // recommended
 			clanVH.transform.Find("Search/SearchInput").GetComponent<TMPro.TMP_InputFieldNGUI>().text = "sunny";
 			Tap(clanVH, "Search/SearchButton");
 			ClanSearchItem[] rows = Hub.GetComponentsInChildren<ClanSearchItem>();

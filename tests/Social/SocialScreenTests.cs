@@ -257,7 +257,9 @@ namespace Talrora.Tests.Social
 
 			Tap(hub, "Tabs/Tab" + CompetitionVH.REWARD_TAB);
 			Assert.Equal("10", Text(hub.RewardContent, "Header/Score"));
-			Assert.Equal("40", Text(hub.RewardContent.GetComponentsInChildren<CompetitionRewardGroup>().Single(), "Header/Points"));
+			var checkpoint = hub.RewardContent.GetComponentsInChildren<CompetitionRewardGroup>().Single();
+			Assert.Equal("40", Text(checkpoint, "Header/Points"));
+			Assert.Equal(new[] { "150", "3" }, checkpoint.GetComponentsInChildren<CompetitionRewardEntry>().Select(e => Text(e, "Quantity"))); // its rewards to choose from
 
 			Tap(hub, "Tabs/Tab" + CompetitionVH.LEADERBOARD_TAB);
 			Assert.Equal("10", Text(hub.ClanLeaderboard.GetComponentsInChildren<ClanLeaderboardEntry>().Single(), "Score"));

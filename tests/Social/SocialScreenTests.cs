@@ -219,10 +219,13 @@ namespace Talrora.Tests.Social
 		public void TheClansCompetitionOpensFromTheHudAndATaskChosenThereHasItsCratesFilledFromItsScreenAndItsPointsShowInTheStandingsRewardsAndLeaderboards()
 		{
 			Boot();
-			GS.Api.SocialId = "bob"; // another player's clan takes part with no points yet
+			GS.Api.SocialId = "bob"; // another player's clan takes part, ahead by a medium task's points
 			new CreateClanOp("Rainy Ranchers").StartTask();
-			new Talrora.Social.Competitions.Ops.StartTaskOp(new Talrora.Social.Competitions.Task("wheat-easy")).StartTask();
+			var bobs = new Talrora.Social.Competitions.Ops.StartTaskOp(new Talrora.Social.Competitions.Task("wheat-medium"));
+			bobs.StartTask();
+			new Talrora.Social.Competitions.Ops.CompleteTaskOp(bobs.Result.Id).StartTask();
 			GS.Api.SocialId = null;
+			ClientClanManager.ClearCache(); // the player's client has not seen bob's clan
 			new CreateClanOp("Sunny Farmers").StartTask();
 			long wheat = InventoryManager.InventoryItemCount("wheat");
 
@@ -252,8 +255,8 @@ namespace Talrora.Tests.Social
 			Tap(hub, "Tabs/Tab" + CompetitionVH.STANDINGS_TAB);
 			Host.Advance(2f); // the riders move to the scores
 			var rows = hub.ClanStandings.GetComponentsInChildren<ClanProgressVH>();
-			Assert.Equal(new[] { "Sunny Farmers", "Rainy Ranchers" }, rows.Select(r => ClientClanManager.GetClanProxy(r.VO.clanId).Clan.displayName));
-			Assert.Equal(new[] { "10", "0" }, rows.Select(r => Text(r, "ScrollView/Background/Progress/Score")));
+			Assert.Equal(new[] { false, true }, rows.Select(r => r.VO.isClientClan));
+			Assert.Equal(new[] { "20", "10" }, rows.Select(r => Text(r, "ScrollView/Background/Progress/Score")));
 
 			Tap(hub, "Tabs/Tab" + CompetitionVH.REWARD_TAB);
 			Assert.Equal("10", Text(hub.RewardContent, "Header/Score"));
@@ -266,8 +269,8 @@ namespace Talrora.Tests.Social
 
 			Tap(hub, "Tabs/Tab" + CompetitionVH.LEAGUE_TAB);
 			Tap(hub.LeagueContent, "LeaderboardButton");
-			var entry = hub.GlobalLeaderboard.GetComponentsInChildren<GlobalLeaderboardEntry>().Single();
-			Assert.Equal(new[] { "Sunny Farmers", "1", "10" }, new[] { "Name", "Rank", "Score" }.Select(l => Text(entry, l)));
+			var board = hub.GlobalLeaderboard.GetComponentsInChildren<GlobalLeaderboardEntry>();
+			Assert.Equal(new[] { "Rainy Ranchers 1 20", "Sunny Farmers 2 10" }, board.Select(e => string.Join(" ", new[] { "Name", "Rank", "Score" }.Select(l => Text(e, l)))));
 		}
 
 		[Fact]

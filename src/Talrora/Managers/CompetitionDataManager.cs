@@ -644,7 +644,8 @@ namespace Talrora.Managers
 			}
 		}
 
-		/// <summary>The lobby's leaderboard of all clans.</summary>
+		/// <summary>The lobby's leaderboard of all clans, handed on once the clans it shows are fetched (its rows show
+		/// only clans the client holds).</summary>
 		public void GetGlobalLeaderboard(Action<Leaderboard> onComplete)
 		{
 			if (State.CachedData == null || string.IsNullOrEmpty(State.CachedData.Leaderboard))
@@ -653,7 +654,8 @@ namespace Talrora.Managers
 			}
 
 			var op = new GetLeaderboardOp(State.CachedData.Leaderboard);
-			op.TaskCompleted += task => onComplete(op.Result);
+			op.TaskCompleted += task => ClientClanManager.UpdateClanProxy(
+				op.Result.Entries.Take(Talrora.Social.GlobalLeaderboardVH.NUM_ENTRIES).Select(e => e.ClanId).ToArray(), () => onComplete(op.Result));
 			op.TaskError += task => LogFailure("GetLeaderboard", op, null);
 			op.StartTask();
 		}

@@ -271,6 +271,11 @@ namespace Talrora.Tests.Social
 			Tap(hub.LeagueContent, "LeaderboardButton");
 			var board = hub.GlobalLeaderboard.GetComponentsInChildren<GlobalLeaderboardEntry>();
 			Assert.Equal(new[] { "Rainy Ranchers 1 20", "Sunny Farmers 2 10" }, board.Select(e => string.Join(" ", new[] { "Name", "Rank", "Score" }.Select(l => Text(e, l)))));
+
+			Tap(hub, "CloseButton"); // the hub closes and opens again
+			Assert.Null(WorldUI.Instance.GetComponentInChildren<CompetitionVH>());
+			Tap(WorldUI.Instance, "Foreground/SocialRegion/CompetitionButton");
+			Assert.True(WorldUI.Instance.GetComponentInChildren<CompetitionVH>().IsMenuShowing);
 		}
 
 		[Fact]

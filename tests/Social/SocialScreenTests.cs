@@ -213,6 +213,7 @@ namespace Talrora.Tests.Social
 			ClanAndBob(gs.clan.JoinPermission.OPEN);
 			GS.Api.SocialId = "bob";
 			ClanContentVH clanVH = OpenClubhouse();
+			Assert.False(clanVH.transform.Find("ClanInfo/EditButton").gameObject.activeInHierarchy); // a member does not edit the clan
 			Tap(clanVH, "ClanInfo/LeaveButton");
 			TapPopupButton1();
 			Assert.Null(GS.Api.ClanManager.currentClan);
@@ -224,10 +225,13 @@ namespace Talrora.Tests.Social
 		public void TheClansCompetitionOpensFromTheHudAndATaskChosenThereHasItsCratesFilledFromItsScreenAndItsPointsShowInTheStandingsRewardsAndLeaderboards()
 		{
 			Boot();
-			GS.Api.SocialId = "bob"; // another player's clan takes part with no points yet
+			GS.Api.SocialId = "bob"; // another player's clan takes part, ahead by a medium task's points
 			new CreateClanOp("Rainy Ranchers").StartTask();
-			new Talrora.Social.Competitions.Ops.StartTaskOp(new Talrora.Social.Competitions.Task("wheat-easy")).StartTask();
+			var bobs = new Talrora.Social.Competitions.Ops.StartTaskOp(new Talrora.Social.Competitions.Task("wheat-medium"));
+			bobs.StartTask();
+			new Talrora.Social.Competitions.Ops.CompleteTaskOp(bobs.Result.Id).StartTask();
 			GS.Api.SocialId = null;
+			ClientClanManager.ClearCache(); // the player's client has not seen bob's clan
 			new CreateClanOp("Sunny Farmers").StartTask();
 			long wheat = InventoryManager.InventoryItemCount("wheat");
 
@@ -257,20 +261,27 @@ namespace Talrora.Tests.Social
 			Tap(hub, "Tabs/Tab" + CompetitionVH.STANDINGS_TAB);
 			Host.Advance(2f); // the riders move to the scores
 			var rows = hub.ClanStandings.GetComponentsInChildren<ClanProgressVH>();
-			Assert.Equal(new[] { "Sunny Farmers", "Rainy Ranchers" }, rows.Select(r => ClientClanManager.GetClanProxy(r.VO.clanId).Clan.displayName));
-			Assert.Equal(new[] { "10", "0" }, rows.Select(r => Text(r, "ScrollView/Background/Progress/Score")));
+			Assert.Equal(new[] { false, true }, rows.Select(r => r.VO.isClientClan));
+			Assert.Equal(new[] { "20", "10" }, rows.Select(r => Text(r, "ScrollView/Background/Progress/Score")));
 
 			Tap(hub, "Tabs/Tab" + CompetitionVH.REWARD_TAB);
 			Assert.Equal("10", Text(hub.RewardContent, "Header/Score"));
-			Assert.Equal("40", Text(hub.RewardContent.GetComponentsInChildren<CompetitionRewardGroup>().Single(), "Header/Points"));
+			var checkpoint = hub.RewardContent.GetComponentsInChildren<CompetitionRewardGroup>().Single();
+			Assert.Equal("40", Text(checkpoint, "Header/Points"));
+			Assert.Equal(new[] { "150", "3" }, checkpoint.GetComponentsInChildren<CompetitionRewardEntry>().Select(e => Text(e, "Quantity"))); // its rewards to choose from
 
 			Tap(hub, "Tabs/Tab" + CompetitionVH.LEADERBOARD_TAB);
 			Assert.Equal("10", Text(hub.ClanLeaderboard.GetComponentsInChildren<ClanLeaderboardEntry>().Single(), "Score"));
 
 			Tap(hub, "Tabs/Tab" + CompetitionVH.LEAGUE_TAB);
 			Tap(hub.LeagueContent, "LeaderboardButton");
-			var entry = hub.GlobalLeaderboard.GetComponentsInChildren<GlobalLeaderboardEntry>().Single();
-			Assert.Equal(new[] { "Sunny Farmers", "1", "10" }, new[] { "Name", "Rank", "Score" }.Select(l => Text(entry, l)));
+			var board = hub.GlobalLeaderboard.GetComponentsInChildren<GlobalLeaderboardEntry>();
+			Assert.Equal(new[] { "Rainy Ranchers 1 20", "Sunny Farmers 2 10" }, board.Select(e => string.Join(" ", new[] { "Name", "Rank", "Score" }.Select(l => Text(e, l)))));
+
+			Tap(hub, "CloseButton"); // the hub closes and opens again
+			Assert.Null(WorldUI.Instance.GetComponentInChildren<CompetitionVH>());
+			Tap(WorldUI.Instance, "Foreground/SocialRegion/CompetitionButton");
+			Assert.True(WorldUI.Instance.GetComponentInChildren<CompetitionVH>().IsMenuShowing);
 		}
 
 		[Fact]
@@ -279,6 +290,8 @@ namespace Talrora.Tests.Social
 			Boot();
 			GS.Api.SocialId = "carol"; // another player's clan, from level 10
 			new CreateClanOp("Sunny Heights", gs.data.Data.Obj("minLevel", 10)).StartTask();
+			GS.Api.SocialId = "dave"; // and another's, open to all
+			new CreateClanOp("Rainy Ranchers").StartTask();
 			GS.Api.SocialId = null;
 			new CreateClanOp("Sunny Farmers").StartTask();
 			new ChangeJoinPermissionClanOp(GS.Api.ClanManager.currentClan, gs.clan.JoinPermission.APPROVAL).StartTask();
@@ -286,6 +299,7 @@ namespace Talrora.Tests.Social
 			GS.Api.SocialId = "bob"; // another player of this machine
 			ClanContentVH clanVH = OpenClubhouse();
 			Tap(clanVH, "FindClanButton");
+			Assert.Contains("Rainy Ranchers", Hub.GetComponentsInChildren<ClanSearchItem>().Select(r => Text(r, "Container/Name"))); // recommended
 			Type(clanVH, "Search/SearchInput", "sunny\n");
 			Tap(clanVH, "Search/SearchButton");
 			ClanSearchItem[] rows = Hub.GetComponentsInChildren<ClanSearchItem>();

@@ -277,6 +277,11 @@ namespace Talrora.Tests.Social
 			Tap(hub.LeagueContent, "LeaderboardButton");
 			var board = hub.GlobalLeaderboard.GetComponentsInChildren<GlobalLeaderboardEntry>();
 			Assert.Equal(new[] { "Rainy Ranchers 1 20", "Sunny Farmers 2 10" }, board.Select(e => string.Join(" ", new[] { "Name", "Rank", "Score" }.Select(l => Text(e, l)))));
+			Tap(board[0], "ViewButton"); // the leading clan's info opens over the hub, and closes
+			SocialHubVH rainy = TalroraGameStateController.Instance.OverlayContainer.GetComponentInChildren<SocialHubVH>();
+			Assert.Equal("Rainy Ranchers", Text(rainy.ClanVH, "ClanInfo/Name"));
+			Tap(rainy, "CloseButton");
+			Assert.False(rainy.gameObject.activeInHierarchy);
 
 			Tap(hub, "CloseButton"); // the hub closes and opens again
 			Assert.Null(WorldUI.Instance.GetComponentInChildren<CompetitionVH>());

@@ -127,6 +127,7 @@ namespace Talrora.Social
 
                         if( this.clanInfo == null )
                         {
+                            AssetManager.Instance.LoadAssetSync(SocialHubVH.ASSET_ID);
                             this.clanInfo = SocialHubVH.CreateSocialHub (TalroraGameStateController.Instance.OverlayContainer);
                         }
 

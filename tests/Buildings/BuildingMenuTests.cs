@@ -273,9 +273,10 @@ namespace Talrora.Tests.Buildings
 		}
 
 		[Fact]
-		public void AFarmBoughtFromTheShopIsBuiltAtOnceForGemsFromItsTimerWidgetThenUnwrappedForXp()
+		public void AFarmBoughtFromTheShopWithTooFewCoinsIsBuiltAtOnceForGemsFromItsTimerWidgetThenUnwrappedForXp()
 		{
 			WorldUI ui = WorldUI.Instance;
+			ShippedWorld.SetInConsole("General", "Coins", 5); // half the farm's 10 coins
 			UICamera.Tap(ui.transform.Find("Foreground/ShopRegion/ShopButton").gameObject);
 			Host.Frame();
 			GameObject item = ui.PlaceableShop.GetShopItemById("shop_farm").gameObject;
@@ -285,7 +286,12 @@ namespace Talrora.Tests.Buildings
 			UICamera.Move(WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(new Vector3(0, 0, 7))); // a free spot beside the farms
 			UICamera.Release();
 			Host.Advance(1f);
-			AssertNoExceptions();
+			// the missing coins are offered for half the farm's 2 gems
+			Talrora.UI.Popup.SpendToContinuePopup popup = Object.FindObjectOfType<Talrora.UI.Popup.SpendToContinuePopup>();
+			Assert.Equal("Start now 1 hard-currency-icon", popup.transform.Find("SpendButton/Label").GetComponent<TMPro.TextMeshPro>().text);
+			TapButton(popup, "SpendButton");
+			Assert.Equal(0, PlayerModel.Instance.CurrencyBalance("soft"));
+			Assert.Equal(19, PlayerModel.Instance.CurrencyBalance("premium"));
 			BaseBuilding farm = PlaceableManager.GetPlaceable("farm").Building;
 			Assert.Equal(BaseBuildingModel.BuildingStates.Constructing, farm.Model.BuildingState);
 
@@ -305,20 +311,31 @@ namespace Talrora.Tests.Buildings
 		}
 
 		[Fact]
-		public void TheBarnsMenuUpgradeRaisesItsTierAndTheGoodsCapacityForCoins()
+		public void TheBarnsMenuUpgradeRaisesItsTierAndTheGoodsCapacityForCoinsAndIsRefusedForTooFewCoinsAndGems()
 		{
+			ShippedWorld.SetInConsole("General", "Coins", 40);
+			ShippedWorld.SetInConsole("General", "Gems", 0);
 			Tap<ManageStorageBuildingAction>("p_barn");
 			StorageBuildingMenu menu = WorldUI.Instance.GetComponentInChildren<StorageBuildingMenu>();
 			Assert.True(menu.transform.Find("UpgradeButton").gameObject.activeSelf);
-			int coins = PlayerModel.Instance.CurrencyBalance("soft");
-
 			TapButton(menu, "Buttons/IncreaseStorageButton");
 			Assert.IsType<IncreaseStorageAction>(world.ActionStateMachine.CurrentState);
-			TapButton(WorldUI.Instance.GetComponentInChildren<Talrora.UI.Popup.IncreaseStorageMenu>(), "PurchaseButton");
+			Talrora.UI.Popup.IncreaseStorageMenu upgrade = WorldUI.Instance.GetComponentInChildren<Talrora.UI.Popup.IncreaseStorageMenu>();
+			TapButton(upgrade, "PurchaseButton");
+
+			// the 60 missing coins cost 6 of the tier's 10 gems, which the player lacks: the gems shop opens
+			Talrora.UI.Popup.SpendToContinuePopup popup = Object.FindObjectOfType<Talrora.UI.Popup.SpendToContinuePopup>();
+			Assert.Equal("Start now 6 hard-currency-icon", popup.transform.Find("SpendButton/Label").GetComponent<TMPro.TextMeshPro>().text);
+			TapButton(popup, "SpendButton");
+			TapButton(WorldUI.Instance.GetComponentInChildren<Talrora.UI.IAPShopMenu>(), "CloseButton");
+			Assert.Equal(1, ((StorageBuilding)PlaceableManager.GetPlaceable("p_barn").Building).Model.Tier);
+
+			ShippedWorld.SetInConsole("General", "Coins", 500);
+			TapButton(upgrade, "PurchaseButton");
 			StorageBuilding barn = (StorageBuilding)PlaceableManager.GetPlaceable("p_barn").Building;
 			Assert.Equal(2, barn.Model.Tier);
 			Assert.Equal(75, PlayerModel.Instance.GoodsStorageCapacity);
-			Assert.Equal(coins - 100, PlayerModel.Instance.CurrencyBalance("soft"));
+			Assert.Equal(400, PlayerModel.Instance.CurrencyBalance("soft"));
 			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
 		}
 

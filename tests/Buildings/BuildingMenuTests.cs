@@ -120,18 +120,29 @@ namespace Talrora.Tests.Buildings
 		}
 
 		[Fact]
-		public void AGrowingCropIsRushedFromItsTooltip()
+		public void ACropPlantedWithTooFewCoinsIsRushedFromItsTooltipOnceTheGemsSuffice()
 		{
+			ShippedWorld.SetInConsole("General", "Coins", 1);
+			ShippedWorld.SetInConsole("General", "Gems", 1);
 			FarmPlot plot = ((FarmBuilding)PlaceableManager.GetPlaceable("p_farm1").Building).FarmPlots[0];
 			Tap<PlantHarvestableFarmPlotAction>("p_farm1");
 			BuildingActionTests.DragOver(WorldUI.Instance.GetComponentInChildren<FarmBuildingMenu>().GetMenuGoodItem("wheat").gameObject, plot.transform.position);
+			// wheat costs 2 coins to plant: the missing coin is bought for a gem
+			TapButton(Object.FindObjectOfType<Talrora.UI.Popup.SpendToContinuePopup>(), "SpendButton");
 			Assert.Equal(FarmPlotModel.PlotStates.Growing, plot.Model.PlotState);
+			Assert.Equal(0, PlayerModel.Instance.CurrencyBalance("premium"));
 
 			UICamera.Tap(null, WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(plot.transform.position));
 			Host.Advance(1f);
 			Assert.IsType<RushHarvestFarmPlotAction>(world.ActionStateMachine.CurrentState);
-			TapButton(WorldUI.Instance.GetComponentInChildren<FarmBuildingRushHarvestMenu>(), "RushButton");
+			FarmBuildingRushHarvestMenu rush = WorldUI.Instance.GetComponentInChildren<FarmBuildingRushHarvestMenu>();
+			TapButton(rush, "RushButton"); // the rush's gem is missing: the gems shop opens and the crop grows on
+			TapButton(WorldUI.Instance.GetComponentInChildren<Talrora.UI.IAPShopMenu>(), "CloseButton");
+			Assert.Equal(FarmPlotModel.PlotStates.Growing, plot.Model.PlotState);
+			ShippedWorld.SetInConsole("General", "Gems", 1);
+			TapButton(rush, "RushButton");
 			Assert.Equal(FarmPlotModel.PlotStates.ReadyToHarvest, plot.Model.PlotState);
+			Assert.Equal(0, PlayerModel.Instance.CurrencyBalance("premium"));
 			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
 
 			// the barn is full: the harvest is refused with the storage-full note, and the crop waits

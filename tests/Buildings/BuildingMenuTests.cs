@@ -47,7 +47,7 @@ namespace Talrora.Tests.Buildings
 		}
 
 		/// <summary>Drags a UI item onto another UI object, finger positions seen from the UI camera.</summary>
-		static void DragOnto(GameObject item, Transform target)
+		internal static void DragOnto(GameObject item, Transform target)
 		{
 			Camera ui = TalroraUICamera.ActiveInstance;
 			UICamera.Drag(item, ui.WorldToScreenPoint(item.transform.position), ui.WorldToScreenPoint(target.position));

@@ -79,6 +79,20 @@ namespace Talrora.Tests.World
 		}
 
 		[Fact]
+		public void ARescuedKittensBonusShortensTheBakerysBread()
+		{
+			Rescue(); // kitten1 at level 1: kb1, production 10% faster
+			UICamera.Tap(null, WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(PlaceableManager.GetPlaceable("p_bakery").Building.transform.position));
+			Host.Advance(1f);
+			ProductionBuildingMenu menu = WorldUI.Instance.GetComponentInChildren<ProductionBuildingMenu>();
+			Talrora.Tests.Buildings.BuildingMenuTests.DragOnto(menu.GetGoodItem("bread").gameObject, menu.transform.Find("Queue/Drop"));
+			ServerTimestampManager.TimeOffsetSeconds += 27; // bread takes 30 s without the bonus
+			Host.Advance(1f);
+			AssertNoExceptions();
+			Assert.Equal(1, InventoryManager.InventoryItemCount("bread"));
+		}
+
+		[Fact]
 		public void FishFedAtTheCatBowlRaiseTheBakerysBonusAndShortenItsProduction()
 		{
 			ProductionBuilding bakery = (ProductionBuilding)PlaceableManager.GetPlaceable("p_bakery").Building;

@@ -52,10 +52,12 @@ namespace Talrora.Tests.Player
 		}
 
 		[Fact]
-		public void HowToPlayOpensItsPage()
+		public void HowToPlayAndSupportOpenTheirPages()
 		{
-			Tap(Open().transform.Find("HowToPlayButton"));
-			Assert.Equal(new[] { "http://www.studio.example" }, Host.OpenedURLs);
+			SettingsMenu menu = Open();
+			Tap(menu.transform.Find("HowToPlayButton"));
+			Tap(menu.transform.Find("SupportButton"));
+			Assert.Equal(new[] { "http://www.games.example/talrora/how-to-play", "http://www.games.example/talrora/support" }, Host.OpenedURLs);
 		}
 	}
 }

@@ -115,6 +115,7 @@ namespace Talrora.Tests.Buildings
 			Assert.Equal("wheat", plot.GoodId);
 			Assert.Equal(FarmPlotModel.PlotStates.Growing, plot.Model.PlotState);
 			Assert.Equal(497, PlayerModel.Instance.CurrencyBalance("soft"));
+			Assert.True(GameObject.Find("AudioManagerSound").GetComponent<AudioSource>().isPlaying); // sfx_plant_good
 			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
 
 			Wait(120);

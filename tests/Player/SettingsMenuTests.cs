@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Talrora.Tests.Player
 {
-	/// <summary>The HUD's settings menu in the shipped world (player/'s boot): its Facebook and page buttons.</summary>
+	/// <summary>The HUD's settings menu in the shipped world (player/'s boot): its Facebook, page and music buttons.</summary>
 	public class SettingsMenuTests : EngineTest
 	{
 		static SettingsMenu Open()
@@ -58,6 +58,17 @@ namespace Talrora.Tests.Player
 			Tap(menu.transform.Find("HowToPlayButton"));
 			Tap(menu.transform.Find("SupportButton"));
 			Assert.Equal(new[] { "http://www.games.example/talrora/how-to-play", "http://www.games.example/talrora/support" }, Host.OpenedURLs);
+		}
+
+		[Fact]
+		public void TheGamesMusicPlaysAndTheMusicToggleMutesIt()
+		{
+			SettingsMenu menu = Open();
+			AudioSource music = Object.FindObjectOfType<Talrora.Audio.MusicSource>().AudioSource;
+			Assert.Equal("mus_gameloop", Talrora.Managers.AudioManager.CurrentMusicId);
+			Assert.True(music.isPlaying && !music.mute);
+			Tap(menu.transform.Find("MusicToggle"));
+			Assert.True(music.mute);
 		}
 	}
 }

@@ -31,6 +31,7 @@ namespace Talrora.Tests
 			DataPath = Path.Combine(Path.GetTempPath(), "talrora-tests", Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(DataPath);
 			Environment.SetEnvironmentVariable("TALRORA_DATA_PATH", DataPath);
+			Environment.SetEnvironmentVariable("TALRORA_WEB_ROOT", null);
 			Host.Reset();
 			UnityEngine.Random.InitState(1);
 		}

@@ -129,18 +129,23 @@ namespace Talrora.Tests.Player
 		}
 
 		[Fact]
-		public void AMaintenanceWindowThatBeginsDuringOnlinePlayIsFoundByThePeriodicCheckAndShowsTheErrorPanel()
+		public void AMaintenanceWindowThatBeginsDuringOnlinePlayIsFoundByThePeriodicCheckAndShowsTheMaintenancePanel()
 		{
-			// an online build: the tester's server URL, a CDN (a folder here) holding the asset manifest that config0 names and the app status
-			string cdn = Path.Combine(DataPath, "cdn");
+			// an online build: the tester's server URL, the web (a folder of this machine) with the internet check's page
+			// and a CDN holding the asset manifest that config0 names and the app status
+			string web = Path.Combine(DataPath, "web");
+			Directory.CreateDirectory(Path.Combine(web, "status-cdn.example"));
+			File.WriteAllText(Path.Combine(web, "status-cdn.example", "crossdomain.xml"), "<cross-domain-policy/>");
+			string cdn = Path.Combine(web, "cdn.example", "talrora");
 			Directory.CreateDirectory(Path.Combine(cdn, "android"));
 			File.Copy(Path.Combine(System.AppContext.BaseDirectory, "Resources", "Manifest", "AssetManifest.json"), Path.Combine(cdn, "android", "manifest-1.json"));
 			string appStatus = Path.Combine(cdn, "appstatus.json");
 			File.WriteAllText(appStatus, @"{""android"": {""up"": true}}");
+			System.Environment.SetEnvironmentVariable("TALRORA_WEB_ROOT", web);
 			PlayerPrefs.SetString("_debug_gs_serverurl", "http://localhost/gs/");
 			var lastConfig0 = TalroraDataManager.Config0;
 			Talrora.Player.Boot.BuildScene();
-			Talrora.Utils.Environment.Instance.environmentJson.SetField(Talrora.Utils.Environment.DLC_CDN_ROOT, JSONObject.CreateStringObject(new System.Uri(cdn).AbsoluteUri + "/"));
+			Talrora.Utils.Environment.Instance.environmentJson.SetField(Talrora.Utils.Environment.DLC_CDN_ROOT, JSONObject.CreateStringObject("http://cdn.example/talrora/"));
 			for (int i = 0; i < 600 && TalroraDataManager.Config0 == lastConfig0; i++) Host.Frame();
 			TalroraDataManager.Config0["ota"] = gs.data.Data.Obj("ota-manifest-android", "manifest-1.json");
 			Assert.True(RunUntil<WorldState>(), "the online boot stays in " + Current());
@@ -153,8 +158,9 @@ namespace Talrora.Tests.Player
 			Host.Advance(40f);
 			ErrorHandlingUI errorUI = TalroraGameStateController.Instance.UIRootTransform.GetComponentInChildren<ErrorHandlingUI>();
 			Assert.True(errorUI != null && errorUI.gameObject.activeInHierarchy, "no error panel during the maintenance window");
-			// the CDN is down and the internet check (a web address) can't pass here: the panel says so
-			Assert.Equal("error-no-internet-primary", errorUI.PrimaryText);
+			// the CDN says down while the internet answers: the maintenance panel, whose tap reloads the game
+			Assert.Equal("error-maintenance-primary", errorUI.PrimaryText);
+			Assert.Equal(ErrorHandlingUI.StyleType.Large, errorUI.Style);
 			AssertNoExceptions();
 		}
 

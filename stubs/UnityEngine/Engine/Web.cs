@@ -1,6 +1,7 @@
 // Stand-in for Unity's engine API (UnityEngine, UnityEngine.Networking): WWW, UnityWebRequest, AssetBundle.
 // There is no network here: a request completes at once with the error "no network", except a file:// URL,
-// which WWW reads from disk. Asset bundles can't be read: loading one fails with an error.
+// which WWW reads from disk, and an http(s) URL when the setting TALRORA_WEB_ROOT names a folder of this machine
+// that stands for the web: WWW reads <root>/<host>/<path> from it. Asset bundles can't be read: loading one fails with an error.
 using System;
 using System.IO;
 using System.Text;
@@ -40,11 +41,12 @@ namespace UnityEngine
 		private void Fetch()
 		{
 			Uri uri;
-			if (m_Url != null && Uri.TryCreate(m_Url, UriKind.Absolute, out uri) && uri.IsFile)
+			string webRoot = System.Environment.GetEnvironmentVariable("TALRORA_WEB_ROOT");
+			if (m_Url != null && Uri.TryCreate(m_Url, UriKind.Absolute, out uri) && (uri.IsFile || (!string.IsNullOrEmpty(webRoot) && uri.Scheme.StartsWith("http"))))
 			{
 				try
 				{
-					m_Bytes = File.ReadAllBytes(uri.LocalPath);
+					m_Bytes = File.ReadAllBytes(uri.IsFile ? uri.LocalPath : Path.Combine(webRoot, uri.Host, uri.AbsolutePath.TrimStart('/')));
 				}
 				catch (Exception e)
 				{

@@ -62,6 +62,10 @@ namespace Talrora.Tests.World
 			Assert.Equal(gems + 2, PlayerModel.Instance.CurrencyBalance("premium"));
 			Assert.Equal(planks + 1, InventoryManager.InventoryItemCount("plank"));
 			Assert.True(WorldUI.Instance.GetComponentInChildren<LockboxRevealMenu>() == null, "the reveal menu is still open");
+
+			// the balloon comes for the filled crates, and the next order set's crates are put out
+			TimedOrdersOrderSetModel next = TimedOrdersManager.Instance.TimedOrdersModel.OrderSetModels[1];
+			Assert.Equal(next.CargoModels, BuildingManager.TimedOrdersBuilding.GetAllCrates().Select(crate => crate.TimedOrderCargoModel));
 		}
 
 		[Fact]

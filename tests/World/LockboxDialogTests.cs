@@ -54,6 +54,7 @@ namespace Talrora.Tests.World
 			Assert.Equal("lockbox_truck", menu.LockboxId);
 			Assert.Equal(planks + 1, InventoryManager.InventoryItemCount("plank"));
 			Assert.Equal(gems + 2, PlayerModel.Instance.CurrencyBalance("premium"));
+			Assert.True(menu.transform.Find("Listing/Scroll/Layout").GetComponentsInChildren<LockboxRewardItemEntry>().Length >= 2, "the reward list is not shown"); // the box opened, its rewards listed
 
 			// a tap anywhere on the menu closes it: the loot flies to the HUD as doobers, and is not given again
 			UICamera.Tap(menu.transform.Find("TapToClose").gameObject);

@@ -19,7 +19,8 @@
 //     field's type (GameObject, Transform or component) or as {"ref": "A/B", "component": "Type"};
 //     {"asset": "Path/In/Resources"} (or a plain string for an engine-object field) is another asset.
 //   X.asset.json   -> a ScriptableObject: { "type": "ClassName", ...fields as above }
-//                     (or "type": "UnityEngine.AnimationClip" with its "length" and "events": [{"functionName", "time", "stringParameter"}])
+//                     (or "type": "UnityEngine.AnimationClip" with its "length", "events": [{"functionName", "time", "stringParameter"}]
+//                      and "activeKeys": [{"path", "time", "active"}], keys of its curves on objects' active state)
 //                     (or "type": "UnityEngine.RuntimeAnimatorController" with its "animationClips": [{"asset": ...}], "states"...)
 //   any other file X.ext (art: .png, .wav, .mat, .anim...) -> a blank placeholder of the asked type.
 using System;

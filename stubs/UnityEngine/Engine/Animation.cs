@@ -1,6 +1,7 @@
 // Stand-in for Unity's engine API (UnityEngine): the legacy Animation component, AnimationClip and
 // AnimationEvent. Nothing is drawn: a played clip counts as playing for its length in game time (for ever
-// when it loops), then stops.
+// when it loops), then stops. Of a clip's curves only those of objects' active state (Unity's "m_IsActive")
+// are kept: their keys show or hide the objects as the clip plays.
 using System;
 using System.Collections.Generic;
 
@@ -27,11 +28,21 @@ namespace UnityEngine
 		public Object objectReferenceParameter;
 	}
 
+	// A key of a clip's curve on the active state of the object at a path under the animated one ("" is itself).
+	[Serializable]
+	public class AnimationActiveKey
+	{
+		public string path = string.Empty;
+		public float time;
+		public bool active;
+	}
+
 	public class AnimationClip : Object
 	{
 		public float length = 1f;
 		public WrapMode wrapMode = WrapMode.Default;
 		public AnimationEvent[] events = new AnimationEvent[0];
+		public AnimationActiveKey[] activeKeys = new AnimationActiveKey[0];
 
 		public bool isLooping
 		{
@@ -45,10 +56,10 @@ namespace UnityEngine
 			FireEvents(go, time - 0.0001f, time);
 		}
 
-		// Sends the events whose time lies in (from, to] (clip time, wrapped when the clip loops).
+		// Sends the events and sets the active keys whose time lies in (from, to] (clip time, wrapped when the clip loops).
 		internal void FireEvents(GameObject go, float from, float to)
 		{
-			if (events == null || events.Length == 0 || go == null || to <= from)
+			if (go == null || to <= from)
 			{
 				return;
 			}
@@ -61,7 +72,15 @@ namespace UnityEngine
 			}
 			for (float offset = 0f; ; offset += len)
 			{
-				foreach (AnimationEvent e in events)
+				foreach (AnimationActiveKey key in activeKeys ?? new AnimationActiveKey[0])
+				{
+					Transform target = key != null && key.time + offset > from && key.time + offset <= to ? go.transform.Find(key.path) : null;
+					if (target != null)
+					{
+						target.gameObject.SetActive(key.active);
+					}
+				}
+				foreach (AnimationEvent e in events ?? new AnimationEvent[0])
 				{
 					if (e != null && e.time + offset > from && e.time + offset <= to && !string.IsNullOrEmpty(e.functionName))
 					{

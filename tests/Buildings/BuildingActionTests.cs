@@ -91,7 +91,9 @@ namespace Talrora.Tests.Buildings
 			HarvestableTreeBuilding tree = (HarvestableTreeBuilding)PlaceableManager.GetPlaceable("p_tree").Building;
 			GameObject collector = menu.GetComponentsInChildren<HarvestableTreeBuildingCollector>().Single(c => c.gameObject.activeSelf).gameObject;
 
-			DragOver(collector, tree.Collectibles.Select(c => c.transform.position).ToArray());
+			DragOver(collector, tree.Collectibles[0].transform.position);
+			Assert.Equal(1, InventoryManager.InventoryItemCount("apple")); // the apples hang apart: one touched, one collected
+			DragOver(collector, tree.Collectibles.Skip(1).Select(c => c.transform.position).ToArray());
 			Host.Advance(2f);
 			WorldScene.AssertNoExceptions();
 			Assert.Equal(5, InventoryManager.InventoryItemCount("apple"));

@@ -278,6 +278,13 @@ namespace Talrora.Tests.Buildings
 			WorldUI ui = WorldUI.Instance;
 			UICamera.Tap(ui.transform.Find("Foreground/ShopRegion/ShopButton").gameObject);
 			Host.Frame();
+			// a finger held on the bakery, locked at level 1, shows why; let go, the note goes
+			GameObject bakery = ui.PlaceableShop.GetShopItemById("shop_bakery").gameObject;
+			UICamera.Press(bakery, UICamera.currentCamera.WorldToScreenPoint(bakery.transform.position));
+			Assert.Equal("Reach level 2 to build the bakery.", TooltipManager.ActiveTooltip.transform.Find("Label").GetComponent<TMPro.TextMeshPro>().text);
+			UICamera.Release();
+			Host.Frame();
+			Assert.False(TooltipManager.IsTooltipShowing());
 			GameObject item = ui.PlaceableShop.GetShopItemById("shop_farm").gameObject;
 			Vector2 start = UICamera.currentCamera.WorldToScreenPoint(item.transform.position);
 			UICamera.Press(item, start);

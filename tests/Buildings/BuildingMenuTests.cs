@@ -343,8 +343,12 @@ namespace Talrora.Tests.Buildings
 			Assert.Equal(1, InventoryManager.InventoryItemCount("trout") + InventoryManager.InventoryItemCount("salmon"));
 			Assert.Equal(0, InventoryManager.InventoryItemCount("rod"));
 
-			// no rod left: a tap on it opens the fishing shop, which sells one for its gems
+			// no rod left: a tap on it opens the fishing shop, whose close button closes it; opened again, it sells one for its gems
 			int gems = PlayerModel.Instance.CurrencyBalance("premium");
+			UICamera.Tap(rod);
+			Host.Advance(1f);
+			TapButton(WorldUI.Instance.GetComponentInChildren<FishingShopMenu>(), "CloseButton");
+			Assert.True(WorldUI.Instance.GetComponentInChildren<FishingShopMenu>() == null, "the fishing shop is still open");
 			UICamera.Tap(rod);
 			Host.Advance(1f);
 			TapButton(WorldUI.Instance.GetComponentInChildren<FishingShopMenu>(), "BuyButton");
@@ -359,6 +363,15 @@ namespace Talrora.Tests.Buildings
 			TapButton(WorldUI.Instance.GetComponentInChildren<FishingShopMenu>(), "BuyButton");
 			Assert.NotNull(WorldUI.Instance.GetComponentInChildren<Talrora.UI.IAPShopMenu>());
 			Assert.Equal(0, InventoryManager.InventoryItemCount("rod"));
+
+			// the gems shop closed, the player leaves the pond (back button): the fishing shop goes with it
+			TapButton(WorldUI.Instance.GetComponentInChildren<Talrora.UI.IAPShopMenu>(), "CloseButton");
+			Input.SetKey(KeyCode.Escape, true);
+			Host.Frame();
+			Input.SetKey(KeyCode.Escape, false);
+			Host.Advance(1f);
+			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
+			Assert.True(WorldUI.Instance.GetComponentInChildren<FishingShopMenu>() == null, "the fishing shop stays after leaving the pond");
 		}
 
 		[Fact]

@@ -72,6 +72,7 @@ namespace Talrora.GameStates.World.Actions
 		{
 			base.OnExit();
 
+			Owner.Container.HideFishingShopMenu(true);
 			Owner.Container.DestroyFishingUI();
 			fishingView2D = null;
 

@@ -1,6 +1,6 @@
-// Stand-in for I2 Localization (I2.Loc): ScriptLocalization.Get and LocalizationManager. Terms come from a
-// plain table shipped at Resources/Data/Localization (CSV: Key,English,Spanish,French,German, one term a line);
-// CurrentLanguage picks the column. A missing term gives null.
+// Stand-in for I2 Localization (I2.Loc): ScriptLocalization.Get, LocalizationManager and the Localize component
+// that a prefab puts on a label. Terms come from a plain table shipped at Resources/Data/Localization (CSV:
+// Key,English,Spanish,French,German, one term a line); CurrentLanguage picks the column. A missing term gives null.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -141,6 +141,22 @@ namespace I2.Loc
 			}
 			fields.Add(field.ToString());
 			return fields.ToArray();
+		}
+	}
+
+	/// <summary>A label's term: as the label is enabled, its TextMeshPro text becomes the term's translation (kept when the term has none).</summary>
+	public class Localize : MonoBehaviour
+	{
+		[SerializeField] private string mTerm;
+
+		void OnEnable()
+		{
+			string translation = LocalizationManager.GetTermTranslation(mTerm);
+			TMPro.TextMeshPro label = GetComponent<TMPro.TextMeshPro>();
+			if (translation != null && label != null)
+			{
+				label.text = translation;
+			}
 		}
 	}
 

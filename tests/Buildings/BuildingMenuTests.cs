@@ -106,7 +106,10 @@ namespace Talrora.Tests.Buildings
 			Assert.Equal(new[] { "gems_small", "gems_large" }, shop.transform.Find("All/Grid").GetComponentsInChildren<Talrora.UI.IAPShopEntry>().Select(e => e.Def.Id));
 			UICamera.Tap(shop.transform.Find("All/Grid").GetComponentInChildren<Talrora.UI.IAPShopEntry>().gameObject);
 			Host.Advance(1f);
-			TapButton(ui.GetComponentInChildren<Talrora.UI.IAPConfirmationMenu>(), "OkButton"); // the store answered unpaid
+			Transform failed = ui.GetComponentInChildren<Talrora.UI.IAPConfirmationMenu>().transform.Find("Failed"); // the store answered unpaid
+			Assert.True(failed.gameObject.activeInHierarchy);
+			Assert.Equal(new[] { "Purchase failed", "The store could not complete your purchase. You were not charged." }, failed.GetComponentsInChildren<TMPro.TextMeshPro>().Select(label => label.text));
+			TapButton(ui.GetComponentInChildren<Talrora.UI.IAPConfirmationMenu>(), "OkButton");
 			Assert.Null(ui.GetComponentInChildren<Talrora.UI.IAPShopMenu>());
 			Assert.Equal(0, PlayerModel.Instance.CurrencyBalance("premium"));
 

@@ -32,25 +32,11 @@ namespace Talrora.Tests.World
 			Host.Advance(1f);
 			UICamera.Tap(WorldUI.Instance.GetComponentInChildren<TimedOrdersWorldMenu>().transform.Find("StartButton").gameObject);
 			Host.Advance(2f);
-			foreach (WorldTimedOrderCrate crate in BuildingManager.TimedOrdersBuilding.GetAllCrates())
-			{
-				InventoryManager.AddDebugConsoleInventoryItem(crate.TimedOrderCargoModel.RequiredGoodId, crate.TimedOrderCargoModel.RequiredGoodCount);
-			}
 			long planks = InventoryManager.InventoryItemCount("plank");
 			int gems = PlayerModel.Instance.CurrencyBalance("premium");
 
 			// the crates are loaded one after the other until an order set is full: its reward is the lockbox
-			LockboxRevealMenu menu = null;
-			for (int i = 0; i < 9 && menu == null; i++)
-			{
-				NewOrderSystemLoadingPanel panel = WorldUI.Instance.GetComponentInChildren<NewOrderSystemLoadingPanel>();
-				Assert.True(panel != null, "no loading panel after " + i + " crates");
-				UICamera.Tap(panel.transform.Find("LoadButton").gameObject);
-				Host.Advance(3f);
-				AssertNoExceptions();
-				menu = WorldUI.Instance.GetComponentInChildren<LockboxRevealMenu>();
-			}
-			Assert.True(menu != null, "no lockbox reveal menu");
+			LockboxRevealMenu menu = LoadCratesUntilReveal();
 			Assert.Equal("lockbox_truck", menu.LockboxId);
 			Assert.Equal(planks + 1, InventoryManager.InventoryItemCount("plank"));
 			Assert.Equal(gems + 2, PlayerModel.Instance.CurrencyBalance("premium"));
@@ -64,9 +50,33 @@ namespace Talrora.Tests.World
 			Assert.Equal(planks + 1, InventoryManager.InventoryItemCount("plank"));
 			Assert.True(WorldUI.Instance.GetComponentInChildren<LockboxRevealMenu>() == null, "the reveal menu is still open");
 
-			// the balloon comes for the filled crates, and the next order set's crates are put out
-			TimedOrdersOrderSetModel next = TimedOrdersManager.Instance.TimedOrdersModel.OrderSetModels[1];
-			Assert.Equal(next.CargoModels, BuildingManager.TimedOrdersBuilding.GetAllCrates().Select(crate => crate.TimedOrderCargoModel));
+			// the balloon comes for the filled crates, and the next order set's crates are put out; that set filled, the third's
+			TimedOrdersModel orders = TimedOrdersManager.Instance.TimedOrdersModel;
+			Assert.Equal(orders.OrderSetModels[1].CargoModels, BuildingManager.TimedOrdersBuilding.GetAllCrates().Select(crate => crate.TimedOrderCargoModel));
+			UICamera.Tap(LoadCratesUntilReveal().transform.Find("TapToClose").gameObject);
+			Host.Advance(5f);
+			Assert.Equal(orders.OrderSetModels[2].CargoModels, BuildingManager.TimedOrdersBuilding.GetAllCrates().Select(crate => crate.TimedOrderCargoModel));
+		}
+
+		/// <summary>The goods of the depot's crates given, the player loads them one after the other until their set is full: its lockbox's reveal menu.</summary>
+		LockboxRevealMenu LoadCratesUntilReveal()
+		{
+			foreach (WorldTimedOrderCrate crate in BuildingManager.TimedOrdersBuilding.GetAllCrates())
+			{
+				InventoryManager.AddDebugConsoleInventoryItem(crate.TimedOrderCargoModel.RequiredGoodId, crate.TimedOrderCargoModel.RequiredGoodCount);
+			}
+			LockboxRevealMenu menu = null;
+			for (int i = 0; i < 9 && menu == null; i++)
+			{
+				NewOrderSystemLoadingPanel panel = WorldUI.Instance.GetComponentInChildren<NewOrderSystemLoadingPanel>();
+				Assert.True(panel != null, "no loading panel after " + i + " crates");
+				UICamera.Tap(panel.transform.Find("LoadButton").gameObject);
+				Host.Advance(3f);
+				AssertNoExceptions();
+				menu = WorldUI.Instance.GetComponentInChildren<LockboxRevealMenu>();
+			}
+			Assert.True(menu != null, "no lockbox reveal menu");
+			return menu;
 		}
 
 		[Fact]

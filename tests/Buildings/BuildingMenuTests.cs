@@ -106,7 +106,10 @@ namespace Talrora.Tests.Buildings
 			Assert.Equal(new[] { "gems_small", "gems_large" }, shop.transform.Find("All/Grid").GetComponentsInChildren<Talrora.UI.IAPShopEntry>().Select(e => e.Def.Id));
 			UICamera.Tap(shop.transform.Find("All/Grid").GetComponentInChildren<Talrora.UI.IAPShopEntry>().gameObject);
 			Host.Advance(1f);
-			TapButton(ui.GetComponentInChildren<Talrora.UI.IAPConfirmationMenu>(), "OkButton"); // the store answered unpaid
+			Transform failed = ui.GetComponentInChildren<Talrora.UI.IAPConfirmationMenu>().transform.Find("Failed"); // the store answered unpaid
+			Assert.True(failed.gameObject.activeInHierarchy);
+			Assert.Equal(new[] { "Purchase failed", "The store could not complete your purchase. You were not charged." }, failed.GetComponentsInChildren<TMPro.TextMeshPro>().Select(label => label.text));
+			TapButton(ui.GetComponentInChildren<Talrora.UI.IAPConfirmationMenu>(), "OkButton");
 			Assert.Null(ui.GetComponentInChildren<Talrora.UI.IAPShopMenu>());
 			Assert.Equal(0, PlayerModel.Instance.CurrencyBalance("premium"));
 
@@ -290,6 +293,13 @@ namespace Talrora.Tests.Buildings
 			ShippedWorld.SetInConsole("General", "Coins", 5); // half the farm's 10 coins
 			UICamera.Tap(ui.transform.Find("Foreground/ShopRegion/ShopButton").gameObject);
 			Host.Frame();
+			// a finger held on the bakery, locked at level 1, shows why; let go, the note goes
+			GameObject bakery = ui.PlaceableShop.GetShopItemById("shop_bakery").gameObject;
+			UICamera.Press(bakery, UICamera.currentCamera.WorldToScreenPoint(bakery.transform.position));
+			Assert.Equal("Reach level 2 to build the bakery.", TooltipManager.ActiveTooltip.transform.Find("Label").GetComponent<TMPro.TextMeshPro>().text);
+			UICamera.Release();
+			Host.Frame();
+			Assert.False(TooltipManager.IsTooltipShowing());
 			GameObject item = ui.PlaceableShop.GetShopItemById("shop_farm").gameObject;
 			Vector2 start = UICamera.currentCamera.WorldToScreenPoint(item.transform.position);
 			UICamera.Press(item, start);
@@ -364,8 +374,12 @@ namespace Talrora.Tests.Buildings
 			Assert.Equal(1, InventoryManager.InventoryItemCount("trout") + InventoryManager.InventoryItemCount("salmon"));
 			Assert.Equal(0, InventoryManager.InventoryItemCount("rod"));
 
-			// no rod left: a tap on it opens the fishing shop, which sells one for its gems
+			// no rod left: a tap on it opens the fishing shop, whose close button closes it; opened again, it sells one for its gems
 			int gems = PlayerModel.Instance.CurrencyBalance("premium");
+			UICamera.Tap(rod);
+			Host.Advance(1f);
+			TapButton(WorldUI.Instance.GetComponentInChildren<FishingShopMenu>(), "CloseButton");
+			Assert.True(WorldUI.Instance.GetComponentInChildren<FishingShopMenu>() == null, "the fishing shop is still open");
 			UICamera.Tap(rod);
 			Host.Advance(1f);
 			TapButton(WorldUI.Instance.GetComponentInChildren<FishingShopMenu>(), "BuyButton");
@@ -380,6 +394,15 @@ namespace Talrora.Tests.Buildings
 			TapButton(WorldUI.Instance.GetComponentInChildren<FishingShopMenu>(), "BuyButton");
 			Assert.NotNull(WorldUI.Instance.GetComponentInChildren<Talrora.UI.IAPShopMenu>());
 			Assert.Equal(0, InventoryManager.InventoryItemCount("rod"));
+
+			// the gems shop closed, the player leaves the pond (back button): the fishing shop goes with it
+			TapButton(WorldUI.Instance.GetComponentInChildren<Talrora.UI.IAPShopMenu>(), "CloseButton");
+			Input.SetKey(KeyCode.Escape, true);
+			Host.Frame();
+			Input.SetKey(KeyCode.Escape, false);
+			Host.Advance(1f);
+			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
+			Assert.True(WorldUI.Instance.GetComponentInChildren<FishingShopMenu>() == null, "the fishing shop stays after leaving the pond");
 		}
 
 		[Fact]

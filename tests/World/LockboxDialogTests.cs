@@ -32,14 +32,39 @@ namespace Talrora.Tests.World
 			Host.Advance(1f);
 			UICamera.Tap(WorldUI.Instance.GetComponentInChildren<TimedOrdersWorldMenu>().transform.Find("StartButton").gameObject);
 			Host.Advance(2f);
-			foreach (WorldTimedOrderCrate crate in BuildingManager.TimedOrdersBuilding.GetAllCrates())
-			{
-				InventoryManager.AddDebugConsoleInventoryItem(crate.TimedOrderCargoModel.RequiredGoodId, crate.TimedOrderCargoModel.RequiredGoodCount);
-			}
 			long planks = InventoryManager.InventoryItemCount("plank");
 			int gems = PlayerModel.Instance.CurrencyBalance("premium");
 
 			// the crates are loaded one after the other until an order set is full: its reward is the lockbox
+			LockboxRevealMenu menu = LoadCratesUntilReveal();
+			Assert.Equal("lockbox_truck", menu.LockboxId);
+			Assert.Equal(planks + 1, InventoryManager.InventoryItemCount("plank"));
+			Assert.Equal(gems + 2, PlayerModel.Instance.CurrencyBalance("premium"));
+			Assert.True(menu.transform.Find("Listing/Scroll/Layout").GetComponentsInChildren<LockboxRewardItemEntry>().Length >= 2, "the reward list is not shown"); // the box opened, its rewards listed
+
+			// a tap anywhere on the menu closes it: the loot flies to the HUD as doobers, and is not given again
+			UICamera.Tap(menu.transform.Find("TapToClose").gameObject);
+			Host.Advance(5f);
+			AssertNoExceptions();
+			Assert.Equal(gems + 2, PlayerModel.Instance.CurrencyBalance("premium"));
+			Assert.Equal(planks + 1, InventoryManager.InventoryItemCount("plank"));
+			Assert.True(WorldUI.Instance.GetComponentInChildren<LockboxRevealMenu>() == null, "the reveal menu is still open");
+
+			// the balloon comes for the filled crates, and the next order set's crates are put out; that set filled, the third's
+			TimedOrdersModel orders = TimedOrdersManager.Instance.TimedOrdersModel;
+			Assert.Equal(orders.OrderSetModels[1].CargoModels, BuildingManager.TimedOrdersBuilding.GetAllCrates().Select(crate => crate.TimedOrderCargoModel));
+			UICamera.Tap(LoadCratesUntilReveal().transform.Find("TapToClose").gameObject);
+			Host.Advance(5f);
+			Assert.Equal(orders.OrderSetModels[2].CargoModels, BuildingManager.TimedOrdersBuilding.GetAllCrates().Select(crate => crate.TimedOrderCargoModel));
+		}
+
+		/// <summary>The goods of the depot's crates given, the player loads them one after the other until their set is full: its lockbox's reveal menu.</summary>
+		LockboxRevealMenu LoadCratesUntilReveal()
+		{
+			foreach (WorldTimedOrderCrate crate in BuildingManager.TimedOrdersBuilding.GetAllCrates())
+			{
+				InventoryManager.AddDebugConsoleInventoryItem(crate.TimedOrderCargoModel.RequiredGoodId, crate.TimedOrderCargoModel.RequiredGoodCount);
+			}
 			LockboxRevealMenu menu = null;
 			for (int i = 0; i < 9 && menu == null; i++)
 			{
@@ -51,17 +76,7 @@ namespace Talrora.Tests.World
 				menu = WorldUI.Instance.GetComponentInChildren<LockboxRevealMenu>();
 			}
 			Assert.True(menu != null, "no lockbox reveal menu");
-			Assert.Equal("lockbox_truck", menu.LockboxId);
-			Assert.Equal(planks + 1, InventoryManager.InventoryItemCount("plank"));
-			Assert.Equal(gems + 2, PlayerModel.Instance.CurrencyBalance("premium"));
-
-			// a tap anywhere on the menu closes it: the loot flies to the HUD as doobers, and is not given again
-			UICamera.Tap(menu.transform.Find("TapToClose").gameObject);
-			Host.Advance(5f);
-			AssertNoExceptions();
-			Assert.Equal(gems + 2, PlayerModel.Instance.CurrencyBalance("premium"));
-			Assert.Equal(planks + 1, InventoryManager.InventoryItemCount("plank"));
-			Assert.True(WorldUI.Instance.GetComponentInChildren<LockboxRevealMenu>() == null, "the reveal menu is still open");
+			return menu;
 		}
 
 		[Fact]

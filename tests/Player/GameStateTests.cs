@@ -143,11 +143,8 @@ namespace Talrora.Tests.Player
 			File.WriteAllText(appStatus, @"{""android"": {""up"": true}}");
 			System.Environment.SetEnvironmentVariable("TALRORA_WEB_ROOT", web);
 			PlayerPrefs.SetString("_debug_gs_serverurl", "http://localhost/gs/");
-			var lastConfig0 = TalroraDataManager.Config0;
 			Talrora.Player.Boot.BuildScene();
 			Talrora.Utils.Environment.Instance.environmentJson.SetField(Talrora.Utils.Environment.DLC_CDN_ROOT, JSONObject.CreateStringObject("http://cdn.example/talrora/"));
-			for (int i = 0; i < 600 && TalroraDataManager.Config0 == lastConfig0; i++) Host.Frame();
-			TalroraDataManager.Config0["ota"] = gs.data.Data.Obj("ota-manifest-android", "manifest-1.json");
 			Assert.True(RunUntil<WorldState>(), "the online boot stays in " + Current());
 			Assert.False(TalroraDataManager.OfflineMode);
 

@@ -67,6 +67,8 @@ namespace Talrora.Tests.Commands
 			Assert.Equal("Grow corn", details.transform.Find("Title").GetComponent<TMPro.TextMeshPro>().text);
 			Assert.Equal("3/5", details.GetComponentInChildren<QuestReqMeterCell>().transform.Find("Progress").GetComponent<TMPro.TextMeshPro>().text);
 			Assert.False(details.CompleteButton.gameObject.activeInHierarchy, "q1_1 isn't ready: no Complete");
+			QuestRewardItemView reward = details.QuestRewardsView.QuestRewardItems[0];
+			Assert.Equal(QuestRewardItemView.COIN_REWARD_STRING.Replace("{soft}", "15"), reward.transform.Find("Label").GetComponent<TMPro.TextMeshPro>().text);
 			UICamera.Tap(sub.gameObject);
 			Host.Frame();
 			Assert.IsType<IdleAction>(World.ActionStateMachine.CurrentState);
@@ -82,6 +84,8 @@ namespace Talrora.Tests.Commands
 			Assert.Equal(2, TalroraQuestManager.GetQuestState("q1"));
 			// the player collects q1_1 with its Complete: the details close, it pays, and q1 completes, pays its rewards and runs its "completed" chain
 			Talrora.Tests.Player.ShippedWorld.CollectSubQuest("q1_1");
+			Vector3 from = TalroraGameStateController.Instance.OverlayContainer.GetComponentsInChildren<Talrora.GameStates.World.Doobers.Doober>().Single().transform.position;
+			Assert.True(from != Vector3.zero && (from - reward.DooberSpawnPosition).magnitude < 0.001f, "q1_1's coins leave from its reward item, not " + from);
 			Host.Advance(3f); // the log plays its chain's and epic quest's completion first
 			Assert.Equal(xp + 10, PlayerModel.Instance.Xp);
 			Assert.Equal(soft + 15 + 20, PlayerModel.Instance.CurrencyBalance("soft"));

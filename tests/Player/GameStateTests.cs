@@ -19,7 +19,7 @@ using Xunit;
 
 namespace Talrora.Tests.Player
 {
-	/// <summary>The game-state framework's jobs from player/'s boot: first start, reset after an error, the world picker, the debug menu, the device blacklist, the maintenance check.</summary>
+	/// <summary>The game-state framework's jobs from player/'s boot: first start, reset after an error, the world picker, the debug menu, the device blacklist, the maintenance check, the no-internet banner.</summary>
 	public class GameStateTests : EngineTest
 	{
 		[Fact]
@@ -131,22 +131,7 @@ namespace Talrora.Tests.Player
 		[Fact]
 		public void AMaintenanceWindowThatBeginsDuringOnlinePlayIsFoundByThePeriodicCheckAndShowsTheMaintenancePanel()
 		{
-			// an online build: the tester's server URL, the web (a folder of this machine) with the internet check's page
-			// and a CDN holding the asset manifest that config0 names and the app status
-			string web = Path.Combine(DataPath, "web");
-			Directory.CreateDirectory(Path.Combine(web, "status-cdn.example"));
-			File.WriteAllText(Path.Combine(web, "status-cdn.example", "crossdomain.xml"), "<cross-domain-policy/>");
-			string cdn = Path.Combine(web, "cdn.example", "talrora");
-			Directory.CreateDirectory(Path.Combine(cdn, "android"));
-			File.Copy(Path.Combine(System.AppContext.BaseDirectory, "Resources", "Manifest", "AssetManifest.json"), Path.Combine(cdn, "android", "manifest-1.json"));
-			string appStatus = Path.Combine(cdn, "appstatus.json");
-			File.WriteAllText(appStatus, @"{""android"": {""up"": true}}");
-			System.Environment.SetEnvironmentVariable("TALRORA_WEB_ROOT", web);
-			PlayerPrefs.SetString("_debug_gs_serverurl", "http://localhost/gs/");
-			Talrora.Player.Boot.BuildScene();
-			Talrora.Utils.Environment.Instance.environmentJson.SetField(Talrora.Utils.Environment.DLC_CDN_ROOT, JSONObject.CreateStringObject("http://cdn.example/talrora/"));
-			Assert.True(RunUntil<WorldState>(), "the online boot stays in " + Current());
-			Assert.False(TalroraDataManager.OfflineMode);
+			string appStatus = Path.Combine(BootOnline(), "cdn.example", "talrora", "appstatus.json");
 
 			// the player plays on (the state is saved), then the window begins
 			Host.Advance(5f);
@@ -159,6 +144,41 @@ namespace Talrora.Tests.Player
 			Assert.Equal("error-maintenance-primary", errorUI.PrimaryText);
 			Assert.Equal(ErrorHandlingUI.StyleType.Large, errorUI.Style);
 			AssertNoExceptions();
+		}
+
+		[Fact]
+		public void TheInternetLostDuringOnlinePlayIsFoundByThePeriodicCheckAndShowsTheNoInternetBanner()
+		{
+			string web = BootOnline();
+			// the player plays on, then nothing on the web answers: not the CDN, not the internet check's page
+			Host.Advance(5f);
+			Directory.Delete(web, true);
+			Host.Advance(40f);
+			ErrorHandlingUI errorUI = TalroraGameStateController.Instance.UIRootTransform.GetComponentInChildren<ErrorHandlingUI>();
+			Assert.True(errorUI != null && errorUI.gameObject.activeInHierarchy, "no error banner without the internet");
+			Assert.Equal(ErrorHandlingUI.StyleType.Small, errorUI.Style);
+			Assert.Equal("Talrora can't reach the internet right now.", errorUI.transform.Find("Small/Label").GetComponent<UILabel>().text);
+			AssertNoExceptions();
+		}
+
+		// an online build: the tester's server URL, the web (a folder of this machine, returned) with the internet check's page
+		// and a CDN holding the asset manifest that config0 names and the app status; then frames until the World state runs
+		string BootOnline()
+		{
+			string web = Path.Combine(DataPath, "web");
+			Directory.CreateDirectory(Path.Combine(web, "status-cdn.example"));
+			File.WriteAllText(Path.Combine(web, "status-cdn.example", "crossdomain.xml"), "<cross-domain-policy/>");
+			string cdn = Path.Combine(web, "cdn.example", "talrora");
+			Directory.CreateDirectory(Path.Combine(cdn, "android"));
+			File.Copy(Path.Combine(System.AppContext.BaseDirectory, "Resources", "Manifest", "AssetManifest.json"), Path.Combine(cdn, "android", "manifest-1.json"));
+			File.WriteAllText(Path.Combine(cdn, "appstatus.json"), @"{""android"": {""up"": true}}");
+			System.Environment.SetEnvironmentVariable("TALRORA_WEB_ROOT", web);
+			PlayerPrefs.SetString("_debug_gs_serverurl", "http://localhost/gs/");
+			Talrora.Player.Boot.BuildScene();
+			Talrora.Utils.Environment.Instance.environmentJson.SetField(Talrora.Utils.Environment.DLC_CDN_ROOT, JSONObject.CreateStringObject("http://cdn.example/talrora/"));
+			Assert.True(RunUntil<WorldState>(), "the online boot stays in " + Current());
+			Assert.False(TalroraDataManager.OfflineMode);
+			return web;
 		}
 
 		static string Current()

@@ -50,6 +50,7 @@ namespace Talrora.Tests.Player
 			LevelUpPopup popup = TalroraGameStateController.Instance.OverlayContainer.GetComponentInChildren<LevelUpPopup>();
 			Assert.True(popup != null && popup.Showing);
 			Assert.Equal("2", Text(popup, "Level"));
+			Assert.Equal(LocalizationUtils.Get("level-up-cap-increased"), Text(popup, "Rewards/CapIncreased")); // config0's softcurrencycapcurve has l2
 			LevelUpRewardEntryView reward = Assert.Single(popup.GetComponentsInChildren<LevelUpRewardEntryView>());
 			Assert.Contains("50", reward.GetComponentInChildren<TMPro.TextMeshPro>().text);
 			LevelUpUnlockEntryView unlock = Assert.Single(popup.GetComponentsInChildren<LevelUpUnlockEntryView>());

@@ -242,6 +242,16 @@ namespace Talrora.Tests.Buildings
 			Assert.Equal(goods - cargo.RequiredGoodCount, InventoryManager.InventoryItemCount(cargo.RequiredGoodId));
 			Assert.Equal(xp + cargo.XpReward, (int)PlayerModel.Instance.Xp);
 			Assert.Equal(coins + cargo.CoinReward, PlayerModel.Instance.CurrencyBalance("soft"));
+
+			// the order runs out unfilled: the open menu turns to the truck's cooldown, rushed for gems once the spend is confirmed
+			Wait(8 * 3600);
+			Assert.Equal("Start now 9 hard-currency-icon", menu.transform.Find("Cooldown/RushButton/Label").GetComponent<TMPro.TextMeshPro>().text);
+			int gems = PlayerModel.Instance.CurrencyBalance("premium");
+			TapButton(menu, "Cooldown/RushButton");
+			TapButton(TooltipManager.ActiveTooltip, "ConfirmButton");
+			Assert.Equal(gems - 9, PlayerModel.Instance.CurrencyBalance("premium"));
+			Assert.Equal(TimedOrdersModel.TimedOrderStates.ACTIVE, TimedOrdersManager.Instance.TimedOrdersModel.TimedOrderState); // the next order
+			Assert.NotNull(EconomyManager.GetRushCurveMultiplierDef(EconomyManager.RushCategory.TimedOrderCooldown)); // the truck rush's own multiplier
 		}
 
 		[Fact]
@@ -278,6 +288,24 @@ namespace Talrora.Tests.Buildings
 			Assert.Equal(rewards + 1, InventoryManager.InventoryItemCount(car.RewardId));
 		}
 
+		[Fact]
+		public void ATrainCarsTrashedOrderCoolsDownAndItsRefreshIsRushedForGems()
+		{
+			WorldTrainCar trainCar = WorldTrainsManager.Instance.WorldTrains["train_1"].TrainCars[0];
+			TapTrainCar<ManageTrainStationBuildingAction>(trainCar);
+			NewOrderSystemLoadingPanel panel = WorldUI.Instance.GetComponentInChildren<NewOrderSystemLoadingPanel>();
+			TapButton(panel, "TrashButton");
+			TapButton(Object.FindObjectOfType<Talrora.UI.Popup.GenericPopup>(), "Button1"); // yes: the order goes, a new one comes after the cooldown
+			Assert.False(string.IsNullOrEmpty(trainCar.TrainCarModel.CooldownTimerId));
+			Assert.Equal("Get now 5 hard-currency-icon", panel.transform.Find("RefreshButton/Label").GetComponent<TMPro.TextMeshPro>().text);
+			int gems = PlayerModel.Instance.CurrencyBalance("premium");
+			TapButton(panel, "RefreshButton");
+			TapButton(TooltipManager.ActiveTooltip, "ConfirmButton");
+			Assert.Equal(gems - 5, PlayerModel.Instance.CurrencyBalance("premium"));
+			Assert.True(string.IsNullOrEmpty(trainCar.TrainCarModel.CooldownTimerId)); // the new order, at once
+			Assert.NotNull(EconomyManager.GetRushCurveMultiplierDef(EconomyManager.RushCategory.TrainCooldown)); // the train rush's own multiplier
+		}
+
 		T TapTrainCar<T>(WorldTrainCar trainCar) where T : BaseAction
 		{
 			UICamera.Tap(null, WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(trainCar.BoxCollider.bounds.center));
@@ -300,6 +328,7 @@ namespace Talrora.Tests.Buildings
 			UICamera.Release();
 			Host.Frame();
 			Assert.False(TooltipManager.IsTooltipShowing());
+			Assert.NotNull(ui.PlaceableShop.GetComponentInChildren<PlaceableShopTab>().transform.Find("Icon").GetComponent<UI2DSprite>().sprite2D); // the buildings tab's icon
 			GameObject item = ui.PlaceableShop.GetShopItemById("shop_farm").gameObject;
 			Vector2 start = UICamera.currentCamera.WorldToScreenPoint(item.transform.position);
 			UICamera.Press(item, start);
@@ -329,6 +358,7 @@ namespace Talrora.Tests.Buildings
 			Tap<IdleAction>("farm"); // RevealConstructedOrUpgradedBuildingAction unwraps it: the present opens
 			Assert.Equal(BaseBuildingModel.BuildingStates.Idling, farm.Model.BuildingState);
 			Assert.Equal(xp + 5, (int)PlayerModel.Instance.Xp); // the farm's constructionxpgranted
+			Assert.Contains(TalroraGameStateController.Instance.OverlayContainer.GetComponentsInChildren<Talrora.UI.UIAsyncTexture>(), icon => icon.TextureAssetId == "xp-icon" && icon.mainTexture != null); // the XP flew with its icon
 		}
 
 		[Fact]
@@ -446,11 +476,13 @@ namespace Talrora.Tests.Buildings
 			Assert.Null(PlaceableManager.GetPlaceable("p_oldwell"));
 			BaseBuilding well = Object.FindObjectsOfType<BaseBuilding>().Single(b => b.Model.BuildingDefId == "well"); // the old well's replacement
 			Assert.Equal(BaseBuildingModel.BuildingStates.Repaired, well.Model.BuildingState);
+			Assert.Same(well.transform, Object.FindObjectOfType<Talrora.UI.UIBouncingArrow>().Target); // an arrow bounces over it until it is tapped
 
 			UICamera.Tap(null, WorldCamera.ActiveInstance.Camera.WorldToScreenPoint(well.transform.position));
 			Host.Advance(1f);
 			AssertNoExceptions();
 			Assert.Equal(BaseBuildingModel.BuildingStates.Idling, well.Model.BuildingState);
+			Assert.Null(Object.FindObjectOfType<Talrora.UI.UIBouncingArrow>());
 			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
 		}
 

@@ -54,5 +54,25 @@ namespace Talrora.Tests.World
 			Assert.False(RegionManager.IsRegionUnlocked("r2"));
 			Assert.Equal(0, PlaceableManager.GetPlaceable("p_farm1").AnchorCellIndex);
 		}
+
+		[Fact]
+		public void AFriendsRepairedWellVisitedFromTheBootShowsItsArrow()
+		{
+			// the friend's shipped farm, its old well repaired into a well not yet tapped
+			var friend = JSON.Parse<Dictionary<string, object>>(Resources.Load<TextAsset>("Data/state0").text);
+			Data.Set(friend, "world.sectors.s1.grids.g1.placeables.p_oldwell.placeableid", "well");
+			Data.Set(friend, "world.sectors.s1.grids.g1.placeables.p_oldwell.building", new Dictionary<string, object> { { "buildingdefid", "well" }, { "tier", 1L }, { "buildingstate", "Repaired" } });
+			WorldState world = Talrora.Tests.Player.ShippedWorld.Enter();
+			gs.server.LocalGameServer.Instance.Publish("friend", friend);
+
+			world.Container.DispatchEvent(WorldUI.ON_VISIT_WORLD_EVENT, new PropertyContainer("worldName", "default", "userId", "friend"));
+			for (int i = 0; i < 100 && !(TalroraGameStateController.Instance.CurrentState is VisitState); i++) Host.Frame();
+			Host.Advance(1f);
+
+			AssertNoExceptions();
+			Assert.IsType<VisitState>(TalroraGameStateController.Instance.CurrentState);
+			// the visit state does not load the arrow with its assets, as the World state does: it is loaded when made
+			Assert.Same(PlaceableManager.GetPlaceable("p_oldwell").Building.transform, Object.FindObjectOfType<Talrora.UI.UIBouncingArrow>().Target);
+		}
 	}
 }

@@ -17,6 +17,12 @@ namespace Talrora.Managers
 
 		public static UIBouncingArrow Create(Dictionary<string, object> arrowProperties)
 		{
+			// the World state loads the arrow with its assets; elsewhere (a visited farm's repaired building) it is loaded here
+			if (AssetManager.Instance.FindAsset(UIBouncingArrow.ASSET_ID) == null)
+			{
+				AssetManager.Instance.LoadAssetSync(UIBouncingArrow.ASSET_ID);
+			}
+
 			GameObject arrowObject = AssetManager.Instance.Instantiate<GameObject>(UIBouncingArrow.ASSET_ID);
 			UIBouncingArrow arrow = arrowObject != null ? arrowObject.GetComponent<UIBouncingArrow>() : null;
 			if (arrow == null)

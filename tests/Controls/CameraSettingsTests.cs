@@ -54,6 +54,17 @@ namespace Talrora.Tests.Controls
 			Host.Advance(1f);
 			WorldScene.AssertNoExceptions();
 			Assert.True(camera.Distance < distance - 0.01f, distance + " -> " + camera.Distance);
+
+			// the console's camera values reach the camera only once "Use camera overrides" is on (a tap on its toggle)
+			Talrora.Tests.Player.ShippedWorld.SetInConsole("Camera", "cameraNearClipPlane", 2);
+			Assert.Equal(0.3f, camera.Camera.nearClipPlane);
+			var console = Talrora.Tests.Player.ShippedWorld.OpenConsole();
+			UICamera.Tap(console.transform.Find("Tabs/Tab-Camera").gameObject);
+			UICamera.Tap(Talrora.Tests.Player.ShippedWorld.ConsoleItem(console, "Use camera overrides").transform.FindChild("ValuePanel/ToggleEditor/Toggle").gameObject);
+			UICamera.Tap(console.transform.Find("CloseButton").gameObject);
+			Host.Advance(0.5f);
+			Assert.Equal(2f, camera.Camera.nearClipPlane);
+			WorldScene.AssertNoExceptions();
 		}
 
 		[Fact]

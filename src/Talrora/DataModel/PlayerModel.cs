@@ -182,8 +182,16 @@ namespace Talrora.DataModel
 
 		#region Currencies
 
+		/// <summary>
+		/// A currency the game's data knows; none before the data is there (the world camera builds the debug
+		/// console, whose currency fields ask this, at boot, before GS starts).
+		/// </summary>
 		public bool IsCurrency(string currencyId)
 		{
+			if (!TalroraDataManager.OfflineMode && gs.GS.GetAPI() == null)
+			{
+				return false;
+			}
 			return Array.IndexOf(CurrencyType.CurrencyTypes, currencyId) >= 0 || ItemManager.GetItemType(currencyId) == ItemDef.ItemType.Currency;
 		}
 

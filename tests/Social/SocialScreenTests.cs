@@ -115,6 +115,7 @@ namespace Talrora.Tests.Social
 			Assert.True(Hub.GetComponentInChildren<CreateEditClanUI>() == null, "the create screen is still open");
 			Assert.Equal(ClanContentVH.MY_CLAN, clanVH.GetContentState());
 			Assert.Equal("Sunny Farmers", clanVH.transform.Find("ClanInfo/Name").GetComponent<TMPro.TextMeshPro>().text);
+			Assert.True(clanVH.transform.Find("ClanInfo/EditButton").gameObject.activeInHierarchy); // the leader edits the clan at once
 			Assert.Equal("We grow wheat", GS.Api.ClanManager.currentClan.description);
 			Assert.Equal(premium - ClanDataManager.ClanSettings.CostToCreate, PlayerModel.Instance.CurrencyBalance("premium"));
 		}
@@ -225,6 +226,7 @@ namespace Talrora.Tests.Social
 		public void TheClansCompetitionOpensFromTheHudAndATaskChosenThereHasItsCratesFilledFromItsScreenAndItsPointsShowInTheStandingsRewardsAndLeaderboards()
 		{
 			Boot();
+			Assert.False(WorldUI.Instance.transform.Find("Foreground/SocialRegion/CompNotif/CompetitionButton").gameObject.activeInHierarchy); // no clan, no competition
 			GS.Api.SocialId = "bob"; // another player's clan takes part, ahead by a medium task's points
 			new CreateClanOp("Rainy Ranchers").StartTask();
 			var bobs = new Talrora.Social.Competitions.Ops.StartTaskOp(new Talrora.Social.Competitions.Task("wheat-medium"));
@@ -235,7 +237,7 @@ namespace Talrora.Tests.Social
 			new CreateClanOp("Sunny Farmers").StartTask();
 			long wheat = InventoryManager.InventoryItemCount("wheat");
 
-			Tap(WorldUI.Instance, "Foreground/SocialRegion/CompetitionButton");
+			Tap(WorldUI.Instance, "Foreground/SocialRegion/CompNotif/CompetitionButton");
 			CompetitionVH hub = WorldUI.Instance.GetComponentInChildren<CompetitionVH>();
 			TaskContentVH tasks = hub.TaskContent;
 			Assert.Equal("SelectTask", tasks.stateController.CurrentStateName);
@@ -285,7 +287,10 @@ namespace Talrora.Tests.Social
 
 			Tap(hub, "CloseButton"); // the hub closes and opens again
 			Assert.Null(WorldUI.Instance.GetComponentInChildren<CompetitionVH>());
-			Tap(WorldUI.Instance, "Foreground/SocialRegion/CompetitionButton");
+			Tap(WorldUI.Instance, "Foreground/SocialRegion/CompNotif/CompetitionButton");
+			Assert.True(WorldUI.Instance.GetComponentInChildren<CompetitionVH>().IsMenuShowing);
+			Tap(WorldUI.Instance.GetComponentInChildren<CompetitionVH>(), "CloseButton"); // and from its task tab
+			Tap(WorldUI.Instance, "Foreground/SocialRegion/CompNotif/CompetitionButton");
 			Assert.True(WorldUI.Instance.GetComponentInChildren<CompetitionVH>().IsMenuShowing);
 		}
 

@@ -29,10 +29,40 @@ namespace Talrora.Managers
 		private static readonly TaskDifficulty[] ChoiceDifficulties = { TaskDifficulty.Easy, TaskDifficulty.Medium, TaskDifficulty.Hard };
 
 		private LobbyClanData lobby;
+		private gs.clan.ClanManager watchedManager;
 
 		public static CompetitionDataManager Instance
 		{
-			get { return instance ?? (instance = new CompetitionDataManager()); }
+			get
+			{
+				if (instance == null)
+				{
+					instance = new CompetitionDataManager();
+				}
+
+				instance.WatchClan();
+				return instance;
+			}
+		}
+
+		/// <summary>Follows the clan manager of the running API: the competition of the player's clan is loaded once the clan is known (the HUD's competition marker and button show only when it is).</summary>
+		private void WatchClan()
+		{
+			var manager = GS.GetAPI() == null ? null : GS.Api.ClanManager;
+			if (manager != null && manager != watchedManager)
+			{
+				watchedManager = manager;
+				manager.OnConnect += OnClanConnect;
+				if (manager.currentClan != null && !IsLoaded && !IsLoading)
+				{
+					Reset();
+				}
+			}
+		}
+
+		private void OnClanConnect(object sender, gs.clan.ClanManagerEventArgs e)
+		{
+			Reset();
 		}
 
 		#region Lifecycle

@@ -1,8 +1,8 @@
 // Stand-in for Unity's engine API (UnityEngine): the copying behind Object.Instantiate. A GameObject tree is
 // cloned with new components of the same types; field values are copied as Unity's serializer would carry them:
 // values, strings, references (a reference to an object inside the cloned tree points at its counterpart),
-// lists/arrays and [Serializable] plain classes deep-copied; other objects (dictionaries, delegates, caches)
-// keep the clone's own initial values.
+// lists/arrays and [Serializable] plain classes deep-copied; other objects (dictionaries, delegates, caches) and
+// interface-typed fields, lists and arrays (not serialized) keep the clone's own initial values.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -116,6 +116,11 @@ namespace UnityEngine
 		static bool TryCopy(object value, Type type, Dictionary<Object, Object> map, int depth, out object copy)
 		{
 			copy = value;
+			Type declared = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : type;
+			if (declared.IsInterface)
+			{
+				return false;
+			}
 			if (value == null)
 			{
 				return !typeof(Delegate).IsAssignableFrom(type);

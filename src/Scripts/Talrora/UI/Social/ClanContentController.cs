@@ -159,6 +159,7 @@ namespace Talrora.Social
                     }
                     else {
                         contentState = "MyClan";
+                        socialHub.ClanVH.SetContentState (contentState);
                         UpdateClanInfo();
                     }
                     break;

@@ -64,6 +64,20 @@ namespace Talrora.Tests.Social
 			return root.transform.Find(path).GetComponent<TMPro.TextMeshPro>().text;
 		}
 
+		/// <summary>The count on the HUD social button's badge, "" while the badge is off.</summary>
+		static string HudSocialBadge()
+		{
+			Transform badge = WorldUI.Instance.transform.Find("Foreground/SocialRegion/SocialHubButton/Notification");
+			return badge.gameObject.activeInHierarchy ? badge.Find("Label").GetComponent<TMPro.TextMeshPro>().text : "";
+		}
+
+		/// <summary>The count on the social hub's inbox tab badge, "" while the badge is off.</summary>
+		static string InboxTabBadge(SocialVH hub)
+		{
+			Transform badge = hub.transform.Find("Tabs/Tab" + SocialVH.INBOX_TAB + "/Badge");
+			return badge.GetComponent<Talrora.UI.State.UIStateController>().CurrentStateName == SocialHubTab.BADGE_ACTIVE ? badge.Find("Label").GetComponent<TMPro.TextMeshPro>().text : "";
+		}
+
 		[Fact]
 		public void AGiftFromAnotherPlayerIsListedInTheSocialHubsInboxAndCollectedByItsRowIntoTheInventory()
 		{
@@ -78,9 +92,11 @@ namespace Talrora.Tests.Social
 			Boot();
 			Assert.Equal(me, ServerIdentityManager.ClientIdentity);
 			long wheat = InventoryManager.InventoryItemCount("wheat");
+			Assert.Equal("1", HudSocialBadge());
 
 			Tap(WorldUI.Instance, "Foreground/SocialRegion/SocialHubButton");
 			SocialVH hub = WorldUI.Instance.GetComponentInChildren<SocialVH>();
+			Assert.Equal("1", InboxTabBadge(hub));
 			Tap(hub, "Tabs/Tab" + SocialVH.INBOX_TAB);
 			InboxMessageUIController row = hub.Inbox.GetComponentsInChildren<InboxMessageUIController>().Single();
 			Assert.Equal("alice", row.Message.Sender.Id);
@@ -90,6 +106,8 @@ namespace Talrora.Tests.Social
 			Host.Advance(3f); // the doober flies to the storage
 			Assert.Equal(wheat + 3, InventoryManager.InventoryItemCount("wheat"));
 			Assert.Empty(hub.Inbox.GetComponentsInChildren<InboxMessageUIController>());
+			Tap(hub, "CloseButton");
+			Assert.Equal("", HudSocialBadge());
 			var list = InboxManager.GetInboxMessages(true);
 			list.StartTask();
 			Assert.Empty(list.Messages);

@@ -1,15 +1,20 @@
 using System;
 using System.Collections.Generic;
+using Core.AsyncTasks;
 using gs;
 using gs.clan;
 using Talrora.Managers;
+using Talrora.Social.Inbox;
 
 namespace Talrora.Social
 {
 	/// <summary>
-	/// Badge counts of the social screens. Inbox is set by the inbox screens; ClanRequest follows
-	/// the pending join requests of the player's clan (when the player may handle them). SocialHub totals Inbox,
-	/// ClanHub totals ClanRequest and ClanChat. Listeners of a type hear every change of its count.
+	/// Badge counts of the social screens. Inbox follows the player's waiting messages: each read of the inbox
+	/// (InboxManager's request, as the inbox poll and the inbox screens make it) gives the count, which the inbox
+	/// screens count down as messages are collected; an inbox screen opened or closed has the inbox read afresh
+	/// at the next frame. ClanRequest follows the pending join requests of the player's clan (when the player
+	/// may handle them). SocialHub totals Inbox, ClanHub totals ClanRequest and ClanChat. Listeners of a type
+	/// hear every change of its count, and the Inbox and SocialHub listeners hear each read of the inbox.
 	/// </summary>
 	public class SocialNotificationCenter
 	{
@@ -19,6 +24,10 @@ namespace Talrora.Social
 		private readonly Dictionary<SocialNotificationType, List<ISocialNotificationListener>> listeners = new Dictionary<SocialNotificationType, List<ISocialNotificationListener>>();
 		private ClanManager watchedManager;
 		private Clan watchedClan;
+		private MonoBehaviourProxy watchedProxy;
+		private IGetInboxMessagesRequest watchedInboxRequest;
+		private IGetInboxMessagesRequest countedInboxRequest;
+		private bool readInbox;
 
 		public static SocialNotificationCenter Instance
 		{
@@ -30,6 +39,7 @@ namespace Talrora.Social
 				}
 
 				instance.WatchClan();
+				instance.WatchInbox();
 				return instance;
 			}
 		}
@@ -52,6 +62,11 @@ namespace Talrora.Social
 			{
 				listener.OnNotificationUpdate(type, GetNotificationCount(type));
 			}
+
+			if (type == SocialNotificationType.Inbox)
+			{
+				readInbox = true;
+			}
 		}
 
 		public void Deregister(SocialNotificationType type, ISocialNotificationListener listener)
@@ -60,6 +75,11 @@ namespace Talrora.Social
 			if (listeners.TryGetValue(type, out list))
 			{
 				list.Remove(listener);
+			}
+
+			if (type == SocialNotificationType.Inbox)
+			{
+				readInbox = true;
 			}
 		}
 
@@ -132,6 +152,10 @@ namespace Talrora.Social
 			}
 
 			OnClanConnection(null, null);
+
+			// another API is another session: its player's inbox is read afresh
+			SetNotificationCount(SocialNotificationType.Inbox, 0);
+			readInbox = true;
 		}
 
 		private void OnClanConnection(object sender, ClanManagerEventArgs e)
@@ -154,6 +178,59 @@ namespace Talrora.Social
 		{
 			bool canManage = watchedClan != null && ClanDataManager.ClanRoles != null && ClanDataManager.ClanRoles.Count > 0 && ClanDataManager.CanManageRequests();
 			SetNotificationCount(SocialNotificationType.ClanRequest, canManage ? watchedClan.pending.Count : 0);
+		}
+
+		/// <summary>Follows the inbox from frame to frame (the frames of the scene's proxy).</summary>
+		private void WatchInbox()
+		{
+			if (watchedProxy == null || watchedProxy != MonoBehaviourProxy.Instance)
+			{
+				watchedProxy = MonoBehaviourProxy.Instance;
+				watchedProxy.UpdateEvent += OnFrame;
+			}
+		}
+
+		private void OnFrame()
+		{
+			if (readInbox && GS.GetAPI() != null)
+			{
+				readInbox = false;
+				InboxManager.GetInboxMessages(true).StartTask();
+			}
+
+			var request = InboxManager.GetInboxMessages();
+			if (request != watchedInboxRequest)
+			{
+				if (watchedInboxRequest != null)
+				{
+					watchedInboxRequest.TaskCompleted -= OnInboxRead;
+				}
+
+				watchedInboxRequest = request;
+				request.TaskCompleted += OnInboxRead;
+				if (request.Messages != null)
+				{
+					OnInboxRead(request);
+				}
+			}
+		}
+
+		/// <summary>
+		/// A read's answer is the count of waiting messages. The same read answering again (the inbox screens show
+		/// the read they last made) keeps the count as the screens have counted it down since.
+		/// </summary>
+		private void OnInboxRead(IAsyncTask task)
+		{
+			var request = (IGetInboxMessagesRequest)task;
+			if (request == countedInboxRequest || request.Messages == null)
+			{
+				return;
+			}
+
+			countedInboxRequest = request;
+			counts[SocialNotificationType.Inbox] = request.Messages.Count;
+			Notify(SocialNotificationType.Inbox);
+			Notify(SocialNotificationType.SocialHub);
 		}
 	}
 }

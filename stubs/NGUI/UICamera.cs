@@ -257,9 +257,11 @@ public class UICamera : MonoBehaviour
 		Release(touchId);
 	}
 
-	/// <summary>A mouse wheel turn sent to the hovered object (or fallThrough) as OnScroll(float).</summary>
+	/// <summary>A mouse wheel turn sent to the hovered object (or fallThrough) as OnScroll(float). A hidden or destroyed
+	/// object is no longer under the pointer.</summary>
 	public static void Scroll(float delta)
 	{
+		if (hoveredObject != null && !hoveredObject.activeInHierarchy) hoveredObject = null;
 		Notify(hoveredObject != null ? hoveredObject : fallThrough, "OnScroll", delta);
 	}
 

@@ -1,6 +1,7 @@
 // Stand-in for the maker's gs game-services SDK (gs.GS, gs.Client, gs.APIError and small helpers):
 // GS.Init builds the API from the descriptor (config0, state0, the class-name map), runs offline on
-// this machine, and hands what needs the game's server to the local stand-in under stubs/gs/Server.
+// this machine, and hands what needs the game's server to the local stand-in under stubs/gs/Server. Online, its
+// connection checker reports the server lost while the engine stand-in's web (TALRORA_WEB_ROOT) is gone.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -175,6 +176,7 @@ namespace gs.api
 		private IDictionary<string, object> committed;
 		private string clientId;
 		private string socialId;
+		private ConnectionChecker checker;
 
 		public event EventHandler OnConnectionStatusChange;
 
@@ -185,6 +187,8 @@ namespace gs.api
 			if (!string.IsNullOrEmpty(url))
 			{
 				logger.Warn("No network: requests for {0} are served by the local game-server stand-in", url);
+				checker = new UnityEngine.GameObject("gs.ConnectionChecker").AddComponent<ConnectionChecker>();
+				checker.Changed = available => { if (OnConnectionStatusChange != null) OnConnectionStatusChange(this, new ConnectionStatusEventArgs(available)); };
 			}
 			server = LocalGameServer.Instance;
 			LoadIds();
@@ -371,6 +375,7 @@ namespace gs.api
 		{
 			Update();
 			stateManager.Dispose();
+			if (checker != null) UnityEngine.Object.Destroy(checker.gameObject);
 		}
 
 		public override IdentityManager IdentityManager { get { return identityManager; } }
@@ -435,6 +440,32 @@ namespace gs.connection.checker
 {
 	public class ConnectionStatusEventArgs : EventArgs
 	{
+		public ConnectionStatusEventArgs(bool connectionAvailable) { ConnectionAvailable = connectionAvailable; }
+
 		public bool ConnectionAvailable { get; private set; }
+	}
+
+	/// <summary>Watches the way to the game's server while the API is online. The server is reached over the network,
+	/// which the engine stand-in's web stands for: it is reachable while that web answers. Looks every few seconds on
+	/// the frame loop and reports each change.</summary>
+	public class ConnectionChecker : UnityEngine.MonoBehaviour
+	{
+		private const float CHECK_SECONDS = 5f;
+
+		internal Action<bool> Changed;
+		private bool available = true;
+
+		private System.Collections.IEnumerator Start()
+		{
+			while (true)
+			{
+				yield return new UnityEngine.WaitForSecondsRealtime(CHECK_SECONDS);
+				if (UnityEngine.WWW.NetworkAvailable != available)
+				{
+					available = !available;
+					Changed(available);
+				}
+			}
+		}
 	}
 }

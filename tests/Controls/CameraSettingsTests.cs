@@ -64,6 +64,11 @@ namespace Talrora.Tests.Controls
 			UICamera.Tap(console.transform.Find("CloseButton").gameObject);
 			Host.Advance(0.5f);
 			Assert.Equal(2f, camera.Camera.nearClipPlane);
+			// the wheel passes the closed console by and zooms the world out again
+			distance = camera.Distance;
+			UICamera.Scroll(0.5f);
+			Host.Advance(1f);
+			Assert.True(camera.Distance > distance + 0.01f, "after the console: " + distance + " -> " + camera.Distance);
 			WorldScene.AssertNoExceptions();
 		}
 

@@ -133,8 +133,8 @@ namespace Talrora.Tests.Player
 		{
 			string appStatus = Path.Combine(BootOnline(), "cdn.example", "talrora", "appstatus.json");
 
-			// the player plays on (the state is saved), then the window begins
-			Host.Advance(5f);
+			// the player plays on past the first minute's periodic checks (the state is saved), then the window begins
+			Host.Advance(70f);
 			long now = ServerTimestampManager.NowTimestamp;
 			File.WriteAllText(appStatus, @"{""android"": {""up"": true, ""down"": {""start"": " + now + @", ""end"": " + (now + 3600) + "}}}");
 			Host.Advance(40f);
@@ -151,13 +151,17 @@ namespace Talrora.Tests.Player
 		{
 			string web = BootOnline();
 			// the player plays on, then nothing on the web answers: not the CDN, not the internet check's page
-			Host.Advance(5f);
+			Host.Advance(80f);
 			Directory.Delete(web, true);
 			Host.Advance(40f);
 			ErrorHandlingUI errorUI = TalroraGameStateController.Instance.UIRootTransform.GetComponentInChildren<ErrorHandlingUI>();
 			Assert.True(errorUI != null && errorUI.gameObject.activeInHierarchy, "no error banner without the internet");
 			Assert.Equal(ErrorHandlingUI.StyleType.Small, errorUI.Style);
 			Assert.Equal("Talrora can't reach the internet right now.", errorUI.transform.Find("Small/Label").GetComponent<UILabel>().text);
+			// the web answers again: the next check takes the banner away
+			WriteWeb(web);
+			Host.Advance(40f);
+			Assert.False(errorUI != null && errorUI.gameObject.activeInHierarchy, "the banner stays with the internet back");
 			AssertNoExceptions();
 		}
 
@@ -165,19 +169,24 @@ namespace Talrora.Tests.Player
 		// and a CDN holding the asset manifest that config0 names and the app status; then frames until the World state runs
 		string BootOnline()
 		{
-			string web = Path.Combine(DataPath, "web");
-			Directory.CreateDirectory(Path.Combine(web, "status-cdn.example"));
-			File.WriteAllText(Path.Combine(web, "status-cdn.example", "crossdomain.xml"), "<cross-domain-policy/>");
-			string cdn = Path.Combine(web, "cdn.example", "talrora");
-			Directory.CreateDirectory(Path.Combine(cdn, "android"));
-			File.Copy(Path.Combine(System.AppContext.BaseDirectory, "Resources", "Manifest", "AssetManifest.json"), Path.Combine(cdn, "android", "manifest-1.json"));
-			File.WriteAllText(Path.Combine(cdn, "appstatus.json"), @"{""android"": {""up"": true}}");
+			string web = WriteWeb(Path.Combine(DataPath, "web"));
 			System.Environment.SetEnvironmentVariable("TALRORA_WEB_ROOT", web);
 			PlayerPrefs.SetString("_debug_gs_serverurl", "http://localhost/gs/");
 			Talrora.Player.Boot.BuildScene();
 			Talrora.Utils.Environment.Instance.environmentJson.SetField(Talrora.Utils.Environment.DLC_CDN_ROOT, JSONObject.CreateStringObject("http://cdn.example/talrora/"));
 			Assert.True(RunUntil<WorldState>(), "the online boot stays in " + Current());
 			Assert.False(TalroraDataManager.OfflineMode);
+			return web;
+		}
+
+		static string WriteWeb(string web)
+		{
+			Directory.CreateDirectory(Path.Combine(web, "status-cdn.example"));
+			File.WriteAllText(Path.Combine(web, "status-cdn.example", "crossdomain.xml"), "<cross-domain-policy/>");
+			string cdn = Path.Combine(web, "cdn.example", "talrora");
+			Directory.CreateDirectory(Path.Combine(cdn, "android"));
+			File.Copy(Path.Combine(System.AppContext.BaseDirectory, "Resources", "Manifest", "AssetManifest.json"), Path.Combine(cdn, "android", "manifest-1.json"));
+			File.WriteAllText(Path.Combine(cdn, "appstatus.json"), @"{""android"": {""up"": true}}");
 			return web;
 		}
 

@@ -57,6 +57,16 @@ namespace UnityEngine
 			m_Error = NoNetworkError;
 		}
 
+		/// <summary>True while the web answers: TALRORA_WEB_ROOT names a folder that is there.</summary>
+		internal static bool NetworkAvailable
+		{
+			get
+			{
+				string webRoot = System.Environment.GetEnvironmentVariable("TALRORA_WEB_ROOT");
+				return !string.IsNullOrEmpty(webRoot) && Directory.Exists(webRoot);
+			}
+		}
+
 		public bool isDone { get { return true; } }
 		public float progress { get { return 1f; } }
 		public float uploadProgress { get { return m_Error == null ? 1f : 0f; } }

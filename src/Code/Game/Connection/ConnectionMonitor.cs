@@ -208,6 +208,7 @@ namespace Talrora.Connection
 
         private void OnGameServerCheckSuccess(IAsyncTask task)
         {
+            StopAllChecks();
             UpdateStatus(ConnectionStatus.GameServer);
         }
 
@@ -239,6 +240,7 @@ namespace Talrora.Connection
 
         private void OnVerifiedInternetConnectivity(IAsyncTask task)
         {
+            StopAllChecks();
             if (CurrentStatus < ConnectionStatus.Internet)
             {
                 UpdateStatus(ConnectionStatus.Internet);
@@ -274,6 +276,7 @@ namespace Talrora.Connection
 
         private void OnInternetCheckFailure(IAsyncTask task)
         {
+            StopAllChecks();
             UpdateStatus(ConnectionStatus.None);
         }
 

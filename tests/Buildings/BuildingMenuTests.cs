@@ -245,6 +245,7 @@ namespace Talrora.Tests.Buildings
 
 			// the order runs out unfilled: the open menu turns to the truck's cooldown, rushed for gems once the spend is confirmed
 			Wait(8 * 3600);
+			Assert.False(menu.transform.Find("StartButton").gameObject.activeInHierarchy); // no start in the cooldown, only its rush
 			Assert.Equal("Start now 9 hard-currency-icon", menu.transform.Find("Cooldown/RushButton/Label").GetComponent<TMPro.TextMeshPro>().text);
 			int gems = PlayerModel.Instance.CurrencyBalance("premium");
 			TapButton(menu, "Cooldown/RushButton");
@@ -294,8 +295,10 @@ namespace Talrora.Tests.Buildings
 			WorldTrainCar trainCar = WorldTrainsManager.Instance.WorldTrains["train_1"].TrainCars[0];
 			TapTrainCar<ManageTrainStationBuildingAction>(trainCar);
 			NewOrderSystemLoadingPanel panel = WorldUI.Instance.GetComponentInChildren<NewOrderSystemLoadingPanel>();
+			Assert.False(panel.transform.Find("RefreshButton").gameObject.activeInHierarchy); // a live order's load view offers no refresh
 			TapButton(panel, "TrashButton");
 			TapButton(Object.FindObjectOfType<Talrora.UI.Popup.GenericPopup>(), "Button1"); // yes: the order goes, a new one comes after the cooldown
+			Assert.False(panel.transform.Find("LoadButton").gameObject.activeInHierarchy); // the trashed car's cooldown view offers no load
 			Assert.False(string.IsNullOrEmpty(trainCar.TrainCarModel.CooldownTimerId));
 			Assert.Equal("Get now 5 hard-currency-icon", panel.transform.Find("RefreshButton/Label").GetComponent<TMPro.TextMeshPro>().text);
 			int gems = PlayerModel.Instance.CurrencyBalance("premium");

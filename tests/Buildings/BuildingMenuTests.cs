@@ -103,6 +103,8 @@ namespace Talrora.Tests.Buildings
 
 			TapButton(ui, "Foreground/AddHCRegion/AddHCButton");
 			Talrora.UI.IAPShopMenu shop = ui.GetComponentInChildren<Talrora.UI.IAPShopMenu>();
+			Assert.False(shop.transform.Find("All").gameObject.activeInHierarchy); // it opens on its popular tab (gems_small)
+			TapButton(shop, "AllTab");
 			Assert.Equal(new[] { "gems_small", "gems_large" }, shop.transform.Find("All/Grid").GetComponentsInChildren<Talrora.UI.IAPShopEntry>().Select(e => e.Def.Id));
 			UICamera.Tap(shop.transform.Find("All/Grid").GetComponentInChildren<Talrora.UI.IAPShopEntry>().gameObject);
 			Host.Advance(1f);
@@ -388,6 +390,10 @@ namespace Talrora.Tests.Buildings
 			Assert.Equal(75, PlayerModel.Instance.GoodsStorageCapacity);
 			Assert.Equal(400, PlayerModel.Instance.CurrencyBalance("soft"));
 			Assert.IsType<IdleAction>(world.ActionStateMachine.CurrentState);
+			Tap<ManageStorageBuildingAction>("p_barn"); // tier 2 is config0's last: the menu offers no Increase
+			menu = WorldUI.Instance.GetComponentInChildren<StorageBuildingMenu>();
+			Assert.False(menu.transform.Find("Buttons/IncreaseStorageButton").gameObject.activeInHierarchy);
+			TapButton(menu, "FauxVeil");
 		}
 
 		[Fact]
@@ -506,6 +512,7 @@ namespace Talrora.Tests.Buildings
 				TapButton(cityNameMenu, "OkButton");
 				var popup = TalroraGameStateController.Instance.OverlayContainer.GetComponentInChildren<Talrora.UI.Popup.GenericPopup>();
 				Assert.Equal("That city name is too short.", popup.transform.Find("Body").GetComponent<TMPro.TextMeshPro>().text);
+				Assert.False(popup.transform.Find("Button2").gameObject.activeInHierarchy); // a one-button popup
 				TapButton(popup, "Button1");
 				Assert.Equal(city, CityPropertiesManager.CityName);
 			}

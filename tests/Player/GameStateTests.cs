@@ -122,6 +122,7 @@ namespace Talrora.Tests.Player
 			GenericPopup popup = Object.FindObjectOfType<GenericPopup>();
 			Assert.True(popup != null && popup.Showing);
 			Assert.Equal(LocalizationUtils.Get("device-not-supported-title"), popup.transform.Find("Title").GetComponent<TMPro.TextMeshPro>().text);
+			Assert.False(popup.transform.Find("CloseButton").gameObject.activeInHierarchy); // hideCloseButton: quit or more games only
 			UICamera.Tap(popup.transform.Find("Button1").gameObject);
 			Host.Advance(1f);
 			Assert.True(Host.QuitRequested);

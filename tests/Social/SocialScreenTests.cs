@@ -233,11 +233,15 @@ namespace Talrora.Tests.Social
 			GS.Api.SocialId = "bob";
 			ClanContentVH clanVH = OpenClubhouse();
 			Assert.False(clanVH.transform.Find("ClanInfo/EditButton").gameObject.activeInHierarchy); // a member does not edit the clan
+			gs.clan.Clan clan = GS.Api.ClanManager.currentClan;
 			Tap(clanVH, "ClanInfo/LeaveButton");
 			TapPopupButton1();
 			Assert.Null(GS.Api.ClanManager.currentClan);
 			Assert.Equal(ClanContentVH.NO_CLAN, clanVH.GetContentState());
 			Assert.False(clanVH.transform.Find("ClanInfo/LeaveButton").gameObject.activeInHierarchy);
+			Assert.False(WorldUI.Instance.transform.Find("Foreground/SocialRegion/CompNotif/CompetitionButton").gameObject.activeInHierarchy); // no clan, no competition button
+			new JoinClanOp(clan, gs.data.Data.Obj()).StartTask();
+			Assert.True(WorldUI.Instance.transform.Find("Foreground/SocialRegion/CompNotif/CompetitionButton").gameObject.activeInHierarchy); // in a clan again, it is back
 		}
 
 		[Fact]

@@ -135,11 +135,14 @@ namespace Talrora.Managers
 			State = new CompetitionState(TalroraDataManager.State[CompetitionState.STATE_PATH]);
 		}
 
+		/// <summary>Drops the loaded competition (e.g. on leaving the clan) and dispatches CLAN_COMP_MANAGER_RELOADED, so the
+		/// HUD's competition marker, no longer loaded, hides.</summary>
 		public void Dispose()
 		{
 			IsLoaded = false;
 			IsLoading = false;
 			lobby = null;
+			GlobalEventDispatcher.DispatchEvent("CLAN_COMP_MANAGER_RELOADED", null);
 		}
 
 		#endregion

@@ -111,6 +111,11 @@ namespace Talrora.Tests.Social
 			var list = InboxManager.GetInboxMessages(true);
 			list.StartTask();
 			Assert.Empty(list.Messages);
+
+			Tap(WorldUI.Instance, "Foreground/SocialRegion/SocialHubButton"); // without a clan, the clan mates' tab offers the clan search
+			Tap(hub, "Tabs/Tab" + SocialVH.CLAN_MATES_TAB);
+			Tap(hub.ClanMemberList, "FindClanButton");
+			Assert.Equal(ClanContentVH.FIND_CLAN, Hub.ClanVH.GetContentState());
 		}
 
 		[Fact]
@@ -196,6 +201,7 @@ namespace Talrora.Tests.Social
 			Boot();
 			ClanAndBob(gs.clan.JoinPermission.OPEN);
 			OpenClubhouse();
+			Assert.False(Hub.transform.Find("Tabs/FriendsTabs").gameObject.activeInHierarchy); // the clan hub offers the clan's tabs, not the friends'
 			Tap(Hub, "Tabs/GuildsTabs/Tab" + ClanContentController.GUILD_MEMBER_TAB);
 			ClanMemberItem bob = Hub.GetComponentsInChildren<ClanMemberItem>().Single(m => m.Contact.UserId == "bob");
 			Tap(bob, "Right/ManageButton");
@@ -263,10 +269,12 @@ namespace Talrora.Tests.Social
 			CompetitionVH hub = WorldUI.Instance.GetComponentInChildren<CompetitionVH>();
 			TaskContentVH tasks = hub.TaskContent;
 			Assert.Equal("SelectTask", tasks.stateController.CurrentStateName);
+			Assert.False(tasks.transform.Find("Progress/Crates/Crate0").gameObject.activeInHierarchy); // no crates before a task is chosen
 			Assert.Equal(new[] { "10", "20", "30" }, Enumerable.Range(0, 3).Select(i => Text(tasks, "Choices/Task" + i + "/Points")));
 
 			Tap(tasks, "Choices/Task0/ChooseButton");
 			Assert.Equal("TurnInTask", tasks.stateController.CurrentStateName);
+			Assert.False(tasks.transform.Find("Choices/Task1/ChooseButton").gameObject.activeInHierarchy); // the choices go once a task is started
 			Assert.Equal("wheat-easy", Talrora.Managers.CompetitionDataManager.Instance.StartedTask.DefId);
 			Tap(tasks, "Progress/Crates/Crate0");
 			Tap(hub.Tooltip, "FillButton");
@@ -298,6 +306,8 @@ namespace Talrora.Tests.Social
 			Assert.Equal("10", Text(hub.ClanLeaderboard.GetComponentsInChildren<ClanLeaderboardEntry>().Single(), "Score"));
 
 			Tap(hub, "Tabs/Tab" + CompetitionVH.LEAGUE_TAB);
+			Tap(hub.LeagueContent, "Leagues/League0/InfoButton"); // the league's info tooltip offers no crate's Fill
+			Assert.False(hub.Tooltip.transform.Find("FillButton").gameObject.activeInHierarchy);
 			Tap(hub.LeagueContent, "LeaderboardButton");
 			var board = hub.GlobalLeaderboard.GetComponentsInChildren<GlobalLeaderboardEntry>();
 			Assert.Equal(new[] { "Rainy Ranchers 1 20", "Sunny Farmers 2 10" }, board.Select(e => string.Join(" ", new[] { "Name", "Rank", "Score" }.Select(l => Text(e, l)))));

@@ -117,6 +117,14 @@ namespace Talrora.Tests.Commands
 			Assert.NotNull(WorldUI.Instance.QuestLogView.GetSubQuestView("q2_1"));
 			Assert.Equal("q2", epic.Model.Def.Id);
 			Assert.Equal(LocalizationUtils.Get("Bake bread"), LogText(epic));
+			// q2_1's details list its coins and its eggs, the eggs with their icon
+			UICamera.Tap(WorldUI.Instance.QuestLogView.GetSubQuestView("q2_1").gameObject);
+			Host.Advance(0.5f);
+			Talrora.UI.UIAsyncTexture eggs = details.QuestRewardsView.QuestRewardItems[1].GetComponentInChildren<Talrora.UI.UIAsyncTexture>();
+			Assert.Equal(new[] { QuestRewardItemView.COIN_REWARD_STRING.Replace("{soft}", "25"), "2" }, details.QuestRewardsView.QuestRewardItems.Where(r => r.gameObject.activeSelf).Select(r => r.transform.Find("Label").GetComponent<TMPro.TextMeshPro>().text));
+			Assert.True(eggs != null && eggs.TextureAssetId == "icon_egg" && eggs.mainTexture != null, "the eggs' icon shows");
+			UICamera.Tap(WorldUI.Instance.QuestLogView.GetSubQuestView("q2_1").gameObject);
+			Host.Frame();
 
 			// nothing is paid twice, nothing runs again
 			Host.Advance(5f);

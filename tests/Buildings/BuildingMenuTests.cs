@@ -70,11 +70,17 @@ namespace Talrora.Tests.Buildings
 			// the queue's free slots, then the next slot locked at its cost (config0's default slots)
 			ProductionBuildingMenuSlot third = menu.transform.Find("Queue/Anchors/A3/3").GetComponentInChildren<ProductionBuildingMenuSlot>();
 			Assert.True(third.Locked);
-			Assert.Equal("5 hard-currency-icon", third.transform.Find("Locked/UnlockCost").GetComponent<TMPro.TextMeshPro>().text);
+			Assert.Equal("5 hard-currency-icon", third.transform.Find("Locked/UnlockButton/UnlockCost").GetComponent<TMPro.TextMeshPro>().text);
+			Assert.Equal(new[] { third }, menu.GetComponentsInChildren<ProductionBuildingMenuSlot>().Where(s => s.transform.Find("Locked/UnlockButton").gameObject.activeSelf)); // only the locked slot offers its unlock
+			int gems = PlayerModel.Instance.CurrencyBalance("premium");
+			TapButton(third, "Locked/UnlockButton");
+			TapButton(TooltipManager.ActiveTooltip, "ConfirmButton");
+			Assert.True(!third.transform.Find("Locked/UnlockButton").gameObject.activeSelf && bakery.Model.QueueSize == 3 && PlayerModel.Instance.CurrencyBalance("premium") == gems - 5, "the third slot bought for 5 gems");
 
 			DragOnto(menu.GetGoodItem("bread").gameObject, menu.transform.Find("Queue/Drop"));
 			Assert.Equal(new[] { "bread" }, bakery.Model.QueuedGoodIds);
 			Assert.Equal(3, InventoryManager.InventoryItemCount("wheat"));
+			Assert.Equal(new[] { "1" }, menu.GetComponentsInChildren<ProductionBuildingMenuSlot>().Where(s => s.transform.Find("InProduction/RushCost").gameObject.activeSelf).Select(s => s.transform.parent.name)); // only the bread's slot offers its rush
 
 			Wait(30);
 			AssertNoExceptions();
@@ -129,6 +135,7 @@ namespace Talrora.Tests.Buildings
 			ShippedWorld.SetInConsole("General", "Gems", 1);
 			FarmPlot plot = ((FarmBuilding)PlaceableManager.GetPlaceable("p_farm1").Building).FarmPlots[0];
 			Tap<PlantHarvestableFarmPlotAction>("p_farm1");
+			Assert.False(WorldUI.Instance.GetComponentInChildren<FarmBuildingMenu>().HarvestTool.gameObject.activeSelf, "planting offers no sickle");
 			BuildingActionTests.DragOver(WorldUI.Instance.GetComponentInChildren<FarmBuildingMenu>().GetMenuGoodItem("wheat").gameObject, plot.transform.position);
 			// wheat costs 2 coins to plant: the missing coin is bought for a gem
 			TapButton(Object.FindObjectOfType<Talrora.UI.Popup.SpendToContinuePopup>(), "SpendButton");
@@ -151,6 +158,7 @@ namespace Talrora.Tests.Buildings
 			// the barn is full: the harvest is refused with the storage-full note, and the crop waits
 			ShippedWorld.SetInConsole("Goods", "Wheat", InventoryManager.InventoryItemCount("wheat") + PlayerModel.Instance.GoodsStorageCapacity - InventoryManager.GetStorageInventoryCount("goods"));
 			Tap<HarvestFarmPlotAction>("p_farm1");
+			Assert.True(WorldUI.Instance.GetComponentInChildren<FarmBuildingMenu>().HarvestTool.gameObject.activeSelf && !WorldUI.Instance.GetComponentInChildren<FarmBuildingMenu>().transform.Find("Items").gameObject.activeSelf, "harvesting offers the sickle, no seeds");
 			BuildingActionTests.DragOver(WorldUI.Instance.GetComponentInChildren<FarmBuildingMenu>().HarvestTool.gameObject, plot.transform.position);
 			AssertNoExceptions();
 			Assert.Equal(FarmPlotModel.PlotStates.ReadyToHarvest, plot.Model.PlotState);
@@ -187,8 +195,10 @@ namespace Talrora.Tests.Buildings
 			Tap<ManageAnimalProductionBuildingAction>("p_coop");
 			AnimalProductionBuildingMenu menu = WorldUI.Instance.GetComponentInChildren<AnimalProductionBuildingMenu>();
 			ProductionBuilding coop = (ProductionBuilding)PlaceableManager.GetPlaceable("p_coop").Building;
+			Assert.Equal(new[] { "Locked" }, menu.GetComponentsInChildren<AnimalProductionBuildingMenuSlot>().Where(s => s.transform.Find("UnlockButton").gameObject.activeSelf).Select(s => s.CurrentState)); // only the locked slot offers its unlock
 			DropCorn(menu);
 			DropCorn(menu);
+			Assert.Equal(new[] { "InProduction" }, menu.GetComponentsInChildren<AnimalProductionBuildingMenuSlot>().Where(s => s.transform.Find("Time").gameObject.activeSelf).Select(s => s.CurrentState)); // only the laying slot offers its rush
 			Assert.Equal(new[] { "egg", "egg" }, coop.Model.QueuedGoodIds);
 			Wait(30); // the first egg is laid: the ready slot takes the last corn
 			DropCorn(menu);

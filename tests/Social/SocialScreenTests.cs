@@ -289,6 +289,18 @@ namespace Talrora.Tests.Social
 			Host.Advance(1f); // the task's win animation, then the task is completed
 			Assert.Null(Talrora.Managers.CompetitionDataManager.Instance.StartedTask);
 			Assert.Equal("10", Text(hub, "Score"));
+			Assert.Equal(new[] { "Cooldown", "Get now 5 hard-currency-icon" }, new[] { tasks.stateController.CurrentStateName, Text(tasks, "Cooldown/GetNowButton/Label") }); // the next task after a cooldown, or now for gems
+			Assert.False(tasks.transform.Find("Choices").gameObject.activeInHierarchy || tasks.transform.Find("NewTasksButton").gameObject.activeInHierarchy);
+			Talrora.Tests.Player.ShippedWorld.SetInConsole("General", "Gems", 4); // too few gems: the gems shop opens and the cooldown stays
+			Tap(tasks, "Cooldown/GetNowButton");
+			Tap(WorldUI.Instance.GetComponentInChildren<Talrora.UI.IAPShopMenu>(), "CloseButton");
+			Assert.Equal("Cooldown", tasks.stateController.CurrentStateName);
+			Talrora.Tests.Player.ShippedWorld.SetInConsole("General", "Gems", 5);
+			Tap(tasks, "Cooldown/GetNowButton");
+			Assert.Equal(new object[] { 0, "SelectTask", false }, new object[] { PlayerModel.Instance.CurrencyBalance("premium"), tasks.stateController.CurrentStateName, tasks.transform.Find("Cooldown").gameObject.activeInHierarchy });
+			Tap(tasks, "NewTasksButton"); // the offered tasks are trashed for new ones
+			TapPopupButton1();
+			Assert.Equal(3, Talrora.Managers.CompetitionDataManager.Instance.State.TrashedTask.Length);
 
 			Tap(hub, "Tabs/Tab" + CompetitionVH.STANDINGS_TAB);
 			Host.Advance(2f); // the riders move to the scores

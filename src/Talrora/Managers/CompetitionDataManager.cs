@@ -369,9 +369,10 @@ namespace Talrora.Managers
 			}
 		}
 
+		/// <summary>On the game's clock, which the task panel's countdown to the cooldown's end also reads.</summary>
 		public bool PlayerOnTaskCooldown
 		{
-			get { return State.TaskCooldown > DateTime.UtcNow; }
+			get { return State.TaskCooldown > ServerTimestampManager.Now; }
 		}
 
 		/// <summary>Premium currency to skip the task cooldown (global "clan-comp-skip-cooldown-cost").</summary>
@@ -536,7 +537,7 @@ namespace Talrora.Managers
 		private void EndTask(Action onComplete)
 		{
 			State.TaskProgressAnchor = 0;
-			State.TaskCooldown = DateTime.UtcNow + TaskCooldown;
+			State.TaskCooldown = ServerTimestampManager.Now + TaskCooldown;
 			RefreshInstance(() =>
 			{
 				GlobalEventDispatcher.DispatchEvent("CLAN_COMP_COMPETITION_UPDATED", null);

@@ -329,6 +329,21 @@ namespace Talrora.Tests.Social
 			Tap(rainy, "CloseButton");
 			Assert.False(rainy.gameObject.activeInHierarchy);
 
+			Tap(hub, "Tabs/Tab0"); // back on the tasks: the league's other four, each after a cooldown skipped for gems
+			Talrora.Tests.Player.ShippedWorld.SetInConsole("Goods", "Wheat", 30);
+			for (int n = 1; n < 5; n++)
+			{
+				Tap(tasks, "Choices/Task0/ChooseButton");
+				FillCrates(hub, "Progress");
+				Talrora.Tests.Player.ShippedWorld.SetInConsole("General", "Gems", 5);
+				Tap(tasks, "Cooldown/GetNowButton");
+			}
+			Assert.Equal("Bonus task", Text(TalroraGameStateController.Instance.OverlayContainer.GetComponentsInChildren<Talrora.UI.Popup.GenericPopup>().Single(), "Title")); // all done: the bonus task is offered once
+			TapPopupButton1(); // and taken
+			Assert.Equal(new object[] { "BonusTurnInTask", "wheat-bonus", true, false }, new object[] { tasks.stateController.CurrentStateName, Talrora.Managers.CompetitionDataManager.Instance.StartedTask.DefId, tasks.transform.Find("BonusProgress").gameObject.activeSelf, tasks.transform.Find("Progress").gameObject.activeSelf });
+			FillCrates(hub, "BonusProgress"); // no cooldown follows: no task is left
+			Assert.Equal(new object[] { "TasksComplete", "90", null }, new object[] { tasks.stateController.CurrentStateName, Text(hub, "Score"), TalroraGameStateController.Instance.OverlayContainer.GetComponentInChildren<Talrora.UI.Popup.GenericPopup>() });
+
 			Tap(hub, "CloseButton"); // the hub closes and opens again
 			Assert.Null(WorldUI.Instance.GetComponentInChildren<CompetitionVH>());
 			Tap(WorldUI.Instance, "Foreground/SocialRegion/CompNotif/CompetitionButton");
@@ -336,6 +351,18 @@ namespace Talrora.Tests.Social
 			Tap(WorldUI.Instance.GetComponentInChildren<CompetitionVH>(), "CloseButton"); // and from its task tab
 			Tap(WorldUI.Instance, "Foreground/SocialRegion/CompNotif/CompetitionButton");
 			Assert.True(WorldUI.Instance.GetComponentInChildren<CompetitionVH>().IsMenuShowing);
+			Assert.Equal(new object[] { "TasksComplete", null }, new object[] { WorldUI.Instance.GetComponentInChildren<CompetitionVH>().TaskContent.stateController.CurrentStateName, TalroraGameStateController.Instance.OverlayContainer.GetComponentInChildren<Talrora.UI.Popup.GenericPopup>() }); // no bonus popup again
+		}
+
+		/// <summary>The player fills the started task's three crates from its tooltip; the task's win animation runs and it is completed.</summary>
+		static void FillCrates(CompetitionVH hub, string progress)
+		{
+			for (int i = 0; i < 3; i++)
+			{
+				Tap(hub.TaskContent, progress + "/Crates/Crate" + i);
+				Tap(hub.Tooltip, "FillButton");
+			}
+			Host.Advance(1f);
 		}
 
 		[Fact]

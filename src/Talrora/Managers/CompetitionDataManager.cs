@@ -536,7 +536,8 @@ namespace Talrora.Managers
 		private void EndTask(Action onComplete)
 		{
 			State.TaskProgressAnchor = 0;
-			State.TaskCooldown = DateTime.UtcNow + TaskCooldown;
+			// The cooldown waits for the next task; once the bonus task is done no task follows.
+			State.TaskCooldown = BonusTaskComplete ? DateTime.UtcNow : DateTime.UtcNow + TaskCooldown;
 			RefreshInstance(() =>
 			{
 				GlobalEventDispatcher.DispatchEvent("CLAN_COMP_COMPETITION_UPDATED", null);

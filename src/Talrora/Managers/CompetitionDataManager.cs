@@ -537,7 +537,8 @@ namespace Talrora.Managers
 		private void EndTask(Action onComplete)
 		{
 			State.TaskProgressAnchor = 0;
-			State.TaskCooldown = ServerTimestampManager.Now + TaskCooldown;
+			// The cooldown waits for the next task; once the bonus task is done no task follows.
+			State.TaskCooldown = BonusTaskComplete ? ServerTimestampManager.Now : ServerTimestampManager.Now + TaskCooldown;
 			RefreshInstance(() =>
 			{
 				GlobalEventDispatcher.DispatchEvent("CLAN_COMP_COMPETITION_UPDATED", null);

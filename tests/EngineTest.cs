@@ -70,6 +70,7 @@ namespace Talrora.Tests
 					}
 				}
 				typeof(global::Core.InputManager).GetField("InputEvent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+				typeof(global::Core.CountdownController).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null); // its ticks went with the scene
 				// and a quest manager as a new run starts it (no check left running, nothing marked updated)
 				foreach (string flag in new[] { "runCommandChains", "runChecks", "runningChecks", "rerunChecks" })
 				{

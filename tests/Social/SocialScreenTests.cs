@@ -329,14 +329,14 @@ namespace Talrora.Tests.Social
 			Tap(rainy, "CloseButton");
 			Assert.False(rainy.gameObject.activeInHierarchy);
 
-			Tap(hub, "Tabs/Tab0"); // back on the tasks: the league's other four, each after a cooldown skipped for gems
+			Tap(hub, "Tabs/Tab0"); // back on the tasks: the league's other four, each after a cooldown waited out
 			Talrora.Tests.Player.ShippedWorld.SetInConsole("Goods", "Wheat", 30);
 			for (int n = 1; n < 5; n++)
 			{
 				Tap(tasks, "Choices/Task0/ChooseButton");
 				FillCrates(hub, "Progress");
-				Talrora.Tests.Player.ShippedWorld.SetInConsole("General", "Gems", 5);
-				Tap(tasks, "Cooldown/GetNowButton");
+				ServerTimestampManager.TimeOffsetSeconds += 15 * 60;
+				Host.Frame();
 			}
 			Assert.Equal("Bonus task", Text(TalroraGameStateController.Instance.OverlayContainer.GetComponentsInChildren<Talrora.UI.Popup.GenericPopup>().Single(), "Title")); // all done: the bonus task is offered once
 			TapPopupButton1(); // and taken

@@ -369,10 +369,11 @@ namespace Talrora.Managers
 			}
 		}
 
-		/// <summary>On the game's clock, which the task panel's countdown to the cooldown's end also reads.</summary>
+		/// <summary>Until the cooldown's end on the game's clock, which the task panel's countdown reads; the panel's
+		/// get-it-now ends it at the device's now.</summary>
 		public bool PlayerOnTaskCooldown
 		{
-			get { return State.TaskCooldown > ServerTimestampManager.Now; }
+			get { return State.TaskCooldown > ServerTimestampManager.Now && State.TaskCooldown > DateTime.UtcNow; }
 		}
 
 		/// <summary>Premium currency to skip the task cooldown (global "clan-comp-skip-cooldown-cost").</summary>

@@ -237,6 +237,11 @@ namespace Talrora.Tests.Social
 			Boot();
 			ClanAndBob(gs.clan.JoinPermission.OPEN);
 			GS.Api.SocialId = "bob";
+			Tap(WorldUI.Instance, "Foreground/SocialRegion/SocialHubButton"); // the HUD hub's clan mates tab lists the clan's members
+			SocialVH social = WorldUI.Instance.GetComponentInChildren<SocialVH>();
+			Tap(social, "Tabs/Tab" + SocialVH.CLAN_MATES_TAB);
+			Assert.Equal(GS.Api.ClanManager.currentClan.players.Keys.OrderBy(n => n), social.ClanMemberList.GetComponentsInChildren<Talrora.GameStates.World.UI.Social.Friends.FriendEntryUIController>().Select(r => Text(r, "Name")).OrderBy(n => n));
+			Tap(social, "CloseButton");
 			ClanContentVH clanVH = OpenClubhouse();
 			Assert.False(clanVH.transform.Find("ClanInfo/EditButton").gameObject.activeInHierarchy); // a member does not edit the clan
 			gs.clan.Clan clan = GS.Api.ClanManager.currentClan;
@@ -263,7 +268,8 @@ namespace Talrora.Tests.Social
 			GS.Api.SocialId = null;
 			ClientClanManager.ClearCache(); // the player's client has not seen bob's clan
 			new CreateClanOp("Sunny Farmers").StartTask();
-			long wheat = InventoryManager.InventoryItemCount("wheat");
+			Talrora.Tests.Player.ShippedWorld.SetInConsole("Goods", "Wheat", 30);
+			Talrora.Tests.Player.ShippedWorld.SetInConsole("Goods", "Corn", 15);
 
 			Tap(WorldUI.Instance, "Foreground/SocialRegion/CompNotif/CompetitionButton");
 			CompetitionVH hub = WorldUI.Instance.GetComponentInChildren<CompetitionVH>();
@@ -275,11 +281,11 @@ namespace Talrora.Tests.Social
 			Tap(tasks, "Choices/Task0/ChooseButton");
 			Assert.Equal("TurnInTask", tasks.stateController.CurrentStateName);
 			Assert.False(tasks.transform.Find("Choices/Task1/ChooseButton").gameObject.activeInHierarchy); // the choices go once a task is started
-			Assert.Equal("wheat-easy", Talrora.Managers.CompetitionDataManager.Instance.StartedTask.DefId);
+			Assert.EndsWith("-easy", Talrora.Managers.CompetitionDataManager.Instance.StartedTask.DefId);
 			Tap(tasks, "Progress/Crates/Crate0");
 			Tap(hub.Tooltip, "FillButton");
 			Assert.Equal("Filled", tasks.transform.Find("Progress/Crates/Crate0").GetComponent<Talrora.UI.State.UIStateController>().CurrentStateName);
-			Assert.Equal(wheat - 1, InventoryManager.InventoryItemCount("wheat"));
+			Assert.Equal(30 + 15 - 1, InventoryManager.InventoryItemCount("wheat") + InventoryManager.InventoryItemCount("corn"));
 
 			for (int i = 1; i < 3; i++)
 			{
@@ -301,6 +307,7 @@ namespace Talrora.Tests.Social
 			Tap(tasks, "NewTasksButton"); // the offered tasks are trashed for new ones
 			TapPopupButton1();
 			Assert.Equal(3, Talrora.Managers.CompetitionDataManager.Instance.State.TrashedTask.Length);
+			Assert.Equal(3, Talrora.Managers.CompetitionDataManager.Instance.State.TaskChoices.Select(t => t.DefId).Except(Talrora.Managers.CompetitionDataManager.Instance.State.TrashedTask).Count()); // none of those trashed
 
 			Tap(hub, "Tabs/Tab" + CompetitionVH.STANDINGS_TAB);
 			Host.Advance(2f); // the riders move to the scores
@@ -330,11 +337,21 @@ namespace Talrora.Tests.Social
 			Assert.False(rainy.gameObject.activeInHierarchy);
 
 			Tap(hub, "Tabs/Tab0"); // back on the tasks: the league's other four, each after a cooldown waited out
-			Talrora.Tests.Player.ShippedWorld.SetInConsole("Goods", "Wheat", 30);
 			for (int n = 1; n < 5; n++)
 			{
 				Tap(tasks, "Choices/Task0/ChooseButton");
+				if (n == 1)
+				{
+					hub = Reopen(hub); // closed and opened again with a task started, its crates fill from their tooltip
+					tasks = hub.TaskContent;
+				}
 				FillCrates(hub, "Progress");
+				if (n == 2)
+				{
+					hub = Reopen(hub); // and during a cooldown, its timer runs and ends the cooldown
+					tasks = hub.TaskContent;
+					Assert.NotEqual("", Text(tasks, "Cooldown/Timer"));
+				}
 				ServerTimestampManager.TimeOffsetSeconds += 15 * 60;
 				Host.Frame();
 			}
@@ -352,6 +369,14 @@ namespace Talrora.Tests.Social
 			Tap(WorldUI.Instance, "Foreground/SocialRegion/CompNotif/CompetitionButton");
 			Assert.True(WorldUI.Instance.GetComponentInChildren<CompetitionVH>().IsMenuShowing);
 			Assert.Equal(new object[] { "TasksComplete", null }, new object[] { WorldUI.Instance.GetComponentInChildren<CompetitionVH>().TaskContent.stateController.CurrentStateName, TalroraGameStateController.Instance.OverlayContainer.GetComponentInChildren<Talrora.UI.Popup.GenericPopup>() }); // no bonus popup again
+		}
+
+		/// <summary>The player closes the competition hub and opens it again from the HUD.</summary>
+		static CompetitionVH Reopen(CompetitionVH hub)
+		{
+			Tap(hub, "CloseButton");
+			Tap(WorldUI.Instance, "Foreground/SocialRegion/CompNotif/CompetitionButton");
+			return WorldUI.Instance.GetComponentInChildren<CompetitionVH>();
 		}
 
 		/// <summary>The player fills the started task's three crates from its tooltip; the task's win animation runs and it is completed.</summary>

@@ -405,14 +405,14 @@ namespace Talrora.Managers
 			FetchTaskChoices(ChoiceDifficulties, null);
 		}
 
-		/// <summary>Asks the server for one task per difficulty; falls back to the local task curve.</summary>
+		/// <summary>Asks the server for one task per difficulty; a difficulty it offers none or only a trashed one of comes from the local task curve.</summary>
 		private void FetchTaskChoices(TaskDifficulty[] difficulties, Action<Task[]> onDone)
 		{
 			var op = new GetNewTasksOp(PlayerModel.Instance.Level, difficulties);
 			op.TaskCompleted += task =>
 			{
 				var defs = op.Results.Where(d => ClanDataManager.GetTaskDef(d.Id) != null && !State.TrashedTask.Contains(d.Id)).ToArray();
-				var choices = defs.Length > 0 ? defs.Select(d => new Task(d.Id)).ToArray() : ChooseTasks(difficulties.Select(d => (TaskDifficulty?)d).ToArray());
+				var choices = difficulties.Select(d => defs.Where(x => x.Difficulty == d).Select(x => new Task(x.Id)).FirstOrDefault() ?? ChooseTasks(new TaskDifficulty?[] { d }).FirstOrDefault()).Where(t => t != null).ToArray();
 				if (onDone != null)
 				{
 					onDone(choices);

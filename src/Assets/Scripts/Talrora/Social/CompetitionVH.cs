@@ -207,6 +207,11 @@ namespace Talrora.Social
 
         public override void Hide(bool immediate = false)
         {
+            if (currentUIController != null)
+            {
+                currentUIController.Hide();
+            }
+
             base.Hide(immediate);
 
             if (Tooltip != null)

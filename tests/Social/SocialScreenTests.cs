@@ -365,9 +365,7 @@ namespace Talrora.Tests.Social
 			Assert.Null(WorldUI.Instance.GetComponentInChildren<CompetitionVH>());
 			Tap(WorldUI.Instance, "Foreground/SocialRegion/CompNotif/CompetitionButton");
 			Assert.True(WorldUI.Instance.GetComponentInChildren<CompetitionVH>().IsMenuShowing);
-			Tap(WorldUI.Instance.GetComponentInChildren<CompetitionVH>(), "CloseButton"); // and from its task tab
-			Tap(WorldUI.Instance, "Foreground/SocialRegion/CompNotif/CompetitionButton");
-			Assert.True(WorldUI.Instance.GetComponentInChildren<CompetitionVH>().IsMenuShowing);
+			Assert.True(Reopen(WorldUI.Instance.GetComponentInChildren<CompetitionVH>()).IsMenuShowing); // and from its task tab
 			Assert.Equal(new object[] { "TasksComplete", null }, new object[] { WorldUI.Instance.GetComponentInChildren<CompetitionVH>().TaskContent.stateController.CurrentStateName, TalroraGameStateController.Instance.OverlayContainer.GetComponentInChildren<Talrora.UI.Popup.GenericPopup>() }); // no bonus popup again
 		}
 

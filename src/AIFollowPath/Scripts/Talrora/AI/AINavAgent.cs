@@ -167,7 +167,7 @@ namespace Talrora.AI
 		public void StartPathing()
 		{
 			//Stop any currently-running pathing by forcing the seeker to cancel any existing jobs, as well as release the currently held path (if any)
-			if (path != null) { CancelPathing(); }
+			CancelPathing();
 
 			startHasRun = true;
 			OnEnable();

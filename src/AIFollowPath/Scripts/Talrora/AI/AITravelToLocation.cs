@@ -137,7 +137,7 @@ namespace Talrora.AI
 			{
 				TravelToClosestPortal();
 			}
-			else
+			else if (resumeMotionTarget != null)
 			{
 				navAgent.TargetPosition = resumeMotionTarget.position;
 				navAgent.StartPathing();

@@ -24,6 +24,7 @@ namespace Talrora.AI
 		protected override void OnTargetReached()
 		{
 			SetRandomDestination();
+			navAgent.StartPathing();
 		}
 
 		protected override void OnNoPathAvailable()

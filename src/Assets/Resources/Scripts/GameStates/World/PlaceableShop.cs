@@ -144,6 +144,12 @@ namespace Talrora.GameStates.World
 				}
 			}
 
+			int activeIndex = tabToggles.IndexOf(GetActiveTab());
+			if(activeIndex >= 0)
+			{
+				return ShopManager.Categories[activeIndex].Id;
+			}
+
 			return ShopManager.Categories[0].Id; // return the first category by default
 		}
 

@@ -71,8 +71,7 @@ namespace Core.AssetManager
 			//If the bundle and it's dependencies are already loaded, then complete the requests
 			if (bundleAlreadyLoaded)
 			{
-				MonoBehaviourProxy.Instance.StartCoroutine(CompleteRemoteBundleRequest (bundleRequest));
-				MonoBehaviourProxy.Instance.StartCoroutine(CompleteRemoteAssetRequest(assetRequest));
+				MonoBehaviourProxy.Instance.StartCoroutine(CompleteRequests(new List<RemoteAssetRequest> { assetRequest }, new List<RemoteBundleRequest> { bundleRequest }));
 			}
 			else
 			{
@@ -111,9 +110,10 @@ namespace Core.AssetManager
 					bundleRequest.RegisterAssetBundlesToLoad(bundleDependencies);
 				}
 
-				//track the bundle request to make sure we only try to load them once
-				TrackRemoteBundleRequest(bundleRequest);
 			}
+
+			//track the bundle request to make sure we only try to load them once
+			TrackRemoteBundleRequest(bundleRequest);
 
 			//check to see if the bundle(s) and it's dependencies have already loaded (from a previous bundle load request)
 			bool bundlesAlreadyLoaded = IsRemoteBundleRequestComplete(bundleRequest);
@@ -423,9 +423,23 @@ namespace Core.AssetManager
 			List<RemoteBundleRequest> bundleRequests = GetBundleRequestsByBundleId(bundleId);
 			List<RemoteAssetRequest> assetRequests = GetAssetRequestsByBundleId(bundleId);
 
-			//fail all dependent bundle requests that relied on this bundle
+			//fail all dependent bundle requests that relied on this bundle, and the asset requests of the bundles that depend on it
 			foreach (RemoteBundleRequest bundleRequest in bundleRequests)
 			{
+				foreach (string requestBundleId in bundleRequest.AssetBundleIds.Keys)
+				{
+					List<string> bundleDependencies = AssetManager.Instance.AssetManifestVO.GetDLCFileDependencies(requestBundleId);
+					if (bundleDependencies != null && bundleDependencies.Contains(bundleId))
+					{
+						foreach (RemoteAssetRequest assetRequest in GetAssetRequestsByBundleId(requestBundleId))
+						{
+							if (!assetRequests.Contains(assetRequest))
+							{
+								assetRequests.Add(assetRequest);
+							}
+						}
+					}
+				}
 				FailRemoteBundleRequest(bundleRequest, error);
 			}
 
@@ -451,22 +465,68 @@ namespace Core.AssetManager
 			//we only want to queu up bundle requests that have fully loaded their requested bundles AND their
 			//bundle dependency bundles
 			List<RemoteBundleRequest> bundleRequests = GetBundleRequestsByBundleId(bundleId, true);
-			List<RemoteAssetRequest> assetRequests = GetAssetRequestsByBundleId(bundleId);
+			List<RemoteAssetRequest> assetRequests = new List<RemoteAssetRequest>();
 
 			foreach (RemoteBundleRequest bundleRequest in bundleRequests)
 			{
-				MonoBehaviourProxy.Instance.StartCoroutine(CompleteRemoteBundleRequest(bundleRequest));
+				foreach (string requestBundleId in bundleRequest.AssetBundleIds.Keys)
+				{
+					foreach (RemoteAssetRequest assetRequest in GetAssetRequestsByBundleId(requestBundleId))
+					{
+						if (!assetRequests.Contains(assetRequest) && AssetBundlesLoaded(requestBundleId))
+						{
+							assetRequests.Add(assetRequest);
+						}
+					}
+				}
 			}
 
-			foreach (RemoteAssetRequest assetRequest in assetRequests)
-			{
-				MonoBehaviourProxy.Instance.StartCoroutine(CompleteRemoteAssetRequest(assetRequest));
-			}
+			MonoBehaviourProxy.Instance.StartCoroutine(CompleteRequests(assetRequests, bundleRequests));
 
 			currentLoadCount--;
 
 			//continue download process
 			MonoBehaviourProxy.Instance.StartCoroutine(ProcessBundleQueue());
+		}
+
+		private IEnumerator CompleteRequests(List<RemoteAssetRequest> assetRequests, List<RemoteBundleRequest> bundleRequests)
+		{
+			List<Coroutine> assetCoroutines = new List<Coroutine>();
+			foreach (RemoteAssetRequest assetRequest in assetRequests)
+			{
+				assetCoroutines.Add(MonoBehaviourProxy.Instance.StartCoroutine(CompleteRemoteAssetRequest(assetRequest)));
+			}
+
+			foreach (Coroutine assetCoroutine in assetCoroutines)
+			{
+				yield return assetCoroutine;
+			}
+
+			foreach (RemoteBundleRequest bundleRequest in bundleRequests)
+			{
+				MonoBehaviourProxy.Instance.StartCoroutine(CompleteRemoteBundleRequest(bundleRequest));
+			}
+		}
+
+		private bool AssetBundlesLoaded(string bundleId)
+		{
+			if (!BundleLoaded(bundleId))
+			{
+				return false;
+			}
+
+			List<string> bundleDependencies = AssetManager.Instance.AssetManifestVO.GetDLCFileDependencies(bundleId);
+			if (bundleDependencies != null)
+			{
+				foreach (string bundleDependencyId in bundleDependencies)
+				{
+					if (!BundleLoaded(bundleDependencyId))
+					{
+						return false;
+					}
+				}
+			}
+			return true;
 		}
 
 		private bool TryUnloadBundle(string bundleId)

@@ -132,6 +132,12 @@ namespace Talrora.DataModel
 						levelRequirementStr = levelRequirementStr.Substring(0, spaceIndex);
 					}
 
+					Match levelDigits = Regex.Match(levelRequirementStr, @"^-?\d+");
+					if (levelDigits.Success)
+					{
+						levelRequirementStr = levelDigits.Value;
+					}
+
 					return int.Parse(levelRequirementStr);
 				}
 			}

@@ -338,6 +338,7 @@ namespace Talrora.GameStates.World.Buildings
 			long timeToComplete = 0;
 			long now = ServerTimestampManager.NowTimestamp;
 			long timeElapsed = now - Model.ProductionStartedTimestamp;
+			long startTimestamp = Model.ProductionStartedTimestamp;
 			
 			if(Model.QueuedGoodIds.Count == 0 && HasGoodsToCollect())
 			{
@@ -363,6 +364,7 @@ namespace Talrora.GameStates.World.Buildings
 				else
 				{
 					activeGoodId = queuedGoodId;
+					Model.ProductionStartedTimestamp = startTimestamp + timeToComplete - GetModifiedGoodsBuildTime(goodsDef);
 					Model.BuildingState = BaseBuildingModel.BuildingStates.Working;
 					CreateTimer(timeToComplete - timeElapsed, ActiveGoodProduced);
 					logger.Info("Producing {0} from building with ID {1}", activeGoodId, Model.Id);

@@ -119,6 +119,7 @@ namespace Talrora.Characters
 				}
 
 				characterMap.Remove(id);
+				characterModelMap.Remove(id);
 			}
 			
 			//Get the def we will create the character from

@@ -214,7 +214,13 @@ namespace Talrora.DataModel
 			}
 			else
 			{
-				return timedOrderLevelEntries[minEntryLevel];
+				int bestLevel = minEntryLevel;
+				foreach (int entryLevel in timedOrderLevelEntries.Keys)
+				{
+					if (entryLevel <= level && entryLevel > bestLevel)
+						bestLevel = entryLevel;
+				}
+				return timedOrderLevelEntries[bestLevel];
 			}
 		}
 

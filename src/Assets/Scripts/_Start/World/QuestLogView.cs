@@ -421,7 +421,7 @@ namespace Talrora.GameStates.World
 
                 // update views and check for sub quests that can be completed
                 epicQuestView.UpdateView(activeEpicQuestModel.EpicQuestModel);
-                StartCoroutine(UpdateSubQuestChainViews(() => {
+                StartCoroutine(UpdateSubQuestChainViewsWhenIdle(() => {
                     // all views have been updated, allow quest manager to run any commands associated with checking quest goals
                     TalroraQuestManager.RunCommandChains = true;
                 }));
@@ -616,6 +616,19 @@ namespace Talrora.GameStates.World
             yield return null;
         }
         
+        /// <summary>
+        /// Waits until no sub quest chain update is running, then updates the sub quest chain views.
+        /// </summary>
+        private IEnumerator UpdateSubQuestChainViewsWhenIdle(System.Action completeCallback)
+        {
+            while (subQuestChainsUpdating)
+            {
+                yield return null;
+            }
+
+            yield return StartCoroutine(UpdateSubQuestChainViews(completeCallback));
+        }
+
         /// <summary>
         /// Try to Show if enabled and not Active
         /// </summary>

@@ -195,7 +195,7 @@ namespace Talrora.Social
             contactInfoRequest = Contacts.ContactsManager.CreateGetContactInfoRequest (clan.players.Keys.Select (playerId => Contacts.ContactsManager.GetContactById (playerId)), true);
             contactInfoRequest.TaskCompleted += request => {
                 // If we don't have results, do nothing. This shouldn't happen
-                if(contactInfoRequest.Results == null)
+                if(contactInfoRequest == null || contactInfoRequest.Results == null)
                 {
                     return;
                 }
@@ -250,6 +250,12 @@ namespace Talrora.Social
         public void Dispose ()
 		{
             clan.OnChange -= TargetClan_OnChange;
+
+            if(contactInfoRequest != null)
+            {
+                contactInfoRequest.StopTask();
+                contactInfoRequest = null;
+            }
 
             foreach (var item in memberItems)
             {

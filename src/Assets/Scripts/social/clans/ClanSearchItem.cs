@@ -121,7 +121,7 @@ namespace Talrora.Social
                 if (i < friendsOnTeam.Length)
                 {
                     // If we are on the last 'shown' icon, and have a positive additional friend count, reserve the last friend icon for the +N text
-                    if (i != this.friendPortraits.Length - 2 || additionalFriendCount == 0)
+                    if (i != this.friendPortraits.Length - 2 || !hasAdditionalFriends)
                     {
                         friendPortraits[i].gameObject.SetActive(true);
                         friendPortraits[i].Contact = friendsOnTeam[i];

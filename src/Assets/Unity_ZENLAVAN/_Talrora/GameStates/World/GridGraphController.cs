@@ -130,11 +130,20 @@ namespace Talrora.GameStates.World
 
             int width = ((int)gridSpaceBounds.width * 2) + 1;
             int height = ((int)gridSpaceBounds.height * 2) + 1;
+            int minX = int.MaxValue;
+            int minZ = int.MaxValue;
+            for (int i = 0; i < affectedNodes.Count; i++)
+            {
+                GridNode boundsNode = affectedNodes[i] as GridNode;
+                minX = Mathf.Min(minX, boundsNode.NodeInGridIndex % gridGraph.Width);
+                minZ = Mathf.Min(minZ, boundsNode.NodeInGridIndex / gridGraph.Width);
+            }
             {
                 Vector2 coords;
                 for (int i = 0; i < affectedNodes.Count; i++)
                 {
-                    coords = Core.MathUtils.CoordsFromIndex(i, width);
+                    GridNode borderNode = affectedNodes[i] as GridNode;
+                    coords = new Vector2(borderNode.NodeInGridIndex % gridGraph.Width - minX, borderNode.NodeInGridIndex / gridGraph.Width - minZ);
 
                     if (coords.y == 0 || coords.y == height - 1)
                     {

@@ -55,10 +55,10 @@ namespace Talrora.Social.Clans.Ops
             playerCriteria.Append("OBJECT_LENGTH(d.players) BETWEEN " + cs.SuggestMinMembers + " AND " + cs.SuggestMaxMembers + " AND ");
             playerCriteria.Append("[d.data.minLevel is MISSING or d.data.minLevel<=" + PlayerModel.Instance.Level + "] AND ");
             playerCriteria.Append("d.region=0 AND d.language='en' AND ");
-            playerCriteria.Append("d.updatedAt >= " + cs.SuggestActivityThreshold.TotalSeconds + " AND ");
+            playerCriteria.Append("d.updatedAt >= " + cs.SuggestActivityThreshold.TotalSeconds);
             if (friendIds != null)
             {
-                playerCriteria.Append(string.Format("every playerId in OBJECT_NAMES(d.players) SATISFIES ARRAY_CONTAINS({0}, playerId) == false END", gs.data.JSON.Stringify(friendIds.ToArray())));
+                playerCriteria.Append(string.Format(" AND every playerId in OBJECT_NAMES(d.players) SATISFIES ARRAY_CONTAINS({0}, playerId) == false END", gs.data.JSON.Stringify(friendIds.ToArray())));
             }
 
             result.Add(playerCriteria.ToString());

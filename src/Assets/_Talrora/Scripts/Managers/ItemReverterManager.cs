@@ -129,6 +129,7 @@ namespace Talrora.Managers{
             }
 
             Data.Del(TalroraDataManager.State, STATE_PATH);
+            stateData = null;
         }
         
         private static void CreateStateData()

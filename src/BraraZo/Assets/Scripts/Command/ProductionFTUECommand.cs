@@ -217,7 +217,10 @@ namespace Talrora.Command
 
 				break;
 			case "PRODUCTION_MENU_QUEUE_SUCCESS":
-				ftueDragView.Pause();
+				if(ftueDragView != null)
+				{
+					ftueDragView.Pause();
+				}
 
 				if(buildingMenu is ProductionBuildingMenu)
 				{

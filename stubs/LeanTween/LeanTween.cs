@@ -188,7 +188,13 @@ public static class LeanTween
 
 	public static LTDescr delayedCall(float delayTime, Action callback)
 	{
-		LTDescr d = Add(null, LTDescr.Kind.DelayedCall, Vector3.zero, delayTime);
+		return delayedCall(null, delayTime, callback);
+	}
+
+	/// <summary>A delayed call tied to the object: cancel(gameObject) drops it, and it goes with the object.</summary>
+	public static LTDescr delayedCall(GameObject gameObject, float delayTime, Action callback)
+	{
+		LTDescr d = Add(gameObject, LTDescr.Kind.DelayedCall, Vector3.zero, delayTime);
 		d.onComplete = callback;
 		return d;
 	}

@@ -154,7 +154,11 @@ namespace Talrora.GameStates.World.Buildings
 					}
 					child.gameObject.SetActive(true);
 
-					LeanTween.delayedCall(totalDuration, onComplete);
+					LeanTween.delayedCall(this.gameObject, totalDuration, onComplete);
+				}
+				else
+				{
+					onComplete();
 				}
 			}
 			else

@@ -78,6 +78,11 @@ namespace Talrora.Command
 			CacheFarmBuildingMenu();
 			CacheMenuGoodItem();
 
+			if (menuGoodItem == null)
+			{
+				return;
+			}
+
 			// NOTE: Whitelist only the valid crop items so that we can prevent the forced-flow from getting hampered by others.
 			farmBuildingMenu.WhitelistMenuItem(menuGoodItem);
 

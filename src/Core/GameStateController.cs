@@ -110,6 +110,7 @@ namespace Core {
                 case StateChangeTypes.Pop:
                     newStateInstance = stateStack.Pop();
                     newStateDef = newStateInstance.StateDef;
+                    stateData = newStateInstance.StateData;
                     break;
             }
             PropertyContainer lastStateData = null;

@@ -138,7 +138,8 @@ namespace Core
 
         public static void UnregisterObject(ObjectId objectId)
         {
-            if (!objectIdMap.ContainsKey(objectId.Id))
+            ObjectId registered;
+            if (!objectIdMap.TryGetValue(objectId.Id, out registered) || !ReferenceEquals(registered, objectId))
             {
                 return;
             }

@@ -30,7 +30,7 @@ namespace Core
             #region Object Override
             public override string ToString()
             {
-                return "Key:" + this.Key + " Value:" + this.Value.ToString();
+                return "Key:" + this.Key + " Value:" + (this.Value == null ? "null" : this.Value.ToString());
             }
             #endregion
         }
@@ -160,7 +160,7 @@ namespace Core
             object result = this[key];
             if (result == null)
                 return false;
-            value = (T)result;
+            value = result as T;
             return value != null;
         }
 

@@ -72,11 +72,11 @@ namespace Talrora.Cutscenes
 			}
 
 			cutsceneLoadProxies.Add(assetLoadProxy);
-			cutsceneAssetIdsToCutsceneIds.Add(cutsceneAssetId, cutsceneId);
+			cutsceneAssetIdsToCutsceneIds[cutsceneAssetId] = cutsceneId;
 			
 			if (loadCompleteCallback != null)
 			{
-				cutsceneLoadedCallbacks.Add(cutsceneId, loadCompleteCallback);
+				cutsceneLoadedCallbacks[cutsceneId] = loadCompleteCallback;
 			}
 		}
 
@@ -107,11 +107,11 @@ namespace Talrora.Cutscenes
 
 				if(!string.IsNullOrEmpty(cutsceneId) && !string.IsNullOrEmpty(cutsceneAssetId))
 				{
-					if (loadCompleteCallback != null && !cutsceneLoadedCallbacks.ContainsValue(loadCompleteCallback))
+					if (loadCompleteCallback != null)
 					{
-						cutsceneLoadedCallbacks.Add(cutsceneId, loadCompleteCallback);
+						cutsceneLoadedCallbacks[cutsceneId] = loadCompleteCallback;
 					}
-					cutsceneAssetIdsToCutsceneIds.Add(cutsceneAssetId, cutsceneId);
+					cutsceneAssetIdsToCutsceneIds[cutsceneAssetId] = cutsceneId;
 					assetIds.Add(cutsceneAssetId);
 					cutsceneId = cutsceneAssetId = string.Empty;
 				}

@@ -331,19 +331,20 @@ namespace Talrora.GameStates.World
 
             foreach (QuestLogSubQuestChainView chain in subQuestChainViews)
             {
-                selectAutoPrompt = null;
+                bool foundInChain = false;
 
                 foreach (QuestLogSubQuestView view in chain.SubQuestViews)
                 {
                     if (view.Model.Def.Id == questId)
                     {
                         selectAutoPrompt = view;
+                        foundInChain = true;
                         view.Selected = true;
 
                         break;
                     }
                 }
-                if (selectAutoPrompt != null)
+                if (foundInChain)
                 {
                     chain.PlaySelected();
                 }

@@ -43,6 +43,8 @@ namespace Core
         {
             Instance = this;
 
+            textItems.Clear();
+
             Transform item = transform.FindChildComponent<Transform>("Content/Item");
 
             RectTransform contentTransform = transform.FindChildComponent<RectTransform>("Content/ScrollList/Content");

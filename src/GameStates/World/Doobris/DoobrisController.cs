@@ -43,7 +43,7 @@ namespace Talrora.GameStates.World
 
 		private void OnIconLoaded(AssetLoadProxy loadProxy)
 		{
-			if(iconLoadProxy != null)
+			if(iconLoadProxy != null && loadProxy == iconLoadProxy)
 			{
 				Texture texture = AssetManager.Instance.Get<Texture>(iconId);
 

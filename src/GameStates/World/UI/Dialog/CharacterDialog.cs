@@ -228,6 +228,7 @@ namespace Talrora.GameStates.World.UI.Dialog
 		public virtual void Hide()
 		{
 			InputManager.Instance.BackButtonPressed -= OnBackButtonPressed;
+			ignoreClicks = true;
 			if(!string.IsNullOrEmpty(this.giftItemId))
 			{
 				this.giftView.GiveGift();

@@ -48,6 +48,11 @@ namespace Talrora.GameStates.World.UI.Dialog
 
 		public void GiveGift()
 		{
+			if (giftItemDef == null)
+			{
+				return;
+			}
+
 			IDeltaContext delta;
 			if (string.IsNullOrEmpty(questId))
 			{

@@ -116,7 +116,14 @@ namespace Talrora.Sandbox
                 touchIds.Remove(id);
             }
 
-            currentScreenCentroid /= touchIds.Count;
+            if (touchIds.Count > 0)
+            {
+                currentScreenCentroid /= touchIds.Count;
+            }
+            else
+            {
+                currentScreenCentroid = previousScreenCentroid;
+            }
 
             if (touchIds.Count == 2)
             {

@@ -68,7 +68,7 @@ namespace Talrora.GameStates.World
             remainingHoldTime = holdTimeSeconds;
             if (originalHoldTimeSeconds <= 0)
             {
-                menuTransition.TransitionOut(OnOutroFinished);
+                menuTransition.TransitionIn(OnIntroFinished);
             }
         }
 
@@ -98,6 +98,10 @@ namespace Talrora.GameStates.World
 
         private void OnOutroFinished()
         {
+            if (remainingHoldTime > 0)
+            {
+                return;
+            }
             Hidden(this, EventArgs.Empty);
         }
     }

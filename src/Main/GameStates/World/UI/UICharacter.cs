@@ -125,6 +125,20 @@ namespace Talrora.GameStates.World
                 GameObject.Destroy(this.characterPrefabGO);
                 this.characterPrefabGO = null;
             }
+
+            if (this.characterCameraContainer != null)
+            {
+                GameObject.Destroy(this.characterCameraContainer);
+                this.characterCameraContainer = null;
+                this.characterCamera = null;
+            }
+
+            if (this.characterRenderTexture != null)
+            {
+                this.characterRenderTexture.Release();
+                GameObject.Destroy(this.characterRenderTexture);
+                this.characterRenderTexture = null;
+            }
         }
 
         private void OnCharacterLoaded(AssetLoadProxy assetLoadProxy)

@@ -212,7 +212,12 @@ namespace Talrora.GameStates.World.Fishing
         {
             while (NewChunkNeeded())
             {
+                int chunkCount = fishingModel.Chunks.Count;
                 CreateNewChunk();
+                if (fishingModel.Chunks.Count == chunkCount)
+                {
+                    break;
+                }
             }
         }
 

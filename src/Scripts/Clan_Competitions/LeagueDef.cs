@@ -86,7 +86,7 @@ namespace Talrora.Social.Competitions
                 return new T[] { };
             }
 
-            int index = 0;
+            int index = targetArray.Length - 1;
             for (int i = 0; i < targetArray.Length; i++)
             {
                 if (i == activeMemberCount)

@@ -41,6 +41,14 @@ namespace Talrora.DataModel {
             if (cellTypePrefabsMap != null) {
                 foreach (string cellTypePrefabId in cellTypePrefabsMap.Keys) {
                     cachedCellTypePrefabIds.Add(cellTypePrefabId);
+                    Dictionary<string, object> prefabData = cellTypePrefabsMap[cellTypePrefabId] as Dictionary<string, object>;
+                    if (prefabData != null) {
+                        Dictionary<string, string> prefabStrings = new Dictionary<string, string>();
+                        foreach (KeyValuePair<string, object> entry in prefabData) {
+                            prefabStrings[entry.Key] = entry.Value != null ? entry.Value.ToString() : null;
+                        }
+                        cachedCellTypePrefabsMap[cellTypePrefabId] = prefabStrings;
+                    }
                 }
             }
 

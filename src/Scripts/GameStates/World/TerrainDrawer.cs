@@ -111,7 +111,7 @@ namespace Talrora
                     // first item in every category, return early
                     if (aTerrainItem == null || bTerrainItem == null)
                     {
-                        return -1;
+                        return aTerrainItem == null ? (bTerrainItem == null ? 0 : -1) : 1;
                     }
 
                     if (aTerrainItem.DisplayIndex < bTerrainItem.DisplayIndex)

@@ -1086,6 +1086,12 @@ namespace Talrora.Managers {
             }
 
             var currentQuest = FindActiveEpicQuestDef(epicQuestChainRoot);
+            if (currentQuest == null) {
+                if (completeCallback != null) {
+                    completeCallback();
+                }
+                return;
+            }
             var epicQuestToRun = new System.Collections.Generic.List<Talrora.DataModel.EpicQuestModel>();
             epicQuestToRun.Add(epicQuest);
 
@@ -1113,8 +1119,11 @@ namespace Talrora.Managers {
             ForceCompleteEpicQuest(epicQuestModels[epicQuestIndex], (success) => {
                 if (success) {
                     ForceCompleteEpicQuest(epicQuestModels, epicQuestIndex + 1, completeCallback);
-                } else if (completeCallback != null) {
-                    completeCallback();
+                } else {
+                    runCommandChains = true;
+                    if (completeCallback != null) {
+                        completeCallback();
+                    }
                 }
             });
         }
@@ -1190,6 +1199,9 @@ namespace Talrora.Managers {
                             );
                         } else {
                             logger.Error("Could not complete quest with id '{0}'!", questDef.Id);
+                            if (completeCallback != null) {
+                                completeCallback(false);
+                            }
                         }
                     });
                 };

@@ -133,7 +133,10 @@ namespace Talrora.Social
                 ClientClanManager.UpdateClanProxy(clanId);
                 string status = null;
                 status                        = gs.data.Data.Opt<string>(obj, "status", null);
-                socialHub.Hide();
+                if (socialHub != null)
+                {
+                    socialHub.Hide();
+                }
                 if (status == "requested")
                 {
                     AnalyticsManager.TrackEvent(new TeamMemberEventHook(clanId, "Apply"));
@@ -157,7 +160,13 @@ namespace Talrora.Social
 
             joinRequestOp.OperationFailed += (gs.APIError error) =>
             {
-                ClanContentVH.ShowClanError(error, socialHub.Hide);
+                ClanContentVH.ShowClanError(error, () =>
+                {
+                    if (socialHub != null)
+                    {
+                        socialHub.Hide();
+                    }
+                });
             };
 
             joinRequestOp.StartTask();

@@ -80,7 +80,9 @@ namespace Talrora.Social
 
             friendListRequest = ContactsManager.CreateGetPopulateFriendListRequest(force: true);
             friendListRequest.TaskCompleted += (IAsyncTask _) =>  {
-                UpdateContent();
+                if (socialHub != null) {
+                    UpdateContent();
+                }
             };
             friendListRequest.StartTask();
 		}
@@ -480,7 +482,9 @@ namespace Talrora.Social
             // wait for friends list to load if needed
             if (friendListRequest.Friends == null) {
                 friendListRequest.TaskCompleted += (IAsyncTask obj) => {
-                    SearchForRecommended();
+                    if (socialHub != null) {
+                        SearchForRecommended();
+                    }
                 };
             }
             else {

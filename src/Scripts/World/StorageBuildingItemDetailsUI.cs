@@ -259,7 +259,7 @@ public class StorageBuildingItemDetailsUI : MonoBehaviour, IDisposable {
 			bool bankAtCapacity = maxCoins - availableSpaceForCoins < finalSaleAmount;
 			if (bankAtCapacity)
 			{
-				finalSaleAmount = maxCoins - availableSpaceForCoins;
+				finalSaleAmount = Math.Max (0L, (long)(maxCoins - availableSpaceForCoins));
 			}
 
 			if (Confirm && finalSaleAmount > 0L && bankAtCapacity)

@@ -152,6 +152,9 @@ namespace Core.AsyncTasks
             logger.Error("IAsyncTask {0} errored out. Cancelling remaining tasks in chain.", new object[] { task });
 
             FirstFailedTask = task;
+            task.TaskCompleted -= OnSubtaskSuccess;
+            task.TaskError -= OnSubtaskFailure;
+            this.remainingTasks = null;
             IsRunning = false;
 
             DispatchError();

@@ -129,7 +129,7 @@ namespace Talrora.GameStates.World
 			var positionOffset 	= Camera.transform.localPosition; 
 			var rotationOffset 	= Camera.transform.localEulerAngles; 
 			
-			FocusOnTarget(targetWorldPosition, positionOffset, rotationOffset, Camera.fieldOfView);
+			FocusOnTarget(targetWorldPosition, positionOffset, rotationOffset, Camera.fieldOfView, duration);
 		}
 		
 		public override void FocusOnTarget(GameObject targetGameObject, float targetDistance = -1, float duration = -1)

@@ -171,8 +171,9 @@ namespace Talrora.Social {
 
         private void OnClanMessagesInfoRequestComplete(IAsyncTask task) {
             foreach(var clanId in clanMessagesInfoRequest.FoundClanIds) {
-                var message = inboxMessagesRequest.Messages.First(m => m.Sender.Id == clanId);
-                messageToControllerMap[message].InitializeWithClan(message, clanId);
+                foreach(var message in clanMessages.Where(m => m.Sender.Id == clanId)) {
+                    messageToControllerMap[message].InitializeWithClan(message, clanId);
+                }
             }
         }
 

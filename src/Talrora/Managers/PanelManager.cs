@@ -60,6 +60,7 @@ namespace Talrora.Managers
 		private static Logger logger = gs.LoggerFactory.GetLogger<DefaultLogger>();
 		private static List<PanelVO> panelHierarchy = new List<PanelVO>();
 		private static bool initialized = false;
+		private static Dictionary<UIPanel, int> childBaseDepths = new Dictionary<UIPanel, int>();
 
 		private const int BACKGROUND_DEPTH = 1;
 		private const int FOREGROUND_DEPTH = 1000;
@@ -154,6 +155,9 @@ namespace Talrora.Managers
 					panelHierarchy.Insert( insertIndex + 1, newPanel );
 			}
 
+			// Prune the hierarchy list to make sure it's all cleaned up. 
+			PruneHierarchy();
+
 			// Finalize the addition to the hierarchy by setting all the depths in proper order
 			UpdateHierarchy();
 		}
@@ -203,9 +207,15 @@ namespace Talrora.Managers
 		private static void SetDepth( Transform transform, int depth )
 		{
 			UIPanel panel = transform.GetComponent<UIPanel> ();
-			if (panel && !ContainsPanel( panel ) && panel.depth < depth)
+			if (panel && !ContainsPanel( panel ))
 			{
-				panel.depth = depth + panel.depth;
+				int baseDepth;
+				if (!childBaseDepths.TryGetValue( panel, out baseDepth ))
+				{
+					baseDepth = panel.depth < depth ? panel.depth : panel.depth - depth;
+					childBaseDepths[panel] = baseDepth;
+				}
+				panel.depth = depth + baseDepth;
 			}
 
 			// Loop over the child transforms
@@ -280,6 +290,7 @@ namespace Talrora.Managers
 		public static void Dispose()
 		{
 			panelHierarchy.Clear();
+			childBaseDepths.Clear();
 			initialized = false;
 		}
 

@@ -359,7 +359,7 @@ namespace Talrora.GameStates.World
 			{
 				PlayAnimationInternal(animationName);
 
-				if(!playImmediate)
+				if(!playImmediate || animationEndCallback != null)
 				{
 					currentAnimation = animationInfo;
 				}

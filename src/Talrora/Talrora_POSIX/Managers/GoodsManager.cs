@@ -79,7 +79,7 @@ namespace Talrora.Managers
                 {
                     if(goodsBuildTimes[i].goodsId == ingredientData.Key)
                     {
-                        buildTime += goodsBuildTimes[i].buildTime;
+                        buildTime += Convert.ToUInt32(goodsBuildTimes[i].buildTime * ingredientData.Value * count);
                         hasCached = true;
                         break;
                     }
@@ -87,7 +87,7 @@ namespace Talrora.Managers
 
                 if (!hasCached)
                 {
-                    buildTime += CalculateGoodBuildTime(GetGoodsDef(ingredientData.Key), (int)ingredientData.Value);
+                    buildTime += CalculateGoodBuildTime(GetGoodsDef(ingredientData.Key), (int)(ingredientData.Value * count));
                 }
             }
 

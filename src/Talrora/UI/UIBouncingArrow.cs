@@ -88,6 +88,7 @@ namespace Talrora.UI {
         }
 
         public void Dispose() {
+            UICamera.onClick -= OnClick;
             if (this.eventTriggerProxy != null) {
                 if (this.addedEventTriggerProxy) {
                     Destroy (this.eventTriggerProxy);

@@ -37,7 +37,7 @@ namespace Core {
     }
 
     public void Unpause() {
-      _startTime += (_pauseTime-_startTime); // resets the start time 
+      _startTime += (Time.fixedTime-_pauseTime); // resets the start time 
       _active    = true; 
     }
 		#endregion

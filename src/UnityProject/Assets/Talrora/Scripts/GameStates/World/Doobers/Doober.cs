@@ -292,7 +292,8 @@ namespace Talrora.GameStates.World.Doobers
 					TweenPositionInternal(startPos, targetWorldPosition, destroyOnComplete, basicTweenPosition);
 					break;
 				case WorldTweenType.Curve:
-					BeginCollectionTween(startPos, targetWorldPosition, destroyOnComplete);
+					TweenPosition(NGUIMath.WorldToLocalPoint(targetWorldPosition, CameraManager.ActiveCamera.Camera,
+						UICamera.mainCamera, transform), destroyOnComplete);
 					break;
 			}
 		}

@@ -113,7 +113,10 @@ namespace Talrora.GameStates.World
                 currentState = state;
                 lockboxAnimation.Play(stateToAnimStateMap[state]);
 
-                tooltipReceiver.enabled = currentState == STATE_UNCOLLECTABLE;
+                if (tooltipReceiver != null)
+                {
+                    tooltipReceiver.enabled = currentState == STATE_UNCOLLECTABLE;
+                }
             }
         }
 

@@ -112,6 +112,9 @@ namespace Core.JSON
 		
 		private static SimpleTypeDeserializer s_boolFromJSONDeserializer = (jsonObject) =>
 		{
+			if ( jsonObject.type == JSONObject.Type.BOOL )
+				return jsonObject.b;
+			
 			return bool.Parse( jsonObject.str );
 		};
 
@@ -177,6 +180,9 @@ namespace Core.JSON
 					continue;
 				
 				string fieldName = field.Name;
+				var fieldAttribute = field.GetCustomAttributes( typeof( SerializeJSON ), true )[0] as SerializeJSON;
+				if ( fieldAttribute != null && !string.IsNullOrEmpty( fieldAttribute.FieldNameOverride ) )
+					fieldName = fieldAttribute.FieldNameOverride;
 				object fieldObject = field.GetValue( srcObject );
 				
 				if ( fieldObject == null )
@@ -201,6 +207,8 @@ namespace Core.JSON
 							
 							foreach( object item in enumerable )
 							{
+								if ( item == null )
+									continue;
 								Logger.Log( LOG_CATEGORY, "Serializing List<> item " + item.ToString() );
 								if ( SimpleTypeSerializerMap.ContainsKey( genericType ) )
 								{
@@ -244,6 +252,8 @@ namespace Core.JSON
 								{
 									var key = item.GetType().GetProperty("Key").GetValue(item,null);
 									var val = item.GetType().GetProperty("Value").GetValue(item,null);
+									if ( val == null )
+										continue;
 									if ( SimpleTypeSerializerMap.ContainsKey( val.GetType() ) )
 									{
 										dictionaryObject.AddField( key.ToString(), SimpleTypeSerializerMap[val.GetType()]( val ) );
@@ -312,7 +322,7 @@ namespace Core.JSON
 					{
 						// This is a simple type!
 						string stringValue = simpleTypeSerializer( fieldObject );
-						containerJson.AddField( field.Name, stringValue );
+						containerJson.AddField( fieldName, stringValue );
 					}
 					
 					else

@@ -52,6 +52,7 @@ namespace Core
 			set
 			{
 				mLanguage = value;
+				localizationHasBeenSet = true;
 
 				SelectLanguage ( mLanguage );
 			}

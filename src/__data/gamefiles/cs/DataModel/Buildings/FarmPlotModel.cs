@@ -45,6 +45,10 @@ namespace Talrora.DataModel.Buildings
             TryGetStateProperty(TIMER_ID_KEY, out cachedTimerId);
             TryGetStateProperty(GOOD_ID_KEY, out cachedGoodId);
             TryGetStateProperty(START_TIMESTAMP_KEY, out cachedStartTimestamp);
+            if (HasGood && cachedStartTimestamp <= 0)
+            {
+                StartTime = ServerTimestampManager.NowLocalTimestamp;
+            }
         }
         
         public void PlantGood(string goodId, bool startTimer = true)
@@ -55,6 +59,10 @@ namespace Talrora.DataModel.Buildings
             if (startTimer)
             {
                 StartPlantGoodTimer();
+            }
+            else
+            {
+                StartTime = -1;
             }
         }
 
@@ -98,6 +106,10 @@ namespace Talrora.DataModel.Buildings
             TryGetStateProperty(TIMER_ID_KEY, out cachedTimerId);
             TryGetStateProperty(GOOD_ID_KEY, out cachedGoodId);
             TryGetStateProperty(START_TIMESTAMP_KEY, out cachedStartTimestamp);
+            if (HasGood && cachedStartTimestamp <= 0)
+            {
+                StartTime = ServerTimestampManager.NowLocalTimestamp;
+            }
         }
 
         public int GetModifiedBuildTime(int baseBuildTime)

@@ -85,6 +85,8 @@ public class GoodsList : MonoBehaviour
             doober.Dispose();
         }
         NGUITools.DestroyChildren(childContainer);
+        dooberList.Clear();
+        hiddenQueuedGoods.Clear();
     }
 
     /// <summary>

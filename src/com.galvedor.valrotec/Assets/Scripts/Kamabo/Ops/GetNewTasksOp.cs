@@ -46,6 +46,7 @@ namespace Talrora.Social.Competitions.Ops
 				Results = GSUtils.GetArray(response, RESPONSE_TASKS_PATH, (object x) => new TaskDef(x));
 			} catch (Exception e) {
 				OnFailedResponse(new APIError(e.Message));
+				return;
 			}
 			base.OnSuccessfulResponse(response);
 		}

@@ -26,6 +26,7 @@ namespace Talrora.Command
             if (string.IsNullOrEmpty(buildingModelPath))
             {
                 logger.Error("Data missing building model path");
+                Complete();
                 return;
             }
 
@@ -33,6 +34,7 @@ namespace Talrora.Command
             if (string.IsNullOrEmpty(buildingState))
             {
                 logger.Error("Data missing target building state");
+                Complete();
                 return;
             }
 
@@ -40,6 +42,7 @@ namespace Talrora.Command
             if (string.IsNullOrEmpty(buildingTrackingPath))
             {
                 logger.Error("Data missing tracking path");
+                Complete();
                 return;
             }
 
@@ -47,6 +50,7 @@ namespace Talrora.Command
             if(buildingModel == null)
             {
                 logger.Error("Missing building model");
+                Complete();
                 return;
             }
 
@@ -54,6 +58,7 @@ namespace Talrora.Command
             if(string.IsNullOrEmpty(currentBuildingState))
             {
                 logger.Error("Missing building state");
+                Complete();
                 return;
             }
 

@@ -74,7 +74,7 @@ namespace Talrora.UI.Toaster
 
         protected override void OnPress(bool isPressed)
         {
-            if (this.onTapCallback != null)
+            if (!isPressed && this.onTapCallback != null)
             {
                 this.onTapCallback(this.questId);
             }

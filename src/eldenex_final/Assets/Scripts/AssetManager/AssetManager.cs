@@ -167,8 +167,6 @@ namespace Core.AssetManager
             List<string> assetKeys     = new List<string> { assetKey };
             AssetLoadProxy proxy       = new AssetLoadProxy(loadId) { LoadId = loadId, IsLoaded = false, AssetKeys = assetKeys };
 
-            MapLoadIdToAssetKeys(loadId, assetKeys);
-
             Func<AssetLoadError.ERROR_CODE, SyncAssetLoadResult> createReturnErrorFunc = (AssetLoadError.ERROR_CODE errorCode) =>
             {
                 return new SyncAssetLoadResult(null, new AssetLoadError(loadId, (int)errorCode, assetKey, null));
@@ -183,6 +181,8 @@ namespace Core.AssetManager
             {
                 return createReturnErrorFunc(AssetLoadError.ERROR_CODE.ASSET_MANIFEST_INVALID);
             }
+
+            MapLoadIdToAssetKeys(loadId, assetKeys);
 
             AssetVO assetVO = GetAssetVO(assetKey);
 
@@ -224,9 +224,6 @@ namespace Core.AssetManager
                 LogError("Asset key is null or empty!");
             }
 
-            activeAssetLoadProxies.Add(assetLoadProxy);
-            MapLoadIdToAssetKeys(loadId, new List<string>() { assetKey });
-
             if (!AssetManifestValid)
             {
                 StartCoroutine(EndOfFrameLoadingFailure(assetLoadProxy, AssetLoadError.ERROR_CODE.ASSET_MANIFEST_INVALID));
@@ -238,6 +235,9 @@ namespace Core.AssetManager
                 StartCoroutine(EndOfFrameLoadingFailure(assetLoadProxy, AssetLoadError.ERROR_CODE.ASSET_KEY_INVALID));
                 return assetLoadProxy;
             }
+
+            activeAssetLoadProxies.Add(assetLoadProxy);
+            MapLoadIdToAssetKeys(loadId, new List<string>() { assetKey });
 
             AssetVO assetVO = GetAssetVO(assetKey);
 
@@ -279,7 +279,6 @@ namespace Core.AssetManager
         {
             int loadId                 = currentLoadId++;
             Core.Profiling.SessionProfiler.RecordSample("AssetManager::LoadAssetsAsync:1");
-            MapLoadIdToAssetKeys(loadId, assetKeys);
 
             AssetLoadProxy assetLoadProxy = new AssetLoadProxy(loadId);
             assetLoadProxy.SuccessCallback = successCallback;
@@ -296,8 +295,6 @@ namespace Core.AssetManager
                 LogError("Asset key list is null or empty!");
             }
 
-            activeAssetLoadProxies.Add(assetLoadProxy);
-
             if (!AssetManifestValid)
             {
                 StartCoroutine(EndOfFrameLoadingFailure(assetLoadProxy, AssetLoadError.ERROR_CODE.ASSET_MANIFEST_INVALID));
@@ -309,6 +306,9 @@ namespace Core.AssetManager
                 StartCoroutine(EndOfFrameLoadingFailure(assetLoadProxy, AssetLoadError.ERROR_CODE.ASSET_KEY_INVALID));
                 return assetLoadProxy;
             }
+
+            activeAssetLoadProxies.Add(assetLoadProxy);
+            MapLoadIdToAssetKeys(loadId, assetKeys);
 
             for (int i = 0; i < assetKeys.Count; ++i)
             {
@@ -1023,7 +1023,10 @@ namespace Core.AssetManager
 
         private void CompleteAssetLoadRequests(AssetVO assetVO, UnityEngine.Object asset)
         {
-            CreateAsset(assetVO, asset);
+            if (asset != null)
+            {
+                CreateAsset(assetVO, asset);
+            }
 
             List<AssetLoadRequest> requests;
 

@@ -80,6 +80,7 @@ namespace Talrora.UI {
                 uiRect = GetComponent<UIRect>();
             }
 
+            LeanTween.cancel(gameObject);
             transform.localScale = Vector3.zero;
             uiRect.alpha = 1f;
 

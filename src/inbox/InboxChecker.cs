@@ -96,6 +96,7 @@ namespace Talrora.Social.Inbox
             logger.Error("Inbox fetch failure: {0}", error);
             UnsubscribeRequest(task);
             FetchError(this, new FetchErrorEventArgs(error));
+            DelayedCallController.DelayCall(repeatDelay, OnTimer, false);
         }
 
         /// <summary>   Unsubscribe the task interface. </summary>

@@ -206,6 +206,7 @@ namespace Talrora.GameStates.World.Buildings
             if (originalSprite != null && originalSprite.texture != null && originalSprite.texture.name == goodsDef.IconAssetId)
             {
                 requiredItemSpriteRenderer.sprite = originalSprite;
+                requiredItemSprite = originalSprite;
             }
             else
             {

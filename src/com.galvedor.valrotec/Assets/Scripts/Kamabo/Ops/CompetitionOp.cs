@@ -64,6 +64,7 @@ namespace Talrora.Social.Competitions.Ops
 			catch (Exception e)
 			{
 				OnFailedResponse(new APIError(e.Message));
+				return;
 			}
 			base.OnSuccessfulResponse(response);
 			GS.Api.Update();

@@ -54,6 +54,7 @@ namespace Talrora.Social.Competitions.Ops
 				Result = new FinalizationResult(Data.Get<object>(response, RESPONSE_RESULT_PATH));
 			} catch (Exception e) {
 				OnFailedResponse(new APIError(e.Message));
+				return;
 			}
 			base.OnSuccessfulResponse(response);
 		}

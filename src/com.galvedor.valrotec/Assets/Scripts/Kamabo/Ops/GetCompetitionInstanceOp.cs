@@ -40,6 +40,7 @@ namespace Talrora.Social.Competitions.Ops
 				Result = new CompetitionInstance(Data.Get<object>(response, RESPONSE_COMPETITION_INSTANCE_PATH));
 			} catch (Exception e) {
 				OnFailedResponse(new APIError(e.Message));
+				return;
 			}
 			base.OnSuccessfulResponse(response);
 		}

@@ -40,6 +40,7 @@ namespace Talrora.Social.Competitions.Ops
 				Result = new Leaderboard(Data.Get<object>(response, RESPONSE_LEADERBOARD_PATH));
 			} catch (Exception e) {
 				OnFailedResponse(new APIError(e.Message));
+				return;
 			}
 			base.OnSuccessfulResponse(response);
 		}

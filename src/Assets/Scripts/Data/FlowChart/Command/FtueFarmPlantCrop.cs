@@ -99,6 +99,10 @@ namespace Talrora.Command
                     {
                         CacheFarmBuildingMenu();
                         CacheMenuGoodItem();
+                        if (menuGoodItem == null)
+                        {
+                            break;
+                        }
                         EnableBouncingArrow(true);
                         farmBuildingMenu.WhitelistMenuItem(menuGoodItem);
                     }

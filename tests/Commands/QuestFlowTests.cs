@@ -110,6 +110,8 @@ namespace Talrora.Tests.Commands
 			Host.Advance(1f);
 			Assert.Equal(LocalizationUtils.Get("owl-dialog-2"), line.text);
 			UICamera.Tap(dialog.gameObject);
+			Host.Frame();
+			UICamera.Tap(dialog.gameObject); // a second tap while the dialog plays out gives no second gift
 			RunChain("q2", "inprogress");
 			Assert.False(dialog.gameObject.activeSelf);
 			Assert.Equal(wheat + 3, InventoryManager.InventoryItemCount("wheat"));

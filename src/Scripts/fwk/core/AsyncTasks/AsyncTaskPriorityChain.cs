@@ -62,6 +62,8 @@ namespace Core.AsyncTasks
             }
 
             FailedTasks.Add(task);
+            task.TaskCompleted -= OnSubtaskSuccess;
+            task.TaskError -= OnSubtaskFailure;
 
             this.remainingTasks.Dequeue();
             StartNext();

@@ -82,9 +82,14 @@ namespace Talrora.Tests.Buildings
 			Assert.Equal(3, InventoryManager.InventoryItemCount("wheat"));
 			Assert.Equal(new[] { "1" }, menu.GetComponentsInChildren<ProductionBuildingMenuSlot>().Where(s => s.transform.Find("InProduction/RushCost").gameObject.activeSelf).Select(s => s.transform.parent.name)); // only the bread's slot offers its rush
 
-			Wait(30);
+			DragOnto(menu.GetGoodItem("bread").gameObject, menu.transform.Find("Queue/Drop"));
+			// the player leaves for 45 s and comes back twice: the second bread, begun when the first was done, is still due at 60 s
+			ServerTimestampManager.TimeOffsetSeconds += 45;
+			Host.ApplicationFocus(true);
+			Host.ApplicationFocus(true);
+			Wait(16);
 			AssertNoExceptions();
-			Assert.Equal(1, InventoryManager.InventoryItemCount("bread"));
+			Assert.Equal(2, InventoryManager.InventoryItemCount("bread"));
 			Assert.Empty(bakery.Model.QueuedGoodIds);
 		}
 

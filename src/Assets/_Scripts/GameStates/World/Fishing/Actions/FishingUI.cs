@@ -74,7 +74,7 @@ namespace Talrora.GameStates.World.Fishing
 			for(int i=0; i < itemDefs.Length; i++)
 			{
 				FishingToolElement fishingTool = Instantiate(fishingToolTemplate) as FishingToolElement;
-				fishingTool.Init((FishingToolDef)(object)itemDefs[i]);
+				fishingTool.Init((FishingToolDef)itemDefs[i]);
 				fishingTool.transform.SetParent(toolLayout.transform, false);
 				fishingTool.gameObject.SetActive(true);
 				fishingTool.transform.localPosition = Vector3.zero;

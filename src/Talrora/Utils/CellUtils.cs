@@ -12,8 +12,8 @@ namespace Talrora.Utils
 
         public static Rect GetGridSpaceBounds(ICell cell)
         {
-            int x = cell.Index % (int)cell.ParentGrid.Width;
-            int y = cell.Index / (int)cell.ParentGrid.Width;
+            int x = cell.Index % cell.ParentGrid.Width;
+            int y = cell.Index / cell.ParentGrid.Width;
 
             return new Rect(x, y, 1, 1);
         }

@@ -101,7 +101,7 @@ namespace Talrora.UI.Popup
 		{
 			if (number >= MILLION)
 			{
-				return (number / 1000000.0f).ToString("0.0") + LocalizationUtils.Get("million-abbrev");
+				return (number / (float)MILLION).ToString("0.0") + LocalizationUtils.Get("million-abbrev");
 			}
 
 			return number.ToString();

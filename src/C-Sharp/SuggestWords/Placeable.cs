@@ -493,7 +493,7 @@ namespace Talrora.GameStates.World
             this.transform.position = placeablePosition;
 
             Rect worldBounds = this.ParentGrid.GetWorldSpaceBounds();
-            Vector3 parentGridPosition = ((Component)this.ParentGrid).transform.position;
+            Vector3 parentGridPosition = this.ParentGrid.transform.position;
 
             // Find our "union" cell (cell in the placeable that is positioned the furthest from the grid origin)
             var unionDistance = 0f;
@@ -1302,11 +1302,11 @@ namespace Talrora.GameStates.World
                             continue;
                         }
 
-                        Cell cell = (Cell)this.Grid.GetCellAtIndex(this.Grid.Cells[i].Index);
+                        Cell cell = this.Grid.GetCellAtIndex(this.Grid.Cells[i].Index);
                         Rect bounds = cell.GetWorldBounds();
 
-                        Cell japCell = (Cell)grid.GetCellAtWorldPosition(cell.Position);
-                        if (gridBounds.ContainsInclusive(bounds, true) && RegionManager.IsCellInUnlockedRegion(japCell) && grid.IsPlaceableTypeCompatibleWithCellType(this.PlaceableModel.PlaceableTypeId, japCell.CellTypeId) && !grid.IsWorldSpaceBoundsOccupied(bounds, this))
+                        Cell gridCell = (Cell)grid.GetCellAtWorldPosition(cell.Position);
+                        if (gridBounds.ContainsInclusive(bounds, true) && RegionManager.IsCellInUnlockedRegion(gridCell) && grid.IsPlaceableTypeCompatibleWithCellType(this.PlaceableModel.PlaceableTypeId, gridCell.CellTypeId) && !grid.IsWorldSpaceBoundsOccupied(bounds, this))
                         {
                             // determine this cell is in an unlocked region
                             cellShouldBeColored[i] = false;
@@ -1349,7 +1349,7 @@ namespace Talrora.GameStates.World
         {
             for (int i = 0; i < this.Grid.Cells.Count; i++)
             {
-                Cell cell = (Cell)this.Grid.GetCellAtIndex(this.Grid.Cells[i].Index);
+                Cell cell = this.Grid.GetCellAtIndex(this.Grid.Cells[i].Index);
 
                 GameObject cellMarker = null;
 
@@ -1945,7 +1945,7 @@ namespace Talrora.GameStates.World
                 if (this.animator == null)
                 {
                     // first try the native mesh animator
-                    this.animator = ((Transform)this.transform).FindChildComponent<Animator>("Meshes/Mesh") ?? this.transform.FindChildComponent<Animator>("Meshes/MeshContainer");
+                    this.animator = this.transform.FindChildComponent<Animator>("Meshes/Mesh") ?? this.transform.FindChildComponent<Animator>("Meshes/MeshContainer");
                 }
 
                 return this.animator;

@@ -209,7 +209,7 @@ namespace Talrora.DataModel
                 string spawnItemId = Guid.NewGuid().ToString();
                 
                 // Get the state for the item, or create a new one.
-                Dictionary<string, object> spawnItemState = (Dictionary<string, object>)spawnItemsState.GetOSD<Dictionary<string, object>>(spawnItemId, Data.Obj());
+                Dictionary<string, object> spawnItemState = spawnItemsState.GetOSD<Dictionary<string, object>>(spawnItemId, Data.Obj());
                 
                 // Create the spawn item model that tracks the unique state of the item.
                 SpawnItemModel model = this.CreateSpawnItemModel(spawnItemId, spawnItemState);

@@ -284,11 +284,11 @@ namespace Talrora.DebugConsole
 
 					LootContainerModel loot = LootManager.GetLoot(debrisClearLootId, 1);
 
-					foreach (LootModel item2 in loot)
+					foreach (LootModel lootItem in loot)
 
 					{
 
-						IDeltaContext deltaContext = InventoryManager.AddDebugConsoleInventoryItem(item2.ItemId, item2.Count);
+						IDeltaContext deltaContext = InventoryManager.AddDebugConsoleInventoryItem(lootItem.ItemId, lootItem.Count);
 
 						if (deltaContext != null)
 
@@ -610,9 +610,9 @@ namespace Talrora.DebugConsole
 
 			{
 
-				MeshRenderer[] componentsInChildren2 = componentsInChildren[i].GetComponentsInChildren<MeshRenderer>();
+				MeshRenderer[] childMeshRenderers = componentsInChildren[i].GetComponentsInChildren<MeshRenderer>();
 
-				if (componentsInChildren2.Length == 0)
+				if (childMeshRenderers.Length == 0)
 
 				{
 
@@ -620,9 +620,7 @@ namespace Talrora.DebugConsole
 
 				}
 
-				MeshRenderer[] array = componentsInChildren2;
-
-				foreach (MeshRenderer meshRenderer in array)
+				foreach (MeshRenderer meshRenderer in childMeshRenderers)
 
 				{
 

@@ -229,7 +229,7 @@ namespace Talrora.Command
 				WorldUI.Instance.EditPlaceableMenu.DisableCancelButton();
 				break;
 			case "BUILDING_PLACED_IN_WORLD":
-				// Close placeable shop to remove xface RW-72
+				// Close placeable shop to remove xface
 				WorldUI.Instance.ClosePlaceableShop(false);
 
 				// Remove whitelist on the action

@@ -270,7 +270,7 @@ namespace Talrora.GameStates.World
 
             // Cache important values.
             int questState = TalroraQuestManager.GetQuestState(this.CurrentSubQuestDef.Id);
-            this.readyToFinishSC.ChangeState(questState >= 3 ? STATE_READY : STATE_NOTREADY);
+            this.readyToFinishSC.ChangeState(questState >= (int)QuestState.AbleToComplete ? STATE_READY : STATE_NOTREADY);
             this.searchAndFindSC.ChangeState(this.CurrentSubQuestDef.SearchAndFind ? STATE_SEARCHANDFIND_ACTIVE : STATE_SEARCHANDFIND_INACTIVE);
 
             questSearchAndFindLabel.text = LocalizationUtils.Get(this.CurrentSubQuestDef.ExtraStringId);

@@ -221,7 +221,7 @@ namespace Talrora.Social
                     break;
                 case "OPEN_CLAN_SEARCH_EVENT":
                     Hide(false);
-                    GameStates.World.WorldUI.Instance.ShowSocialHub(SocialHubVH.SocialHubStates.Clan, 2);
+                    GameStates.World.WorldUI.Instance.ShowSocialHub(SocialHubVH.SocialHubStates.Clan, ClanContentController.SEARCH_TAB);
                     break;
                 default: break;
             }

@@ -1,4 +1,4 @@
-// Stands in for the game's server (the maker's gs game server): clan competitions (the "Kamabo" ops):
+// Stands in for the game's server (the maker's gs game server): clan competitions (the competition ops):
 // weekly lobbies, competition instances per lobby and league, the lobby's global leaderboard, tasks
 // (new, start, complete, abort, buckets, help) and finalization with league moves. The competition
 // record lives in the clan document at data.competitions, as the client reads it.

@@ -70,7 +70,7 @@ namespace Core
       }
       public static InputEventInfo GetKeyDown(KeyCode keyCode)
       {
-        return new InputEventInfo() { EventType = InputEvents.TouchEnd, KeyCode = keyCode };
+        return new InputEventInfo() { EventType = InputEvents.KeyDown, KeyCode = keyCode };
       }
 
       public override string ToString()

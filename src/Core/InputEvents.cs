@@ -12,6 +12,7 @@ namespace Core
         Drag,
         DragUpdate,
         DragEnd,
-        MouseScroll
+        MouseScroll,
+        KeyDown
     }
 }

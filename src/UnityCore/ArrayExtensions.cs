@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace Core {
     public static class ArrayExtensions {
-        public static void Append<T>(this T[] array, T[] appendArray) {
+        public static T[] Append<T>(this T[] array, T[] appendArray) {
             if (array == null) {
                 array = new T[appendArray.Length];
                 for (var i = 0; i < appendArray.Length; i++) {
@@ -22,14 +22,16 @@ namespace Core {
 
                 array = newArray;
             }
+
+            return array;
         }
 
-        public static void Append<T>(this T[] array, T newElement) {
-            array.Append(new List<T> {newElement});
+        public static T[] Append<T>(this T[] array, T newElement) {
+            return array.Append(new List<T> {newElement});
         }
 
-        public static void Append<T>(this T[] array, List<T> appendList) {
-            array.Append(appendList.ToArray());
+        public static T[] Append<T>(this T[] array, List<T> appendList) {
+            return array.Append(appendList.ToArray());
         }
     }
 }

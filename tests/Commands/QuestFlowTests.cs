@@ -63,7 +63,7 @@ namespace Talrora.Tests.Commands
 			Host.Frame();
 			QuestDetailsView details = WorldUI.Instance.QuestLogView.QuestDetailsView;
 			Assert.IsType<QuestDetailsAction>(World.ActionStateMachine.CurrentState);
-			Assert.True(details.gameObject.activeInHierarchy);
+			Assert.True(details.gameObject.activeInHierarchy && details.IsShowing);
 			Assert.Equal("Grow corn", details.transform.Find("Title").GetComponent<TMPro.TextMeshPro>().text);
 			Assert.Equal("3/5", details.GetComponentInChildren<QuestReqMeterCell>().transform.Find("Progress").GetComponent<TMPro.TextMeshPro>().text);
 			Assert.False(details.CompleteButton.gameObject.activeInHierarchy, "q1_1 isn't ready: no Complete");

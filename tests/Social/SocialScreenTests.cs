@@ -158,7 +158,7 @@ namespace Talrora.Tests.Social
 		}
 
 		[Fact]
-		public void TheLeaderEditsTheClansDescriptionAndJoinPermissionOnTheEditScreen()
+		public void TheLeaderEditsTheClansDescriptionJoinPermissionAndMinimumLevelOnTheEditScreen()
 		{
 			Boot();
 			new CreateClanOp("Sunny Farmers").StartTask();
@@ -169,12 +169,16 @@ namespace Talrora.Tests.Social
 			Assert.False(edit.transform.Find("NameInput").gameObject.activeSelf);
 			Type(edit, "DescriptionInput", "Only wheat\n");
 			Tap(edit, "Permission/Right");
+			Tap(edit, "MinLevel/Right");
 			Tap(edit, "SaveButton");
 
 			Assert.True(Hub.GetComponentInChildren<CreateEditClanUI>() == null, "the edit screen is still open");
 			gs.clan.Clan clan = GS.Api.ClanManager.currentClan;
 			Assert.Equal("Only wheat", clan.description);
 			Assert.Equal(gs.clan.JoinPermission.APPROVAL, clan.joinPermission);
+			int minLevel;
+			Assert.True(ClanDataManager.TryGetClanProperty(clan, "minLevel", out minLevel));
+			Assert.Equal(ClanDataManager.ClanSettings.LevelReqs[1], minLevel); // the clan had none: the option right of the first
 			Assert.EndsWith("Only wheat", Text(clanVH, "ClanInfo/Description"));
 		}
 

@@ -173,7 +173,7 @@ namespace Talrora.GameStates.World
 
         public void Init()
         {
-            this.isShowing = true;
+            this.isShowing = false;
 
             this.gameObject.SetActive(false);
 
@@ -199,7 +199,7 @@ namespace Talrora.GameStates.World
 
         public void Show(SubQuestDef subQuestDef, System.Action<string> completeQuestClickedCallback)
         {
-            this.isShowing = false;
+            this.isShowing = true;
             this.completeQuestClickedCallback = completeQuestClickedCallback;
 
             // Update with new information.

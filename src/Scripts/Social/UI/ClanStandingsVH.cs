@@ -104,9 +104,9 @@ namespace Talrora.Social
 				scrollViews[i] = progressVH[i].ScrollView;
 			}
 
-			CenterOnClient();
-
 			multiDrag.HorizontalScrollViews = scrollViews;
+
+			CenterOnClient();
 
 			for (int i = standingVOs.Count; i < progressVH.Count; i++)
 			{

@@ -213,6 +213,7 @@ namespace Talrora.Social
 			asyncTaskChain.AddTask(new ChangeDescriptionClanOp(currentClan, this.descLabel.text));
 			asyncTaskChain.AddTask(new ChangeJoinPermissionClanOp(currentClan, this.clanPermissions[this.permissionIndex].GSPermission));
 			asyncTaskChain.AddTask(new ChangeLanguageClanOp(currentClan, this.languages[this.languageIndex]));
+			asyncTaskChain.AddTask(new ChangeMinLevelClanOp(currentClan, this.levelReqs[this.levelReqIndex]));
 			asyncTaskChain.TaskCompleted += delegate(IAsyncTask obj)
 			{
 				if (trackEdit)

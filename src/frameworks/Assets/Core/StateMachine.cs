@@ -109,9 +109,9 @@ namespace Core
 		    if (clearStack)
 		    {
                 Clear();
+                lastStateData = null;
             }
 
-			lastStateData = null;
             lastStateType = null;
 
 			// Get rid of previous

@@ -74,6 +74,8 @@ namespace Talrora.Social
                 }
             }
 
+            uiLayout.Reposition();
+
             cyclistUC.ChangeState(leagueSlot == -1 ? OFF : ON);
             if (leagueSlot > -1)
             {
@@ -82,7 +84,6 @@ namespace Talrora.Social
                 cyclistUC.transform.localPosition = cyclistPos;
             }
 
-            uiLayout.Reposition();
             scrollView.ResetPosition();
 
             scoreLabel.text = currentScore.ToString();
